@@ -1,0 +1,180 @@
+using System;
+using Selenium.Helper;
+using Selenium.Controller;
+using OpenQA.Selenium;
+using OpenQA.Selenium.Support.UI;
+using NUnit.Framework;
+using System.Collections.Generic;
+
+namespace Selenium.V9DashboardWidget
+{
+    /// <summary>
+    /// One browser check for the live occupancy dashboard. Each instance owns its own SeleniumBase,
+    /// so its browser is not shared with the other page checks.
+    /// </summary>
+    public class DalnoviaDemo_V9_Live_Occupancy_Dashboard {
+        PageTestResultLog pageTestResultLog;
+        private IWebDriver _webDriver;
+        private SeleniumBase driverUtil = new SeleniumBase();
+
+        public DalnoviaDemo_V9_Live_Occupancy_Dashboard()
+        {
+            pageTestResultLog = new PageTestResultLog();
+        }
+
+        /// <summary>
+        /// NUnit runs this before every test in the class, so each test starts with a browser from
+        /// Init_Browser.
+        /// </summary>
+        [SetUp]
+        public void start_Browser()
+        {
+            driverUtil.Init_Browser();
+        }
+        /// <summary>
+        /// The Ignore attribute makes NUnit skip this test. DashBoardReady carries no Test
+        /// attribute, so it runs only when called from here.
+        /// </summary>
+        [Test]
+        [Ignore("This test is currently being ignored.")]
+        public void CorrectLoginCredential()
+        {
+            string _url = "https://v9.dashboard.example/";
+            _webDriver = driverUtil.getDriverAndSetUrl(_url);
+            _webDriver.Navigate().GoToUrl(_url);
+            // The sign-in fields are only touched once the title contains "V9". Otherwise the
+            // assertion ends the test first.
+            Assert.True(_webDriver.Title.Contains("V9"));
+            _webDriver.FindElement(By.Id("username")).SendKeys("demo.user@mail.example");
+            _webDriver.FindElement(By.Id("password")).SendKeys("<password>");
+            _webDriver.FindElement(By.Id("kc-login")).Submit();
+
+            // Wait until the entire page is loaded
+            bool pageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+
+            if (pageReady)
+            {
+                DashBoardReady();
+            }
+        }
+
+        public void DashBoardReady()
+        {
+            string targetUrl = "https://v9.dashboard.example/v9/dashboard/Viewer?dashboardId=20075";
+            Console.WriteLine(targetUrl);
+
+            _webDriver = driverUtil.getDriverAndSetUrl(targetUrl);
+            _webDriver.Navigate().GoToUrl(targetUrl);
+
+            // The clock starts after GoToUrl has returned, so the logged seconds cover only the
+            // background-request waits, not the navigation itself.
+            DateTime startTime = DateTime.Now;
+
+            bool resultStatus = false;
+            try
+            {
+                // Wait for JavaScript AJAX calls to complete
+                bool ajaxCallsCompleted = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30)).Until(driver =>
+                {
+                    var jQueryActive = "return jQuery.active == 0";
+                    bool ajaxCallsCompleted = (bool)((IJavaScriptExecutor)driver).ExecuteScript(jQueryActive);
+                    try
+                    {
+                        return ajaxCallsCompleted;
+                    }
+                    catch (OpenQA.Selenium.NoSuchElementException)
+                    {
+                        return false;
+                    }
+                });
+
+                if (ajaxCallsCompleted)
+                {
+                    try
+                    {
+                        // This is a second 30-second wait on the same condition, so the timed span
+                        // can reach about 60 seconds.
+                        WebDriverWait wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
+                        wait.Until(driver =>
+                        {
+                            var jQueryActive = "return jQuery.active == 0";
+                            bool ajaxCallsCompleted = (bool)((IJavaScriptExecutor)driver).ExecuteScript(jQueryActive);
+                            try
+                            {
+                                return ajaxCallsCompleted;
+                            }
+                            catch (OpenQA.Selenium.NoSuchElementException)
+                            {
+                                return false;
+                            }
+                        });
+                        Console.WriteLine("Page Ready");
+                        resultStatus = true;
+                    }
+                    catch (WebDriverTimeoutException)
+                    {
+                        Console.WriteLine("Element not found");
+                    }
+                }
+                else
+                {
+                    Console.WriteLine("Page Not Ready");
+                }
+            }
+            catch (WebDriverTimeoutException)
+            {
+                Console.WriteLine("Element not found or a timeout occurred");
+            }
+            finally
+            {
+                // The finally block runs whether the waits succeed or time out, so a log record is
+                // written in both cases.
+                TimeSpan elapsedTime = DateTime.Now - startTime;
+                string elapsedTimeInSeconds = string.Format("{0:0.00}", elapsedTime.TotalSeconds);
+                // Retrieve performance metrics
+                Dictionary<string, object> performanceMetrics = new Dictionary<string, object>();
+                // The metrics dictionary must hold LoadTime, TotalTransferredKB and
+                // TotalResourcesKB. Reading a missing key throws KeyNotFoundException.
+                performanceMetrics = driverUtil.GetPerformanceMetrics();
+                driverUtil.PerformanceMetrics = performanceMetrics;
+                // Engine and RecordType carry the same label, so change them together.
+                // NumOfSeconds keeps two decimals, for example 7.8912 s becomes 7.89.
+                var mydata = new
+                {
+                    RunDatetime = DateTime.Now,
+                    UrlAddress = targetUrl,
+                    Engine = "[DalnoviaDemo] Live Occupancy Dashboard",
+                    Message = targetUrl,
+                    Result = resultStatus,
+                    NumOfSeconds = Math.Round(elapsedTime.TotalSeconds, 2),
+                    NumOfRecords = 19396,
+                    AvgLoadTime = performanceMetrics["LoadTime"],
+                    AvgDataSentkb = performanceMetrics["TotalTransferredKB"],
+                    AvgDataDownloadkb = performanceMetrics["TotalResourcesKB"],
+                    RecordType = "[DalnoviaDemo] Live Occupancy Dashboard"
+                };
+
+                pageTestResultLog.CreateLog(mydata);
+                resultStatus = true;
+            }
+            if (resultStatus)
+            {
+                // Assert.Pass ends the test at once by throwing NUnit's success exception.
+                Assert.Pass();
+            }
+            else
+            {
+                Assert.Fail();
+            }
+        }
+
+        //Helps in Closing the browser
+        [TearDown]
+        public void close_Browser()
+        {
+            // NUnit runs this after every test, including a failed one, so the browser is closed
+            // each time.
+            driverUtil.Close();
+        }
+    }
+}

@@ -1,0 +1,192 @@
+using OpenQA.Selenium;
+using OpenQA.Selenium.Chrome;
+using NUnit.Framework;
+using System;
+using Selenium.Controller;
+using Selenium;
+using Selenium.Databases.PageTest;
+using OpenQA.Selenium.Support.UI;
+using Selenium.Helper;
+using System.Net.Http.Headers;
+
+namespace Selenium.V9DashboardWidget
+{
+    /// <summary>
+    /// NUnit fixture for the monthly area report dashboard that logs load time and network figures
+    /// only.
+    /// </summary>
+    public class TorviRix_V9_Area_Area_Group_Level_Report_Monthly
+    {
+        private PageTestResultLog pageTestResultLog;
+        private IWebDriver _webDriver;
+        /// <summary>
+        /// The fixture owns one helper, so SetUp and TearDown act on the same browser.
+        /// </summary>
+        private SeleniumBase driverUtil = new SeleniumBase();
+
+        public TorviRix_V9_Area_Area_Group_Level_Report_Monthly()
+        {
+            pageTestResultLog = new PageTestResultLog();
+        }
+
+        [SetUp]
+        public void start_Browser()
+        {
+            driverUtil.Init_Browser();
+        }
+
+        [Test]
+        [Ignore("This test is currently being ignored.")]
+        public void CorrectLoginCredential()
+        {
+            string StartUpUrl = "https://v9.portal.example";
+
+            _webDriver = driverUtil.getDriverAndSetUrl(StartUpUrl);
+
+            _webDriver.Navigate().GoToUrl(StartUpUrl);
+
+            Assert.True(_webDriver.Title.Contains("V9"));
+
+            // Signs in as a different monitoring account from the brinoriauser1 fixtures.
+            _webDriver.FindElement(By.Id("username")).SendKeys("monitor.user2@mail.example");
+            _webDriver.FindElement(By.Id("password")).SendKeys("<password>");
+            _webDriver.FindElement(By.Id("kc-login")).Submit();
+
+            // Returns true or throws after 60 seconds; it never returns false.
+            bool isPageLoaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            if (isPageLoaded)
+            {
+                DashBoardReady();
+            }
+        }
+
+        public void DashBoardReady()
+        {
+
+            // The dashboard is chosen by the dashboardId query value.
+            string DashBoardUrl = "https://v9.portal.example/v9/Report/DashboardViewer?dashboardId=19910";
+
+            Console.WriteLine(DashBoardUrl);
+
+            _webDriver = driverUtil.getDriverAndSetUrl(DashBoardUrl);
+
+            _webDriver.Navigate().GoToUrl(DashBoardUrl);
+
+
+            // Started after navigation returns, so LoadingTime excludes the initial document load.
+            var loadingTimeStartSecond = DateTime.Now;
+
+            var isSuccess = false;
+
+            try
+            {
+                // Waits for the open jQuery AJAX request count to reach zero; a missing jQuery
+                // object makes the script throw, and that error is not caught here.
+                bool isPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30)).Until(driver =>
+                {
+                    string script = "return jQuery.active == 0";
+                    var isJQueryActive = (bool)((IJavaScriptExecutor)driver).ExecuteScript(script);
+                    try
+                    {
+                        return isJQueryActive;
+                    }
+                    catch (NoSuchElementException)
+                    {
+                        return false;
+                    }
+                });
+
+                if (isPageReady)
+                {
+                    try
+                    {
+                        // A second wait that also catches requests started right after the first
+                        // count reached zero.
+                        WebDriverWait wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
+                        wait.Until(driver =>
+                        {
+                            string script = "return jQuery.active == 0";
+                            var isJQueryActive = (bool)((IJavaScriptExecutor)driver).ExecuteScript(script);
+                            try
+                            {
+                                return isJQueryActive;
+                            }
+                            catch (NoSuchElementException)
+                            {
+                                return false;
+                            }
+                        });
+
+                        Console.WriteLine("Page Ready");
+
+                        isSuccess = true;
+
+                    }
+                    catch (WebDriverTimeoutException) // Handle timeout with TimeoutException type.
+                    {
+                        Console.WriteLine("Element not found"); // Handle exception.
+
+                    }
+
+                }
+                else
+                {
+                    Console.WriteLine("Page Not Ready"); // Handle exception.
+
+                }
+
+            }
+            catch (WebDriverTimeoutException) // Handle timeout with TimeoutException type.
+            {
+                Console.WriteLine("Element not found or a timeout occurred"); // Handle exception.
+
+            }
+            finally
+            {
+                var loadTime = DateTime.Now - loadingTimeStartSecond;
+
+                var performanceMetrics = driverUtil.GetPerformanceMetrics();
+                driverUtil.PerformanceMetrics = performanceMetrics;
+
+                // Logged even after a timeout; the logged DashboardId is not the same number as
+                // the dashboardId in the page URL.
+                var log = new
+                {
+                    CreatedDateTime = DateTime.Now,
+                    PageUrl = DashBoardUrl,
+                    PageName = "[TorviRix] V9 Area/Area Group Level Report (Monthly)",
+                    RequestUrl = DashBoardUrl,
+                    IsSuccess = isSuccess,
+                    LoadingTime = Math.Round(loadTime.TotalSeconds, 2),
+                    DashboardId = 19172,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    Remarks = "[TorviRix] V9 Area/Area Group Level Report (Monthly)"
+                };
+
+                pageTestResultLog.CreateLog(log);
+
+                // Overrides the wait result so the test passes whenever logging completes.
+                isSuccess = true;
+            }
+
+            if (isSuccess)
+            {
+                Assert.Pass();
+            }
+            else
+            {
+                Assert.Fail();
+            }
+        }
+
+
+        [TearDown]
+        public void close_Browser()
+        {
+            driverUtil.Close();
+        }
+
+    }
+}

@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Generic;
+using OpenQA.Selenium;
+using OpenQA.Selenium.Support.UI;
+using NUnit.Framework;
+using System.Numerics;
+using Selenium.Databases.PageTest;
+using Selenium.Helper;
+using Selenium.Controller;
+using System.Linq;
+
+namespace Selenium.V9DashboardWidget
+{
+    /// <summary>
+    /// NUnit fixture for the daily sales report page. SetUp and TearDown give each test its own
+    /// browser session through driverUtil.
+    /// </summary>
+    public class VelraTor_Site_Sales_Daily_Report
+    {
+        PageTestResultLog pageTestResultLog;
+        SeleniumBase driverUtil = new SeleniumBase();
+        IWebDriver _webDriver;
+
+        /// <summary>
+        /// The result log object is created once per fixture instance.
+        /// </summary>
+        public VelraTor_Site_Sales_Daily_Report()
+        {
+            pageTestResultLog = new PageTestResultLog();
+        }
+
+        [SetUp]
+        public void start_Browser()
+        {
+            driverUtil.Init_Browser();
+        }
+
+        [Test]
+        public void CorrectLoginCredential()
+        {
+            //TEST SEQUENCE START
+
+            string weburl = "https://v9.fensatix.com";   //Production
+
+            _webDriver = driverUtil.getDriverAndSetUrl(weburl);
+            _webDriver.Navigate().GoToUrl(weburl);
+            // Stops the test before login if the landing page title lacks V9.
+            Assert.True(_webDriver.Title.Contains("V9"));   //Check page title contains V9
+
+            _webDriver.FindElement(By.Id("username")).SendKeys("monitor.user@portal.example");
+            _webDriver.FindElement(By.Id("password")).SendKeys("<password>");
+
+            _webDriver.FindElement(By.Id("kc-login")).Submit();     //Submit
+
+            // Until throws WebDriverTimeoutException after 60 seconds instead of returning false,
+            // so DashBoardReady runs only after the redirect to the viewer.
+            var urlComplete = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d =>
+            {
+                return d.Url.Contains("/v9/dashboard/Viewer");
+            });
+            if (urlComplete)
+            {
+                DashBoardReady();
+            }
+
+        }
+        /// <summary>
+        /// Opens the daily sales report, waits until its jQuery requests are idle, then records the
+        /// timing and metrics in the log and sends them to the health-check service.
+        /// </summary>
+        public void DashBoardReady()
+        {
+            string weburl = "https://v9.fensatix.com/v9/Report/SiteSalesDailyReport"; //Production
+
+            Console.WriteLine(weburl);
+
+            _webDriver = driverUtil.getDriverAndSetUrl(weburl);
+            _webDriver.Navigate().GoToUrl(weburl);
+
+            //START OF TIMING
+
+            DateTime localTime = System.DateTime.Now;
+            Boolean statusLog = false;
+            try
+            {
+                // Wait until no jQuery requests are pending
+                bool pageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(driver =>
+                {
+                    string windowStateScript = "return jQuery.active == 0";
+                    // Requires the page to define jQuery. The result is cast directly to bool.
+                    bool windowState = (bool)((IJavaScriptExecutor)driver).ExecuteScript(windowStateScript);
+
+                    try
+                    {
+                        return windowState;
+                    }
+                    catch (NoSuchElementException)
+                    {
+                        return false;
+                    }
+                });
+
+                if (pageReady)
+                {
+                    try
+                    {
+                        // Wait once more until no jQuery requests are pending
+                        WebDriverWait secondWaitCondition = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
+
+                        secondWaitCondition.Until(driver =>
+                        {
+                            string windowStateScript = "return jQuery.active == 0";
+                            bool windowState = (bool)((IJavaScriptExecutor)driver).ExecuteScript(windowStateScript);
+
+                            try
+                            {
+                                return windowState;
+                            }
+                            catch (NoSuchElementException)
+                            {
+                                return false;
+                            }
+                        });
+
+                        Console.WriteLine("Page Ready");
+
+                        statusLog = true;
+                    }
+                    catch (WebDriverTimeoutException)
+                    {
+                        Console.WriteLine("Element not found");
+                    }
+                }
+                else
+                {
+                    Console.WriteLine("Page Not Ready");
+                }
+            }
+            catch (WebDriverTimeoutException)
+            {
+                Console.WriteLine("Element not found or a timeout occurred");
+            }
+            finally
+            {
+                //END OF TIMING
+
+                TimeSpan timeRequire = System.DateTime.Now - localTime;
+                String strTemp = String.Format("{0:0.00}", timeRequire.TotalSeconds);
+
+                //MONITORING START
+
+                Dictionary<string, object> performanceMetrics = driverUtil.GetPerformanceMetrics();
+                driverUtil.PerformanceMetrics = performanceMetrics;
+                var insertObject = new
+                {
+                    CreatedDateTime = DateTime.Now,
+                    Url = weburl,
+                    Title = "[VelraTor] Site Sales Daily Report",
+                    TargetUrl = weburl,
+                    Status = statusLog,
+                    RunDurationSec = Math.Round(timeRequire.TotalSeconds, 2),
+                    Application_Id = 17048,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    Module = "[VelraTor] Site Sales Daily Report"
+                };
+
+                pageTestResultLog.CreateLog(insertObject);
+
+                //MONITORING START
+
+                ServiceHealthCheckLog[] serviceHealths = new ServiceHealthCheckLog[]
+                {
+                   new ServiceHealthCheckLog()
+                    {
+                        // One Id per report, shared by all five metric entries. HealthCheckType
+                        // distinguishes them.
+                        Id = Guid.Parse("08ddda1e-9b59-4453-880a-a23e396f59c7"),
+                        CreatedUtcDateTime = DateTime.UtcNow,  // Set to current UTC time for accurate logging
+                        HealthCheckType = "LoadTime",
+                        CurrentValue = performanceMetrics["LoadTime"].ToString(),
+                        TotalValue = ""
+                    },
+                    new ServiceHealthCheckLog()
+                    {
+                       Id = Guid.Parse("08ddda1e-9b59-4453-880a-a23e396f59c7"),
+                        CreatedUtcDateTime = DateTime.UtcNow,  // Set to current UTC time for accurate logging
+                        HealthCheckType = "TotalTransferredKB",
+                        CurrentValue = performanceMetrics["TotalTransferredKB"].ToString(),
+                        TotalValue = ""
+                    },
+                    new ServiceHealthCheckLog()
+                    {
+                       Id = Guid.Parse("08ddda1e-9b59-4453-880a-a23e396f59c7"),
+                        CreatedUtcDateTime = DateTime.UtcNow,  // Set to current UTC time for accurate logging
+                        HealthCheckType = "TotalResourcesKB",
+                        CurrentValue = performanceMetrics["TotalResourcesKB"].ToString(),
+                        TotalValue = ""
+                    },
+                    new ServiceHealthCheckLog()
+                    {
+                       Id = Guid.Parse("08ddda1e-9b59-4453-880a-a23e396f59c7"),
+                CreatedUtcDateTime = DateTime.UtcNow,  // Set to current UTC time for accurate logging
+                HealthCheckType = "DOMContentLoadedTime",
+                CurrentValue = performanceMetrics["DOMContentLoadedTime"].ToString(),
+                TotalValue = ""
+            },
+            new ServiceHealthCheckLog()
+            {
+                Id = Guid.Parse("08ddda1e-9b59-4453-880a-a23e396f59c7"),
+                CreatedUtcDateTime = DateTime.UtcNow,  // Set to current UTC time for accurate logging
+                HealthCheckType = "TotalRequests",
+                CurrentValue = performanceMetrics["TotalRequests"].ToString(),
+                TotalValue = ""
+                    },
+                };
+
+                foreach (var item in serviceHealths)
+                {
+                    // Calls are awaited one by one in array order. An exception surfaces wrapped
+                    // in an AggregateException.
+                    Utility.CallApi(item).Wait();
+                }
+
+                statusLog = true;
+
+                //MONITORING END
+            }
+
+
+            if (statusLog)
+            {
+                // Assert.Pass throws a success signal that ends the test here.
+                Assert.Pass();
+            }
+            else
+            {
+                Assert.Fail();
+            }
+        }
+
+        [TearDown]
+        public void close_Browser()
+        {
+            // Runs after every test, even a failed one, to close the browser.
+            driverUtil.Close();
+        }
+    }
+}

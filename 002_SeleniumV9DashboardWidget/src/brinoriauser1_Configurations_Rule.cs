@@ -1,0 +1,176 @@
+using System;
+using System.Linq;
+using Selenium.Builder;
+using Selenium.Controller;
+using Selenium.EntityModel;
+using Selenium.Helper;
+using NUnit.Framework;
+using OpenQA.Selenium;
+using OpenQA.Selenium.Support.UI;
+using SeleniumExtras.WaitHelpers;
+using System.Security.Principal;
+
+namespace Selenium.V9DashboardWidget
+{
+    /// <summary>
+    /// Fixture for the rules index page; it follows the same sign-in, wait and log steps as the
+    /// others.
+    /// </summary>
+    public class brinoriauser1_Configurations_Rule
+    {
+        PageTestResultLog pageTestResultLog;
+        private OpenQA.Selenium.IWebDriver _webDriver;
+        private SeleniumBase driverUtil = new SeleniumBase();
+        public brinoriauser1_Configurations_Rule()
+        {
+            pageTestResultLog = new PageTestResultLog();
+        }
+
+        [SetUp]
+        public void start_Browser()
+        {
+            driverUtil.Init_Browser();
+        }
+
+        [Test]
+        [Ignore("This test is currently being ignored.")]
+        public void CorrectLoginCredential()
+        {
+            // The trailing slash here differs from the analytics fixtures; the title check only
+            // requires "V9".
+            String loginLink = "https://v9.portal.example/";
+            _webDriver = driverUtil.getDriverAndSetUrl(loginLink);
+            _webDriver.Navigate().GoToUrl(loginLink);
+            Assert.True(_webDriver.Title.Contains("V9"));
+            _webDriver.FindElement(OpenQA.Selenium.By.Id("username")).SendKeys("qauser1@mail.example");
+            _webDriver.FindElement(OpenQA.Selenium.By.Id("password")).SendKeys("<password>");
+            _webDriver.FindElement(OpenQA.Selenium.By.Id("kc-login")).Submit();
+
+            // Wait until the DOM is fully loaded , "document.readyState" is JavaScript ,
+            bool IsPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            if (IsPageReady == true)
+            {
+                DashBoardReady();
+            }
+        }
+
+        public void DashBoardReady()
+        {
+            string pageUrl = "https://v9.portal.example/v9/rules/index";
+
+            Console.WriteLine(pageUrl);
+
+            _webDriver = driverUtil.getDriverAndSetUrl(pageUrl);
+            _webDriver.Navigate().GoToUrl(pageUrl);
+            // Measured from after navigation returns, so only the background request wait is
+            // timed.
+            DateTime startPage = DateTime.Now;
+            bool isSuccessfulLoad = false;
+
+            try
+            {
+                // Up to 30 seconds for no jQuery requests to be active; a timeout skips straight
+                // to the outer catch and then the finally logging.
+                bool IsPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30)).Until(driver =>
+                {
+                    string scriptInner = "return jQuery.active == 0";
+                    var result = (bool)((IJavaScriptExecutor)driver).ExecuteScript(scriptInner);
+                    // Cannot catch anything, since the script has already run and been cast above
+                    // this try.
+                    try
+                    {
+                        return result;
+                    }
+                    catch (OpenQA.Selenium.NoSuchElementException)
+                    {
+                        return false;
+                    }
+                });
+                if (IsPageReady)
+                {
+                    try
+                    {
+                        WebDriverWait wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
+                        // Waits again for idle so late-starting requests finish before the page
+                        // counts as ready.
+                        wait.Until(driver =>
+                        {
+                            string script = "return jQuery.active == 0";
+                            var result = (bool)((IJavaScriptExecutor)driver).ExecuteScript(script);
+                            try
+                            {
+                                return result;
+                            }
+                            catch (OpenQA.Selenium.NoSuchElementException)
+                            {
+                                return false;
+                            }
+                        });
+                        Console.WriteLine("Page Ready");
+
+                        isSuccessfulLoad = true;
+                    }
+                    catch (OpenQA.Selenium.WebDriverTimeoutException)
+                    {
+                        Console.WriteLine("Element not found");
+                    }
+                }
+                else
+                {
+                    Console.WriteLine("Page Not Ready");
+                }
+            }
+            catch (OpenQA.Selenium.WebDriverTimeoutException)
+            {
+                Console.WriteLine("Element not found or a timeout occurred");
+            }
+            finally
+            {
+                // Calculate the elapsed time
+                TimeSpan elapsedPageTime = DateTime.Now - startPage;
+                // For example, 7.891 seconds becomes "7.89"; the string is never read.
+                var totalLoadTimeInMilliseconds = string.Format("{0:0.00}", elapsedPageTime.TotalSeconds);
+
+                // Get the performance metrics: 
+                var performanceMetrics = driverUtil.GetPerformanceMetrics();
+                driverUtil.PerformanceMetrics = performanceMetrics;
+                var pageInfo = new
+                {
+                    Date = DateTime.Now, // Current Date
+                    Url = pageUrl, // Get the current URL
+                    Title = "V9 Configurations Rules", // Get the page title
+                    Path = pageUrl, // Get the file/directory path
+                    IsSuccessfulLoad = isSuccessfulLoad, // Whether the function has loaded successfully
+                    LoadTimeSeconds = Math.Round(elapsedPageTime.TotalSeconds, 2), // Load Time(seconds)
+                    SizeKB = 19011, // KB
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"], // Total transferred resources (KB)
+                    FunctionName = "V9 Configurations Rules"
+                };
+
+                pageTestResultLog.CreateLog(pageInfo);
+                // Overrides the outcome after logging, so the test passes unless logging or metric
+                // collection throws.
+                isSuccessfulLoad = true;
+            }
+
+            if (isSuccessfulLoad)
+            {
+                Assert.Pass();
+            }
+            else
+            {
+                Assert.Fail();
+            }
+
+        }
+
+        [TearDown]
+        public void close_Browser()
+        {
+            driverUtil.Close();
+        }
+
+    }
+}

@@ -1,0 +1,228 @@
+using Selenium.Controller;
+using Selenium.Databases;
+using Selenium.Databases.PageTest;
+using Selenium.Helper;
+using NUnit.Framework;
+using OpenQA.Selenium;
+using OpenQA.Selenium.Support.UI;
+using System;
+using OpenQA.Selenium.DevTools;
+
+namespace Selenium.V9DashboardWidget
+{
+    /// <summary>
+    /// NUnit fixture for one dashboard. Each instance owns its own SeleniumBase, so the browser
+    /// opened in SetUp is the one closed in TearDown.
+    /// </summary>
+    public class brinoriauser1_V9_Heatmap_Floorplan_Dashboard
+    {
+        PageTestResultLog pageTestResultLog;
+        private IWebDriver _webDriver;
+        private SeleniumBase driverUtil = new SeleniumBase();
+        public brinoriauser1_V9_Heatmap_Floorplan_Dashboard()
+        {
+            pageTestResultLog = new PageTestResultLog();
+        }
+        [SetUp]
+        public void start_Browser()
+        {
+            //Initilize browsers
+
+            driverUtil.Init_Browser();
+
+        }
+        /// <summary>
+        /// Signs in at the site root, waits for the post-login page, then measures the dashboard
+        /// load in DashBoardReady.
+        /// </summary>
+        [Test]
+        public void CorrectLoginCredential()
+        {
+
+
+            var _baseUrl = "https://v9.fensatix.example/";
+
+            
+            _webDriver = driverUtil.getDriverAndSetUrl(_baseUrl);
+            
+            _webDriver.Navigate().GoToUrl(_baseUrl);
+            // Checks the title before typing credentials, so a wrong landing page fails here
+            // instead of at the missing login fields.
+            Assert.True(_webDriver.Title.Contains("V9"));
+
+
+
+            _webDriver.FindElement(By.Id("username")).SendKeys("qauser1@example.com");
+            _webDriver.FindElement(By.Id("password")).SendKeys("<PASSWORD>");
+
+            _webDriver.FindElement(By.Id("kc-login")).Submit();
+
+
+            // Until returns true once readyState is "complete" and throws
+            // WebDriverTimeoutException after 60 seconds.
+            var temppageLoaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
+              .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+
+
+            if (temppageLoaded)
+            {
+                DashBoardReady();
+            }
+
+
+
+
+        }
+
+        /// <summary>
+        /// Loads the heatmap dashboard, times how long until jQuery has no active requests, and
+        /// logs the result and metrics whether or not the wait succeeded.
+        /// </summary>
+        public void DashBoardReady()
+        {
+
+           
+
+            var _baseUrl = "https://v9.fensatix.example/v9/dashboard/Viewer?dashboardId=228i";
+            Console.WriteLine(_baseUrl);
+            
+            // Navigates after login, so the timing below covers only the dashboard page and not
+            // the sign-in.
+            _webDriver = driverUtil.getDriverAndSetUrl(_baseUrl);
+            _webDriver.Navigate().GoToUrl(_baseUrl);
+            // Record the start time before waiting for elements
+
+            DateTime startTime = DateTime.Now;
+            // Stays false unless the inner wait completes, and is written to the log as IsSuccess.
+            bool _val = false;
+            try
+            {
+                // Wait until an element is displayed or a 30-second timeout is reached
+                bool pageLoaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30))
+                    .Until(driver =>
+                    {
+                        // jQuery.active is the number of jQuery AJAX requests in flight, so 0
+                        // means the widgets have finished fetching data.
+                        string script = $"return jQuery.active == 0";
+                        bool result = (bool)((IJavaScriptExecutor)driver).ExecuteScript(script);
+                        try
+                        {
+                            return result;
+                        }
+                        catch (NoSuchElementException)
+                        {
+                            return false;
+                        }
+                    });
+                
+                if (pageLoaded == true)
+                {
+                    try
+                    {
+
+                        WebDriverWait wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
+                        wait.Until(driver =>
+                        {
+                            string script = $"return jQuery.active == 0";
+                            bool result = (bool)((IJavaScriptExecutor)driver).ExecuteScript(script);
+                            try
+                            {
+                                return result;
+                            }
+                            catch (NoSuchElementException)
+                            {
+                                return false;
+                            }
+                        });
+
+
+                        Console.WriteLine("Page Ready");
+                        _val = true;
+                    }
+                    catch (WebDriverTimeoutException)
+                    {
+                        Console.WriteLine("Element not found");
+                    }
+                }
+                else
+                {
+                    Console.WriteLine("Page Not Ready");
+                }
+
+
+
+
+            }
+            catch (WebDriverTimeoutException)
+            {
+                // Handle the timeout exception here
+                // This block will execute if the element is not displayed within 30 seconds
+                Console.WriteLine("Element not found or a timeout occurred");
+            }
+            finally
+            {
+                // Record the end time after the element is displayed or the timeout is reached
+                DateTime endTime = DateTime.Now;
+
+                // Calculate the time difference
+                TimeSpan elapsedTime = endTime - startTime;
+                // Two-decimal text of the elapsed time, for example 4.128 seconds becomes "4.13".
+                var result = String.Format("{0:0.00}", elapsedTime.TotalSeconds);
+
+                // Collect the performance metrics of the dashboard
+                var perforemanceMetrics = driverUtil.GetPerformanceMetrics();
+                driverUtil.PerformanceMetrics = perforemanceMetrics;
+
+                // Runs in finally, so a timed-out load is still logged, with IsSuccess false.
+                // ResponseTimeSeconds is rounded to two places.
+                var logPerformanceMetrics = new { CreatedDateTime = DateTime.Now, PageUrl = _baseUrl, PageName = "[BrinoRia] V9 Heatmap Floorplan Dashboard", RequestUrl = _baseUrl, IsSuccess = _val, ResponseTimeSeconds = Math.Round(elapsedTime.TotalSeconds, 2), ProjectId = 19011, LoadTime = perforemanceMetrics["LoadTime"], TotalTransferredKB = perforemanceMetrics["TotalTransferredKB"], TotalResourcesKB = perforemanceMetrics["TotalResourcesKB"], Remark = "[BrinoRia] V9 Heatmap Floorplan Dashboard" };
+
+                pageTestResultLog.CreateLog(logPerformanceMetrics);
+
+
+                var serviceHealthCheckLogs = new ServiceHealthCheckLog[5];
+                // A fixed Id for this dashboard. All five records share it and differ only by
+                // HealthCheckType, so results from every run group together.
+                string testGuid = "08dcfa3d-17c2-4e37-87cd-f7aa2f40c159";
+                serviceHealthCheckLogs[0] = new ServiceHealthCheckLog { Id = Guid.Parse(testGuid), CreatedUtcDateTime = DateTime.UtcNow, HealthCheckType = "LoadTime", CurrentValue = perforemanceMetrics["LoadTime"].ToString(), TotalValue = "" };
+                serviceHealthCheckLogs[1] = new ServiceHealthCheckLog { Id = Guid.Parse(testGuid), CreatedUtcDateTime = DateTime.UtcNow, HealthCheckType = "TotalTransferredKB", CurrentValue = perforemanceMetrics["TotalTransferredKB"].ToString(), TotalValue = "" };
+                serviceHealthCheckLogs[2] = new ServiceHealthCheckLog { Id = Guid.Parse(testGuid), CreatedUtcDateTime = DateTime.UtcNow, HealthCheckType = "TotalResourcesKB", CurrentValue = perforemanceMetrics["TotalResourcesKB"].ToString(), TotalValue = "" };
+                serviceHealthCheckLogs[3] = new ServiceHealthCheckLog { Id = Guid.Parse(testGuid), CreatedUtcDateTime = DateTime.UtcNow, HealthCheckType = "DOMContentLoadedTime", CurrentValue = perforemanceMetrics["DOMContentLoadedTime"].ToString(), TotalValue = "" };
+                serviceHealthCheckLogs[4] = new ServiceHealthCheckLog { Id = Guid.Parse(testGuid), CreatedUtcDateTime = DateTime.UtcNow, HealthCheckType = "TotalRequests", CurrentValue = perforemanceMetrics["TotalRequests"].ToString(), TotalValue = "" };
+
+
+
+                // Posts the records one at a time. Wait blocks until each call finishes, and a
+                // failed call surfaces as an exception from inside finally.
+                foreach (var serviceHealthCheckLog in serviceHealthCheckLogs)
+                {
+                    Utility.CallApi(serviceHealthCheckLog).Wait();
+                }
+
+
+                _val = true;
+
+            }
+            if (_val)
+            {
+                // Assert.Pass and Assert.Fail both end the test at once by throwing.
+                Assert.Pass();
+            }
+            else
+            {
+                Assert.Fail();
+            }
+        }
+
+        /// <summary>
+        /// Runs after every test, whatever its outcome, so the browser is always closed.
+        /// </summary>
+        [TearDown]
+        public void close_Browser()
+        {
+            // End Test ;
+            driverUtil.Close();
+        }
+
+    }
+}

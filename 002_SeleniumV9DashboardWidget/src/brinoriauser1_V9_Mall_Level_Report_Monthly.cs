@@ -1,0 +1,210 @@
+using System;
+using NUnit.Framework;
+using OpenQA.Selenium;
+using OpenQA.Selenium.Firefox;
+using OpenQA.Selenium.Support.UI;
+using System.Net.Http;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Selenium.Helper;
+using Selenium.Controller;
+
+namespace Selenium.V9DashboardWidget
+{
+    /// <summary>
+    /// NUnit creates one instance for the whole fixture, so the result log and driver helper are
+    /// shared by every test in this class.
+    /// </summary>
+    public class brinoriauser1_V9_Mall_Level_Report_Monthly
+    {
+        private PageTestResultLog pageTestResultLog;
+        SeleniumBase driverUtil = new SeleniumBase();
+        private IWebDriver _webDriver;
+        public brinoriauser1_V9_Mall_Level_Report_Monthly()
+        {
+            pageTestResultLog = new PageTestResultLog();
+        }
+
+        /// <summary>
+        /// Runs before each test, so every test starts with a browser from Init_Browser;
+        /// close_Browser in TearDown ends it.
+        /// </summary>
+        [SetUp]
+        public void start_Browser()
+        {
+            driverUtil.Init_Browser();
+        }
+
+        /// <summary>
+        /// The test is skipped by NUnit until the Ignore attribute is removed; when it runs, it
+        /// signs in first and then measures the report page.
+        /// </summary>
+        [Test]
+        [Ignore("This test is currently being ignored.")]
+        public void CorrectLoginCredential()
+        {
+            string url = "https://v9.dashboard.example/";
+            _webDriver = driverUtil.getDriverAndSetUrl(url);
+            _webDriver.Navigate().GoToUrl(url);
+            // Stops the test before any credentials are typed if the landing page title lacks
+            // "V9".
+            Assert.True(_webDriver.Title.Contains("V9"));
+            _webDriver.FindElement(By.Id("username")).SendKeys("qa.user@example.com");
+            _webDriver.FindElement(By.Id("password")).SendKeys("<PASSWORD>");
+            _webDriver.FindElement(By.Id("kc-login")).Submit();
+
+
+
+            // Wait for the page to load
+            var complete = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
+                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+
+            // Check if the page has finished loading
+            if (complete)
+            {
+                // The page has finished loading, do something here
+                DashBoardReady();
+            }
+
+
+
+        }
+
+
+        /// <summary>
+        /// Only valid after a successful sign-in in the same browser, since the report URL is
+        /// opened directly. The clock starts after GoToUrl returns, so LoadTime covers only the
+        /// AJAX wait, not the navigation.
+        /// </summary>
+        public void DashBoardReady()
+        {
+            string url = url = "https://v9.dashboard.example/v9/report/viewer?reportid=19991";
+            Console.WriteLine(url);
+            _webDriver = driverUtil.getDriverAndSetUrl(url);
+            _webDriver.Navigate().GoToUrl(url);
+
+            DateTime startTime = DateTime.Now;
+            // Wait for the AJAX request to complete
+            bool isSuccess = false;
+            try
+            {
+                // Until throws WebDriverTimeoutException after 30 seconds if jQuery.active never
+                // reaches 0; the outer catch handles that, so the page-ready branch runs only on
+                // success.
+                bool isFound = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30)).Until(driver =>
+                {
+                    string jqueryActiveScript = "return jQuery.active == 0";
+                    var isJQueryActive = (bool)((IJavaScriptExecutor)driver).ExecuteScript(jqueryActiveScript);
+                    try
+                    {
+                        return isJQueryActive;
+                    }
+                    catch (NoSuchElementException)
+                    {
+                        return false;
+                    }
+                });
+
+
+                if (isFound)
+                {
+                    try
+                    {
+                        // A second 30-second wait for jQuery.active == 0 catches requests started
+                        // after the first idle moment; a timeout here is caught locally, leaving
+                        // isSuccess false.
+                        WebDriverWait wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
+                        wait.Until(driver =>
+                        {
+                            string jqueryActiveScript = "return jQuery.active == 0";
+                            var isJQueryActive = (bool)((IJavaScriptExecutor)driver).ExecuteScript(jqueryActiveScript);
+                            try
+                            {
+                                return isJQueryActive;
+                            }
+                            catch (NoSuchElementException)
+                            {
+                                return false;
+                            }
+                        });
+                        Console.WriteLine("Page Ready");
+                        isSuccess = true;
+                    }
+                    catch (WebDriverTimeoutException)
+                    {
+                        Console.WriteLine("Element not found");
+                    }
+
+                }
+                else
+                {
+                    // Element not found within the one timespan
+                    Console.WriteLine("Page Not Ready");
+                }
+            }
+            catch (WebDriverTimeoutException)
+            {
+                Console.WriteLine("Element not found or a timeout occurred");
+
+            }
+            finally
+            {
+
+                // Calculate the performance
+                TimeSpan elapsedTime = DateTime.Now - startTime;
+                // Example: 4.567 seconds formats as "4.57".
+                var getsecond = string.Format("{0:0.00}", elapsedTime.TotalSeconds);
+
+                // Get performance metrics
+                var performanceMetrics = driverUtil.GetPerformanceMetrics();
+                // The finally block runs whether the waits passed or timed out, so a log entry is
+                // written on every run. Match carries the wait outcome at this point.
+                driverUtil.PerformanceMetrics = performanceMetrics;
+
+                // Perf fields read the keys LoadTime, TotalTransferredKB and TotalResourcesKB;
+                // GetPerformanceMetrics must supply all three or the indexer throws before
+                // CreateLog.
+                var pageTestCreditReq = new
+                {
+                    Datetime = DateTime.Now,
+                    PageUrl = url,
+                    PageName = "[BrinoRia] V9 Store Sales Report (Monthly)",
+                    PageElement = url,
+                    Match = isSuccess,
+                    LoadTime = Math.Round(elapsedTime.TotalSeconds, 2),
+                    Element_id = 19011,
+                    Perf_TLoad = performanceMetrics["LoadTime"],
+                    Perf_TransferSize = performanceMetrics["TotalTransferredKB"],
+                    Perf_TransResource = performanceMetrics["TotalResourcesKB"],
+                    PerfAssert = "[BrinoRia] V9 Store Sales Report (Monthly)"
+                };
+                pageTestResultLog.CreateLog(pageTestCreditReq);
+                isSuccess = true;
+            }
+
+
+
+            // Assert.Pass and Assert.Fail both end the test by throwing, so nothing placed after
+            // this block would run.
+            if (isSuccess)
+            {
+                Assert.Pass();
+            }
+            else
+            {
+                Assert.Fail();
+            }
+
+        }
+
+
+        [TearDown]
+        public void close_Browser()
+        {
+            driverUtil.Close();
+        }
+
+
+    }
+
+}
