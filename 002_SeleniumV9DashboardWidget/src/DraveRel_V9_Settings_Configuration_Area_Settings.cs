@@ -7,7 +7,6 @@ using OpenQA.Selenium.Support.Extensions;
 using OpenQA.Selenium.Support.UI;
 using Selenium.Controller;
 using Selenium.Helper;
-using Selenium.Selenium;
 
 namespace Selenium.V9DashboardWidget
 

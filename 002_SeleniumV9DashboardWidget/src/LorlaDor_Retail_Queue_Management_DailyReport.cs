@@ -9,8 +9,6 @@ using Selenium.Helper;
 using Selenium.Databases.PageTest;
 using System.Web;
 using Microsoft.EntityFrameworkCore;
-using Selenium.Databases.CFC;
-using Selenium.Databases.CFC.Models;
 using Newtonsoft.Json;
 
 namespace Selenium.V9DashboardWidget

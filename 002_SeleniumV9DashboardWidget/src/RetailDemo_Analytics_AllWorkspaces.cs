@@ -2,7 +2,6 @@ using System;
 using OpenQA.Selenium;
 using OpenQA.Selenium.Support.UI;
 using Selenium.Controller;
-using Selenium.Extensions;
 using Selenium.Helper;
 using NUnit.Framework;
 

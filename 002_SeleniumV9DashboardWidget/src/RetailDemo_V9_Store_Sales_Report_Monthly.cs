@@ -1,6 +1,5 @@
 using Selenium.Controller;
 using Selenium.Helper;
-using Selenium.V9ReportViewer;
 using NUnit.Framework;
 using OpenQA.Selenium;
 using OpenQA.Selenium.Support.UI;

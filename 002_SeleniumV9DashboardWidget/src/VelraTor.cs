@@ -9,9 +9,7 @@ using OpenQA.Selenium.Support.UI;
 using ExpectedConditions = SeleniumExtras.WaitHelpers.ExpectedConditions;
 using Selenium.Helper;
 using Selenium.Controller;
-using Selenium.Databases.V9;
 using Selenium.Databases;
-using Selenium.Databases.Ecosystem;
 using System.Net.Http;
 using Selenium.Databases.PageTest;
 

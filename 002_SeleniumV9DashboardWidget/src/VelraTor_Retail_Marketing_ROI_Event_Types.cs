@@ -2,7 +2,6 @@ using NUnit.Framework;
 using OpenQA.Selenium;
 using OpenQA.Selenium.Support.UI;
 using Selenium.Helper;
-using Selenium.Models.PageTest;
 using System;
 using Selenium.Controller;
 using Selenium.Databases.PageTest;

@@ -8,10 +8,7 @@ using OpenQA.Selenium.Interactions;
 using System.Timers;
 using System;
 using Selenium.Controller;
-using Selenium.Model;
 using Selenium.Databases.PageTest;
-using Selenium.Databases.Genesys;
-using Selenium.Configurations;
 using Selenium.Helper;
 
 namespace Selenium.V9DashboardWidget

@@ -2,28 +2,21 @@
 using System.Web;
 using NUnit.Framework;
 using OpenQA.Selenium;
-using Selenium.Properties;
 using OpenQA.Selenium.Support.UI;
 using OpenQA.Selenium.Interactions;
 using Selenium.Helper;
 using OpenQA.Selenium.DevTools.V85.Debugger;
 using OpenQA.Selenium.DevTools.V85.Performance;
 using System.Net.Http;
-using Selenium.Navigators.Portals;
-using Selenium.Parsers.Portals.AccountDetails;
 using System.Text.Json;
 using System.Collections.Generic;
-using Selenium.Navigators.Portals.WhiteLabelModule.Sales;
-using Selenium.Parsers.Portals.WhiteLabelModule.SalesOrderParser;
 using OpenQA.Selenium.DevTools.V85.Network;
 using Newtonsoft.Json;
-using Selenium.Parsers.WebAdminModule;
-using static Selenium.Databases.SponsoredAdSet;
 using Selenium.Databases;
-using static Selenium.Databases.ElasticsearchAllowlist;
 using Microsoft.EntityFrameworkCore;
 using Selenium.Controller;
 using static Selenium.Controller.PageTestResultLog;
+using PageTest = Selenium.Databases.PageTest;
 
 namespace Selenium.V9DashboardWidget
 {

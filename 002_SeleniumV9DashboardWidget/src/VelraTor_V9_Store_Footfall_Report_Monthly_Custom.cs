@@ -2,10 +2,8 @@ using System;
 using System.Web;
 using NUnit.Framework;
 using OpenQA.Selenium;
-using Selenium.Properties;
 using OpenQA.Selenium.Support.UI;
 using OpenQA.Selenium.Interactions;
-using Selenium.Parsers.Portals.AccountDetails;
 using OpenQA.Selenium.DevTools.V85.Runtime;
 using OpenQA.Selenium.DevTools.V85.Fetch;
 using Selenium.Helper;
@@ -17,10 +15,9 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using Selenium.Controller;
 using static Selenium.Controller.PageTestResultLog;
+using PageTest = Selenium.Databases.PageTest;
 using Selenium.Databases;
 using Newtonsoft.Json;
-using Selenium.Navigators.Portals.WhiteLabelModule.Sales;
-using Selenium.Properties;
 
 namespace Selenium.V9DashboardWidget
 {

@@ -3,7 +3,6 @@ using NUnit.Framework;
 using OpenQA.Selenium.Chrome;
 using OpenQA.Selenium.Support.UI;
 using Selenium.Controller;
-using Selenium.Model;
 using Selenium.Helper;
 using OpenQA.Selenium;
 using Microsoft.EntityFrameworkCore;

@@ -1,15 +1,11 @@
-using Data.Context;
 using Newtonsoft.Json;
 using NUnit.Framework;
 using OpenQA.Selenium;
 using OpenQA.Selenium.Support.UI;
 using Selenium;
-using Core.CountingModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Core.Models;
-using Core;
 using Selenium.Controller;
 using Selenium.Helper;
 

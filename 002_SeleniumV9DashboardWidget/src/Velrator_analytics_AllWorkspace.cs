@@ -3,9 +3,7 @@ using System;
 using OpenQA.Selenium;
 using OpenQA.Selenium.Chrome;
 using NUnit.Framework;
-using Selenium.Models.RAWDATA;
 using OpenQA.Selenium.Support.UI;
-using Selenium.Models;
 using System.Linq;
 using Selenium.Helper;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using Selenium.Builder;
 using Selenium.Controller;
-using Selenium.EntityModel;
 using Selenium.Helper;
 using NUnit.Framework;
 using OpenQA.Selenium;
