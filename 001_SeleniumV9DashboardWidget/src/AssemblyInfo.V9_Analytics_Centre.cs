@@ -279,7 +279,6 @@ namespace Selenium.V9DashboardWidget
                     // rethrows from the finally block, which skips the assertions below.
                     Utility.CallApi(item).Wait();
                 }
-                testResult = true;
                 //END THE SYSTEM HEALTH CHECKER API INSERT
             }
             if (testResult == true)
