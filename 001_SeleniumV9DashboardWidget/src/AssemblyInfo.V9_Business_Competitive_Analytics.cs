@@ -273,7 +273,6 @@ namespace Selenium.V9DashboardWidget
                     // posts and escapes the finally block before the assertions.
                     Utility.CallApi(item).Wait();
                 }
-                testResult = true;
                 //END THE SYSTEM HEALTH CHECKER API INSERT
             }
             if (testResult == true)
