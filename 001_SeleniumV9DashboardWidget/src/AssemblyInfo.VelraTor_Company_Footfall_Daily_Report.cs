@@ -219,7 +219,6 @@ namespace Selenium.V9DashboardWidget
                     // the assertions.
                     Utility.CallApi(item).Wait();
                 }
-                testResult = true;
                 //END THE SYSTEM HEALTH CHECKER API INSERT
             }
             if (testResult == true)
