@@ -165,7 +165,6 @@ namespace Selenium.V9DashboardWidget
 
                 };
                 pageTestResultLog.CreateLog(testResult);
-                testStatus = true;
             }
             // Assert.Pass throws NUnit's success exception, which ends the test here.
             if (testStatus)
