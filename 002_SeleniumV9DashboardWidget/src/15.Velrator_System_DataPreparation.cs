@@ -158,7 +158,6 @@ namespace Selenium.V9DashboardWidget
 
                 };
                 pageTestResultLog.CreateLog(testResult);
-                testStatus = true;
             }
             // Assert.Pass throws NUnit's success exception to end the test.
             if (testStatus)
