@@ -157,7 +157,6 @@ namespace Selenium.V9DashboardWidget
 
                 };
                 pageTestResultLog.CreateLog(testResult);
-                testStatus = true;
             }
             // Assert.Pass ends the test by throwing NUnit's success exception.
             if (testStatus)
