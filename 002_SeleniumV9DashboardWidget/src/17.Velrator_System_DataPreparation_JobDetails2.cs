@@ -155,7 +155,6 @@ namespace Selenium.V9DashboardWidget
 
                 };
                 pageTestResultLog.CreateLog(testResult);
-                testStatus = true;
             }
             // Assert.Pass throws NUnit's success exception to finish the test.
             if (testStatus)
