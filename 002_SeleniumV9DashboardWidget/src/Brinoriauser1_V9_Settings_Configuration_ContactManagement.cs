@@ -233,6 +233,7 @@ namespace Selenium.V9DashboardWidget
                     var V9ConfigurationLink = _webDriver.FindElement(By.XPath("//div[@class='dx-item dx-tab']//span[text()='Technical']"));
                     V9ConfigurationLink.Click();
 
+                    pageReady = false;
                     try
                     {
 
@@ -253,8 +254,8 @@ namespace Selenium.V9DashboardWidget
                         });
 
                         Console.WriteLine("Page Ready");
-                        // This sets the shared pageReady flag, so the Technical and Data records
-                        // report true even if the first tab timed out.
+                        // This sets the shared pageReady flag, which is cleared before this tab's
+                        // wait, so the Technical record reports only this tab's result.
                         pageReady = true;
                     }
                     catch (WebDriverTimeoutException e)
@@ -311,6 +312,7 @@ namespace Selenium.V9DashboardWidget
                     var V9ConfigurationLink1 = _webDriver.FindElement(By.XPath("//div[@class='dx-item dx-tab']//span[text()='Data']"));
                     V9ConfigurationLink1.Click();
 
+                    pageReady = false;
                     try
                     {
 
@@ -370,7 +372,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     pageReady = false;
                 }
-                pageReady = true;
 
             }
 
