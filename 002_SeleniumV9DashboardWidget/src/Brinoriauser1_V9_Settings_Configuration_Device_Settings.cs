@@ -581,8 +581,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     Status = false;
                 }
-
-                Status = true;
             }
 
             // Assert.Pass and Assert.Fail both end the test by throwing, so nothing placed after
