@@ -220,8 +220,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(metric).Wait();
                 }
 
-                UAT_Pass = true;
-
             }
 
             // Assertions
