@@ -214,7 +214,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     Utility.CallApi(metric).Wait();
                 }
-                UAT_Pass = true;
 
             }
 
