@@ -195,7 +195,6 @@ namespace Selenium.V9DashboardWidget
 
 
                 // Test pass/fail
-                pageResult = true;
             }
 
             // Assert.Pass and Assert.Fail both end the test by throwing, so nothing may follow
