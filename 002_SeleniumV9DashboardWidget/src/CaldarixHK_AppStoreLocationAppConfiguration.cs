@@ -196,7 +196,6 @@ namespace Selenium.V9DashboardWidget
 
 
                 // Test pass/fail
-                pageResult = true;
             }
 
             // Assert.Pass and Assert.Fail both end the test by throwing, so nothing may follow
