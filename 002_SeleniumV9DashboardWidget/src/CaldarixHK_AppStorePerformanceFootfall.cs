@@ -237,8 +237,6 @@ namespace Selenium.V9DashboardWidget
                     // exception from a call surfaces here wrapped in an AggregateException.
                     Utility.CallApi(serviceData).Wait();
                 }
-
-                pageTestResult = true;
             }
 
             if (pageTestResult)
