@@ -223,7 +223,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(serviceData).Wait();
                 }
 
-                pageTestResult = true;
             }
 
             if (pageTestResult)
