@@ -223,8 +223,6 @@ namespace Selenium.V9DashboardWidget
                     // wrapped in an AggregateException.
                     Utility.CallApi(serviceData).Wait();
                 }
-
-                pageTestResult = true;
             }
 
             if (pageTestResult)
