@@ -222,8 +222,6 @@ namespace Selenium.V9DashboardWidget
                     // surface as an AggregateException.
                     Utility.CallApi(serviceData).Wait();
                 }
-
-                pageTestResult = true;
             }
 
             if (pageTestResult)
