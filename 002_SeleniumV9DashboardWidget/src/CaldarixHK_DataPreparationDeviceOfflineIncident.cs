@@ -221,7 +221,6 @@ namespace Selenium.V9DashboardWidget
                     var task = Utility.CallApi(record);
                     task.Wait();
                 }
-                flag = true;
             }
 
             // Assert.Pass and Assert.Fail both throw, so nothing after this point runs.
