@@ -201,7 +201,6 @@ namespace Selenium.V9DashboardWidget
 
 
 
-                PageReady = true;
             }
 
             if (PageReady)
