@@ -188,7 +188,6 @@ namespace Selenium.V9DashboardWidget
 
 
 
-                PageReady = true;
             }
 
             if (PageReady)
