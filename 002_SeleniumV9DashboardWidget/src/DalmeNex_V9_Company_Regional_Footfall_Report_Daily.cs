@@ -162,7 +162,6 @@ namespace Selenium.V9DashboardWidget
                     Remarks = "[DalmeNex] V9 Company / Regional Footfall Report (Daily)"
                 };
                 pageTestResultLog.CreateLog(result);                
-                testCaseResult = true;
             }
 
             if (testCaseResult)
