@@ -166,7 +166,6 @@ namespace Selenium.V9DashboardWidget
                     Remarks = "[DalnoliaPOC] Zone Utilisation Dashboard"
                 };
                 pageTestResultLog.CreateLog(result);                
-                testCaseResult = true;
             }
 
             if (testCaseResult)
