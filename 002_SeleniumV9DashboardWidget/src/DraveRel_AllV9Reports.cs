@@ -155,7 +155,6 @@ namespace Selenium.V9DashboardWidget
                     MetricCategory = "V9 All Reports"
                 };
                 pageTestResultLog.CreateLog(response);
-                isPass = true;
             }
             // Assert.Pass and Assert.Fail both throw to end the test.
             if (isPass)
