@@ -155,7 +155,6 @@ namespace Selenium.V9DashboardWidget
                     MetricCategory = "V9 Analytics Workspace All Workspaces"
                 };
                 pageTestResultLog.CreateLog(response);
-                isPass = true;
             }
             // Assert.Pass and Assert.Fail both throw to end the test.
             if (isPass)
