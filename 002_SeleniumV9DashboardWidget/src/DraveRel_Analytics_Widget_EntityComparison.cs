@@ -156,7 +156,6 @@ namespace Selenium.V9DashboardWidget
                     MetricCategory = "V9 Analytics Widget > Entity Comparison"
                 };
                 pageTestResultLog.CreateLog(response);
-                isPass = true;
             }
             // Assert.Pass and Assert.Fail both throw to end the test.
             if (isPass)
