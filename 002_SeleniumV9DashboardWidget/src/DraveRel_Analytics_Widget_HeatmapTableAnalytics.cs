@@ -190,8 +190,6 @@ namespace Selenium.V9DashboardWidget
                     ModuleName = "V9 Analytics Widget > Heatmap Table Analytics"
 
                 });
-
-                isTestSuccess = true;
             }
             if(isTestSuccess){
                 // Assert.Pass and Assert.Fail both throw, which ends the test here and sets its
