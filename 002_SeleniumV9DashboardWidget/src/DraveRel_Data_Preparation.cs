@@ -189,7 +189,6 @@ namespace Selenium.V9DashboardWidget
 
                 });
 
-                isTestSuccess = true;
             }
             if(isTestSuccess){
                 // Assert.Pass and Assert.Fail both throw, which ends the test here and sets its
