@@ -156,7 +156,6 @@ namespace Selenium.V9DashboardWidget
                     RawDataFile = "V9 Tuning Progress"
                 };
                 pageTestResultLog.CreateLog(pageTestResult);
-                out_result = true;
             }
             if (out_result == true)
             {
