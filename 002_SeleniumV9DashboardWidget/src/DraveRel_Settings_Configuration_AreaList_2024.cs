@@ -154,7 +154,6 @@ namespace Selenium.V9DashboardWidget
                     RawDataFile = "V9 Settings_Configuration_AreaList_2024"
                 };
                 pageTestResultLog.CreateLog(pageTestResult);
-                out_result = true;
             }
             if (out_result == true)
             {
