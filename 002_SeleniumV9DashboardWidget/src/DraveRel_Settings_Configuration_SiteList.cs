@@ -152,7 +152,6 @@ namespace Selenium.V9DashboardWidget
                     RawDataFile = "V9 Settings Configuration SiteList"
                 };
                 pageTestResultLog.CreateLog(pageTestResult);
-                out_result = true;
             }
             if (out_result == true)
             {
