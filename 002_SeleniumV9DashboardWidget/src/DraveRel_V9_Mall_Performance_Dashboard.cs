@@ -167,7 +167,6 @@ namespace Selenium.V9DashboardWidget
                 // The row is written before the assertion that ends the test, so every run leaves
                 // one log entry.
                 pageTestResultLog.CreateLog(test_log);
-                isDashBoardReady = true;
 
             }
 
