@@ -228,6 +228,7 @@ namespace Selenium.V9DashboardWidget
 
                     // Looks the element up again before clicking, using the same XPath as Tab2.
                     _webDriver.FindElement(By.XPath("//div[@class='dx-item dx-tab']//span[text()='Dataset']")).Click();
+                    hasPageLoaded = false;
                     try
                     {
                         var waitBarGraph = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
@@ -369,9 +370,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     hasPageLoaded = false;
                 }
-
-
-                hasPageLoaded = true;
 
             }
 
