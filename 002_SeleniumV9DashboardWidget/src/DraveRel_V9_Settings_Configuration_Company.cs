@@ -519,9 +519,6 @@ namespace Selenium.V9DashboardWidget
                     hasPageLoaded = false;
                 }
 
-
-                hasPageLoaded = true;
-
             }
 
             if (hasPageLoaded)
