@@ -133,6 +133,7 @@ namespace Selenium.V9DashboardWidget
                         });
 
                         Console.WriteLine("Page Ready");
+                        _IsSuccess = true;
                     }
                     catch (WebDriverTimeoutException)
                     {
@@ -206,8 +207,8 @@ namespace Selenium.V9DashboardWidget
                     // The element is looked up again because the wait only returned a bool.
                     var Tab2Element = _webDriver.FindElement(By.XPath("//div[@class='dx-item dx-tab']//span[text()='Settings']"));
                     Tab2Element.Click();
-                    // A timeout here is only written to the console, and the Settings tab metrics
-                    // are still recorded.
+                    // A timeout here marks the run as failed, and the Settings tab metrics are
+                    // still recorded.
                     try
                     {
                         var wait1 = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
@@ -228,6 +229,7 @@ namespace Selenium.V9DashboardWidget
                     }
                     catch (WebDriverTimeoutException)
                     {
+                        _IsSuccess = false;
                         Console.WriteLine("Element not found");
                     }
 
@@ -256,7 +258,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     _IsSuccess = false;
                 }
-                _IsSuccess = true;
             }
             if (_IsSuccess)
             {
