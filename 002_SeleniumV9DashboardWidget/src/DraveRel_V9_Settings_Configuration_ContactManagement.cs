@@ -182,6 +182,7 @@ namespace Selenium.V9DashboardWidget
 
                     // Technical timing includes the wait for the tab to appear, the click, and the
                     // wait for requests to finish.
+                    _IsSuccess = false;
                     var startTab2 = DateTime.Now;
                     // The XPath needs the exact class string "dx-item dx-tab" and the exact span
                     // text "Technical". A change to either makes the 60 second wait time out.
@@ -224,8 +225,8 @@ namespace Selenium.V9DashboardWidget
                             }
                         });
                         Console.WriteLine("Page Ready");
-                        // The flag is not reset between tabs, so a true value set by an earlier
-                        // tab carries into later records unless they set it again.
+                        // The flag is reset at the start of each tab, so each record shows only
+                        // whether that tab's own drain check completed.
                         _IsSuccess = true;
                     }
                     catch (WebDriverTimeoutException)
@@ -257,6 +258,7 @@ namespace Selenium.V9DashboardWidget
 
                     // Same sequence for the Data tab, with its own start time, so the Data
                     // duration does not include the time spent on the Technical tab.
+                    _IsSuccess = false;
                     var startTab3 = DateTime.Now;
                     var Tab3 = By.XPath("//div[@class='dx-item dx-tab']//span[text()='Data']");
                     var wait3 = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60));
@@ -328,7 +330,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     _IsSuccess = false;
                 }
-                _IsSuccess = true;
             }
             if (_IsSuccess)
             {
