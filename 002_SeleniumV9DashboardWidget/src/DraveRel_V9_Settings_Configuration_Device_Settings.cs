@@ -81,6 +81,7 @@ namespace Selenium.V9DashboardWidget
             //URLLoadTimeInSeconds
             DateTime stime = DateTime.Now;
             bool isTrue = false;
+            bool allPassed = true;
 
             try
             {
@@ -178,10 +179,12 @@ namespace Selenium.V9DashboardWidget
                         remark = "V9 Configuration_DeviceSettings > Device Info Tab"
                     };
                     pageTestResultLog.CreateLog(logData32);
+                    allPassed &= isTrue;
 
                     // Each tab's timer starts before waiting for the tab to appear, so its
                     // Response includes the visibility wait, the click and the settle wait.
                     DateTime timeTemp = DateTime.Now;
+                    isTrue = false;
 
                     // @class is compared as an exact string. A tab element carrying any extra
                     // class, such as a selected-state class, will not match.
@@ -228,8 +231,8 @@ namespace Selenium.V9DashboardWidget
                             }
                         });
                         Console.WriteLine("Page Ready");
-                        // isTrue is only ever set true in this walk, so a later tab's Successed
-                        // can stay true after its own settle wait timed out.
+                        // isTrue is reset before each tab, so each tab's Successed reflects its
+                        // own settle wait.
                         isTrue = true;
                     }
                     catch (WebDriverTimeoutException)
@@ -256,9 +259,11 @@ namespace Selenium.V9DashboardWidget
                         remark = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab"
                     };
                     pageTestResultLog.CreateLog(logData5);
+                    allPassed &= isTrue;
                     // Tab order matters: each tab is located after the previous one's requests
                     // settle, and the timers run back to back.
                     DateTime timeTemp1 = DateTime.Now;
+                    isTrue = false;
 
                     By Tab2 = By.XPath("//div[@class='dx-item dx-tab']//span[text()='Settings']");
                     WebDriverWait Wait2 = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60));
@@ -324,7 +329,9 @@ namespace Selenium.V9DashboardWidget
                         remark = "V9 Configuration_DeviceSettings > Settings Tab"
                     };
                     pageTestResultLog.CreateLog(logData6);
+                    allPassed &= isTrue;
                     DateTime timeTemp2 = DateTime.Now;
+                    isTrue = false;
 
                     By Tab3 = By.XPath("//div[@class='dx-item dx-tab']//span[text()='Bandwidth Limit']");
                     WebDriverWait Wait3 = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60));
@@ -390,8 +397,10 @@ namespace Selenium.V9DashboardWidget
                         remark = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab"
                     };
                     pageTestResultLog.CreateLog(logData7);
+                    allPassed &= isTrue;
 
                     DateTime timeTemp3 = DateTime.Now;
+                    isTrue = false;
 
                     By Tab4 = By.XPath("//div[@class='dx-item dx-tab']//span[text()='Data Integrity']");
                     WebDriverWait Wait4 = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60));
@@ -457,8 +466,10 @@ namespace Selenium.V9DashboardWidget
                         remark = "V9 Configuration_DeviceSettings > Data Integrity Tab"
                     };
                     pageTestResultLog.CreateLog(logData8);
+                    allPassed &= isTrue;
 
                     DateTime timeTemp4 = DateTime.Now;
+                    isTrue = false;
 
                     By Tab5 = By.XPath("//div[@class='dx-item dx-tab']//span[text()='Tickets & Activity Log']");
                     WebDriverWait Wait5 = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60));
@@ -523,6 +534,7 @@ namespace Selenium.V9DashboardWidget
                         remark = "V9 Configuration_DeviceSettings > Tickets & Activity Log"
                     };
                     pageTestResultLog.CreateLog(logData9);
+                    allPassed &= isTrue;
                 }
                 catch
                 {
@@ -530,7 +542,7 @@ namespace Selenium.V9DashboardWidget
                     // timeout or a missing metrics key.
                     isTrue = false;
                 }
-                isTrue = true;
+                isTrue = isTrue && allPassed;
             }
             // Assert.Pass and Assert.Fail both end the test by throwing NUnit's result exceptions.
             if (isTrue == true) { Assert.Pass(); } else { Assert.Fail(); }
