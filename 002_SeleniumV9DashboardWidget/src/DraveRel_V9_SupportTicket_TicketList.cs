@@ -158,7 +158,6 @@ namespace Selenium.V9DashboardWidget
                     remark = "V9 SupportTicket_TicketList"
                 };
                 pageTestResultLog.CreateLog(logData321);
-                isTrue = true;
             }
             if (isTrue == true) { Assert.Pass(); } else { Assert.Fail(); }
 
