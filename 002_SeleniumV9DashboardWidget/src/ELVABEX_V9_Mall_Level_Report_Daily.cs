@@ -166,7 +166,6 @@ namespace Selenium.V9DashboardWidget
                     PageFolderName = "[ELVABEX] V9 Mall Level Report (Daily)"
                 };
                 pageTestResultLog.CreateLog(item);
-                isDashBoardReady = true;
             }
 
             if (isDashBoardReady)
