@@ -161,7 +161,7 @@ namespace Selenium.V9DashboardWidget
                     TimeSpan ts_endtime = DateTime.Now - startDt;
                     string endtime = string.Format("{0:0.00}", ts_endtime.TotalSeconds);
                     // The keys LoadTime, TotalTransferredKB and TotalResourcesKB are read below.
-                    // If one is missing, the indexer throws and the bare catch at the end skips
+                    // If one is missing, the indexer throws and the catch at the end skips
                     // every later tab.
                     Dictionary<string, object> timings = driverUtil.GetPerformanceMetrics();
 
@@ -483,14 +483,13 @@ namespace Selenium.V9DashboardWidget
                     pageTestResultLog.CreateLog(testResult6);
                 }
 
-                catch
+                catch (Exception ex)
                 {
+                    Console.WriteLine(ex.Message);
                     pageload_success = false;
                 }
-                // Runs after the try and the catch, so pageload_success is always true here.
-                pageload_success = true;
             }
-            // Given the assignment above, this branch always reaches Assert.Pass.
+            // Passes only when pageload_success is still true here.
             if (pageload_success == true)
                 Assert.Pass();
             else
@@ -566,8 +565,7 @@ namespace Selenium.V9DashboardWidget
 
             // The clock starts after navigation, as in the class above.
             DateTime startDt = DateTime.Now;
-            // Nothing in this method sets this to true before logging, so both records below log
-            // Status as false.
+            // Set to true once requests go idle, and logged as Status in both records below.
             bool pageload_success = false;
 
             try
@@ -608,6 +606,7 @@ namespace Selenium.V9DashboardWidget
                             }
                         });
                         Console.WriteLine("Page Ready");
+                        pageload_success = true;
                     }
                     catch (WebDriverTimeoutException)
                     {
@@ -704,6 +703,7 @@ namespace Selenium.V9DashboardWidget
                             }
                         });
                         Console.WriteLine("Page Ready");
+                        pageload_success = true;
                     }
                     catch (WebDriverTimeoutException)
                     {
@@ -739,8 +739,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     pageload_success = false;
                 }
-                // Always true after the try and the catch, so the assertion below always passes.
-                pageload_success = true;
             }
             if (pageload_success == true)
                 Assert.Pass();
