@@ -164,7 +164,6 @@ namespace Selenium.V9DashboardWidget
                     Remarks = "[Jalvovio] Live Occupancy Dashboard"
                 };
                 pageTestResultLog.CreateLog(result);                
-                testCaseResult = true;
             }
 
             if (testCaseResult)
