@@ -165,7 +165,6 @@ namespace Selenium.V9DashboardWidget
                     Remarks = "[Jalvovio] Live Occupancy Dashboard (Public View)"
                 };
                 pageTestResultLog.CreateLog(result);                
-                testCaseResult = true;
             }
 
             if (testCaseResult)
