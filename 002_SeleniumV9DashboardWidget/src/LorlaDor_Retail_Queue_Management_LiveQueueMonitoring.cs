@@ -181,7 +181,7 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(serviceHealthCheckLog).Wait();
                 }
 
-                IsLoaded = true;
+                IsLoaded = Rs_PageTests.Result;
 
             }
 
