@@ -184,7 +184,6 @@ namespace Selenium.V9DashboardWidget
                 // Logging happens before the assertions below, because Assert.Pass and Assert.Fail
                 // both end the method by throwing.
                 pageTestResultLog.CreateLog(test_log);
-                isDashBoardReady = true;
 
             }
 
@@ -361,7 +360,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(test_log);
-                isDashBoardReady = true;
 
             }
 
@@ -529,7 +527,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(test_log);
-                isDashBoardReady = true;
 
             }
 
