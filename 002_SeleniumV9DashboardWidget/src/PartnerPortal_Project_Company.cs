@@ -12,7 +12,7 @@ namespace Selenium.V9DashboardWidget
 {
     /// <summary>
     /// Same flow as the other page checks, but sign-in success is judged by document readiness
-    /// rather than by a URL change.
+    /// and the sign-in button being gone rather than by a URL change.
     /// </summary>
     public class PartnerPortal_Project_Company
     {
@@ -46,9 +46,9 @@ namespace Selenium.V9DashboardWidget
             var raise = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
             .Until(d => {
                 // readyState reports "complete" on any loaded page, including the sign-in form
-                // shown again after rejected credentials, so this does not prove that the sign-in
-                // worked.
-                return ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete");
+                // shown again after rejected credentials, so the sign-in button must also be gone.
+                return ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete")
+                    && d.FindElements(By.Id("kc-login")).Count == 0;
             });
             if (raise)
             {
