@@ -205,9 +205,6 @@ namespace Selenium.V9DashboardWidget
                     // TotalResourcesKB, DOMContentLoadedTime, TotalRequests.
                     Utility.CallApi(item).Wait();
                 }
-                // Once the records are sent, this makes the test pass even after a timeout, so
-                // Assert.Fail is reached only if an exception leaves finally first.
-                success = true;
             }
             if (success)
             {
