@@ -210,7 +210,6 @@ namespace Selenium.V9DashboardWidget
                     // time and in order. A failed call surfaces as an AggregateException.
                     Utility.CallApi(item).Wait();
                 }
-                isPass = true;
             }
             // Assert.Pass and Assert.Fail both throw to end the test, so nothing after them runs.
             if (isPass)
