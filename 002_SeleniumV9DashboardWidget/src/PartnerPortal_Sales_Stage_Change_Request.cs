@@ -207,7 +207,6 @@ namespace Selenium.V9DashboardWidget
                     // AggregateException.
                     Utility.CallApi(item).Wait();
                 }
-                isPass = true;
             }
             // Assert.Pass and Assert.Fail both throw to end the test.
             if (isPass)
