@@ -144,7 +144,6 @@ namespace Selenium.V9DashboardWidget
                     testName = "[QuareRex] V9 Company Daily",
                 };
                 pageTestResultLog.CreateLog(PageResult);
-                result = true;
             }
 
             if (result == true)
