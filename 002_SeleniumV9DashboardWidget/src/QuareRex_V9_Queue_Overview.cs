@@ -148,7 +148,7 @@ namespace Selenium.V9DashboardWidget
                     testName = "[QuareRex] V9 Queue Overview",
                 };
                 pageTestResultLog.CreateLog(PageResult);
-                result = true;
+                result = PageResult.passed;
             }
 
             if (result == true)
