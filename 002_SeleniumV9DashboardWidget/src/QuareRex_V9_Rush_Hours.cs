@@ -144,7 +144,6 @@ namespace Selenium.V9DashboardWidget
                     testName = "[QuareRex] V9 Rush Hours",
                 };
                 pageTestResultLog.CreateLog(PageResult);
-                result = true;
             }
 
             if (result == true)
