@@ -184,7 +184,7 @@ namespace Selenium.V9DashboardWidget
                 
                 // This assignment happens after pageResult is created, so the logged Outcome is
                 // unaffected.
-                isElementReady = true;
+                isElementReady = pageResult.Outcome;
             }
 
 
