@@ -180,7 +180,7 @@ namespace Selenium.V9DashboardWidget
                    pageTestResultLog.CreateLog(pageResult);
                 
                 // Set after pageResult is built, so the Outcome already captured stays as it was.
-                isElementReady = true;
+                isElementReady = pageResult.Outcome;
             }
 
             // Assert.Pass and Assert.Fail throw to finish the test immediately.
