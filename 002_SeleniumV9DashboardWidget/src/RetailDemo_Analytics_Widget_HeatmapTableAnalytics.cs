@@ -180,10 +180,6 @@ namespace Selenium.V9DashboardWidget
                 
                 // Create the result log
                    pageTestResultLog.CreateLog(pageResult);
-                
-                // Set after pageResult was built, so the logged Outcome keeps the actual wait
-                // result.
-                isElementReady = true;
             }
 
             // Either assertion throws and ends the test at that point.
