@@ -177,8 +177,8 @@ namespace Selenium.V9DashboardWidget
                 // Create the result log
                    pageTestResultLog.CreateLog(pageResult);
                 
-                // Assigned after pageResult exists, so the logged Outcome is unchanged.
-                isElementReady = true;
+                // Taken from the logged Outcome, so the assertion below matches the log.
+                isElementReady = pageResult.Outcome;
             }
 
             // Assert.Pass and Assert.Fail each throw to end the test.
