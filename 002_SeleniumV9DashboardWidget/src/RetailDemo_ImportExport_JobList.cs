@@ -143,7 +143,6 @@ namespace Selenium.V9DashboardWidget
                 var pageTestResult = new { LogDateTime = DateTime.Now, PageUrl = URL, PageName = "V9 ImportExport JobList", RequestUrl = URL,
                     IsPass = isPass, TimeTaken = Math.Round(timeTaken.TotalSeconds, 2), ReferenceId = 19425, LoadTime = PageMetric["LoadTime"], TotalTransferredKB = PageMetric["TotalTransferredKB"], TotalResourcesKB = PageMetric["TotalResourcesKB"], Remark = "V9 ImportExport JobList" };
                 pageTestResultLog.CreateLog(pageTestResult);
-                isPass = true;
 
             }
 
