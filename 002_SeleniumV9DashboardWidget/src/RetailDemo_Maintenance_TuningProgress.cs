@@ -149,7 +149,6 @@ namespace Selenium.V9DashboardWidget
 				
                 // // Creating the log result
                 pageTestResultLog.CreateLog(data);
-				isPageReady = true;
             }
 			if(isPageReady){
 				// Assert.Pass and Assert.Fail both end the test by throwing, so nothing after them
