@@ -149,7 +149,6 @@ namespace Selenium.V9DashboardWidget
 				
                 // // Creating the log result
                 pageTestResultLog.CreateLog(data);
-				isPageReady = true;
             }
 			if(isPageReady){
 				// Both Assert.Pass and Assert.Fail throw, which ends the test at this point.
