@@ -148,7 +148,6 @@ namespace Selenium.V9DashboardWidget
 				
                 // // Creating the log result
                 pageTestResultLog.CreateLog(data);
-				isPageReady = true;
             }
 			if(isPageReady){
 				// Assert.Pass and Assert.Fail both throw, ending the test here.
