@@ -175,7 +175,6 @@ namespace Selenium.V9DashboardWidget
                 pageTestResultLog.CreateLog(log);
 
 
-                success = true;
             }
 
             if (success)
