@@ -171,8 +171,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(log);
-
-                success = true;
             }
 
             if (success)
