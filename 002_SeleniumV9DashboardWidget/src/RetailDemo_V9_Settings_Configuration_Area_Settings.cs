@@ -228,6 +228,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        result = false;
                     }
 
                     // Calculate elapsed time
@@ -297,6 +298,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        result = false;
                     }
 
                     // Calculate elapsed time
@@ -327,7 +329,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     result = false;
                 }
-                result = true;
             }
             // Assert.Pass and Assert.Fail end the test by throwing, so nothing placed after this
             // point would run.
