@@ -145,6 +145,7 @@ namespace Selenium.V9DashboardWidget
             }
             finally
             {
+                bool pageResult = result;
                 // This runs in finally, so the tab walk still happens after an initial timeout.
                 // The first entry then logs DataResult false.
                 try
@@ -463,7 +464,7 @@ namespace Selenium.V9DashboardWidget
                 {
                     result = false;
                 }
-                result = true;
+                result = result && pageResult;
             }
             // Both asserts throw to end the test, and the thrown outcome is what NUnit reports.
             if (result == true)
