@@ -161,6 +161,7 @@ namespace Selenium.V9DashboardWidget
                 // wait.
                 IWebElement channelsClickTab2 = _webDriver.FindElement(By.XPath("//div[@class='dx-item dx-tab']//span[text()='Data']"));
                 channelsClickTab2.Click();
+                functionalPass = false;
                 //wait until the javascript has loaded on the target page
                 try
                 {
@@ -169,7 +170,7 @@ namespace Selenium.V9DashboardWidget
                     // Page is ready, so proceed with interactions
                     Console.WriteLine("Page Ready");
                     // The flag for each entry comes from the wait just before it. A timeout leaves
-                    // it at the previous tab's value.
+                    // it false.
                     functionalPass = true;
                 }
                 catch (WebDriverTimeoutException)
@@ -215,6 +216,7 @@ namespace Selenium.V9DashboardWidget
                 // Clicking before the visibility wait succeeds could hit a tab that is not yet
                 // shown, which is why the wait comes first.
                 channelsClickTab3.Click();
+                functionalPass = false;
 
                 //wait until the javascript has loaded on the target page
                 try
@@ -253,7 +255,6 @@ namespace Selenium.V9DashboardWidget
                 catch (Exception) {
                     functionalPass = false;
                 }
-                functionalPass = true;
             }
 
             if (functionalPass)
