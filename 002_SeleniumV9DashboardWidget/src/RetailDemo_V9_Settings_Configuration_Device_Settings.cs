@@ -234,6 +234,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        result = false;
                     }
                     // The duration for this tab covers waiting for the tab, the click, and the
                     // wait for AJAX to go quiet.
@@ -302,6 +303,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        result = false;
                     }
                     TimeSpan elapsedTimeSpan_4 = DateTime.Now - start_time_4;
                     string elapsedSecondsString_4 = string.Format("{0:0.00}", elapsedTimeSpan_4.TotalSeconds);
@@ -370,6 +372,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        result = false;
                     }
                     TimeSpan elapsedTimeSpan_5 = DateTime.Now - start_time_6;
                     string elapsedSecondsString_5 = string.Format("{0:0.00}", elapsedTimeSpan_5.TotalSeconds);
@@ -440,6 +443,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        result = false;
                     }
                     TimeSpan elapsedTimeSpan_6 = DateTime.Now - start_time_8;
                     string elapsedSecondsString_6 = string.Format("{0:0.00}", elapsedTimeSpan_6.TotalSeconds);
@@ -507,6 +511,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        result = false;
                     }
                     TimeSpan elapsedTimeSpan9 = DateTime.Now - start_time_9ti;
                     string elapsedSecondsString9 = string.Format("{0:0.00}", elapsedTimeSpan9.TotalSeconds);
@@ -536,9 +541,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     result = false;
                 }
-                // result is set to true here whatever happened above, so the assertion below
-                // always passes once this point is reached.
-                result = true;
             }
             if (result == true)
             { Assert.Pass(); }             
