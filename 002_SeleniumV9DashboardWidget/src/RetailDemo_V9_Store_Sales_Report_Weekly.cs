@@ -166,7 +166,6 @@ namespace Selenium.V9DashboardWidget
                     PageFolderName = "[RetailDemo] V9 Store Sales Report (Weekly)"
                 };
                 pageTestResultLog.CreateLog(item);
-                isDashBoardReady = true;
             }
 
             if (isDashBoardReady)
