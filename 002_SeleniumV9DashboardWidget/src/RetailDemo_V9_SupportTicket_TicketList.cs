@@ -166,7 +166,6 @@ namespace Selenium.V9DashboardWidget
                     PageFolderName = "V9 SupportTicket_TicketList"
                 };
                 pageTestResultLog.CreateLog(item);
-                isDashBoardReady = true;
             }
 
             if (isDashBoardReady)
