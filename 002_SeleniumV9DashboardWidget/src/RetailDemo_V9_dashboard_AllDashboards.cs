@@ -173,9 +173,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(log);
-
-
-                success = true;
             }
 
             if (success)
