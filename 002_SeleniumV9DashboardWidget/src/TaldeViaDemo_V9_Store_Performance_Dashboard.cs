@@ -166,7 +166,6 @@ namespace Selenium.V9DashboardWidget
                     PageFolderName = "[TaldeViaDemo] Store Performance Dashboard"
                 };
                 pageTestResultLog.CreateLog(item);
-                isDashBoardReady = true;
             }
 
             if (isDashBoardReady)
