@@ -228,6 +228,7 @@ public class Velrator_V9_Settings_Configuration_Area_Settings
                 catch (WebDriverTimeoutException)
                 {
                     Console.WriteLine("Element not found");
+                    pass = false;
                 }
 
                 PerfElapsed = DateTime.Now - PerfStart;
@@ -298,6 +299,7 @@ public class Velrator_V9_Settings_Configuration_Area_Settings
                 catch (WebDriverTimeoutException)
                 {
                     Console.WriteLine("Element not found");
+                    pass = false;
                 }
 
                 PerfElapsed = DateTime.Now - PerfStart;
@@ -323,11 +325,11 @@ public class Velrator_V9_Settings_Configuration_Area_Settings
 
                 pageTestResultLog.CreateLog(columnValues2);
             }
-            catch
+            catch (Exception ex)
             {
+                Console.WriteLine(ex);
                 pass = false;
             }
-            pass = true;
         }
 
 
@@ -467,6 +469,7 @@ public class Velrator_V9_Settings_Configuration_Company
                             }
                         });
                         Console.WriteLine("Page Ready");
+                        pass = true;
                     }
                     catch (WebDriverTimeoutException)
                     {
@@ -788,11 +791,11 @@ public class Velrator_V9_Settings_Configuration_Company
 
                 pageTestResultLog.CreateLog(columnValues4);
             }
-            catch
+            catch (Exception ex)
             {
+                Console.WriteLine(ex);
                 pass = false;
             }
-            pass = true;
         }
 
 
