@@ -174,8 +174,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     Utility.CallApi(log).Wait();
                 }
-
-                pageReady = true;
             }
 
             if (pageReady)
