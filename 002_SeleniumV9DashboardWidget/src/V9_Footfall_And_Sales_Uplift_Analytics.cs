@@ -304,7 +304,6 @@ namespace Selenium.V9DashboardWidget
                         Selenium.Helper.Utility.CallApi(EachObject).Wait();
                     }
                     
-                    isAssertionPass = true;
                     
                 
             }
