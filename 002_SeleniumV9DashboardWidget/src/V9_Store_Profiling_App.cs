@@ -295,8 +295,6 @@ namespace Selenium.V9DashboardWidget
                         Selenium.Helper.Utility.CallApi(EachObject).Wait();
                     }
                     
-                    isAssertionPass = true;
-                    
                 
             }
             
