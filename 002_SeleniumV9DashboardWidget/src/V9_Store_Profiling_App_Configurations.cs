@@ -289,8 +289,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(metric).Wait();
                 }
 
-                UAT_Pass = true;
-
 
             }
 
