@@ -195,8 +195,6 @@ namespace Selenium.V9DashboardWidget
                     // surfaces as an AggregateException and the remaining entries are not sent.
                     Utility.CallApi(entry).Wait();
                 }
-
-                testResult = true;
             }
 
             // Assert.Pass and Assert.Fail both end the test by throwing, so nothing runs after
@@ -383,8 +381,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     Utility.CallApi(entry).Wait();
                 }
-
-                testResult = true;
             }
 
             if (testResult)
@@ -559,8 +555,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     Utility.CallApi(entry).Wait();
                 }
-
-                testResult = true;
             }
 
             if (testResult)
