@@ -210,7 +210,6 @@ namespace Selenium.V9DashboardWidget {
             foreach (ServiceHealthCheckLog log in logs) {
                 Utility.CallApi(log).Wait();
             }         
-            dashboardReady = true;
             }
              
 
