@@ -239,8 +239,6 @@ namespace Selenium.V9DashboardWidget
                 foreach(var val in healthChecks){
                     Utility.CallApi(val).Wait();
                 }
-
-                performanceTestPass = true;  // Indicate that the test passed
             }
 
             if (performanceTestPass == true)
