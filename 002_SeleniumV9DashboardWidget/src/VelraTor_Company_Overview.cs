@@ -242,8 +242,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     Utility.CallApi(val).Wait();
                 }
-
-                performanceTestPass = true;  // Indicate that the test passed
             }
 
             if (performanceTestPass == true)
