@@ -223,8 +223,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     Utility.CallApi(log).Wait();
                 }
-
-                isSuccess = true;
             }
 
             // Pass and Fail end the test by throwing.
