@@ -226,8 +226,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(item).Wait();
                 }
 
-                statusLog = true;
-
                 //MONITORING END
             }
 
