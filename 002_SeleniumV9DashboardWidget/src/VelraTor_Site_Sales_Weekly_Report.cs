@@ -223,8 +223,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(item).Wait();
                 }
 
-                statusLog = true;
-
                 //MONITORING END
             }
 
