@@ -224,8 +224,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(item).Wait();
                 }
 
-                statusLog = true;
-
                 //MONITORING END
             }
 
