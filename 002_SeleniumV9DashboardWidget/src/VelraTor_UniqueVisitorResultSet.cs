@@ -223,8 +223,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     Utility.CallApi(serviceHealthCheckLog).Wait();
                 }
-
-                isSuccess = true;
             }
 
             if (isSuccess)
