@@ -191,7 +191,6 @@ namespace Selenium.V9DashboardWidget
                 }
 
                 //HEALTH CHECK API
-                testResult = true;
             }
 
             // Use NUnit's Assert to determine the result
