@@ -187,8 +187,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(serviceHealthCheckLog).Wait();
                 }
                 //HEALTH CHECK API
-
-                testResult = true;
             }
 
             // Use NUnit's Assert to determine the result
