@@ -189,7 +189,7 @@ namespace Selenium.V9DashboardWidget
 
                 #endregion
 
-                IsPageReady = true;
+                IsPageReady = newTestResultLog.IsPass;
             }
 
             // Assert outside of try-catch-finally block
