@@ -173,7 +173,6 @@ namespace Selenium.V9DashboardWidget
                     // an AggregateException.
                     Helper.Utility.CallApi(serviceHealth).Wait();
                 }
-                isSuccess = true;
             }
 
             if (isSuccess)
