@@ -185,8 +185,6 @@ namespace Selenium.V9DashboardWidget
                     // AggregateException from Wait.
                     Utility.CallApi(healthCheckLog).Wait();
                 }
-
-                isSuccess = true;
             }
 
             if (isSuccess)
