@@ -177,8 +177,6 @@ namespace Selenium.V9DashboardWidget
                     // The posts are sent one at a time, and each call blocks until it completes.
                     Utility.CallApi(healthCheckLog).Wait();
                 }
-
-                isSuccess = true;
             }
 
             if (isSuccess)
