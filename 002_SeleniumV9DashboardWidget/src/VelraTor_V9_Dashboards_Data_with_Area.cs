@@ -168,7 +168,6 @@ namespace Selenium.V9DashboardWidget
                     }
                 }
 
-                isSuccess = true;
             }
 
             if (isSuccess)
