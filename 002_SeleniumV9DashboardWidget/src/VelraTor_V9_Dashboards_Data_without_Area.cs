@@ -168,8 +168,6 @@ namespace Selenium.V9DashboardWidget
                         pageTestResultLog.CreateLog(myPageTestLog);
                     }
                 }
-
-                isSuccess = true;
             }
 
             if (isSuccess)
