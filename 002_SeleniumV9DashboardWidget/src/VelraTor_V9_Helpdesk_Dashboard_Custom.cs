@@ -268,8 +268,6 @@ namespace Selenium.V9DashboardWidget
                     // an AggregateException from Wait and skips the entries after it.
                     Utility.CallApi(logItem).Wait();
                 }
-
-                IsLoadSuccess = true;
             }
 
             if (IsLoadSuccess)
