@@ -256,8 +256,6 @@ namespace Selenium.V9DashboardWidget
                     // AggregateException and skips the later entries.
                     Utility.CallApi(logItem).Wait();
                 }
-
-                IsLoadSuccess = true;
             }
 
             if (IsLoadSuccess)
