@@ -253,8 +253,6 @@ namespace Selenium.V9DashboardWidget
                     // entries.
                     Utility.CallApi(logItem).Wait();
                 }
-
-                IsLoadSuccess = true;
             }
 
             if (IsLoadSuccess)
