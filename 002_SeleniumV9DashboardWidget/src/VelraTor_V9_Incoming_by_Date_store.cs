@@ -192,8 +192,6 @@ namespace Selenium.V9DashboardWidget
 
 
                 pageTestResultLog.CreateLog(pageTestResult);
-
-                IsLoadSuccess = true;
             }
 
             if (IsLoadSuccess)
