@@ -216,8 +216,6 @@ namespace Selenium.V9DashboardWidget
                     //call ServiceHealthCheckLog API
                     Utility.CallApi(hc).Wait();
                 }
-
-                testFlag = true;
             }
 
             if (testFlag)
