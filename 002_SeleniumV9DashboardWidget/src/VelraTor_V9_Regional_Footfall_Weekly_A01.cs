@@ -197,8 +197,6 @@ namespace Selenium.V9DashboardWidget
                     // all finish before the assertion.
                     Utility.CallApi(item).Wait();
                 }
-
-                Status = true;
             }
 
             if (Status == true)
