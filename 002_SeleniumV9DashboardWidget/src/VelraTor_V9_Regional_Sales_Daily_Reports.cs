@@ -198,7 +198,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(item).Wait();
                 }
                
-                Status = true;
             }
 
             if (Status == true)
