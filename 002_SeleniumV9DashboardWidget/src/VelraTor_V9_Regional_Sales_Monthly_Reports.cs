@@ -183,8 +183,6 @@ namespace Selenium.V9DashboardWidget {
                     // stops the remaining posts.
                     Utility.CallApi(systemlog).Wait();
                 }
-
-                IsLoadTimeOk = true;
             }
 
             if (IsLoadTimeOk) {
