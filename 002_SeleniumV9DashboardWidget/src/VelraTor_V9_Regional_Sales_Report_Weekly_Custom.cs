@@ -178,7 +178,6 @@ namespace Selenium.V9DashboardWidget {
                     // skips the rest.
                     Utility.CallApi(systemlog).Wait();
                 }
-                IsLoadTimeOk = true;
             }
 
             if (IsLoadTimeOk) {
