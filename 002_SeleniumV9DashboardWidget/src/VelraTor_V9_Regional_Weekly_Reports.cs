@@ -221,7 +221,6 @@ namespace Selenium.V9DashboardWidget
                 }
 
                 // TEST - PASS
-                hasSucceed = true;
             }
 
             // Assert.Pass and Assert.Fail both end the test by throwing, so nothing may follow
