@@ -219,8 +219,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(healthCheckLog).Wait();
                 }
 
-                // TEST - PASS
-                hasSucceed = true;
             }
 
             // Assert.Pass and Assert.Fail both end the test by throwing.
