@@ -205,11 +205,6 @@ namespace Selenium.V9DashboardWidget
 
                 pageTestResultLog.CreateLog(log);
 
-
-
-
-                isPass = true;
-
             }
             if (isPass == true)
             {
