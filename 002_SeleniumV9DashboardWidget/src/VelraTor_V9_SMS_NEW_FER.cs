@@ -202,11 +202,6 @@ namespace Selenium.V9DashboardWidget
 
                 pageTestResultLog.CreateLog(log);
 
-
-
-
-                isPass = true;
-
             }
             if (isPass == true)
             {
