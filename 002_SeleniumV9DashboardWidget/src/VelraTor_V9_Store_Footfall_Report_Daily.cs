@@ -236,9 +236,6 @@ namespace Selenium.V9DashboardWidget
 
                 }
 
-
-                isPass = true;
-
             }
             if (isPass == true)
             {
