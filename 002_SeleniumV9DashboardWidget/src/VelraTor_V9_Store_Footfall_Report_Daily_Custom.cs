@@ -216,10 +216,6 @@ namespace Selenium.V9DashboardWidget
 
                 }
 
-
-
-                isPass = true;
-
             }
             if (isPass == true)
             {
