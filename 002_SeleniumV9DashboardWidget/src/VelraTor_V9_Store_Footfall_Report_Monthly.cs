@@ -213,7 +213,6 @@ namespace Selenium.V9DashboardWidget
                     // AggregateException and stops the remaining posts.
                     Utility.CallApi(postLog).Wait();
                 }
-                res = true;
 
             }
 
