@@ -163,7 +163,6 @@ namespace Selenium.V9DashboardWidget
                     PerformenceMetrics_TotalResourcesKB = performanceMetricsData["TotalResourcesKB"],
                     PageName = "[Retail Client] V9 Apps Data Preparation Overhead Decoration Incident"
                 };
-                // The log takes flag as it was before the finally block sets it to true.
                 // LoadingTime is rounded to two decimals, for example 20.004 s becomes 20.
                 pageTestResultLog.CreateLog(data);
                 var performanceRecords = new List<ServiceHealthCheckLog>
@@ -221,7 +220,6 @@ namespace Selenium.V9DashboardWidget
                     var task = Utility.CallApi(record);
                     task.Wait();
                 }
-                flag = true;
             }
 
             // Assert.Pass and Assert.Fail both throw, so nothing after this point runs.

@@ -151,7 +151,6 @@ namespace Selenium.V9DashboardWidget
                     testName = "[DalmeNex] V9 Queue Overview Dashboard",
                 };
                 pageTestResultLog.CreateLog(PageResult);
-                result = true;
             }
 
             if (result == true)

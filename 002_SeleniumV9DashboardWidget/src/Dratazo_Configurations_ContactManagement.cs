@@ -171,8 +171,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(pageTestCreateLog);
-
-                performanceTestPass = true;  // Indicate that the test passed
             }
 
             if (performanceTestPass == true)

@@ -161,10 +161,6 @@ namespace Selenium.V9DashboardWidget
                     _ElementTestedName = "[ELVABEX] V9 Mall Level Report (Monthly)"
                 };
                 pageTestResultLog.CreateLog(ndata);
-
-                // Pagestatus is set to true here after logging, so the result check below always
-                // reaches Assert.Pass and a timeout shows only in the logged _Status.
-                Pagestatus = true;
             }
 
             if (Pagestatus)

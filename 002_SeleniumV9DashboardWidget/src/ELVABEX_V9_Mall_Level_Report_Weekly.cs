@@ -159,10 +159,6 @@ namespace Selenium.V9DashboardWidget
                     _ElementTestedName = "[ELVABEX] V9 Mall Level Report (Weekly)"
                 };
                 pageTestResultLog.CreateLog(ndata);
-
-                // This overwrites the outcome after logging, so the assertion below always passes;
-                // the real outcome is kept only in _Status.
-                Pagestatus = true;
             }
 
             if (Pagestatus)

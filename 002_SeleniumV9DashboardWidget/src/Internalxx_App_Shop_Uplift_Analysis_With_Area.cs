@@ -78,7 +78,7 @@ namespace Selenium.V9DashboardWidget
 
             //Start Stopwatch
             DateTime startTime = DateTime.Now;
-            // True only when both jQuery waits finish, until the finally block overrides it.
+            // True only when both jQuery waits finish.
             bool finalResult = false;
             try
             {
@@ -171,9 +171,6 @@ namespace Selenium.V9DashboardWidget
                         pageTestResultLog.CreateLog(createLog);
                     }
                 }
-
-                // Forces a pass after logging, whatever the waits returned.
-                finalResult = true;
             }
 
             // Reached only if nothing in finally threw, such as a missing "Url" key.

@@ -82,8 +82,7 @@ namespace Selenium.V9DashboardWidget
 
             //Start Stopwatch
             DateTime startTime = DateTime.Now;
-            // Starts false and is set true only when the second wait succeeds, but the finally
-            // block sets it true on every path that gets that far.
+            // Starts false and is set true only when the second wait succeeds.
             bool finalResult = false;
             try
             {
@@ -180,10 +179,6 @@ namespace Selenium.V9DashboardWidget
                         pageTestResultLog.CreateLog(createLog);
                     }
                 }
-
-                // Overwrites the outcome, so once logging finishes the test always passes, even
-                // after a timeout.
-                finalResult = true;
             }
 
             // An exception thrown in finally, such as a missing metric key, skips this and fails

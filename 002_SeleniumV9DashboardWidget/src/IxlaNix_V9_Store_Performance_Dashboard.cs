@@ -183,8 +183,6 @@ namespace Selenium.V9DashboardWidget
                 // Result is captured here, before the flag is reassigned below.
                 pageTestResultLog.CreateLog(Rs_PageTests);
 
-                IsLoaded = true;
-
             }
 
             if (IsLoaded)

@@ -213,9 +213,6 @@ namespace Selenium.V9DashboardWidget
                     // finally and replaces any earlier exception.
                     Utility.CallApi(item).Wait();
                 }
-                // This runs on every path through finally, so the Assert.Fail branch below is
-                // never taken once logging completes.
-                success = true;
             }
             if (success)
             {

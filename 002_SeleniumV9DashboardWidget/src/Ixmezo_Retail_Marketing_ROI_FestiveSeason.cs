@@ -222,10 +222,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(healthCheckLog).Wait();
                 }
 
-                // Forces a pass after the posts, so the wait outcome shows only in the logged
-                // IsSuccess.
-                isSuccess = true;
-
             }
 
             if (isSuccess)

@@ -158,10 +158,6 @@ namespace Selenium.V9DashboardWidget
                     _ElementTestedName = "[IxnorexMall] V9 Mall Performance Dashboard"
                 };
                 pageTestResultLog.CreateLog(ndata);
-
-                // This is overwritten after logging, so the assertion below always passes
-                // regardless of the wait outcome.
-                Pagestatus = true;
             }
 
             if (Pagestatus)

@@ -84,7 +84,7 @@ namespace Selenium.V9DashboardWidget
 
             //Start Stopwatch
             DateTime startTime = DateTime.Now;
-            // True only after both waits succeed, then forced true in finally.
+            // True only after both waits succeed.
             bool finalResult = false;
 
             try
@@ -224,9 +224,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     Utility.CallApi(serviceHealthCheckLog).Wait();
                 }
-
-                // Forces a pass once logging and health reporting complete.
-                finalResult = true;
             }
 
             if (finalResult)

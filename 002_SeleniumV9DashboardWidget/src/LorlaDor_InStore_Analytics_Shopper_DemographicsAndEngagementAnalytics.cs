@@ -235,8 +235,6 @@ namespace Selenium.V9DashboardWidget
 
                 }
 
-                status = true;
-
             }
 
             if (status == true)

@@ -229,8 +229,6 @@ namespace Selenium.V9DashboardWidget
 
                 }
 
-                status = true;
-
             }
 
             if (status == true)

@@ -227,8 +227,6 @@ namespace Selenium.V9DashboardWidget
 
                 }
 
-                status = true;
-
             }
 
             if (status == true)

@@ -184,8 +184,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(serviceHealthCheckLog).Wait();
                 }
 
-                IsLoaded = true;
-
             }
 
             if (IsLoaded)

@@ -180,8 +180,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(serviceHealthCheckLog).Wait();
                 }
 
-                IsLoaded = true;
-
             }
 
             if (IsLoaded)

@@ -207,9 +207,6 @@ namespace Selenium.V9DashboardWidget
                     // the next starts.
                     Utility.CallApi(item).Wait();
                 }
-                // After finally runs, success is always true, so a timeout is shown only by
-                // IsResultSuccess in the log, not by the test outcome.
-                success = true;
             }
             if (success)
             {

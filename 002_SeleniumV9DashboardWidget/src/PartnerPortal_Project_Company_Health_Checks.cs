@@ -201,9 +201,6 @@ namespace Selenium.V9DashboardWidget
                     // AggregateException.
                     Utility.CallApi(item).Wait();
                 }
-                // Setting success in finally means the test passes whenever logging succeeds,
-                // whatever the wait result.
-                success = true;
             }
             if (success)
             {

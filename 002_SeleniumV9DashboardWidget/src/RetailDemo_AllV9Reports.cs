@@ -183,10 +183,6 @@ namespace Selenium.V9DashboardWidget
                
                 // Create the result log
                    pageTestResultLog.CreateLog(pageResult);
-                
-                // This runs after pageResult was built, so the logged Outcome still holds the real
-                // wait result.
-                isElementReady = true;
             }
 
 

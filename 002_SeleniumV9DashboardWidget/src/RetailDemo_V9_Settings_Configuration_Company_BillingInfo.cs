@@ -98,6 +98,7 @@ namespace Selenium.V9DashboardWidget
 
                         // Page is ready, so proceed with interactions
                         Console.WriteLine("Page Ready");
+                        functionalPass = true;
                     }
                     catch (WebDriverTimeoutException)
                     {
@@ -170,6 +171,7 @@ namespace Selenium.V9DashboardWidget
                 {
                     //notify user of element not being present
                     Console.WriteLine("Element not found");
+                    functionalPass = false;
                 }
                 // Calculate the time taken
                  duration = DateTime.Now - startTime;
@@ -194,7 +196,6 @@ namespace Selenium.V9DashboardWidget
                 catch (Exception) {
                 functionalPass = false;
                 }
-                functionalPass = true;
             }
 
             if (functionalPass)

@@ -163,9 +163,6 @@ namespace Selenium.V9DashboardWidget
                     TestItem = "[RetailDemo] V9 Store Sales Report (Daily)",
                 };
                 pageTestResultLog.CreateLog(resultValue);
-                // Forcing result to true here means the test always reports a pass, even when a
-                // timeout was logged as false.
-                result = true;
             }
             if (result == true)
             { Assert.Pass(); }             

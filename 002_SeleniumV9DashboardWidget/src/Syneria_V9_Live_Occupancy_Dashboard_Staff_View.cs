@@ -165,7 +165,6 @@ namespace Selenium.V9DashboardWidget
                     Remarks = "[Syneria] Live Occupancy Dashboard (Staff View)"
                 };
                 pageTestResultLog.CreateLog(result);                
-                testCaseResult = true;
             }
 
             if (testCaseResult)

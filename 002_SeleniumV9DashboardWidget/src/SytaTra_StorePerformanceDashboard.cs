@@ -243,10 +243,6 @@ namespace Selenium.V9DashboardWidget
                     };
                     pageTestResultLog.CreateLog(ndata);
                 }
-
-                // This is forced to true after logging, so the test always ends in Assert.Pass and
-                // failures show only in the logged _Status.
-                Pagestatus = true;
             }
 
             if (Pagestatus)

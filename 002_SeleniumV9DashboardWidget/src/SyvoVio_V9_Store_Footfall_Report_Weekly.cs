@@ -131,8 +131,7 @@ namespace Selenium.V9DashboardWidget
                 var metrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = metrics;
 
-                // The passed field records result as it stands here, before it is set after
-                // CreateLog.
+                // The passed field records result as the waits above left it.
                 var PageResult = new
                 {
                     DateTime = DateTime.Now,
@@ -148,7 +147,6 @@ namespace Selenium.V9DashboardWidget
                     testName = "[SyvoVio] V9 Store Footfall Report (Weekly)",
                 };
                 pageTestResultLog.CreateLog(PageResult);
-                result = true;
             }
 
             if (result == true)

@@ -166,9 +166,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(log);
-
-                // Overrides the wait result so the test passes whenever logging completes.
-                isSuccess = true;
             }
 
             if (isSuccess)

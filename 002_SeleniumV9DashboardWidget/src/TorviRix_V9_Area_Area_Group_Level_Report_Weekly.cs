@@ -166,9 +166,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(log);
-
-                // Makes the test pass whenever logging completes, whatever the waits reported.
-                isSuccess = true;
             }
 
             if (isSuccess)

@@ -173,8 +173,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     Utility.CallApi(log).Wait();
                 }
-
-                pageReady = true;
             }
 
             if (pageReady)

@@ -88,7 +88,7 @@ namespace Selenium.V9DashboardWidget
 
             //Start Stopwatch
             DateTime startTime = DateTime.Now;
-            // Set true only after both waits, but overwritten in finally.
+            // Set true only after both waits.
             bool finalResult = false;
             try
             {
@@ -177,8 +177,6 @@ namespace Selenium.V9DashboardWidget
                 };
                 // Runs even after a timeout, so rows with IsPageReady false are stored as well.
                 pageTestResultLog.CreateLog(createLog);
-                // Makes the test pass regardless of the waits once logging has succeeded.
-                finalResult = true;
             }
 
             if (finalResult)

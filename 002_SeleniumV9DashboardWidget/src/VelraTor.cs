@@ -697,8 +697,6 @@ namespace Selenium.V9DashboardWidget
                 pageTestResultLog.CreateLog(PageTestResult);
 
 
-
-                testResult = true;
             }
 
             if (testResult)

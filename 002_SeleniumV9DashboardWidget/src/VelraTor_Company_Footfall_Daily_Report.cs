@@ -205,14 +205,9 @@ namespace Selenium.V9DashboardWidget
                     // and hides the test outcome.
                     Utility.CallApi(log1).Wait();
                 }
-                // Setting pageLoaded here runs on every path through finally, so the test reaches
-                // Assert.Pass even after a timeout.
-                pageLoaded = true;
             }
 
 
-            // Whatever happened in the waits, this always takes the Pass branch once finally has
-            // completed.
             if (pageLoaded)
             {
                 Assert.Pass();

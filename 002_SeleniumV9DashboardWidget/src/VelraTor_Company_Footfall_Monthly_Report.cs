@@ -205,9 +205,6 @@ namespace Selenium.V9DashboardWidget
                     // stops the rest and skips the asserts.
                     Utility.CallApi(log1).Wait();
                 }
-                // Assigned on every path through finally, so the later check always sees true when
-                // finally completes normally.
-                pageLoaded = true;
             }
 
 

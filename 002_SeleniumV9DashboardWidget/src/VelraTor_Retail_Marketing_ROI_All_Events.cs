@@ -164,8 +164,7 @@ namespace Selenium.V9DashboardWidget
                     CreatedBy = "[VelraTor] V9 Retail Marketing ROI All Events"
                 };
 
-                // The results-log row records Success as it stood before the finally block, so it
-                // still reflects whether both waits passed.
+                // The results-log row records Success, which reflects whether both waits passed.
                 pageTestResultLog.CreateLog(logValue);
                 ServiceHealthCheckLog[] logValues = {
                         new ServiceHealthCheckLog {

@@ -211,8 +211,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(logValueEach).Wait();
                 }
 
-                pageTest = true;
-
             } 
 
             if (pageTest)

@@ -214,8 +214,6 @@ namespace Selenium.V9DashboardWidget
                 foreach (var monitor in Monitors){
                         Selenium.Helper.Utility.CallApi(monitor).Wait();
                 }
-      
-                isPASS = true;
             }
 
             // Assert the result

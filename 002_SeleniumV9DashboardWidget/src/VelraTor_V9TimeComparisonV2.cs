@@ -157,9 +157,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(testlogentry);
-                // This is set to true whatever the outcome of the wait, so the check below always
-                // calls Assert.Pass. IsTestPass in the log entry above carries the real outcome.
-                isDashboardReady = true;
             }
 
             if (isDashboardReady)

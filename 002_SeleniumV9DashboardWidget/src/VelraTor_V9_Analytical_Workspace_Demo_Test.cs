@@ -205,9 +205,6 @@ namespace Selenium.V9DashboardWidget
                     // AggregateException out of finally, and the later entries are not sent.
                     Utility.CallApi(healthCheckLog).Wait();
                 }
-
-                // This is forced to true, so reaching the check below always calls Assert.Pass.
-                isDashboardReady = true;
             }
 
             if (isDashboardReady)

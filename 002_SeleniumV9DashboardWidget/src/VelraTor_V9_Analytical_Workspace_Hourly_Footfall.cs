@@ -201,9 +201,6 @@ namespace Selenium.V9DashboardWidget
                     // sent and the test errors instead of passing.
                     Utility.CallApi(healthCheckLog).Wait();
                 }
-
-                // Forced to true, so the assertion that follows always passes.
-                isDashboardReady = true;
             }
 
             if (isDashboardReady)

@@ -50,8 +50,8 @@ namespace Selenium.V9DashboardWidget
         }
 
         /// <summary>
-        /// finally always logs and reports. IsTestPass is the only record of whether loading
-        /// succeeded.
+        /// finally always logs and reports. IsTestPass and the test result record whether
+        /// loading succeeded.
         /// </summary>
         public void DashBoardReady()
         {
@@ -198,9 +198,6 @@ namespace Selenium.V9DashboardWidget
                     // propagates as AggregateException.
                     Utility.CallApi(healthCheckLog).Wait();
                 }
-
-                // Forced to true, so Assert.Pass below always runs.
-                isDashboardReady = true;
             }
 
             if (isDashboardReady)

@@ -231,10 +231,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(healthData).Wait();
                 }
                 #endregion
-                // Runs whenever the health-check calls complete without throwing, even after a
-                // timeout, so the result below then passes regardless of whether the page became
-                // ready.
-                isPageReady = true;
 
 
             }

@@ -222,9 +222,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(healthData).Wait();
                 }
                 #endregion
-                // Setting this after the metrics are sent makes the final check pass whenever
-                // reporting completed without an exception.
-                isPageReady = true;
 
 
             }

@@ -215,9 +215,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(healthData).Wait();
                 }
                 #endregion
-                // Once reporting succeeds this forces the pass branch below, even if the page
-                // timed out.
-                isPageReady = true;
 
 
             }

@@ -216,9 +216,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(healthData).Wait();
                 }
                 #endregion
-                // After the readings are sent this forces a pass, whatever the waits above
-                // returned.
-                isPageReady = true;
 
 
             }

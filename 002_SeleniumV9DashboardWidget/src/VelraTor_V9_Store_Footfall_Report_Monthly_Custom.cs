@@ -190,7 +190,6 @@ namespace Selenium.V9DashboardWidget
                     // out of the test.
                     Utility.CallApi(postLog).Wait();
                 }
-                res = true;
 
             }
 

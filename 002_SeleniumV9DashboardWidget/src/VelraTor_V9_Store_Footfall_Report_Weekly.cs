@@ -203,7 +203,6 @@ namespace Selenium.V9DashboardWidget
                     // posts.
                     Utility.CallApi(postLog).Wait();
                 }
-                res = true;
 
             }
 

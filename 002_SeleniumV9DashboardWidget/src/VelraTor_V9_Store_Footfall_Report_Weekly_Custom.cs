@@ -232,8 +232,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     Utility.CallApi(log).Wait();
                 }
-
-                isStateValid = true;
             }
 
 

@@ -231,8 +231,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     Utility.CallApi(log).Wait();
                 }
-
-                isStateValid = true;
             }
 
 

@@ -280,8 +280,6 @@ namespace Selenium.V9DashboardWidget
                 {
                     Utility.CallApi(log).Wait();
                 }
-
-                isStateValid = true;
             }
 
 

@@ -243,8 +243,6 @@ namespace Selenium.V9DashboardWidget
                     // below.
                     Utility.CallApi(healthCheckLog).Wait();
                 }
-
-                isSuccess = true;
             }
 
             // Assert.Pass and Assert.Fail both end the test by throwing, so nothing after them
@@ -473,8 +471,6 @@ namespace Selenium.V9DashboardWidget
                     // assertion.
                     Utility.CallApi(healthCheckLog).Wait();
                 }
-
-                isSuccess = true;
             }
 
             if (isSuccess)
@@ -661,7 +657,6 @@ namespace Selenium.V9DashboardWidget
                 // Written before any health check is posted.
                 pageTestResultLog.CreateLog(result);
 
-                isSuccess = true;
                 // Ten readings, one per metric, all sharing the monthly report Id and told apart
                 // by HealthCheckType.
                 var healthCheckLogs = new List<ServiceHealthCheckLog>
@@ -921,8 +916,6 @@ namespace Selenium.V9DashboardWidget
 
                 // Saved ahead of the API posts, so a failing post does not lose the row.
                 pageTestResultLog.CreateLog(result);
-
-                isSuccess = true;
 
                 var healthCheckLogs = new List<ServiceHealthCheckLog>
                 {

@@ -280,10 +280,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(serviceHealth).Wait();
                     
                 }
-
-                // Set after the API calls, so it is skipped only if one of them throws; on every
-                // other path the test passes whatever the waits found.
-                isExist = true;
             }
 
             if (isExist)

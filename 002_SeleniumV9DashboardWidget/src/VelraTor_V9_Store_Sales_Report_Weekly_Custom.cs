@@ -218,9 +218,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(serviceHealth).Wait();
 
                 }
-                // Reached whenever no API call throws, so the test passes even after a wait
-                // timeout; the logged IsSuccess keeps the real result.
-                isExist = true;
             }
 
             if (isExist)

@@ -161,9 +161,6 @@ namespace Selenium.V9DashboardWidget
                 // The local log record is written before the health-check calls, so it is kept
                 // even if an API call throws.
                 pageTestResultLog.CreateLog(log);
-                // Set unconditionally, so the test passes even when the waits timed out; only
-                // IsSuccess in the log reflects the real outcome.
-                isExist = true;
                 // All five entries share one Id; only HealthCheckType tells them apart, and the Id
                 // ties them to this page.
                 var serviceHealthCheckLogs = new ServiceHealthCheckLog[]
@@ -235,7 +232,6 @@ new ServiceHealthCheckLog
 
             }
 
-            // isExist is always true at this point, so Assert.Fail is never reached.
             if (isExist)
             {
                 Assert.Pass();

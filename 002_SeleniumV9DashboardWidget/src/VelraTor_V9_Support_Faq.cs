@@ -179,9 +179,6 @@ namespace Selenium.V9DashboardWidget
 
                 pageTestResultLog.CreateLog(pageLoadDetails);
 
-                // For testing
-                isPageReady = true;
-
                 // Send health check metrics
                 Guid healthCheckId = Guid.Parse("08dd03c2-b2fb-46e4-8ea4-0edb6d42ebae");
                 // All five entries share one Id and differ only by HealthCheckType. Each metric

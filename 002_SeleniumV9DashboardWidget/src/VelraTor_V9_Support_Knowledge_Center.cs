@@ -175,9 +175,6 @@ namespace Selenium.V9DashboardWidget
 
                 pageTestResultLog.CreateLog(pageLoadDetails);
 
-                // For testing
-                isPageReady = true;
-
                 // Send health check metrics
                 Guid healthCheckId = Guid.Parse("08dd03bf-6ca1-480b-8962-279f9e5f4435");
                 // The entries share one Id and are told apart by HealthCheckType. A missing metric

@@ -174,9 +174,6 @@ namespace Selenium.V9DashboardWidget
 
                 pageTestResultLog.CreateLog(pageLoadDetails);
 
-                // For testing
-                isPageReady = true;
-
                 // Send health check metrics
                 Guid healthCheckId = Guid.Parse("08dd03c2-e9d2-494a-8993-586a79e70af2");
                 // The five entries share one Id and differ by HealthCheckType. A missing metric

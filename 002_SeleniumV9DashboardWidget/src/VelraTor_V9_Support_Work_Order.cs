@@ -175,9 +175,6 @@ namespace Selenium.V9DashboardWidget
 
                 pageTestResultLog.CreateLog(pageLoadDetails);
 
-                // For testing
-                isPageReady = true;
-
                 // Send health check metrics
                 Guid healthCheckId = Guid.Parse("08dd03c3-1bf0-4938-8406-cb311dc00eb8");
                 // The entries share one Id and are told apart by HealthCheckType. A missing metric

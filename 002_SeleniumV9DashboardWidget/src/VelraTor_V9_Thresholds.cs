@@ -239,7 +239,6 @@ namespace Selenium.V9DashboardWidget
                 foreach(ServiceHealthCheckLog model in serviceHealthCheckLogs){
                     Utility.CallApi(model).Wait();
                 }
-                hasSubmitIotRuleSetup = true;
             }
 
 

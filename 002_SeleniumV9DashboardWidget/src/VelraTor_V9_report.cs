@@ -164,9 +164,6 @@ namespace Selenium.V9DashboardWidget
 
                 // This page writes only the result log; it sends no health check entries.
                 pageTestResultLog.CreateLog(pageTest);
-
-                // TEST - PASS
-                hasSucceed = true;
             }
 
             // Assert.Pass and Assert.Fail end the test by throwing.

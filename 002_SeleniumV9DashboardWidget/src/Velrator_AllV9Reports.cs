@@ -165,8 +165,6 @@ namespace Selenium.V9DashboardWidget
                     TestType = "V9 All Reports"
                 });
 
-
-                PageReady = true;
             }
 
             if (PageReady)

@@ -167,8 +167,6 @@ namespace Selenium.V9DashboardWidget
                     totalResourcesKB = metrics["TotalResourcesKB"],
                     TestType = "New Workspace"
                 });
-
-                PageReady = true;
             }
 
             if (PageReady)

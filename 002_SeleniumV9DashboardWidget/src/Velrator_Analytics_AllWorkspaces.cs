@@ -165,8 +165,6 @@ namespace Selenium.V9DashboardWidget
 
 
 
-
-                PageReady = true;
             }
 
             if (PageReady)

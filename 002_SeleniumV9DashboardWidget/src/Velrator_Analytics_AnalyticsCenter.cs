@@ -166,7 +166,6 @@ namespace Selenium.V9DashboardWidget
                 // Writes the row labelled "V8 Analytics". Keep panel and CodeImplementationName in
                 // step.
                 pageTestResultLog.CreateLog(result);
-                check = true;
             }
 
             if (check)

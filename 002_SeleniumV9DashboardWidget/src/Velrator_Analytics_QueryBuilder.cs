@@ -180,9 +180,6 @@ namespace Selenium.V9DashboardWidget
                     TotalResourcesKB = performanceData["TotalResourcesKB"],
                     LogName = "V9 TORTELIO Query Builder"
                 });
-
-                //Force the result to true so the page always passes.
-                bPageFullyLoad = true;
             }
 
             if (bPageFullyLoad == true)

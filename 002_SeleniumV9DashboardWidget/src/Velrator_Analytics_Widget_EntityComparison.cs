@@ -178,9 +178,6 @@ namespace Selenium.V9DashboardWidget
                     TotalResourcesKB = performanceData["TotalResourcesKB"],
                     LogName = "V9 Analytics Widget > Entity Comparison"
                 });
-
-                //Force the result to true so the page always passes.
-                bPageFullyLoad = true;
             }
 
             if (bPageFullyLoad == true)

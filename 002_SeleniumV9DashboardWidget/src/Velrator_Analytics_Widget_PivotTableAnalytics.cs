@@ -176,9 +176,6 @@ namespace Selenium.V9DashboardWidget
                     TotalResourcesKB = performanceData["TotalResourcesKB"],
                     LogName = "V9 Analytics Widget > Pivot Table Analytics"
                 });
-
-                //Force the result to true so the page always passes.
-                bPageFullyLoad = true;
             }
 
             if (bPageFullyLoad == true)

@@ -177,9 +177,6 @@ namespace Selenium.V9DashboardWidget
                     TotalResourcesKB = performanceData["TotalResourcesKB"],
                     LogName = "V9 Analytics Widget > Time Series Comparison"
                 });
-
-                //Force the result to true so the page always passes.
-                bPageFullyLoad = true;
             }
 
             if (bPageFullyLoad == true)

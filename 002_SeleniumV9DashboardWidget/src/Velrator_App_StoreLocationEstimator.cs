@@ -183,7 +183,6 @@ namespace Selenium.V9DashboardWidget {
                 };
                 
                 pageTestResultLog.CreateLog(pageTestResult);         
-                dashboardReady = true;
             }
              
 

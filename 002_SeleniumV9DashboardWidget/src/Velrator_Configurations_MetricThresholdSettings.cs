@@ -160,7 +160,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(logData);
-                status = true;
             }
 
             // This sits outside finally because Assert.Pass and Assert.Fail end the test by

@@ -185,7 +185,6 @@ namespace Selenium.V9DashboardWidget
                 // The record is written whether the waits succeeded or timed out. IsSuccessResult
                 // carries the outcome.
                 pageTestResultLog.CreateLog(myData);
-                isSuccess = true;
             }
 
             // Assert.Pass and Assert.Fail both end the test by throwing, so nothing may follow

@@ -182,7 +182,6 @@ namespace Selenium.V9DashboardWidget
                 // Logged in finally, so a timed-out page still produces a record with its outcome
                 // in IsSuccessResult.
                 pageTestResultLog.CreateLog(myData);
-                isSuccess = true;
             }
 
             if (isSuccess)

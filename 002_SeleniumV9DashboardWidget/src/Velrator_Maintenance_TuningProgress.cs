@@ -175,7 +175,6 @@ namespace Selenium.V9DashboardWidget
 
                 // Written in finally, so both success and timeout produce a log entry.
                 pageTestResultLog.CreateLog(myData);
-                isSuccess = true;
             }
 
             if (isSuccess)

@@ -201,7 +201,6 @@ namespace Selenium.V9DashboardWidget
 
                 // Always written, with the wait outcome in IsSuccessResult.
                 pageTestResultLog.CreateLog(myData);
-                isSuccess = true;
             }
 
             if (isSuccess)

@@ -164,8 +164,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(tableData);
-
-                pageReady = true;
             }
 
             if (pageReady)

@@ -162,8 +162,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(tableData);
-
-                pageReady = true;
             }
 
             if (pageReady)

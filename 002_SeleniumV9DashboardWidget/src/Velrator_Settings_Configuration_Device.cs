@@ -149,7 +149,6 @@ namespace Selenium.V9DashboardWidget
                     FensaTixVersion = "V8 Settings_Configuration_Device"
                 };
                 pageTestResultLog.CreateLog(item);
-                pageActive = true;
             }
             if (pageActive)
             {

@@ -147,7 +147,6 @@ namespace Selenium.V9DashboardWidget
                     FensaTixVersion = "V9 Settings Configuration DeviceList"
                 };
                 pageTestResultLog.CreateLog(item);
-                pageActive = true;
             }
             if (pageActive)
             {

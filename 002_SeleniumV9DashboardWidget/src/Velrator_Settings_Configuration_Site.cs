@@ -146,7 +146,6 @@ namespace Selenium.V9DashboardWidget
                     FensaTixVersion = "V8 Settings_Configuration_Site"
                 };
                 pageTestResultLog.CreateLog(item);
-                pageActive = true;
             }
             if (pageActive)
             {

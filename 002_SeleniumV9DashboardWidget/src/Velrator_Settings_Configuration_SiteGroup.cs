@@ -144,7 +144,6 @@ namespace Selenium.V9DashboardWidget
                     FensaTixVersion = "V8 Settings_Configuration_SiteGroup"
                 };
                 pageTestResultLog.CreateLog(item);
-                pageActive = true;
             }
             if (pageActive)
             {

@@ -143,7 +143,6 @@ namespace Selenium.V9DashboardWidget
                     FensaTixVersion = "V9 Settings Configuration SiteList"
                 };
                 pageTestResultLog.CreateLog(item);
-                pageActive = true;
             }
             if (pageActive)
             {

@@ -173,9 +173,6 @@ namespace Selenium.V9DashboardWidget
                     PerformanceMetrics_TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
                     TestType = CommandType,
                 }); ;
-
-                // V8 Settings_Configuration_User
-                isPASS = true;
             }
 
             // Assert the result

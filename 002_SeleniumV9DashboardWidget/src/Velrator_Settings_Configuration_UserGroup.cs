@@ -168,8 +168,6 @@ namespace Selenium.V9DashboardWidget
                     PerformanceMetrics_TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
                     TestType = CommandType,
                 });
-                // V8 Settings_Configuration_UserGroup
-                isPASS = true;
             }
 
             // Assert the result

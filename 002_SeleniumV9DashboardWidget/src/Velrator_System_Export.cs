@@ -166,7 +166,6 @@ namespace Selenium.V9DashboardWidget
                 };
                 // The log is written on success and on timeout alike.
                 pageTestResultLog.CreateLog(log);
-                isSuccess = true;
             }
 
             if (isSuccess)

@@ -165,7 +165,6 @@ namespace Selenium.V9DashboardWidget
                 };
                 // The log is written whether the waits succeeded or timed out.
                 pageTestResultLog.CreateLog(log);
-                isSuccess = true;
             }
 
             if (isSuccess)

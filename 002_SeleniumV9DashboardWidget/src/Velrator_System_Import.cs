@@ -165,7 +165,6 @@ namespace Selenium.V9DashboardWidget
                 };
                 // The log is written whatever the outcome of the waits.
                 pageTestResultLog.CreateLog(log);
-                isSuccess = true;
             }
 
             if (isSuccess)

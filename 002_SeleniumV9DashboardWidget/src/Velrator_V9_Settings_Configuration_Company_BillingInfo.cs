@@ -137,6 +137,7 @@ namespace Selenium.V9DashboardWidget
                         });
 
                         Console.WriteLine("Page Ready");
+                        passResult = true;
                     }
                     catch (WebDriverTimeoutException)
                     {
@@ -172,8 +173,7 @@ namespace Selenium.V9DashboardWidget
                     var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                     driverUtil.PerformanceMetrics = PerformanceMetrics;
 
-                    // testResult uses passResult as it stands here, which is still false, because
-                    // passResult is set only after this block.
+                    // testResult uses passResult as the waits above left it.
                     var logRecord = new
                     {
                         TestTime = DateTime.Now,
@@ -246,6 +246,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        passResult = false;
                     }
 
                     var loadpageTransactionTabFinished = DateTime.Now - loadpageTransactionTabstart;
@@ -278,10 +279,6 @@ namespace Selenium.V9DashboardWidget
                     // Any exception from logging or the tab steps is discarded here.
                     passResult = false;
                 }
-
-                // Runs after the inner try/catch whatever happened in it, so the check below
-                // always reaches Assert.Pass.
-                passResult = true;
             }
 
 

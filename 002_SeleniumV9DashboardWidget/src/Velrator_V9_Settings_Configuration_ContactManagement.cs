@@ -124,6 +124,7 @@ namespace Selenium.V9DashboardWidget
                         });
 
                         Console.WriteLine("Page Ready");
+                        passResult = true;
                     }
                     catch (WebDriverTimeoutException)
                     {
@@ -157,8 +158,7 @@ namespace Selenium.V9DashboardWidget
                     var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                     driverUtil.PerformanceMetrics = PerformanceMetrics;
 
-                    // testResult is still false for all three records here, because passResult is
-                    // set only after this block.
+                    // Each record's testResult is passResult as the wait before it left it.
                     var logRecord = new
                     {
                         TestTime = DateTime.Now,
@@ -228,10 +228,12 @@ namespace Selenium.V9DashboardWidget
                         });
 
                         Console.WriteLine("Page Ready");
+                        passResult = true;
                     }
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        passResult = false;
                     }
 
                     var loadpageTechnicalFinished = DateTime.Now - loadpageTechnicaltimestart;
@@ -306,10 +308,12 @@ namespace Selenium.V9DashboardWidget
                         });
 
                         Console.WriteLine("Page Ready");
+                        passResult = true;
                     }
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        passResult = false;
                     }
 
                     var loadpageDataFinished = DateTime.Now - loadpageDatatimestart;
@@ -345,10 +349,6 @@ namespace Selenium.V9DashboardWidget
                     // written are left out.
                     passResult = false;
                 }
-
-                // Runs after the inner try/catch whatever happened in it, so the check below
-                // always reaches Assert.Pass.
-                passResult = true;
 
             }
 

@@ -170,9 +170,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(logRecord);
-                // Set after the record is written, so the check below reaches Assert.Pass whenever
-                // logging succeeds.
-                passResult = true;
             }
 
 

@@ -100,8 +100,8 @@ namespace Selenium.V9DashboardWidget
 
             // Load Time
             DateTime startTime = DateTime.Now;
-            // The single pass/fail flag for the whole run. The waits and the finally block set it,
-            // and it decides the Assert at the end.
+            // The single pass/fail flag for the whole run. The waits set it, and it decides the
+            // Assert at the end.
             bool isLoaded = false;
             // Timing starts only after GoToUrl has returned. LoadTime therefore measures the time
             // spent waiting for background requests, not the initial navigation.
@@ -265,14 +265,15 @@ namespace Selenium.V9DashboardWidget
                             }
                         });
                         Console.WriteLine("Page Ready");
-                        // isLoaded stays true from earlier pages and is never reset per tab, so
-                        // IsLoad in this entry can be true even when this tab's wait timed out.
+                        // A timeout below sets isLoaded to false, so IsLoad in this entry is this
+                        // tab's own result.
                         isLoaded = true;
 
                     }
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        isLoaded = false;
                     }
 
 
@@ -362,6 +363,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        isLoaded = false;
                     }
 
                     //Log
@@ -445,6 +447,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        isLoaded = false;
                     }
 
                     //Log
@@ -526,6 +529,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        isLoaded = false;
                     }
 
                     //Log
@@ -609,6 +613,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        isLoaded = false;
                     }
 
                     //Log
@@ -646,7 +651,6 @@ namespace Selenium.V9DashboardWidget
                     // missing metric key and errors thrown by the jQuery script.
                     isLoaded = false;
                 }
-                isLoaded = true;
             }
             // Assert.Pass and Assert.Fail both throw NUnit result exceptions, so this point ends
             // the test.

@@ -168,10 +168,6 @@ namespace Selenium.V9DashboardWidget
 
                 pageTestResultLog.CreateLog(tempLogData);
 
-                // This runs after every successful log write, so the assert below depends only on
-                // whether logging completed.
-                isLoaded = true;
-
             }
 
             if (isLoaded)

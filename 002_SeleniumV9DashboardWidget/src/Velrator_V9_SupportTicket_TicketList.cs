@@ -175,10 +175,6 @@ namespace Selenium.V9DashboardWidget
 
                 pageTestResultLog.CreateLog(log);
 
-                // This sets isExist to true on every path, including timeouts, so the Assert.Pass
-                // branch below is always taken; IsSuccess in the log holds the real outcome.
-                isExist = true;
-
 
             }
 

@@ -188,7 +188,6 @@ namespace Selenium.V9DashboardWidget
                 // One row is written per run, including timed-out runs, so the log records
                 // failures as well as successes.
                 pageTestResultLog.CreateLog(result);
-                check = true;
             }
 
             if (check)
@@ -367,7 +366,6 @@ namespace Selenium.V9DashboardWidget
                 // Writes the row labelled "Testing 2". Keep panel and CodeImplementationName in
                 // step.
                 pageTestResultLog.CreateLog(result);
-                check = true;
             }
 
             if (check)
@@ -535,7 +533,6 @@ namespace Selenium.V9DashboardWidget
                
                 // Writes the row labelled "Testtest".
                 pageTestResultLog.CreateLog(result);
-                check = true;
             }
 
             if (check)
@@ -702,7 +699,6 @@ namespace Selenium.V9DashboardWidget
                
                 // Writes the row labelled "Time Comparison Workspace".
                 pageTestResultLog.CreateLog(result);
-                check = true;
             }
 
             if (check)

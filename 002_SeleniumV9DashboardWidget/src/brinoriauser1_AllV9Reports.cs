@@ -155,7 +155,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(mydata);
-                resultStatus = true;
             }
             if (resultStatus)
             {

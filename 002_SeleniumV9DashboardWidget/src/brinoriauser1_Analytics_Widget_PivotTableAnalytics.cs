@@ -151,9 +151,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(pageInfo);
-                // Set after logging, so the log keeps the real outcome, but the assertion below
-                // always passes whenever the finally block completes.
-                isSuccessfulLoad = true;
             }
 
             if (isSuccessfulLoad)

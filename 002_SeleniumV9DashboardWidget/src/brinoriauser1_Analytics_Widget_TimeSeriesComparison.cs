@@ -146,9 +146,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(pageInfo);
-                // Assigned after CreateLog, so the logged flag stays accurate while the final
-                // assertion always passes.
-                isSuccessfulLoad = true;
             }
 
             if (isSuccessfulLoad)

@@ -148,9 +148,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(pageInfo);
-                // Overrides the outcome after logging, so the test passes unless logging or metric
-                // collection throws.
-                isSuccessfulLoad = true;
             }
 
             if (isSuccessfulLoad)

@@ -145,9 +145,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(pageInfo);
-                // After logging, this forces the final assertion to pass whenever the finally
-                // block completes.
-                isSuccessfulLoad = true;
             }
 
             if (isSuccessfulLoad)

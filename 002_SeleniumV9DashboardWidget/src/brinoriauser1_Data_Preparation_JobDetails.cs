@@ -144,9 +144,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(pageInfo);
-                // Set after CreateLog, so the entry records the true result while the test itself
-                // always passes unless an exception escapes.
-                isSuccessfulLoad = true;
             }
 
             if (isSuccessfulLoad)

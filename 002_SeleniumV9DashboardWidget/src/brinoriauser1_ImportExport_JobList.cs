@@ -174,7 +174,6 @@ namespace Selenium.V9DashboardWidget
                     };
                 // This is inside finally, so a record is written on success and on timeout alike.
                 pageTestResultLog.CreateLog(testrecord);
-                pageresult = true;
             }
             if (pageresult == true)
             {

@@ -169,7 +169,6 @@ namespace Selenium.V9DashboardWidget
                     };
                 // Runs from finally, so both passing and timed-out runs leave a record.
                 pageTestResultLog.CreateLog(testrecord);
-                pageresult = true;
             }
             if (pageresult == true)
             {

@@ -168,7 +168,6 @@ namespace Selenium.V9DashboardWidget
                     };
                 // Written from finally, so every run produces exactly one record.
                 pageTestResultLog.CreateLog(testrecord);
-                pageresult = true;
             }
             if (pageresult == true)
             {

@@ -170,7 +170,6 @@ namespace Selenium.V9DashboardWidget
                     };
                 // Inside finally, so a record is logged even after a timeout.
                 pageTestResultLog.CreateLog(testrecord);
-                pageresult = true;
             }
             if (pageresult == true)
             {

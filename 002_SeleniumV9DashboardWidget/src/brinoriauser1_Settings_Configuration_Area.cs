@@ -167,7 +167,6 @@ namespace Selenium.V9DashboardWidget
                         };
                 // Runs in finally, so success and timeout each leave one log entry.
                 pageTestResultLog.CreateLog(testrecord);
-                pageresult = true;
             }
            if (pageresult == true)
            {

@@ -155,10 +155,6 @@ namespace Selenium.V9DashboardWidget
             };
             pageTestResultLog.CreateLog(results);
 
-
-            // This line sets IsPageReady to true after logging on every path, so the Assert.Fail
-            // branch below is never reached.
-            IsPageReady = true;
             }
 
             if (IsPageReady)

@@ -146,9 +146,6 @@ namespace Selenium.V9DashboardWidget
             };
             pageTestResultLog.CreateLog(results);
 
-
-            // IsPageReady is forced to true after logging, so the assertion below always passes.
-            IsPageReady = true;
             }
 
             if (IsPageReady)

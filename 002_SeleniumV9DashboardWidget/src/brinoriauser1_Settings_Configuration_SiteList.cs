@@ -145,9 +145,6 @@ namespace Selenium.V9DashboardWidget
             };
             pageTestResultLog.CreateLog(results);
 
-
-            // The override to true makes the Assert.Fail path unreachable.
-            IsPageReady = true;
             }
 
             if (IsPageReady)

@@ -201,9 +201,6 @@ foreach (var log in serviceHealthCheckLogs)
     // replaces any earlier exception.
     Selenium.Helper.Utility.CallApi(log).Wait();
 }
-
-// Forced to true after logging, so the test always passes once this point is reached.
-IsPageReady = true;
             }
 
             if (IsPageReady)

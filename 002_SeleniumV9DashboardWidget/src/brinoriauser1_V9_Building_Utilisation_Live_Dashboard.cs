@@ -200,9 +200,6 @@ foreach (var log in serviceHealthCheckLogs)
     // block.
     Selenium.Helper.Utility.CallApi(log).Wait();
 }
-
-// Always set to true here, so Assert.Fail below cannot be reached.
-IsPageReady = true;
             }
 
             if (IsPageReady)

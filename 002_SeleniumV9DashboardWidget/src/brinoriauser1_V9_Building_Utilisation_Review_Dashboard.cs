@@ -202,8 +202,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
 
-                // This runs before isSuccess is forced to true, so the stored IsSuccess still
-                // holds the real outcome.
                 pageTestResultLog.CreateLog(items);
 
                 // Log individual metrics
@@ -261,10 +259,6 @@ namespace Selenium.V9DashboardWidget
                     // the remaining metrics and ends the test with an exception.
                     Utility.CallApi(healthCheck).Wait();
                 }
-
-                // Overwritten unconditionally, so Assert.Fail below is reached only if something
-                // in finally throws first.
-                isSuccess = true;
              }
 
             if (isSuccess)

@@ -188,7 +188,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
 
-                // Logged before isSuccess is overwritten, so it stores the true result.
                 pageTestResultLog.CreateLog(items);
 
                 // Log individual metrics
@@ -246,9 +245,6 @@ namespace Selenium.V9DashboardWidget
                     // test error.
                     Utility.CallApi(healthCheck).Wait();
                 }
-
-                // Always set, so the test fails only if the finally block throws.
-                isSuccess = true;
             }
 
             if (isSuccess)

@@ -180,8 +180,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
 
-                // Runs before the forced success below, so the logged IsSuccess is the real
-                // outcome.
                 pageTestResultLog.CreateLog(items);
                 // Log individual metrics
                 var serviceHealthChecks = new[]
@@ -237,9 +235,6 @@ namespace Selenium.V9DashboardWidget
                     // calls.
                     Utility.CallApi(healthCheck).Wait();
                 }
-
-                // Unconditional, so the test fails only when the finally block throws.
-                isSuccess = true;
             }
 
             if (isSuccess)

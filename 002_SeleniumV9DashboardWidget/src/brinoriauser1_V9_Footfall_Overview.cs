@@ -205,8 +205,6 @@ namespace Selenium.V9DashboardWidget
 
 
 
-                _val = true;
-
             }
             if (_val)
             {

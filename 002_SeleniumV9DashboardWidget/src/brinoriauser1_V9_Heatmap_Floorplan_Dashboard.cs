@@ -200,8 +200,6 @@ namespace Selenium.V9DashboardWidget
                 }
 
 
-                _val = true;
-
             }
             if (_val)
             {

@@ -195,8 +195,6 @@ namespace Selenium.V9DashboardWidget
                 }
 
 
-                _val = true;
-
             }
             if (_val)
             {

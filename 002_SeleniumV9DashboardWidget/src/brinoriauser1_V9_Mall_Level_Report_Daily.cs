@@ -173,7 +173,6 @@ namespace Selenium.V9DashboardWidget
                 var logPerformanceMetrics = new { CreatedDateTime = DateTime.Now, PageUrl = _baseUrl, PageName = "[BrinoRia] V9 Store Sales Report (Daily)", RequestUrl = _baseUrl, IsSuccess = _val, ResponseTimeSeconds = Math.Round(elapsedTime.TotalSeconds, 2), ProjectId = 19011, LoadTime = perforemanceMetrics["LoadTime"], TotalTransferredKB = perforemanceMetrics["TotalTransferredKB"], TotalResourcesKB = perforemanceMetrics["TotalResourcesKB"], Remark = "[BrinoRia] V9 Store Sales Report (Daily)" };
 
                 pageTestResultLog.CreateLog(logPerformanceMetrics);
-                _val = true;
 
             }
             if (_val)

@@ -179,7 +179,6 @@ namespace Selenium.V9DashboardWidget
                     PerfAssert = "[BrinoRia] V9 Store Sales Report (Monthly)"
                 };
                 pageTestResultLog.CreateLog(pageTestCreditReq);
-                isSuccess = true;
             }
 
 

@@ -170,7 +170,6 @@ namespace Selenium.V9DashboardWidget
                     PerfAssert = "[BrinoRia] V9 Store Sales Report (Weekly)"
                 };
                 pageTestResultLog.CreateLog(pageTestCreditReq);
-                isSuccess = true;
             }
 
 

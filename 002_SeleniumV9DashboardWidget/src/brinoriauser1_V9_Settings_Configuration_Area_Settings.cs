@@ -198,8 +198,8 @@ namespace Selenium.V9DashboardWidget
 
                     try
                     {
-                        // If this wait times out, isSuccess keeps whatever the previous step left,
-                        // so the Dataset Match may reflect the Area Info result.
+                        // If this wait times out, isSuccess is set to false, so the Dataset Match
+                        // is this step's own result.
                         WebDriverWait wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
                         wait.Until(driver =>
                         {
@@ -220,6 +220,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        isSuccess = false;
                     }
 
 
@@ -277,8 +278,7 @@ namespace Selenium.V9DashboardWidget
 
                     try
                     {
-                        // On timeout, isSuccess is carried over from the Dataset step into this
-                        // entry's Match.
+                        // On timeout, isSuccess is set to false for this entry's Match.
                         WebDriverWait wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
                         wait.Until(driver =>
                         {
@@ -299,6 +299,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        isSuccess = false;
                     }
 
 
@@ -332,8 +333,6 @@ namespace Selenium.V9DashboardWidget
                     // never escapes the finally block.
                     isSuccess = false;
                 }
-
-                isSuccess = true;
             }
 
 

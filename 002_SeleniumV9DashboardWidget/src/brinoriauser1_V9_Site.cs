@@ -182,8 +182,6 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(item).Wait();
                 }
 
-                Status = true;
-
             }
 
 

@@ -238,10 +238,6 @@ namespace Selenium.V9DashboardWidget
                     // another; a failed call rethrows as an AggregateException out of finally.
                     Utility.CallApi(healthCheckLog).Wait();
                 }
-
-                // Set unconditionally once the logs are sent, so the assertion below passes
-                // whenever finally completes, whatever the waits reported.
-                isSuccess = true;
             }
 
             if (isSuccess)

@@ -172,10 +172,6 @@ namespace Selenium.V9DashboardWidget
                 };
 
                 pageTestResultLog.CreateLog(log);
-
-                // Forces a pass whenever finally completes, so a wait timeout still shows only in
-                // the logged IsSuccess.
-                isSuccess = true;
             }
 
             if (isSuccess)

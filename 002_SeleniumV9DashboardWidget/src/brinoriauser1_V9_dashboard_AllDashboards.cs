@@ -177,11 +177,7 @@ namespace Selenium.V9DashboardWidget
                 };
 
 
-                // Written before isSuccess is forced to true, so the logged outcome is accurate.
                 pageTestResultLog.CreateLog(items);
-
-                // This forces a pass whenever the finally block completes without throwing.
-                isSuccess = true;
             }
 
             if (isSuccess)
