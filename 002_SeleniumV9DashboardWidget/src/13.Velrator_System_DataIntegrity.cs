@@ -51,7 +51,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.FindElement(By.Id("kc-login")).Submit();
             // Blocks for up to 60 seconds until the post-login document reports readyState
             // "complete". A timeout throws, so DashBoardReady is skipped.
-            var isLoaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            var isLoaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (isLoaded)
             {

@@ -41,7 +41,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.FindElement(By.Id("kc-login")).Submit();
 
             bool pageIsReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-                              .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+                              .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             // DashBoardReady reuses the same _webDriver session, so the login state carries over
             // to the dashboard.
             if (pageIsReady == true)

@@ -73,7 +73,7 @@ namespace Selenium.V9DashboardWidget
             // WebDriverTimeoutException instead of returning false, so this flag is true whenever
             // the next line is reached.
             var wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(
-                    d => (bool)((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+                    d => (bool)((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (wait)
             {

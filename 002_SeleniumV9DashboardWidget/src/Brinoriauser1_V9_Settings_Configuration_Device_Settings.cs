@@ -63,7 +63,7 @@ namespace Selenium.V9DashboardWidget
             // WebDriverWait.Until throws WebDriverTimeoutException after 60 seconds instead of
             // returning false. Any code after this line therefore runs only once readyState is
             // complete.
-            bool isPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool isPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (isPageReady)
             {
                 // Runs in the same browser session, so the device page opens with the sign-in

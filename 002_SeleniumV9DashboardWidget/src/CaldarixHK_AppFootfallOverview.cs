@@ -53,9 +53,9 @@ namespace Selenium.V9DashboardWidget
             var waits = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60));
 
 
-            // This wait checks that the document has loaded, not that the URL changed. It can
-            // succeed on whatever page the login leaves the browser on.
-            if (waits.Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete")) == true)
+            // This wait checks that the document has loaded and the sign-in button is gone, not
+            // that the URL changed.
+            if (waits.Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0) == true)
             {
                 DashBoardReady();
             }

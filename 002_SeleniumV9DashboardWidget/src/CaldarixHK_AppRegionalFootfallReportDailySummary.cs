@@ -53,7 +53,7 @@ namespace Selenium.V9DashboardWidget
             var waits = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60));
 
 
-            if (waits.Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete")) == true)
+            if (waits.Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0) == true)
             {
                 DashBoardReady();
             }

@@ -65,7 +65,7 @@ namespace Selenium.V9DashboardWidget
             // A boolean Until either returns true or throws WebDriverTimeoutException after 60 s.
             // So when this line is reached, isPageLoaded is true.
             bool isPageLoaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-            .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (isPageLoaded)
             {

@@ -63,7 +63,7 @@ namespace Selenium.V9DashboardWidget
             // Until polls until document.readyState is "complete". If that takes longer than 60
             // seconds it throws WebDriverTimeoutException, so the test stops before the dashboard
             // is measured.
-            var pageLoaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            var pageLoaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if(pageLoaded == true)
             {
                 // Reuses the same _webDriver, so the session cookies from the login carry over to

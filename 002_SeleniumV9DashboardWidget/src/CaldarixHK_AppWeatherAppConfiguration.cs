@@ -57,7 +57,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.FindElement(By.Id("kc-login")).Submit();
             // Waits up to 60 seconds for document.readyState to be "complete". A timeout throws,
             // and the dashboard step is skipped.
-            var pageLoaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            var pageLoaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if(pageLoaded == true)
             {
                 // Reuses the same _webDriver, so the login session applies to the configuration

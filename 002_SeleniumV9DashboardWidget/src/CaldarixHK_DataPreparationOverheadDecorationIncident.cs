@@ -53,7 +53,7 @@ namespace Selenium.V9DashboardWidget
 
             // Until keeps polling until the lambda returns true. After 60 seconds it throws
             // WebDriverTimeoutException, which stops the test before DashBoardReady is reached.
-            bool isPageWorking = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool isPageWorking = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (isPageWorking == true)
             {
                 DashBoardReady();

@@ -61,7 +61,7 @@ namespace Selenium.V9DashboardWidget
             // Until throws WebDriverTimeoutException instead of returning false, so the call below
             // is skipped only by an exception.
             bool pageIsReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (pageIsReady)
             {

@@ -53,7 +53,7 @@ namespace Selenium.V9DashboardWidget
             // This waits up to 60 seconds for document.readyState to be "complete". On timeout
             // Until throws rather than returning false.
             bool pageIsReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (pageIsReady)
             {

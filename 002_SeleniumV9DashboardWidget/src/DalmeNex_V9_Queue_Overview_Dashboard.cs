@@ -48,7 +48,7 @@ namespace Selenium.V9DashboardWidget
 
             // Until throws WebDriverTimeoutException after 60 seconds and does not return false,
             // so the if below only ever sees true.
-            bool pageloaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pageloaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageloaded)
             {
                 // The dashboard opens in the same browser session, so the sign-in cookies from the

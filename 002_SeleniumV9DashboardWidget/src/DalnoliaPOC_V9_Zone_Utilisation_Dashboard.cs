@@ -53,7 +53,7 @@ namespace Selenium.V9DashboardWidget
 
             // Polls for up to 60 seconds until document.readyState is "complete", so the dashboard
             // is only opened once the post-login page has fully loaded.
-            var completeWait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            var completeWait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (completeWait)
             {

@@ -61,7 +61,7 @@ namespace Selenium.V9DashboardWidget
             // Unlike the dashboard fixtures, this waits for document.readyState to be "complete"
             // rather than for a dashboard URL. It throws WebDriverTimeoutException after 60
             // seconds.
-            var waitForDashboard = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            var waitForDashboard = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if(waitForDashboard){
                 DashBoardReady();

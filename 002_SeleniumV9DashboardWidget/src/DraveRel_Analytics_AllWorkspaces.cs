@@ -49,7 +49,7 @@ namespace Selenium.V9DashboardWidget
             // wait returns.
             bool pageketReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d)
                 .ExecuteScript("return document.readyState")
-                .Equals("complete"));
+                .Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageketReady)
             {
                 DashBoardReady();

@@ -58,7 +58,7 @@ namespace Selenium.V9DashboardWidget
 
             // Until returns only once the lambda yields true and throws WebDriverTimeoutException
             // after 60 seconds. So the sign-in must finish loading before the page is opened.
-            var isDashboardReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            var isDashboardReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (isDashboardReady)
             {

@@ -50,7 +50,7 @@ namespace Selenium.V9DashboardWidget
             // Polls document.readyState for up to 60 seconds. WebDriverWait throws
             // WebDriverTimeoutException on timeout rather than returning false, so the if below
             // only ever sees true.
-            bool pageLoaded = new OpenQA.Selenium.Support.UI.WebDriverWait(_webDriver, TimeSpan.FromSeconds(60.00)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pageLoaded = new OpenQA.Selenium.Support.UI.WebDriverWait(_webDriver, TimeSpan.FromSeconds(60.00)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageLoaded)
             {
                 DashBoardReady();

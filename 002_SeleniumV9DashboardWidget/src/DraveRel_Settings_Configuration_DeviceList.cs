@@ -48,7 +48,7 @@ namespace Selenium.V9DashboardWidget
 
             // Waits up to 60 seconds for the document to finish loading. If that time runs out, a
             // WebDriverTimeoutException is thrown instead of false being returned.
-            bool pageLoaded = new OpenQA.Selenium.Support.UI.WebDriverWait(_webDriver, TimeSpan.FromSeconds(60.00)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pageLoaded = new OpenQA.Selenium.Support.UI.WebDriverWait(_webDriver, TimeSpan.FromSeconds(60.00)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageLoaded)
             {
                 DashBoardReady();

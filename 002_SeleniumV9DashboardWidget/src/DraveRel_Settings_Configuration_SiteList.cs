@@ -48,7 +48,7 @@ namespace Selenium.V9DashboardWidget
 
             // Polls up to 60 seconds for document.readyState to be complete. A timeout surfaces as
             // an exception, so pageLoaded is never false here.
-            bool pageLoaded = new OpenQA.Selenium.Support.UI.WebDriverWait(_webDriver, TimeSpan.FromSeconds(60.00)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pageLoaded = new OpenQA.Selenium.Support.UI.WebDriverWait(_webDriver, TimeSpan.FromSeconds(60.00)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageLoaded)
             {
                 DashBoardReady();

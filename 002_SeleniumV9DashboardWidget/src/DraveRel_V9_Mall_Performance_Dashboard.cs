@@ -60,7 +60,7 @@ namespace Selenium.V9DashboardWidget
             // readyState reaches "complete".
             bool IsPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until((d) =>
             {
-                return js.ExecuteScript("return document.readyState").Equals("complete");
+                return js.ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0;
             });
             if (IsPageReady == true)
             {

@@ -64,7 +64,7 @@ namespace Selenium.V9DashboardWidget
 
             // Waits up to 60 seconds for the document to finish loading after login; a timeout
             // throws instead of returning false.
-            Boolean isPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            Boolean isPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (isPageReady)
             {

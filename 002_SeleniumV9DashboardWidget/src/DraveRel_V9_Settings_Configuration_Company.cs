@@ -58,7 +58,7 @@ namespace Selenium.V9DashboardWidget
 
             // Waits up to 60 seconds for document.readyState to become "complete"; a timeout
             // throws and the settings pages are not opened.
-            Boolean isPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            Boolean isPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (isPageReady)
             {

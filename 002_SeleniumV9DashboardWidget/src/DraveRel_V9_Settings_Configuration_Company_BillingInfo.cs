@@ -60,7 +60,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.FindElement(By.Id("kc-login")).Submit();
             // Waits up to 60 seconds for document.readyState to become "complete". Until throws
             // WebDriverTimeoutException on timeout instead of returning false.
-            bool result = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool result = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (result)
             {
                 DashBoardReady();

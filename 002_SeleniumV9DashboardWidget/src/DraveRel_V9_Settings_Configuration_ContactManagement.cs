@@ -59,7 +59,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.FindElement(By.Id("kc-login")).Submit();
             // Waits up to 60 seconds for document.readyState to become "complete". A timeout
             // throws WebDriverTimeoutException, so DashBoardReady is never reached in that case.
-            bool result = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool result = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (result)
             {
                 DashBoardReady();

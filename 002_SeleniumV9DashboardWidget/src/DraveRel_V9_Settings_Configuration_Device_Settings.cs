@@ -59,7 +59,7 @@ namespace Selenium.V9DashboardWidget
             // Waits up to 60 s for the post-login page to reach readyState "complete". On timeout
             // Until throws, so DashBoardReady is never reached.
             bool isTrue = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-                           .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+                           .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
 
             if (isTrue) { DashBoardReady(); }

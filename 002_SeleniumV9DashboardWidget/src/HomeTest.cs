@@ -64,7 +64,7 @@ namespace Selenium.V9DashboardWidget
             // Until returns only once readyState is "complete", or it throws
             // WebDriverTimeoutException after 60 seconds, so DashBoardReady is reached only after
             // a loaded page.
-            bool isPageLoaded = new OpenQA.Selenium.Support.UI.WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool isPageLoaded = new OpenQA.Selenium.Support.UI.WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (isPageLoaded)
             {
                 DashBoardReady();
@@ -546,7 +546,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.FindElement(By.Id("password")).SendKeys("<password>");
             _webDriver.FindElement(By.Id("kc-login")).Submit();
 
-            bool isPageLoaded = new OpenQA.Selenium.Support.UI.WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool isPageLoaded = new OpenQA.Selenium.Support.UI.WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (isPageLoaded)
             {
                 DashBoardReady();

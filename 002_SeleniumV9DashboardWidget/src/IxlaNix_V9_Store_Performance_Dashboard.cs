@@ -58,7 +58,7 @@ namespace Selenium.V9DashboardWidget
 
             // Waits for document.readyState to be complete rather than for a URL change. It
             // returns true or throws WebDriverTimeoutException after 60 s.
-            var Waiting = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            var Waiting = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (Waiting == true)
             {

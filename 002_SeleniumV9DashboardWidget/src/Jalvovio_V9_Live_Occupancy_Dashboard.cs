@@ -52,7 +52,7 @@ namespace Selenium.V9DashboardWidget
 
             // Waits up to 60 seconds for document.readyState to be "complete" after submitting the
             // login form, before the dashboard is opened.
-            var completeWait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            var completeWait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (completeWait)
             {

@@ -63,7 +63,7 @@ namespace Selenium.V9DashboardWidget
             // WebDriverWait throws a timeout and DashBoardReady is not called.
             bool IsPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until((d) =>
             {
-                return js.ExecuteScript("return document.readyState").Equals("complete");
+                return js.ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0;
             });
             if (IsPageReady == true)
             {
@@ -253,7 +253,7 @@ namespace Selenium.V9DashboardWidget
 
             bool IsPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until((d) =>
             {
-                return js.ExecuteScript("return document.readyState").Equals("complete");
+                return js.ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0;
             });
             if (IsPageReady == true)
             {
@@ -426,7 +426,7 @@ namespace Selenium.V9DashboardWidget
 
             bool IsPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until((d) =>
             {
-                return js.ExecuteScript("return document.readyState").Equals("complete");
+                return js.ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0;
             });
             if (IsPageReady == true)
             {

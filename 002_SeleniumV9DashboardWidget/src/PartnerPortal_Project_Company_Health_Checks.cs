@@ -44,7 +44,7 @@ namespace Selenium.V9DashboardWidget
             // before the target page is opened.
             var raise = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
             .Until(d => {
-                return ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete");
+                return ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0;
             });
             if (raise)
             {

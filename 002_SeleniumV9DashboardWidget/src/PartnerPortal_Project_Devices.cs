@@ -42,11 +42,11 @@ namespace Selenium.V9DashboardWidget
             _webDriver.FindElement(By.Id("password")).SendKeys("<PASSWORD>");
             _webDriver.FindElement(By.Id("kc-login")).Submit();
 
-            // Sign-in is checked only by document readiness, so this page is opened even when the
-            // credentials were rejected.
+            // Sign-in is checked by document readiness and the sign-in button being gone, so this
+            // page is not opened when the credentials were rejected.
             var raise = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
             .Until(d => {
-                return ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete");
+                return ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0;
             });
             if (raise)
             {

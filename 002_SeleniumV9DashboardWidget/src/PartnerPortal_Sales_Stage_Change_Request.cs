@@ -52,7 +52,7 @@ namespace Selenium.V9DashboardWidget
             // returning false, so DashBoardReady runs whenever the wait returns.
             bool pageketReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d)
                 .ExecuteScript("return document.readyState")
-                .Equals("complete"));
+                .Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageketReady)
             {
                 DashBoardReady();

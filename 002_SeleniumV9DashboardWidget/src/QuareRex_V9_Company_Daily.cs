@@ -45,7 +45,7 @@ namespace Selenium.V9DashboardWidget
 
             // Until returns true or throws WebDriverTimeoutException after 60 seconds, and it
             // never returns false.
-            bool pageloaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pageloaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageloaded)
             {
                 // This reuses the session from the login above, so authentication carries over.

@@ -47,7 +47,7 @@ namespace Selenium.V9DashboardWidget
 
             // After submitting, this waits up to 60 seconds for document.readyState to be
             // complete. On timeout it throws instead of returning false.
-            bool pageloaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pageloaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageloaded)
             {
                 // The dashboard is opened in the same session, so the sign-in carries over.

@@ -45,7 +45,7 @@ namespace Selenium.V9DashboardWidget
 
             // This waits up to 60 seconds for document.readyState to be complete. A timeout
             // throws, so pageloaded is true whenever execution reaches the if.
-            bool pageloaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pageloaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageloaded)
             {
                 // The signed-in session from above is reused for the dashboard.

@@ -58,7 +58,7 @@ namespace Selenium.V9DashboardWidget
             var wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60));
             var javaScriptFinished = wait.Until(d =>
                 ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState")
-                .Equals("complete"));
+                .Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             // You can verify the sidebar Widgets from here
             if (javaScriptFinished)

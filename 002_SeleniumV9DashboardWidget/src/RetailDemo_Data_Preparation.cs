@@ -47,7 +47,7 @@ namespace Selenium.V9DashboardWidget
             // The data page is opened only after the sign-in response reaches readyState
             // "complete" within 60 seconds. A longer sign-in throws WebDriverTimeoutException and
             // ends the test.
-            Boolean loadnext = (new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            Boolean loadnext = (new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (loadnext == true)
             {

@@ -63,7 +63,7 @@ namespace Selenium.V9DashboardWidget
             // Until returns only once the condition holds; otherwise it throws
             // WebDriverTimeoutException after 60 seconds, and nothing here catches it.
             bool pageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-            .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (pageReady)
             {

@@ -56,7 +56,7 @@ namespace Selenium.V9DashboardWidget
             // dashboard step runs only after the document has fully loaded.
             bool ret = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).
                     ExecuteScript("return document.readyState").
-                    Equals("complete"));
+                    Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if ((bool) ret == true)
             {
                DashBoardReady();

@@ -57,7 +57,7 @@ namespace Selenium.V9DashboardWidget
             // throws, and the dashboard step is then skipped.
             bool ret = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).
                     ExecuteScript("return document.readyState").
-                    Equals("complete"));
+                    Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if ((bool) ret == true)
             {
                DashBoardReady();

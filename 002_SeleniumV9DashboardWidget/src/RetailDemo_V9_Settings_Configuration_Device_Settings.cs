@@ -59,7 +59,7 @@ namespace Selenium.V9DashboardWidget
             // Until throws on timeout rather than returning false, so the else path is never
             // reached.
             bool results = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d =>
-                ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+                ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (results == true)
             {
                 DashBoardReady();

@@ -52,7 +52,7 @@ namespace Selenium.V9DashboardWidget
             // Waits up to 60 seconds for readyState "complete" after login. Until throws on
             // timeout, so DashBoardReady is skipped only when an exception is thrown.
             bool results = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d =>
-                ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+                ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (results == true)
             {
                 DashBoardReady();

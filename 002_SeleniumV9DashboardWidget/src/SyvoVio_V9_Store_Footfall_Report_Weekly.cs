@@ -45,7 +45,7 @@ namespace Selenium.V9DashboardWidget
 
             // Until either returns true or throws after 60 seconds, so the pageloaded check never
             // sees false.
-            bool pageloaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pageloaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageloaded)
             {
                 // The report opens in the signed-in session set up above.

@@ -55,7 +55,7 @@ namespace Selenium.V9DashboardWidget
             // Waits up to 60 seconds for the post-login page to finish parsing. Until returns only
             // true or throws on timeout.
             bool isPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (isPageReady)
             {
                 DashBoardReady();

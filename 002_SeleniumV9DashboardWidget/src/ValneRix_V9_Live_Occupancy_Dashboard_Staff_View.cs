@@ -59,10 +59,10 @@ namespace Selenium.V9DashboardWidget
             //Click Sign-In button
             _webDriver.FindElement(By.Id("kc-login")).Submit();
 
-            // Only waits for the document after submit; a complete login page also passes, so
-            // success of sign-in is not checked here.
+            // Waits for the document after submit and for the sign-in button to be gone, so a
+            // login page shown again does not pass.
             bool isPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState")
-                .Equals("complete"));
+                .Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (isPageReady)
             {

@@ -604,9 +604,9 @@ namespace Selenium.V9DashboardWidget
             //click on the login button
             _webDriver.FindElement(By.Id("kc-login")).Submit();
 
-            // This check treats login as done when the document finishes loading, not when the
-            // dashboard URL appears as in the other fixtures.
-            bool Ready = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            // This check treats login as done when the document finishes loading without the
+            // sign-in button, not when the dashboard URL appears as in the other fixtures.
+            bool Ready = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (Ready) { DashBoardReady(); }
         }

@@ -49,10 +49,10 @@ namespace Selenium.V9DashboardWidget {
             _webDriver.FindElement(By.Id("password")).SendKeys("<password>"); 
             _webDriver.FindElement(By.Id("kc-login")).Submit();
 
-            // After login this waits only for document.readyState "complete", not for any
-            // particular URL. A timeout throws before the dashboard step.
+            // After login this waits for document.readyState "complete" and the sign-in button to
+            // be gone, not for any particular URL. A timeout throws before the dashboard step.
             bool readyPage = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-            .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (readyPage) {
                 DashBoardReady();

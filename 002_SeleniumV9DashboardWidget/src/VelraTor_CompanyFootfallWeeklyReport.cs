@@ -54,7 +54,7 @@ namespace Selenium.V9DashboardWidget
                 .Until(d => 
                     ((IJavaScriptExecutor) d)
                     .ExecuteScript("return document.readyState")
-                    .Equals("complete"));
+                    .Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if(pageLoad)
             {

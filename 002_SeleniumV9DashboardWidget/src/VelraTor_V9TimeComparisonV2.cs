@@ -48,7 +48,7 @@ namespace Selenium.V9DashboardWidget
             // Polls up to 60 seconds for document.readyState to be "complete". On timeout Until
             // throws WebDriverTimeoutException rather than returning false, so the if below is
             // only reached with true.
-            bool pageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageReady)
             {
                 DashBoardReady();

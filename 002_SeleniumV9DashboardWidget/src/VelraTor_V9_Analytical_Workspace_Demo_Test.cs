@@ -48,7 +48,7 @@ namespace Selenium.V9DashboardWidget
 
             // Until throws WebDriverTimeoutException after 60 seconds, so a slow login fails the
             // test before any log entry is written.
-            bool pageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageReady)
             {
                 DashBoardReady();

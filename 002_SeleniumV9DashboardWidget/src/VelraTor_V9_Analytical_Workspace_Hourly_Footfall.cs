@@ -43,7 +43,7 @@ namespace Selenium.V9DashboardWidget
 
             // A timeout throws here, skipping DashBoardReady and so skipping all logging and
             // health checks.
-            bool pageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageReady)
             {
                 DashBoardReady();

@@ -56,7 +56,7 @@ namespace Selenium.V9DashboardWidget
             // The wait ends once document.readyState is "complete" after the login form is
             // submitted. Until returns only when the condition holds; otherwise it throws
             // WebDriverTimeoutException after 60 seconds, and this method does not catch it.
-            bool pageLoaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pageLoaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageLoaded)
             {
                 DashBoardReady();

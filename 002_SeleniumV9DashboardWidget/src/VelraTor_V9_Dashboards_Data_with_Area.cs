@@ -52,7 +52,7 @@ namespace Selenium.V9DashboardWidget
             // This waits up to 60 s for document.readyState to be "complete" after submitting the
             // login form.
             bool isPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-                .Until(d => (((IJavaScriptExecutor)d).ExecuteScript("return document.readyState")).Equals("complete"));
+                .Until(d => (((IJavaScriptExecutor)d).ExecuteScript("return document.readyState")).Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (isPageReady)
             {

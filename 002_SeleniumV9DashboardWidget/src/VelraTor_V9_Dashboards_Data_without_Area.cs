@@ -49,10 +49,10 @@ namespace Selenium.V9DashboardWidget
 
             _webDriver.FindElement(By.Id("kc-login")).Submit();
 
-            // Here the login waits only for document.readyState to be "complete", not for a
-            // particular URL.
+            // Here the login waits for document.readyState to be "complete" and the sign-in
+            // button to be gone, not for a particular URL.
             bool isPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-                .Until(d => (((IJavaScriptExecutor)d).ExecuteScript("return document.readyState")).Equals("complete"));
+                .Until(d => (((IJavaScriptExecutor)d).ExecuteScript("return document.readyState")).Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (isPageReady)
             {

@@ -55,11 +55,11 @@ namespace Selenium.V9DashboardWidget
 
             _webDriver.FindElement(By.Id("kc-login")).Submit();
 
-            // This check waits for document.readyState to be "complete", not for a viewer URL. It
-            // can therefore succeed on any page that finishes loading, including the sign-in page.
+            // This check waits for document.readyState to be "complete" and the sign-in button to
+            // be gone, not for a viewer URL.
             // Until returns true or throws after 60 seconds.
             var res = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d =>
-                ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+                ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (res)
             {

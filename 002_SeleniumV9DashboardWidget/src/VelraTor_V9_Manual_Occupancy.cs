@@ -50,7 +50,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.FindElement(By.Id("kc-login")).Submit();
             //Wait until page load
             bool pageLoaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-            .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             // WebDriverWait.Until throws WebDriverTimeoutException on timeout rather than
             // returning false, so this branch is reached only after the document reports

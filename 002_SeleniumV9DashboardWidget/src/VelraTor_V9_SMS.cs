@@ -73,7 +73,7 @@ namespace Selenium.V9DashboardWidget
             // this line returns, bResult is true.
             bool bResult = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d =>
              {
-                 return ((string)((IJavaScriptExecutor)d).ExecuteScript("return document.readyState", new object[0])).Equals("complete");
+                 return ((string)((IJavaScriptExecutor)d).ExecuteScript("return document.readyState", new object[0])).Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0;
              });
 
             // The dashboard is opened only after the login page reports readyState "complete".

@@ -72,7 +72,7 @@ namespace Selenium.V9DashboardWidget
             // bResult is therefore true whenever execution continues past it.
             bool bResult = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d =>
              {
-                 return ((string)((IJavaScriptExecutor)d).ExecuteScript("return document.readyState", new object[0])).Equals("complete");
+                 return ((string)((IJavaScriptExecutor)d).ExecuteScript("return document.readyState", new object[0])).Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0;
              });
 
             // The dashboard step starts only after the login response page reports readyState

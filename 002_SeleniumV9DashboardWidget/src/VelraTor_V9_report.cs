@@ -51,7 +51,7 @@ namespace Selenium.V9DashboardWidget
 
             // Unlike the other pages, this waits for document.readyState to be complete rather
             // than for a viewer URL; Until throws after 60 seconds instead of returning false.
-            bool hasLoad = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60.00)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool hasLoad = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60.00)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (hasLoad)
             {
                 DashBoardReady();

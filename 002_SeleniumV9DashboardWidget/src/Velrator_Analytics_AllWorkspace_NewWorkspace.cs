@@ -51,7 +51,7 @@ namespace Selenium.V9DashboardWidget
             // This allows up to 60 seconds for the post-login readyState to become "complete".
             // Until throws on timeout.
             bool pageIsReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (pageIsReady)
             {

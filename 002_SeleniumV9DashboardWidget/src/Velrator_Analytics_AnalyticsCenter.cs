@@ -49,7 +49,7 @@ namespace Selenium.V9DashboardWidget
 
             // Waits up to 60 seconds for the login redirect to finish before the analytics page is
             // opened.
-            var isComplete = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            var isComplete = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (isComplete == true) {
                 DashBoardReady();
             }

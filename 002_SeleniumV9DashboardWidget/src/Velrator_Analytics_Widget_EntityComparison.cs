@@ -56,7 +56,7 @@ namespace Selenium.V9DashboardWidget
             // WebDriverTimeoutException instead of returning false, so the check below only sees
             // true.
             WebDriverWait wait = new WebDriverWait(_webDriver, new TimeSpan(0, 0, 60));
-            bool bValidatePage = wait.Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool bValidatePage = wait.Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (bValidatePage == true)
             {
                 //Call the method to test the page loading.

@@ -64,7 +64,7 @@ namespace Selenium.V9DashboardWidget {
             // Waits up to 60 seconds for document.readyState to be "complete" after login. On
             // timeout, WebDriverTimeoutException ends the test before the dashboard step runs.
             bool readyPage = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             // Until returns only true or throws, so this branch runs whenever the wait above
             // succeeds.

@@ -57,7 +57,7 @@ namespace Selenium.V9DashboardWidget
             // after 60 s. So whenever execution reaches the next line, loadingFinished is true.
             bool loadingFinished = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
             .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState")
-            .Equals("complete"));
+            .Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (loadingFinished)
             {

@@ -63,7 +63,7 @@ namespace Selenium.V9DashboardWidget
             // the check below only sees true. The login failing therefore fails the test instead
             // of skipping the page check.
             var result = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-            .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (result)
             {
                 // Runs in the same browser session, so the page opens with the cookies from the

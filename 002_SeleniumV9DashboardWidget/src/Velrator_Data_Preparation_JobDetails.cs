@@ -61,7 +61,7 @@ namespace Selenium.V9DashboardWidget
             // Until throws on timeout instead of returning false, so reaching the check below
             // means the login page finished loading.
             var result = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-            .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (result)
             {
                 // Reuses the signed-in session, so the job page is requested with the login

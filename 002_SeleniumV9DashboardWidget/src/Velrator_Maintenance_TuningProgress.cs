@@ -59,7 +59,7 @@ namespace Selenium.V9DashboardWidget
             // Until throws WebDriverTimeoutException after 60 seconds, so this branch is taken
             // only once the page reports readyState complete.
             var result = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-            .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (result)
             {
                 DashBoardReady();

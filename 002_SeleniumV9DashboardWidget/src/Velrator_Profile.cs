@@ -57,7 +57,7 @@ namespace Selenium.V9DashboardWidget
             // Until throws on timeout, so the page check runs only after the login page loaded
             // completely.
             var result = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-            .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (result)
             {

@@ -52,7 +52,7 @@ namespace Selenium.V9DashboardWidget
 
             // Until returns only once the condition holds and throws WebDriverTimeoutException
             // after 60 seconds, so the check below never sees false.
-            bool pagereadystatus = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pagereadystatus = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (pagereadystatus == true)
             {

@@ -53,7 +53,7 @@ namespace Selenium.V9DashboardWidget
 
             // The wait polls document.readyState for up to 60 seconds. On timeout it throws
             // instead of returning false, so the branch below only ever runs with true.
-            bool pagereadystatus = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pagereadystatus = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (pagereadystatus == true)
             {

@@ -52,7 +52,7 @@ namespace Selenium.V9DashboardWidget
 
             // WebDriverWait polls for up to 60 seconds. Failure surfaces as
             // WebDriverTimeoutException rather than a false result.
-            bool pagereadystatus = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pagereadystatus = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (pagereadystatus == true)
             {

@@ -53,7 +53,7 @@ namespace Selenium.V9DashboardWidget
 
             // Waits up to 60 seconds for document.readyState to become complete. A timeout throws,
             // so pagereadystatus is true whenever execution continues.
-            bool pagereadystatus = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pagereadystatus = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (pagereadystatus == true)
             {

@@ -52,7 +52,7 @@ namespace Selenium.V9DashboardWidget
 
             // The login page gets up to 60 seconds to reach readyState complete. A timeout throws
             // instead of yielding false.
-            bool pagereadystatus = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pagereadystatus = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (pagereadystatus == true)
             {

@@ -50,7 +50,7 @@ namespace Selenium.V9DashboardWidget
             // WebDriverTimeoutException instead of returning false, and the dashboard step is then
             // skipped.
             bool dashboardReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d =>
-               ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+               ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (dashboardReady)
             {
                 DashBoardReady();

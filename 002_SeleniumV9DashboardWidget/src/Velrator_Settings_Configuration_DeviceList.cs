@@ -49,7 +49,7 @@ namespace Selenium.V9DashboardWidget
             // Polls until readyState is "complete". If 60 seconds pass first,
             // WebDriverTimeoutException is thrown and DashBoardReady is not reached.
             bool dashboardReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d =>
-               ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+               ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (dashboardReady)
             {
                 DashBoardReady();

@@ -47,7 +47,7 @@ namespace Selenium.V9DashboardWidget
             // Returns only when readyState equals "complete". A 60-second timeout throws, and
             // DashBoardReady is never called.
             bool dashboardReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d =>
-               ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+               ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (dashboardReady)
             {
                 DashBoardReady();

@@ -48,7 +48,7 @@ namespace Selenium.V9DashboardWidget
             // Until returns only when the document is complete. A timeout after 60 seconds throws,
             // so DashBoardReady is skipped.
             bool dashboardReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d =>
-               ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+               ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (dashboardReady)
             {
                 DashBoardReady();

@@ -46,7 +46,7 @@ namespace Selenium.V9DashboardWidget
             // Polls until readyState is "complete". A 60-second timeout throws, and the page check
             // below does not run.
             bool dashboardReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d =>
-               ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+               ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (dashboardReady)
             {
                 DashBoardReady();

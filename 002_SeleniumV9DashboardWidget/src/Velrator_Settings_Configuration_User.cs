@@ -59,7 +59,7 @@ namespace Selenium.V9DashboardWidget
 
             // Wait until the DOM is ready
             var isPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-                .Until((driverX) => ((IJavaScriptExecutor)driverX).ExecuteScript("return document.readyState").Equals("complete"));
+                .Until((driverX) => ((IJavaScriptExecutor)driverX).ExecuteScript("return document.readyState").Equals("complete") && driverX.FindElements(By.Id("kc-login")).Count == 0);
 
             // Until returns only once the condition holds and otherwise throws a timeout, so the
             // page step runs only after the document reports complete.

@@ -57,7 +57,7 @@ namespace Selenium.V9DashboardWidget
 
             // Wait until the DOM is ready
             var isPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-                .Until((driverX) => ((IJavaScriptExecutor)driverX).ExecuteScript("return document.readyState").Equals("complete"));
+                .Until((driverX) => ((IJavaScriptExecutor)driverX).ExecuteScript("return document.readyState").Equals("complete") && driverX.FindElements(By.Id("kc-login")).Count == 0);
 
             // This runs only after document.readyState is "complete". Otherwise the wait throws
             // after 60 seconds.

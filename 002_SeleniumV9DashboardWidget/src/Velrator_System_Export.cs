@@ -57,7 +57,7 @@ namespace Selenium.V9DashboardWidget
             // After the form is submitted, this waits up to 60 seconds for document.readyState to
             // be "complete". If it times out, Until throws WebDriverTimeoutException rather than
             // returning false, so the if below only ever sees true.
-            bool pageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageReady)
             {
                 DashBoardReady();

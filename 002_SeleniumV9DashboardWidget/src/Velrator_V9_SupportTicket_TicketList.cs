@@ -59,7 +59,7 @@ namespace Selenium.V9DashboardWidget
             bool success = wait.Until(d =>
             {
                 object pageReady = ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState");
-                return pageReady.Equals("complete");
+                return pageReady.Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0;
             });
 
             if (success)

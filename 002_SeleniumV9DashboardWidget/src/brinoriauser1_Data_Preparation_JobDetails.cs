@@ -42,7 +42,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.FindElement(OpenQA.Selenium.By.Id("kc-login")).Submit();
 
             // Wait until the DOM is fully loaded , "document.readyState" is JavaScript ,
-            bool IsPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool IsPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (IsPageReady == true)
             {
                 DashBoardReady();

@@ -51,7 +51,7 @@ namespace Selenium.V9DashboardWidget
             // Until either returns true or throws WebDriverTimeoutException after 60 seconds, so
             // the branch below only runs once readyState is "complete".
             bool pageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageReady == true)
             {
                 DashBoardReady();

@@ -47,7 +47,7 @@ namespace Selenium.V9DashboardWidget
             // Waits up to 60 seconds for document.readyState "complete"; on timeout Until throws
             // instead of returning false.
             bool pageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageReady == true)
             {
                 DashBoardReady();

@@ -47,7 +47,7 @@ namespace Selenium.V9DashboardWidget
             // Until returns only once readyState is "complete"; after 60 seconds it throws
             // WebDriverTimeoutException.
             bool pageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (pageReady == true)
             {
                 DashBoardReady();

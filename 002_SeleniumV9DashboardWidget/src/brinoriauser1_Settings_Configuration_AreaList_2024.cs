@@ -47,7 +47,7 @@ namespace Selenium.V9DashboardWidget
             // Waits up to 60 seconds for document.readyState to be "complete" after the login
             // submit. If that never happens, Until throws WebDriverTimeoutException, so a false
             // value is not expected here.
-            bool pageReady = (new WebDriverWait(this._webDriver, TimeSpan.FromSeconds(60))).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pageReady = (new WebDriverWait(this._webDriver, TimeSpan.FromSeconds(60))).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (pageReady)
             {

@@ -43,7 +43,7 @@ namespace Selenium.V9DashboardWidget
             this._webDriver.FindElement(By.Id("kc-login")).Submit();
 
             // Waits up to 60 seconds for the post-login page to finish loading. A timeout throws.
-            bool pageReady = (new WebDriverWait(this._webDriver, TimeSpan.FromSeconds(60))).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool pageReady = (new WebDriverWait(this._webDriver, TimeSpan.FromSeconds(60))).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             if (pageReady)
             {

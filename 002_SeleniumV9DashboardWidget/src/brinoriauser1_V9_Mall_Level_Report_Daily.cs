@@ -59,7 +59,7 @@ namespace Selenium.V9DashboardWidget
             // Until returns true once readyState is "complete" and throws
             // WebDriverTimeoutException after 60 seconds.
             var pageLoaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-              .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+              .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
 
             if (pageLoaded)

@@ -51,7 +51,7 @@ namespace Selenium.V9DashboardWidget
 
             // Wait for the page to load
             var complete = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60))
-                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+                .Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
 
             // Check if the page has finished loading
             if (complete)

@@ -52,7 +52,7 @@ namespace Selenium.V9DashboardWidget
 
             // Until throws on timeout rather than returning false, so DashBoardReady only runs
             // once readyState is complete.
-            bool isPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool isPageReady = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (isPageReady)
             {
                 DashBoardReady();

@@ -61,7 +61,7 @@ namespace Selenium.V9DashboardWidget
 
             // Until returns only true or throws WebDriverTimeoutException after 60 seconds, so the
             // else branch of the check below is never taken.
-            bool isPageLoaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete"));
+            bool isPageLoaded = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60)).Until(d => ((IJavaScriptExecutor)d).ExecuteScript("return document.readyState").Equals("complete") && d.FindElements(By.Id("kc-login")).Count == 0);
             if (isPageLoaded)
             {
                 DashBoardReady();
