@@ -2,7 +2,8 @@
 // here. It doesn't rebuild the portal: it serves what the page checks look up.
 //   https://127.0.0.1:8443  every portal host (Chromium's --host-resolver-rules send them here):
 //                           sign-in at /, then any path is a page that loads two widgets with jQuery
-//   http://127.0.0.1:5080   POST and GET /api/ServiceHealthCheckLog
+//   http://127.0.0.1:5080   POST and GET /api/ServiceHealthCheckLog; PUT /api/stall/true (or
+//                           /false) holds every widget request open, so no page settles
 using System.Collections.Concurrent;
 using System.Net;
 using System.Security.Cryptography;
@@ -21,6 +22,7 @@ var sessions = new ConcurrentDictionary<string, string>();
 var healthChecks = new ConcurrentQueue<HealthCheck>();
 const string SessionCookie = "V9SESSION";
 string[] widgets = { "Summary", "Trend" };
+bool stalled = false;
 
 app.MapGet("/", (HttpContext context) => SignInPage(context.Request.Host.Host, ""));
 
@@ -40,11 +42,15 @@ app.MapPost("/login", (HttpContext context) =>
 
 app.MapGet("/jquery.js", () => Results.File("/usr/share/javascript/jquery/jquery.min.js", "text/javascript"));
 
-app.MapGet("/v9/dashboard/DashboardItemGetAction", (HttpContext context, string itemName, string page) =>
+app.MapGet("/v9/dashboard/DashboardItemGetAction", async (HttpContext context, string itemName, string page) =>
 {
     if (!sessions.TryGetValue(context.Request.Cookies[SessionCookie] ?? "", out string user))
     {
         return Results.Unauthorized();
+    }
+    while (stalled && !context.RequestAborted.IsCancellationRequested)
+    {
+        await Task.Delay(200);
     }
     return Results.Json(new { itemName, page, user, host = context.Request.Host.Host, servedUtc = DateTime.UtcNow });
 });
@@ -61,6 +67,8 @@ app.MapPost("/api/ServiceHealthCheckLog", (HealthCheck entry) =>
 });
 
 app.MapGet("/api/ServiceHealthCheckLog", () => healthChecks.ToArray());
+
+app.MapPut("/api/stall/{on}", (bool on) => stalled = on);
 
 app.MapFallback((HttpContext context) =>
 {

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using NUnit.Framework;
+using NUnit.Framework.Internal;
 using OpenQA.Selenium;
 using OpenQA.Selenium.Support.UI;
 using Selenium.DBManager.DbContexts;
@@ -58,20 +60,42 @@ namespace Selenium.V9DashboardWidget.Tests
         }
 
         [Test]
+        public void Fixture_FailsWhenThePageNeverSettles()
+        {
+            Stall(true);
+            try
+            {
+                RunFixture(new V9_Analytics_Centre(), f => f.start_Browser(), f => f.CorrectLoginCredential(), f => f.close_Browser(),
+                    new Guid("08dd6053-ad65-4f9a-8025-db9aa2851c53"), 10, typeof(AssertionException));
+            }
+            finally
+            {
+                Stall(false);
+            }
+        }
+
+        [Test]
         public void PartnerFixture_SignsInOnThePartnerPortal()
         {
             RunFixture(new PartnerPortal_Project_Company(), f => f.start_Browser(), f => f.CorrectLoginCredential(), f => f.close_Browser(),
                 Guid.Parse("08dce77b-02ab-4640-8175-b9cc34ed026a"), 5);
         }
 
-        private static void RunFixture<T>(T fixture, Action<T> setUp, Action<T> test, Action<T> tearDown, Guid healthId, int healthEntries)
+        private static void RunFixture<T>(T fixture, Action<T> setUp, Action<T> test, Action<T> tearDown, Guid healthId, int healthEntries,
+            Type outcome = null)
         {
             Environment.SetEnvironmentVariable("V9_RESULTS_DB", "Data Source=" + Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db"));
             var start = DateTime.UtcNow;
             setUp(fixture);
             try
             {
-                Assert.Throws<SuccessException>(() => test(fixture));
+                // The fixture's own Assert.Fail would fail this test too, so it runs isolated.
+                Exception thrown = null;
+                using (new TestExecutionContext.IsolatedContext())
+                {
+                    try { test(fixture); } catch (Exception e) { thrown = e; }
+                }
+                Assert.That(thrown, Is.TypeOf(outcome ?? typeof(SuccessException)));
             }
             finally
             {
@@ -83,6 +107,15 @@ namespace Selenium.V9DashboardWidget.Tests
             }
             var entries = ResultsAndHealthTests.HealthEntries().Where(e => e.Id == healthId && e.CreatedUtcDateTime >= start);
             Assert.That(entries.Count(), Is.EqualTo(healthEntries));
+        }
+
+        private static void Stall(bool on)
+        {
+            using (var client = new HttpClient())
+            {
+                var url = new Uri(new Uri(Environment.GetEnvironmentVariable("V9_HEALTHCHECK_URL")), "/api/stall/" + on);
+                client.PutAsync(url, null).Result.EnsureSuccessStatusCode();
+            }
         }
     }
 }
