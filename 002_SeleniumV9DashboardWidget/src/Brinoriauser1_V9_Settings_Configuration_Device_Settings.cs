@@ -252,6 +252,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        Status = false;
                     }
 
                     TimeSpan afterCompletePageLoadLeft = DateTime.Now - beforeStartLeftPageLoad;
@@ -329,6 +330,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        Status = false;
                     }
 
                     TimeSpan afterCompletePage2Load = DateTime.Now - beforeStartPage2Load;
@@ -403,6 +405,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        Status = false;
                     }
 
                     TimeSpan afterCompletePage3Load = DateTime.Now - beforeStartPage3Load;
@@ -476,6 +479,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        Status = false;
                     }
 
                     TimeSpan afterCompletePage4Load = DateTime.Now - beforeStartPage4Load;
@@ -549,6 +553,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        Status = false;
                     }
 
                     TimeSpan afterCompletePage5Load = DateTime.Now - beforeStartPage5Load;

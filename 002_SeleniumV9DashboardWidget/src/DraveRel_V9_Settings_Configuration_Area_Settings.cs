@@ -309,6 +309,7 @@ namespace Selenium.V9DashboardWidget
                     });
 
                     _webDriver.FindElement(By.XPath("//div[@class='dx-item dx-tab']//span[text()='Operating Hours']")).Click();
+                    hasPageLoaded = false;
                     try
                     {
                         var waitFeaturedExperience = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));

@@ -248,8 +248,8 @@ namespace Selenium.V9DashboardWidget
                             }
                         });
 
-                        // The flag is set again for each tab, so a log entry's PageLoaded can
-                        // still show true after this wait times out, if an earlier step set it.
+                        // The flag is set again for each tab and cleared when its wait times out,
+                        // so a log entry's PageLoaded is that tab's own result.
                         Console.WriteLine("Page Ready");
                         hasPageLoaded = true;
 
@@ -257,6 +257,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        hasPageLoaded = false;
                     }
 
                     TimeSpan timeTaken101 = DateTime.Now - startTime101;
@@ -336,6 +337,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        hasPageLoaded = false;
                     }
 
                     TimeSpan timeTaken102 = DateTime.Now - startTime102;
@@ -412,6 +414,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        hasPageLoaded = false;
                     }
 
                     TimeSpan timeTaken103 = DateTime.Now - startTime103;
@@ -488,6 +491,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        hasPageLoaded = false;
                     }
 
                     TimeSpan timeTaken104 = DateTime.Now - startTime104;

@@ -130,8 +130,7 @@ namespace Selenium.V9DashboardWidget
                         });
                         Console.WriteLine("Page Ready");
                         // Only this line and the matching ones after each tab wait set success
-                        // before logging. A tab that times out keeps whatever value the earlier
-                        // tabs left.
+                        // before logging. A tab that times out sets it back to false.
                         pageload_success = true;
                     }
                     catch (WebDriverTimeoutException)
@@ -241,6 +240,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        pageload_success = false;
                     }
 
                     // This tab's clock started before the wait for the tab to become clickable, so
@@ -315,6 +315,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        pageload_success = false;
                     }
 
                     TimeSpan ts_endtime4 = DateTime.Now - loadStartDateTime4;
@@ -388,6 +389,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        pageload_success = false;
                     }
 
                     TimeSpan ts_endtime5 = DateTime.Now - loadStartDateTime5;
@@ -459,6 +461,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        pageload_success = false;
                     }
 
                     TimeSpan ts_endtime6 = DateTime.Now - loadStartDateTime6;
@@ -708,6 +711,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        pageload_success = false;
                     }
 
                     // Includes the wait for the tab to become clickable, because the mark was

@@ -124,8 +124,8 @@ namespace Selenium.V9DashboardWidget
                             }
                         });
                         Console.WriteLine("Page Ready");
-                        // Later tabs never reset result, so a true set here is also logged for
-                        // every following tab unless something sets it back to false.
+                        // Each later tab sets result again, and a timeout there sets it back to
+                        // false.
                         result = true;
                     }
                     catch (WebDriverTimeoutException)
@@ -228,6 +228,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        result = false;
                     }
 
                     // Calculate elapsed time
@@ -297,6 +298,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        result = false;
                     }
 
                     // Calculate elapsed time
@@ -366,6 +368,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        result = false;
                     }
 
                     // Calculate elapsed time
@@ -435,6 +438,7 @@ namespace Selenium.V9DashboardWidget
                     catch (WebDriverTimeoutException)
                     {
                         Console.WriteLine("Element not found");
+                        result = false;
                     }
 
                     // Calculate elapsed time

@@ -559,10 +559,12 @@ public class Velrator_V9_Settings_Configuration_Company
                         }
                     });
                     Console.WriteLine("Page Ready");
+                    pass = true;
                 }
                 catch (WebDriverTimeoutException)
                 {
                     Console.WriteLine("Element not found");
+                    pass = false;
                 }
 
                 PerfElapsed = DateTime.Now - PerfStart;
@@ -626,10 +628,12 @@ public class Velrator_V9_Settings_Configuration_Company
                         }
                     });
                     Console.WriteLine("Page Ready");
+                    pass = true;
                 }
                 catch (WebDriverTimeoutException)
                 {
                     Console.WriteLine("Element not found");
+                    pass = false;
                 }
 
                 PerfElapsed = DateTime.Now - PerfStart;
@@ -693,10 +697,12 @@ public class Velrator_V9_Settings_Configuration_Company
                         }
                     });
                     Console.WriteLine("Page Ready");
+                    pass = true;
                 }
                 catch (WebDriverTimeoutException)
                 {
                     Console.WriteLine("Element not found");
+                    pass = false;
                 }
 
                 PerfElapsed = DateTime.Now - PerfStart;
@@ -762,10 +768,12 @@ public class Velrator_V9_Settings_Configuration_Company
                         }
                     });
                     Console.WriteLine("Page Ready");
+                    pass = true;
                 }
                 catch (WebDriverTimeoutException)
                 {
                     Console.WriteLine("Element not found");
+                    pass = false;
                 }
 
                 PerfElapsed = DateTime.Now - PerfStart;
