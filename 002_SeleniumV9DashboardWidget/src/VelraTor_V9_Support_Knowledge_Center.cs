@@ -155,7 +155,7 @@ namespace Selenium.V9DashboardWidget
            
        
                
-                // Result captures readiness before the later assignment changes it. Loadingtime is
+                // Result captures readiness as measured by the waits above. Loadingtime is
                 // rounded to two places, for example 4.018 seconds becomes 4.02.
                 var pageLoadDetails = new
                 {
