@@ -149,8 +149,8 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> metrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = metrics;
 
-                // Status captures testCaseResult at this point. A later assignment does not change
-                // the logged value. For example, 12.3456 seconds is logged as 12.35.
+                // Status captures testCaseResult as the waits above left it. For example,
+                // 12.3456 seconds is logged as 12.35.
                 var result = new
                 {
                     TestDateTime = DateTime.Now,

@@ -159,7 +159,7 @@ namespace Selenium.V9DashboardWidget
            
        
                
-                // Result records readiness before the later assignment changes it. Loadingtime is
+                // Result records readiness as measured by the waits above. Loadingtime is
                 // rounded to two places, for example 2.3456 seconds becomes 2.35.
                 var pageLoadDetails = new
                 {

@@ -154,7 +154,7 @@ namespace Selenium.V9DashboardWidget
            
        
                
-                // Result records readiness before the later assignment changes it. Loadingtime is
+                // Result records readiness as measured by the waits above. Loadingtime is
                 // rounded to two places, for example 1.237 seconds becomes 1.24.
                 var pageLoadDetails = new
                 {

@@ -154,7 +154,7 @@ namespace Selenium.V9DashboardWidget
            
        
                
-                // Result captures readiness before the later assignment changes it. Loadingtime is
+                // Result captures readiness as measured by the waits above. Loadingtime is
                 // rounded to two places, for example 3.005 seconds becomes roughly 3.0 or 3.01
                 // depending on how the double is stored.
                 var pageLoadDetails = new
