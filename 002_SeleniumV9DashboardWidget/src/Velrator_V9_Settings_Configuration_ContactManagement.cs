@@ -158,7 +158,7 @@ namespace Selenium.V9DashboardWidget
                     var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                     driverUtil.PerformanceMetrics = PerformanceMetrics;
 
-                    // Each record's testResult is passResult as the wait before it left it.
+                    // Each record's testResult is passResult as the waits before it left it.
                     var logRecord = new
                     {
                         TestTime = DateTime.Now,
@@ -209,8 +209,8 @@ namespace Selenium.V9DashboardWidget
 
                     try
                     {
-                        // A timeout here is only printed, so the Technical record is still
-                        // written.
+                        // A timeout here marks the run as failed, and the Technical record is
+                        // still written.
                         WebDriverWait wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
 
                         wait.Until(driver =>
@@ -228,7 +228,6 @@ namespace Selenium.V9DashboardWidget
                         });
 
                         Console.WriteLine("Page Ready");
-                        passResult = true;
                     }
                     catch (WebDriverTimeoutException)
                     {
@@ -290,7 +289,8 @@ namespace Selenium.V9DashboardWidget
 
                     try
                     {
-                        // A timeout here is only printed, so the Data record is still written.
+                        // A timeout here marks the run as failed, and the Data record is still
+                        // written.
                         WebDriverWait wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
 
                         wait.Until(driver =>
@@ -308,7 +308,6 @@ namespace Selenium.V9DashboardWidget
                         });
 
                         Console.WriteLine("Page Ready");
-                        passResult = true;
                     }
                     catch (WebDriverTimeoutException)
                     {
