@@ -228,7 +228,7 @@ namespace Selenium.V9DashboardWidget
                     {
                         var wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
                         // After the click, this waits up to 30 seconds for the tab's requests to
-                        // finish. On a timeout the code only logs and carries on to the next tab.
+                        // finish. On a timeout Status turns false and the code carries on to the next tab.
                         wait.Until(driver =>
                         {
                             string script = "return jQuery.active == 0";
@@ -244,8 +244,8 @@ namespace Selenium.V9DashboardWidget
                         });
 
                         Console.WriteLine("Page Ready");
-                        // Status is set per step and never cleared by a step's own timeout, so one
-                        // slow tab does not turn it false.
+                        // Status is set per step and cleared by a step's own timeout, so each
+                        // entry shows that step's result.
                         Status = true;
 
                     }

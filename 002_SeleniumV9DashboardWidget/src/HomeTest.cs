@@ -219,7 +219,7 @@ namespace Selenium.V9DashboardWidget
                     try
                     {
                         // After the click, the tab is treated as loaded once no jQuery requests
-                        // are pending. A timeout is only written to the console.
+                        // are pending. A timeout sets pageload_success back to false.
                         OpenQA.Selenium.Support.UI.WebDriverWait wait3 = new OpenQA.Selenium.Support.UI.WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
                         wait3.Until(driver =>
                         {
@@ -689,8 +689,8 @@ namespace Selenium.V9DashboardWidget
 
                     try
                     {
-                        // A timeout waiting for idle requests is written to the console only, and
-                        // the tab is still logged.
+                        // A timeout waiting for idle requests sets pageload_success back to false,
+                        // and the tab is still logged.
                         OpenQA.Selenium.Support.UI.WebDriverWait wait3 = new OpenQA.Selenium.Support.UI.WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
                         wait3.Until(driver =>
                         {

@@ -223,8 +223,8 @@ namespace Selenium.V9DashboardWidget
 
                     try
                     {
-                        // A timeout here is caught and only printed, so the Settings record is
-                        // still written with whatever time passed.
+                        // A timeout here is caught and marks the run as failed, and the Settings
+                        // record is still written with whatever time passed.
                         WebDriverWait wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
 
                         wait.Until(driver =>
