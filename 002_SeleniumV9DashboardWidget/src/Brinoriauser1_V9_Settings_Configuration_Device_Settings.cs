@@ -228,7 +228,8 @@ namespace Selenium.V9DashboardWidget
                     {
                         var wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
                         // After the click, this waits up to 30 seconds for the tab's requests to
-                        // finish. On a timeout Status turns false and the code carries on to the next tab.
+                        // finish. On a timeout Status turns false and the code carries on to the
+                        // next tab.
                         wait.Until(driver =>
                         {
                             string script = "return jQuery.active == 0";
