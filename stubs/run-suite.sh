@@ -18,5 +18,5 @@ for port in 8443 5080; do
 done
 export V9_HOST_RULES="MAP * 127.0.0.1:8443"
 export V9_HEALTHCHECK_URL="http://127.0.0.1:5080/api/ServiceHealthCheckLog"
-[ $# -gt 0 ] || set -- dotnet test 002_SeleniumV9DashboardWidget
+[ $# -gt 0 ] || set -- dotnet test Selenium.V9DashboardWidget
 "$@"
