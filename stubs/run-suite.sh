@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts the stand-in portal (stubs/V9Portal), waits for its ports, points the suite at it and
-# runs a command: by default the whole suite of part 002. The stand-in's output goes to V9Portal.log.
+# runs a command: by default the whole suite. The stand-in's output goes to V9Portal.log.
 #   stubs/run-suite.sh [command ...]
 set -u
 cd "$(dirname "$0")/.."
