@@ -131,16 +131,16 @@ namespace Selenium.V9DashboardWidget
                 // Elapsed is rounded from TotalSeconds, e.g. 3.456 becomes 3.46.
                 var pageTestResult = new
                 {
-                    Timestamp = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = Url_3,
-                    PageName = "Canteen Operation Review Dashboard",
-                    WidgetUrl = item["Url"],
-                    PageReady = isReady,
-                    TimeTakenInMilliseconds = Math.Round(elapsed.TotalSeconds, 2),
-                    CustomerId = 18430,
-                    WidgetLoadTime = item["LoadTime"],
-                    WidgetTotalTransferredKB = item["TotalTransferredKB"],
-                    WidgetTotalResourcesKB = item["TotalResourcesKB"],
+                    WebsiteName = "Canteen Operation Review Dashboard",
+                    MethodName = item["Url"],
+                    TestResult = isReady,
+                    Duration = Math.Round(elapsed.TotalSeconds, 2),
+                    CompanyId = 18430,
+                    LoadTime = item["LoadTime"],
+                    TotalTransferredKB = item["TotalTransferredKB"],
+                    TotalResourcesKB = item["TotalResourcesKB"],
                     WidgetName = item["WidgetName"]
                 };
                 pageTestResultLog.CreateLog(pageTestResult);

@@ -83,7 +83,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(url);
             _webDriver.Navigate().GoToUrl(url);
 
-            // The clock starts after GoToUrl returns, so the first TimeTaken covers only the
+            // The clock starts after GoToUrl returns, so the first Duration covers only the
             // background-request waits, not the navigation.
             DateTime startDt = DateTime.Now;
             bool pageload_success = false;
@@ -156,7 +156,7 @@ namespace Selenium.V9DashboardWidget
 
 
                     // Seconds between the start mark and now. For example, 3.456 s is logged as
-                    // TimeTaken 3.46.
+                    // Duration 3.46.
                     TimeSpan ts_endtime = DateTime.Now - startDt;
                     string endtime = string.Format("{0:0.00}", ts_endtime.TotalSeconds);
                     // The keys LoadTime, TotalTransferredKB and TotalResourcesKB are read below.
@@ -168,21 +168,21 @@ namespace Selenium.V9DashboardWidget
                     // last tab only.
                     driverUtil.PerformanceMetrics = timings;
 
-                    // Status records pageload_success as it is at this moment, not the final test
-                    // outcome.
+                    // TestResult records pageload_success as it is at this moment, not the final
+                    // test outcome.
                     var testResult = new
                     {
-                        Date = System.DateTime.Now,
-                        URL = url,
-                        PageName = "V9 Configuration_CompanySettings > Settings Tab",
-                        Page = url,
-                        Status = (pageload_success == true),
-                        TimeTaken = Math.Round(ts_endtime.TotalSeconds, 2),
-                        Timeout_sec = 19011,
+                        DateTime = System.DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_CompanySettings > Settings Tab",
+                        MethodName = url,
+                        TestResult = (pageload_success == true),
+                        Duration = Math.Round(ts_endtime.TotalSeconds, 2),
+                        CompanyId = 19011,
                         LoadTime = timings["LoadTime"],
-                        TotalDataTransferred = timings["TotalTransferredKB"],
-                        TotalResourcesDataTransferred = timings["TotalResourcesKB"],
-                        TestName = "V9 Configuration_CompanySettings > Settings Tab"
+                        TotalTransferredKB = timings["TotalTransferredKB"],
+                        TotalResourcesKB = timings["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_CompanySettings > Settings Tab"
                     };
                     pageTestResultLog.CreateLog(testResult);
 
@@ -244,7 +244,7 @@ namespace Selenium.V9DashboardWidget
                     }
 
                     // This tab's clock started before the wait for the tab to become clickable, so
-                    // that wait is part of its TimeTaken.
+                    // that wait is part of its Duration.
                     TimeSpan ts_endtime3 = DateTime.Now - loadStartDateTime;
                     string endtime3 = string.Format("{0:0.00}", ts_endtime3.TotalSeconds);
                     Dictionary<string, object> timings3 = driverUtil.GetPerformanceMetrics();
@@ -252,17 +252,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = timings3;
                     var testResult3 = new
                     {
-                        Date = System.DateTime.Now,
-                        URL = url,
-                        PageName = "V9 Configuration_CompanySettings > Billing Tab",
-                        Page = url,
-                        Status = (pageload_success == true),
-                        TimeTaken = Math.Round(ts_endtime3.TotalSeconds, 2),
-                        Timeout_sec = 19011,
+                        DateTime = System.DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_CompanySettings > Billing Tab",
+                        MethodName = url,
+                        TestResult = (pageload_success == true),
+                        Duration = Math.Round(ts_endtime3.TotalSeconds, 2),
+                        CompanyId = 19011,
                         LoadTime = timings3["LoadTime"],
-                        TotalDataTransferred = timings3["TotalTransferredKB"],
-                        TotalResourcesDataTransferred = timings3["TotalResourcesKB"],
-                        TestName = "V9 Configuration_CompanySettings > Billing Tab"
+                        TotalTransferredKB = timings3["TotalTransferredKB"],
+                        TotalResourcesKB = timings3["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_CompanySettings > Billing Tab"
                     };
                     pageTestResultLog.CreateLog(testResult3);
 
@@ -325,17 +325,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = timings4;
                     var testResult4 = new
                     {
-                        Date = System.DateTime.Now,
-                        URL = url,
-                        PageName = "V9 Configuration_CompanySettings > Report Configuration Tab",
-                        Page = url,
-                        Status = (pageload_success == true),
-                        TimeTaken = Math.Round(ts_endtime4.TotalSeconds, 2),
-                        Timeout_sec = 19011,
+                        DateTime = System.DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_CompanySettings > Report Configuration Tab",
+                        MethodName = url,
+                        TestResult = (pageload_success == true),
+                        Duration = Math.Round(ts_endtime4.TotalSeconds, 2),
+                        CompanyId = 19011,
                         LoadTime = timings4["LoadTime"],
-                        TotalDataTransferred = timings4["TotalTransferredKB"],
-                        TotalResourcesDataTransferred = timings4["TotalResourcesKB"],
-                        TestName = "V9 Configuration_CompanySettings > Report Configuration Tab"
+                        TotalTransferredKB = timings4["TotalTransferredKB"],
+                        TotalResourcesKB = timings4["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_CompanySettings > Report Configuration Tab"
                     };
                     pageTestResultLog.CreateLog(testResult4);
 
@@ -399,17 +399,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = timings5;
                     var testResult5 = new
                     {
-                        Date = System.DateTime.Now,
-                        URL = url,
-                        PageName = "V9 Configuration_CompanySettings > Email Server Tab",
-                        Page = url,
-                        Status = (pageload_success == true),
-                        TimeTaken = Math.Round(ts_endtime5.TotalSeconds, 2),
-                        Timeout_sec = 19011,
+                        DateTime = System.DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_CompanySettings > Email Server Tab",
+                        MethodName = url,
+                        TestResult = (pageload_success == true),
+                        Duration = Math.Round(ts_endtime5.TotalSeconds, 2),
+                        CompanyId = 19011,
                         LoadTime = timings5["LoadTime"],
-                        TotalDataTransferred = timings5["TotalTransferredKB"],
-                        TotalResourcesDataTransferred = timings5["TotalResourcesKB"],
-                        TestName = "V9 Configuration_CompanySettings > Email Server Tab"
+                        TotalTransferredKB = timings5["TotalTransferredKB"],
+                        TotalResourcesKB = timings5["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_CompanySettings > Email Server Tab"
                     };
                     pageTestResultLog.CreateLog(testResult5);
 
@@ -471,17 +471,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = timings6;
                     var testResult6 = new
                     {
-                        Date = System.DateTime.Now,
-                        URL = url,
-                        PageName = "V9 Configuration_CompanySettings > Data Tab",
-                        Page = url,
-                        Status = (pageload_success == true),
-                        TimeTaken = Math.Round(ts_endtime6.TotalSeconds, 2),
-                        Timeout_sec = 19011,
+                        DateTime = System.DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_CompanySettings > Data Tab",
+                        MethodName = url,
+                        TestResult = (pageload_success == true),
+                        Duration = Math.Round(ts_endtime6.TotalSeconds, 2),
+                        CompanyId = 19011,
                         LoadTime = timings6["LoadTime"],
-                        TotalDataTransferred = timings6["TotalTransferredKB"],
-                        TotalResourcesDataTransferred = timings6["TotalResourcesKB"],
-                        TestName = "V9 Configuration_CompanySettings > Data Tab"
+                        TotalTransferredKB = timings6["TotalTransferredKB"],
+                        TotalResourcesKB = timings6["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_CompanySettings > Data Tab"
                     };
                     pageTestResultLog.CreateLog(testResult6);
                 }
@@ -568,7 +568,7 @@ namespace Selenium.V9DashboardWidget
 
             // The clock starts after navigation, as in the class above.
             DateTime startDt = DateTime.Now;
-            // Set to true once requests go idle, and logged as Status in both records below.
+            // Set to true once requests go idle, and logged as TestResult in both records below.
             bool pageload_success = false;
 
             try
@@ -646,17 +646,17 @@ namespace Selenium.V9DashboardWidget
 
                     var testResult = new
                     {
-                        Date = System.DateTime.Now,
-                        URL = url,
-                        PageName = "V9 Configuration_CompanySettings > Billing Info > Transaction Tab",
-                        Page = url,
-                        Status = (pageload_success == true),
-                        TimeTaken = Math.Round( ts_endtime.TotalSeconds,2),
-                        Timeout_sec = 19011,
+                        DateTime = System.DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_CompanySettings > Billing Info > Transaction Tab",
+                        MethodName = url,
+                        TestResult = (pageload_success == true),
+                        Duration = Math.Round( ts_endtime.TotalSeconds,2),
+                        CompanyId = 19011,
                         LoadTime = timings["LoadTime"],
-                        TotalDataTransferred = timings["TotalTransferredKB"],
-                        TotalResourcesDataTransferred = timings["TotalResourcesKB"],
-                        TestName = "V9 Configuration_CompanySettings > Billing Info > Transaction Tab"
+                        TotalTransferredKB = timings["TotalTransferredKB"],
+                        TotalResourcesKB = timings["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_CompanySettings > Billing Info > Transaction Tab"
                     };
                     pageTestResultLog.CreateLog(testResult);
 
@@ -723,17 +723,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = timings3;
                     var testResult3 = new
                     {
-                        Date = System.DateTime.Now,
-                        URL = url,
-                        PageName = "V9 Configuration_CompanySettings > Billing Info > Settings Tab",
-                        Page = url,
-                        Status = (pageload_success == true),
-                        TimeTaken = Math.Round(ts_endtime3.TotalSeconds, 2),
-                        Timeout_sec = 19011,
+                        DateTime = System.DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_CompanySettings > Billing Info > Settings Tab",
+                        MethodName = url,
+                        TestResult = (pageload_success == true),
+                        Duration = Math.Round(ts_endtime3.TotalSeconds, 2),
+                        CompanyId = 19011,
                         LoadTime = timings3["LoadTime"],
-                        TotalDataTransferred = timings3["TotalTransferredKB"],
-                        TotalResourcesDataTransferred = timings3["TotalResourcesKB"],
-                        TestName = "V9 Configuration_CompanySettings > Billing Info > Settings Tab"
+                        TotalTransferredKB = timings3["TotalTransferredKB"],
+                        TotalResourcesKB = timings3["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_CompanySettings > Billing Info > Settings Tab"
                     };
                     pageTestResultLog.CreateLog(testResult3);
                     

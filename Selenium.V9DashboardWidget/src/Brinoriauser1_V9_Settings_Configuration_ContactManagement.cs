@@ -90,7 +90,7 @@ namespace Selenium.V9DashboardWidget
         public void DashBoardReady()
         {
 
-            // This URL is also logged as both GroupName and UrL for all three tabs.
+            // This URL is also logged as both Url and MethodName for all three tabs.
             String domain = "https://v9.portal.example/v9/Configuration/ContactManagement";
 
             Console.WriteLine(domain);
@@ -100,7 +100,7 @@ namespace Selenium.V9DashboardWidget
             //Invoke the website
             _webDriver.Navigate().GoToUrl(domain);
 
-            // The clock starts after GoToUrl has returned, so LoadingSpeed for the first tab
+            // The clock starts after GoToUrl has returned, so Duration for the first tab
             // covers only the jQuery waits that follow, not the navigation itself.
             DateTime startTime = DateTime.Now;
 
@@ -180,29 +180,29 @@ namespace Selenium.V9DashboardWidget
                     var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                     driverUtil.PerformanceMetrics = PerformanceMetrics;
 
-                    // Result records pageReady as it stands at this point. LoadingSpeed is rounded
-                    // to two places, so 12.3456 seconds is logged as 12.35. Size is the same
+                    // TestResult records pageReady as it stands at this point. Duration is rounded
+                    // to two places, so 12.3456 seconds is logged as 12.35. CompanyId is the same
                     // constant for every tab.
                     var ResultObject = new
                     {
-                        TestedDate = DateTime.Now,
-                        GroupName = domain,
-                        TestName = "V9 Configuration_ContactManagement > Admin Tab",
-                        UrL = domain,
-                        Result = pageReady,
-                        LoadingSpeed = Math.Round(Duration.TotalSeconds, 2),
-                        Size = 19011,
+                        DateTime = DateTime.Now,
+                        Url = domain,
+                        WebsiteName = "V9 Configuration_ContactManagement > Admin Tab",
+                        MethodName = domain,
+                        TestResult = pageReady,
+                        Duration = Math.Round(Duration.TotalSeconds, 2),
+                        CompanyId = 19011,
                         LoadTime = PerformanceMetrics["LoadTime"],
                         TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                         TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                        ScriptDescription = "V9 Configuration_ContactManagement > Admin Tab"
+                        WidgetName = "V9 Configuration_ContactManagement > Admin Tab"
 
                     };
 
                     pageTestResultLog.CreateLog(ResultObject);
 
                     // Timing for the Technical tab starts before waiting for the tab to appear, so
-                    // its LoadingSpeed includes that wait as well as the click and the AJAX
+                    // its Duration includes that wait as well as the click and the AJAX
                     // settle.
                     DateTime newstartTime = DateTime.Now;
 
@@ -272,17 +272,17 @@ namespace Selenium.V9DashboardWidget
 
                     var ResultObject2 = new
                     {
-                        TestedDate = DateTime.Now,
-                        GroupName = domain,
-                        TestName = "V9 Configuration_ContactManagement > Technical Tab",
-                        UrL = domain,
-                        Result = pageReady,
-                        LoadingSpeed = Math.Round(Duration2.TotalSeconds, 2),
-                        Size = 19011,
+                        DateTime = DateTime.Now,
+                        Url = domain,
+                        WebsiteName = "V9 Configuration_ContactManagement > Technical Tab",
+                        MethodName = domain,
+                        TestResult = pageReady,
+                        Duration = Math.Round(Duration2.TotalSeconds, 2),
+                        CompanyId = 19011,
                         LoadTime = PerformanceMetrics2["LoadTime"],
                         TotalTransferredKB = PerformanceMetrics2["TotalTransferredKB"],
                         TotalResourcesKB = PerformanceMetrics2["TotalResourcesKB"],
-                        ScriptDescription = "V9 Configuration_ContactManagement > Technical Tab"
+                        WidgetName = "V9 Configuration_ContactManagement > Technical Tab"
 
                     };
 
@@ -349,17 +349,17 @@ namespace Selenium.V9DashboardWidget
 
                     var ResultObject3 = new
                     {
-                        TestedDate = DateTime.Now,
-                        GroupName = domain,
-                        TestName = "V9 Configuration_ContactManagement > Data Tab",
-                        UrL = domain,
-                        Result = pageReady,
-                        LoadingSpeed = Math.Round(Duration3.TotalSeconds, 2),
-                        Size = 19011,
+                        DateTime = DateTime.Now,
+                        Url = domain,
+                        WebsiteName = "V9 Configuration_ContactManagement > Data Tab",
+                        MethodName = domain,
+                        TestResult = pageReady,
+                        Duration = Math.Round(Duration3.TotalSeconds, 2),
+                        CompanyId = 19011,
                         LoadTime = PerformanceMetrics3["LoadTime"],
                         TotalTransferredKB = PerformanceMetrics3["TotalTransferredKB"],
                         TotalResourcesKB = PerformanceMetrics3["TotalResourcesKB"],
-                        ScriptDescription = "V9 Configuration_ContactManagement > Data Tab"
+                        WidgetName = "V9 Configuration_ContactManagement > Data Tab"
 
                     };
 

@@ -120,7 +120,7 @@ namespace Selenium.V9DashboardWidget
                     try
                     {
                         // The same idle check is repeated so that requests started just after the
-                        // first idle moment are also waited out before Status is set.
+                        // first idle moment are also waited out before TestResult is set.
                         var wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
                         wait.Until(driver =>
                         {
@@ -152,8 +152,8 @@ namespace Selenium.V9DashboardWidget
             }
             catch (WebDriverTimeoutException)
             {
-                // A timeout here leaves Status false, but the finally block below still runs all
-                // the tab steps.
+                // A timeout here leaves TestResult false, but the finally block below still runs
+                // all the tab steps.
                 Console.WriteLine("Element not found or a timeout occurred");
             }
             finally
@@ -173,22 +173,22 @@ namespace Selenium.V9DashboardWidget
                     // the step logged last.
                     driverUtil.PerformanceMetrics = PerformanceMetrics;
 
-                    // TimeTakenInSeconds is rounded to two places: 3.456 seconds is logged as
-                    // 3.46. PageTitle and AddOn carry the same label, and that label is what tells
-                    // the steps apart in the log.
+                    // Duration is rounded to two places: 3.456 seconds is logged as
+                    // 3.46. WebsiteName and WidgetName carry the same label, and that label is what
+                    // tells the steps apart in the log.
                     var data = new
                     {
-                        Time = DateTime.Now,
-                        URL = _webUrl,
-                        PageTitle = "V9 Configuration_DeviceSettings > Device Info Tab",
-                        RequestUrl = _webUrl,
-                        Status = Status,
-                        TimeTakenInSeconds = Math.Round(afterCompletePageLoad.TotalSeconds, 2),
-                        LoadTime = 19011,
-                        LoadTime2 = PerformanceMetrics["LoadTime"],
+                        DateTime = DateTime.Now,
+                        Url = _webUrl,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Device Info Tab",
+                        MethodName = _webUrl,
+                        TestResult = Status,
+                        Duration = Math.Round(afterCompletePageLoad.TotalSeconds, 2),
+                        CompanyId = 19011,
+                        LoadTime = PerformanceMetrics["LoadTime"],
                         TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                         TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                        AddOn = "V9 Configuration_DeviceSettings > Device Info Tab",
+                        WidgetName = "V9 Configuration_DeviceSettings > Device Info Tab",
                     };
 
                     pageTestResultLog.CreateLog(data);
@@ -228,8 +228,8 @@ namespace Selenium.V9DashboardWidget
                     {
                         var wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
                         // After the click, this waits up to 30 seconds for the tab's requests to
-                        // finish. On a timeout Status turns false and the code carries on to the
-                        // next tab.
+                        // finish. On a timeout TestResult turns false and the code carries on to
+                        // the next tab.
                         wait.Until(driver =>
                         {
                             string script = "return jQuery.active == 0";
@@ -245,7 +245,7 @@ namespace Selenium.V9DashboardWidget
                         });
 
                         Console.WriteLine("Page Ready");
-                        // Status is set per step and cleared by a step's own timeout, so each
+                        // TestResult is set per step and cleared by a step's own timeout, so each
                         // entry shows that step's result.
                         Status = true;
 
@@ -262,21 +262,21 @@ namespace Selenium.V9DashboardWidget
                     Dictionary<string, object> PerformanceMetricsLeft = driverUtil.GetPerformanceMetrics();
                     driverUtil.PerformanceMetrics = PerformanceMetricsLeft;
 
-                    // URL and RequestUrl stay the device page opened at the start, because
+                    // Url and MethodName stay the device page opened at the start, because
                     // clicking tabs does not call GoToUrl.
                     var data2 = new
                     {
-                        Time = DateTime.Now,
-                        URL = _webUrl,
-                        PageTitle = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab",
-                        RequestUrl = _webUrl,
-                        Status = Status,
-                        TimeTakenInSeconds = Math.Round(afterCompletePageLoadLeft.TotalSeconds, 2),
-                        LoadTime = 19011,
-                        LoadTime2 = PerformanceMetricsLeft["LoadTime"],
+                        DateTime = DateTime.Now,
+                        Url = _webUrl,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab",
+                        MethodName = _webUrl,
+                        TestResult = Status,
+                        Duration = Math.Round(afterCompletePageLoadLeft.TotalSeconds, 2),
+                        CompanyId = 19011,
+                        LoadTime = PerformanceMetricsLeft["LoadTime"],
                         TotalTransferredKB = PerformanceMetricsLeft["TotalTransferredKB"],
                         TotalResourcesKB = PerformanceMetricsLeft["TotalResourcesKB"],
-                        AddOn = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab",
+                        WidgetName = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab",
                     };
 
                     pageTestResultLog.CreateLog(data2);
@@ -342,17 +342,17 @@ namespace Selenium.V9DashboardWidget
 
                     var data3 = new
                     {
-                        Time = DateTime.Now,
-                        URL = _webUrl,
-                        PageTitle = "V9 Configuration_DeviceSettings > Settings Tab",
-                        RequestUrl = _webUrl,
-                        Status = Status,
-                        TimeTakenInSeconds = Math.Round(afterCompletePage2Load.TotalSeconds, 2),
-                        LoadTime = 19011,
-                        LoadTime2 = data3Load["LoadTime"],
+                        DateTime = DateTime.Now,
+                        Url = _webUrl,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Settings Tab",
+                        MethodName = _webUrl,
+                        TestResult = Status,
+                        Duration = Math.Round(afterCompletePage2Load.TotalSeconds, 2),
+                        CompanyId = 19011,
+                        LoadTime = data3Load["LoadTime"],
                         TotalTransferredKB = data3Load["TotalTransferredKB"],
                         TotalResourcesKB = data3Load["TotalResourcesKB"],
-                        AddOn = "V9 Configuration_DeviceSettings > Settings Tab",
+                        WidgetName = "V9 Configuration_DeviceSettings > Settings Tab",
                     };
 
                     pageTestResultLog.CreateLog(data3);
@@ -417,17 +417,17 @@ namespace Selenium.V9DashboardWidget
 
                     var data4 = new
                     {
-                        Time = DateTime.Now,
-                        URL = _webUrl,
-                        PageTitle = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab",
-                        RequestUrl = _webUrl,
-                        Status = Status,
-                        TimeTakenInSeconds = Math.Round(afterCompletePage3Load.TotalSeconds, 2),
-                        LoadTime = 19011,
-                        LoadTime2 = data4Load["LoadTime"],
+                        DateTime = DateTime.Now,
+                        Url = _webUrl,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab",
+                        MethodName = _webUrl,
+                        TestResult = Status,
+                        Duration = Math.Round(afterCompletePage3Load.TotalSeconds, 2),
+                        CompanyId = 19011,
+                        LoadTime = data4Load["LoadTime"],
                         TotalTransferredKB = data4Load["TotalTransferredKB"],
                         TotalResourcesKB = data4Load["TotalResourcesKB"],
-                        AddOn = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab",
+                        WidgetName = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab",
                     };
 
                     pageTestResultLog.CreateLog(data4);
@@ -491,17 +491,17 @@ namespace Selenium.V9DashboardWidget
 
                     var data5 = new
                     {
-                        Time = DateTime.Now,
-                        URL = _webUrl,
-                        PageTitle = "V9 Configuration_DeviceSettings > Data Integrity Tab",
-                        RequestUrl = _webUrl,
-                        Status = Status,
-                        TimeTakenInSeconds = Math.Round(afterCompletePage4Load.TotalSeconds, 2),
-                        LoadTime = 19011,
-                        LoadTime2 = data5Load["LoadTime"],
+                        DateTime = DateTime.Now,
+                        Url = _webUrl,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Data Integrity Tab",
+                        MethodName = _webUrl,
+                        TestResult = Status,
+                        Duration = Math.Round(afterCompletePage4Load.TotalSeconds, 2),
+                        CompanyId = 19011,
+                        LoadTime = data5Load["LoadTime"],
                         TotalTransferredKB = data5Load["TotalTransferredKB"],
                         TotalResourcesKB = data5Load["TotalResourcesKB"],
-                        AddOn = "V9 Configuration_DeviceSettings > Data Integrity Tab",
+                        WidgetName = "V9 Configuration_DeviceSettings > Data Integrity Tab",
                     };
 
                     pageTestResultLog.CreateLog(data5);
@@ -565,17 +565,17 @@ namespace Selenium.V9DashboardWidget
 
                     var data6 = new
                     {
-                        Time = DateTime.Now,
-                        URL = _webUrl,
-                        PageTitle = "V9 Configuration_DeviceSettings > Tickets & Activity Log",
-                        RequestUrl = _webUrl,
-                        Status = Status,
-                        TimeTakenInSeconds = Math.Round(afterCompletePage5Load.TotalSeconds, 2),
-                        LoadTime = 19011,
-                        LoadTime2 = data6Load["LoadTime"],
+                        DateTime = DateTime.Now,
+                        Url = _webUrl,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Tickets & Activity Log",
+                        MethodName = _webUrl,
+                        TestResult = Status,
+                        Duration = Math.Round(afterCompletePage5Load.TotalSeconds, 2),
+                        CompanyId = 19011,
+                        LoadTime = data6Load["LoadTime"],
                         TotalTransferredKB = data6Load["TotalTransferredKB"],
                         TotalResourcesKB = data6Load["TotalResourcesKB"],
-                        AddOn = "V9 Configuration_DeviceSettings > Tickets & Activity Log",
+                        WidgetName = "V9 Configuration_DeviceSettings > Tickets & Activity Log",
                     };
 
                     // Last record of the sequence. After it, the try block finishes and control

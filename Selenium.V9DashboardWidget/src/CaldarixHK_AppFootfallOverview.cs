@@ -150,17 +150,17 @@ namespace Selenium.V9DashboardWidget
                 // below go only to the health-check service.
                 var PageResultLog = new
                 {
-                    Time = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = url,
-                    URLName = "[Caldarix HK] V9 Apps Footfall Overview",
-                    URLLink = url,
-                    Status = UAT_Pass,
-                    PerformanceTime = Math.Round(elapsed.TotalSeconds, 2),
-                    TestBy = 17048,
+                    WebsiteName = "[Caldarix HK] V9 Apps Footfall Overview",
+                    MethodName = url,
+                    TestResult = UAT_Pass,
+                    Duration = Math.Round(elapsed.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = ResultMetrics["LoadTime"],
                     TotalTransferredKB = ResultMetrics["TotalTransferredKB"],
                     TotalResourcesKB = ResultMetrics["TotalResourcesKB"],
-                    URLPath = "[Caldarix HK] V9 Apps Footfall Overview"
+                    WidgetName = "[Caldarix HK] V9 Apps Footfall Overview"
                 };
 
                 

@@ -72,7 +72,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(url);
             _webDriver.Navigate().GoToUrl(url);
 
-            // Timing starts after navigation, so PerformanceTime reflects the idle waits only.
+            // Timing starts after navigation, so Duration reflects the idle waits only.
             DateTime startTime = DateTime.Now;
             bool UAT_Pass = false;
 
@@ -147,17 +147,17 @@ namespace Selenium.V9DashboardWidget
                 // only to the health-check service.
                 var PageResultLog = new
                 {
-                    Time = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = url,
-                    URLName = "[Caldarix HK] V9 Apps Regional Footfall Report Daily Summary",
-                    URLLink = url,
-                    Status = UAT_Pass,
-                    PerformanceTime = Math.Round(elapsed.TotalSeconds, 2),
-                    TestBy = 17048,
+                    WebsiteName = "[Caldarix HK] V9 Apps Regional Footfall Report Daily Summary",
+                    MethodName = url,
+                    TestResult = UAT_Pass,
+                    Duration = Math.Round(elapsed.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = ResultMetrics["LoadTime"],
                     TotalTransferredKB = ResultMetrics["TotalTransferredKB"],
                     TotalResourcesKB = ResultMetrics["TotalResourcesKB"],
-                    URLPath = "[Caldarix HK] V9 Apps Regional Footfall Report Daily Summary",
+                    WidgetName = "[Caldarix HK] V9 Apps Regional Footfall Report Daily Summary",
                 };
 
                 // The log row is written before the API calls, so an API failure does not lose it.

@@ -159,17 +159,17 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
                 var createlog = new
                 {
-                    TimeStamp = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = dashBoard_Url,
-                    DashboardTitle = "[Caldarix HK] V9 Apps Regional Footfall Report Weekly Summary",
-                    Thread = dashBoard_Url,
-                    IsPass = pageResult,
-                    TotalMSec = (Math.Round(loadTime.TotalSeconds, 2)),
-                    TotalCamera = 17048,
+                    WebsiteName = "[Caldarix HK] V9 Apps Regional Footfall Report Weekly Summary",
+                    MethodName = dashBoard_Url,
+                    TestResult = pageResult,
+                    Duration = (Math.Round(loadTime.TotalSeconds, 2)),
+                    CompanyId = 17048,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    Desciption = "[Caldarix HK] V9 Apps Regional Footfall Report Weekly Summary"
+                    WidgetName = "[Caldarix HK] V9 Apps Regional Footfall Report Weekly Summary"
                 };
 
                 pageTestResultLog.CreateLog(createlog);

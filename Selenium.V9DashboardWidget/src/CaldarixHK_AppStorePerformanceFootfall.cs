@@ -78,7 +78,7 @@ namespace Selenium.V9DashboardWidget
         /// </summary>
         public void DashBoardReady()
         {
-            // The same URL is stored as both TestRunId and Url in the result log.
+            // The same URL is stored as both Url and MethodName in the result log.
             var webAppUrl = "https://v9.portal.example/v9/Apps/FootfallReporting/StorePerformance_Footfall?dashboardId=10201t";
             Console.WriteLine(webAppUrl);
             _webDriver = driverUtil.getDriverAndSetUrl(webAppUrl);
@@ -155,7 +155,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // startTime is taken after navigation, so this span covers only the jQuery waits.
-                // For example, 12.346 s is stored as 12.35 in TimeTakenSeconds.
+                // For example, 12.346 s is stored as 12.35 in Duration.
                 var endTime = DateTime.Now;
                 var takenTime = endTime - startTime;
                 String processTime = string.Format("{0:0.00}", takenTime.TotalSeconds);
@@ -168,17 +168,17 @@ namespace Selenium.V9DashboardWidget
                 //Save the performance test to DB
                 var sampleData = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
-                    TestRunId = webAppUrl,
-                    TestName = "[Retail HK] V9 Apps Store Performance (Footfall)",
+                    DateTime = DateTime.Now,
                     Url = webAppUrl,
-                    Result = pageTestResult,
-                    TimeTakenSeconds = Math.Round(takenTime.TotalSeconds, 2),
-                    ContentLength = 17048,
+                    WebsiteName = "[Retail HK] V9 Apps Store Performance (Footfall)",
+                    MethodName = webAppUrl,
+                    TestResult = pageTestResult,
+                    Duration = Math.Round(takenTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performaceResults["LoadTime"],
                     TotalTransferredKB = performaceResults["TotalTransferredKB"],
                     TotalResourcesKB = performaceResults["TotalResourcesKB"],
-                    Remark = "[Retail HK] V9 Apps Store Performance (Footfall)"
+                    WidgetName = "[Retail HK] V9 Apps Store Performance (Footfall)"
                 };
                 // The log row is written before the health-check calls, so it is saved even if a
                 // later API call throws.

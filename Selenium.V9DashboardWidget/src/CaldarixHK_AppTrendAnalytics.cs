@@ -142,7 +142,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // The measured span starts after navigation. For example, 8.004 s becomes 8.00 in
-                // TimeTakenSeconds.
+                // Duration.
                 var endTime = DateTime.Now;
                 var takenTime = endTime - startTime;
                 String processTime = string.Format("{0:0.00}", takenTime.TotalSeconds);
@@ -154,17 +154,17 @@ namespace Selenium.V9DashboardWidget
                 //Save the performance test to DB
                 var sampleData = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
-                    TestRunId = webAppUrl,
-                    TestName = "[Retail HK] V9 Apps Trend Analytics",
+                    DateTime = DateTime.Now,
                     Url = webAppUrl,
-                    Result = pageTestResult,
-                    TimeTakenSeconds = Math.Round(takenTime.TotalSeconds, 2),
-                    ContentLength = 17048,
+                    WebsiteName = "[Retail HK] V9 Apps Trend Analytics",
+                    MethodName = webAppUrl,
+                    TestResult = pageTestResult,
+                    Duration = Math.Round(takenTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performaceResults["LoadTime"],
                     TotalTransferredKB = performaceResults["TotalTransferredKB"],
                     TotalResourcesKB = performaceResults["TotalResourcesKB"],
-                    Remark = "[Retail HK] V9 Apps Trend Analytics"
+                    WidgetName = "[Retail HK] V9 Apps Trend Analytics"
                 };
                 // The log row is written before any API call, so it is kept even if the
                 // health-check sends fail.

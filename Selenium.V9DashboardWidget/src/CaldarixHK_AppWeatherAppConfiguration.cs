@@ -155,17 +155,17 @@ namespace Selenium.V9DashboardWidget
                 //Save the performance test to DB
                 var sampleData = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
-                    TestRunId = webAppUrl,
-                    TestName = "[Retail HK] V9 Apps Weather App Configurations",
+                    DateTime = DateTime.Now,
                     Url = webAppUrl,
-                    Result = pageTestResult,
-                    TimeTakenSeconds = Math.Round(takenTime.TotalSeconds, 2),
-                    ContentLength = 17048,
+                    WebsiteName = "[Retail HK] V9 Apps Weather App Configurations",
+                    MethodName = webAppUrl,
+                    TestResult = pageTestResult,
+                    Duration = Math.Round(takenTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performaceResults["LoadTime"],
                     TotalTransferredKB = performaceResults["TotalTransferredKB"],
                     TotalResourcesKB = performaceResults["TotalResourcesKB"],
-                    Remark = "[Retail HK] V9 Apps Weather App Configurations"
+                    WidgetName = "[Retail HK] V9 Apps Weather App Configurations"
                 };
                 // The result row is saved before the health-check calls, so it survives a failing
                 // API call.

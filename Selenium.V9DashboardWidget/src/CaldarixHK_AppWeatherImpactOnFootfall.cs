@@ -142,7 +142,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // Timing starts after navigation. For example, 20.995 s rounds to 21.00 in
-                // TimeTakenSeconds.
+                // Duration.
                 var endTime = DateTime.Now;
                 var takenTime = endTime - startTime;
                 String processTime = string.Format("{0:0.00}", takenTime.TotalSeconds);
@@ -154,17 +154,17 @@ namespace Selenium.V9DashboardWidget
                 //Save the performance test to DB
                 var sampleData = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
-                    TestRunId = webAppUrl,
-                    TestName = "[Retail HK] V9 Apps Weather Impact On Footfall",
+                    DateTime = DateTime.Now,
                     Url = webAppUrl,
-                    Result = pageTestResult,
-                    TimeTakenSeconds = Math.Round(takenTime.TotalSeconds, 2),
-                    ContentLength = 17048,
+                    WebsiteName = "[Retail HK] V9 Apps Weather Impact On Footfall",
+                    MethodName = webAppUrl,
+                    TestResult = pageTestResult,
+                    Duration = Math.Round(takenTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performaceResults["LoadTime"],
                     TotalTransferredKB = performaceResults["TotalTransferredKB"],
                     TotalResourcesKB = performaceResults["TotalResourcesKB"],
-                    Remark = "[Retail HK] V9 Apps Weather Impact On Footfall"
+                    WidgetName = "[Retail HK] V9 Apps Weather Impact On Footfall"
                 };
                 // The row is written before the health-check calls, so it remains even if one of
                 // them fails.

@@ -71,7 +71,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(weburl);
             _webDriver.Navigate().GoToUrl(weburl);
 
-            // The clock starts after GoToUrl returns, so LoadingTime only covers the wait for
+            // The clock starts after GoToUrl returns, so Duration only covers the wait for
             // background jQuery requests.
             DateTime startDatetime = DateTime.Now;
             bool flag = false;
@@ -151,19 +151,19 @@ namespace Selenium.V9DashboardWidget
                 
                 var data = new
                 {
-                    TestDateTime = DateTime.Now,
-                    PageUrl = weburl,
-                    TestName = "[Retail Client] V9 Apps Data Preparation Jobs",
+                    DateTime = DateTime.Now,
                     Url = weburl,
+                    WebsiteName = "[Retail Client] V9 Apps Data Preparation Jobs",
+                    MethodName = weburl,
                     TestResult = flag,
-                    LoadingTime = Math.Round(duration.TotalSeconds, 2),
-                    Traffic = 17048,
-                    PerformenceMetrics_LoadTime = performanceMetricsData["LoadTime"],
-                    PerformenceMetrics_TotalTransferredKB = performanceMetricsData["TotalTransferredKB"],
-                    PerformenceMetrics_TotalResourcesKB = performanceMetricsData["TotalResourcesKB"],
-                    PageName = "[Retail Client] V9 Apps Data Preparation Jobs"
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = performanceMetricsData["LoadTime"],
+                    TotalTransferredKB = performanceMetricsData["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetricsData["TotalResourcesKB"],
+                    WidgetName = "[Retail Client] V9 Apps Data Preparation Jobs"
                 };
-                // LoadingTime is rounded to two decimals, for example 3.1 s stays 3.1.
+                // Duration is rounded to two decimals, for example 3.1 s stays 3.1.
                 pageTestResultLog.CreateLog(data);
                 var performanceRecords = new List<ServiceHealthCheckLog>
                 {

@@ -164,17 +164,17 @@ namespace Selenium.V9DashboardWidget
 
                 pageTestResultLog.CreateLog(new
                 {
-                    StartTime = DateTime.Now,
-                    ServerURL = url,
-                    PageName = "[Retailer HK] V9 Apps Data Preparation Rules",
-                    FullUrl = url,
-                    Result = PageReady,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[Retailer HK] V9 Apps Data Preparation Rules",
+                    MethodName = url,
+                    TestResult = PageReady,
                     Duration = Math.Round(elapsed.TotalSeconds, 2),
-                    volume = 17048,
-                    loadTime = metrics["LoadTime"],
-                    totalTransferredKB = metrics["TotalTransferredKB"],
-                    totalResourcesKB = metrics["TotalResourcesKB"],
-                    TestType = "[Retailer HK] V9 Apps Data Preparation Rules"
+                    CompanyId = 17048,
+                    LoadTime = metrics["LoadTime"],
+                    TotalTransferredKB = metrics["TotalTransferredKB"],
+                    TotalResourcesKB = metrics["TotalResourcesKB"],
+                    WidgetName = "[Retailer HK] V9 Apps Data Preparation Rules"
                 });
 
 

@@ -151,17 +151,17 @@ namespace Selenium.V9DashboardWidget
 
                 pageTestResultLog.CreateLog(new
                 {
-                    StartTime = DateTime.Now,
-                    ServerURL = url,
-                    PageName = "[Retailer HK] V9 Apps Footfall Data Result Set",
-                    FullUrl = url,
-                    Result = PageReady,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[Retailer HK] V9 Apps Footfall Data Result Set",
+                    MethodName = url,
+                    TestResult = PageReady,
                     Duration = Math.Round(elapsed.TotalSeconds, 2),
-                    volume = 17048,
-                    loadTime = metrics["LoadTime"],
-                    totalTransferredKB = metrics["TotalTransferredKB"],
-                    totalResourcesKB = metrics["TotalResourcesKB"],
-                    TestType = "[Retailer HK] V9 Apps Footfall Data Result Set"
+                    CompanyId = 17048,
+                    LoadTime = metrics["LoadTime"],
+                    TotalTransferredKB = metrics["TotalTransferredKB"],
+                    TotalResourcesKB = metrics["TotalResourcesKB"],
+                    WidgetName = "[Retailer HK] V9 Apps Footfall Data Result Set"
                 });
 
 

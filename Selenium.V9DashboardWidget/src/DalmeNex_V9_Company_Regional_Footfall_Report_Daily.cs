@@ -145,21 +145,21 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> metrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = metrics;
 
-                // Status reflects testCaseResult at creation. TotalSeconds is rounded to two
+                // TestResult reflects testCaseResult at creation. TotalSeconds is rounded to two
                 // places, so 9.555 is logged as 9.56 or 9.55, depending on its binary value.
                 var result = new
                 {
-                    TestDateTime = DateTime.Now,
-                    PageURL = sitetoTest,
-                    PageName = "[DalmeNex] V9 Company / Regional Footfall Report (Daily)",
-                    TestURL = sitetoTest,
-                    Status = testCaseResult,
-                    ExecutionTimeInSec = Math.Round(executionTime.TotalSeconds, 2),
-                    TestCaseId = 18955,
+                    DateTime = DateTime.Now,
+                    Url = sitetoTest,
+                    WebsiteName = "[DalmeNex] V9 Company / Regional Footfall Report (Daily)",
+                    MethodName = sitetoTest,
+                    TestResult = testCaseResult,
+                    Duration = Math.Round(executionTime.TotalSeconds, 2),
+                    CompanyId = 18955,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    Remarks = "[DalmeNex] V9 Company / Regional Footfall Report (Daily)"
+                    WidgetName = "[DalmeNex] V9 Company / Regional Footfall Report (Daily)"
                 };
                 pageTestResultLog.CreateLog(result);                
             }

@@ -64,7 +64,7 @@ namespace Selenium.V9DashboardWidget
 
             _webDriver = driverUtil.getDriverAndSetUrl(InputUrl);
             _webDriver.Navigate().GoToUrl(InputUrl);
-            // The timer starts only after GoToUrl returns, so timeElapsed covers the readiness
+            // The timer starts only after GoToUrl returns, so Duration covers the readiness
             // waits and not the first navigation.
             DateTime startElement = DateTime.Now;
             Boolean result = false;
@@ -134,21 +134,21 @@ namespace Selenium.V9DashboardWidget
                 var metrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = metrics;
 
-                // The passed field takes the value result has at this point, before the assignment
+                // The TestResult field takes the value result has at this point, before the assignment
                 // after CreateLog.
                 var PageResult = new
                 {
                     DateTime = DateTime.Now,
-                    url = InputUrl,
-                    title = "[DalmeNex] V9 Queue Overview Dashboard",
-                    macroPath = InputUrl,
-                    passed = result,
-                    timeElapsed = Math.Round(timespan.TotalSeconds, 2),
-                    flowNodeId = 18955,
-                    loadTime = metrics["LoadTime"],
-                    totalTransferredKB = metrics["TotalTransferredKB"],
-                    totalResourcesKB = metrics["TotalResourcesKB"],
-                    testName = "[DalmeNex] V9 Queue Overview Dashboard",
+                    Url = InputUrl,
+                    WebsiteName = "[DalmeNex] V9 Queue Overview Dashboard",
+                    MethodName = InputUrl,
+                    TestResult = result,
+                    Duration = Math.Round(timespan.TotalSeconds, 2),
+                    CompanyId = 18955,
+                    LoadTime = metrics["LoadTime"],
+                    TotalTransferredKB = metrics["TotalTransferredKB"],
+                    TotalResourcesKB = metrics["TotalResourcesKB"],
+                    WidgetName = "[DalmeNex] V9 Queue Overview Dashboard",
                 };
                 pageTestResultLog.CreateLog(PageResult);
             }

@@ -74,7 +74,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.Navigate().GoToUrl(sitetoTest);
             
 
-            // The clock starts after GoToUrl returns, so ExecutionTimeInSec covers only the Ajax
+            // The clock starts after GoToUrl returns, so Duration covers only the Ajax
             // waits and not the initial navigation.
             DateTime startTime = DateTime.Now;
 
@@ -149,21 +149,21 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> metrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = metrics;
 
-                // Status captures testCaseResult as the waits above left it. For example,
+                // TestResult captures testCaseResult as the waits above left it. For example,
                 // 12.3456 seconds is logged as 12.35.
                 var result = new
                 {
-                    TestDateTime = DateTime.Now,
-                    PageURL = sitetoTest,
-                    PageName = "[DalnoliaPOC] Zone Utilisation Dashboard",
-                    TestURL = sitetoTest,
-                    Status = testCaseResult,
-                    ExecutionTimeInSec = Math.Round(executionTime.TotalSeconds, 2),
-                    TestCaseId = 19174,
+                    DateTime = DateTime.Now,
+                    Url = sitetoTest,
+                    WebsiteName = "[DalnoliaPOC] Zone Utilisation Dashboard",
+                    MethodName = sitetoTest,
+                    TestResult = testCaseResult,
+                    Duration = Math.Round(executionTime.TotalSeconds, 2),
+                    CompanyId = 19174,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    Remarks = "[DalnoliaPOC] Zone Utilisation Dashboard"
+                    WidgetName = "[DalnoliaPOC] Zone Utilisation Dashboard"
                 };
                 pageTestResultLog.CreateLog(result);                
             }

@@ -137,21 +137,21 @@ namespace Selenium.V9DashboardWidget
                 // TotalResourcesKB. Reading a missing key throws KeyNotFoundException.
                 performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // Engine and RecordType carry the same label, so change them together.
-                // NumOfSeconds keeps two decimals, for example 7.8912 s becomes 7.89.
+                // WebsiteName and WidgetName carry the same label, so change them together.
+                // Duration keeps two decimals, for example 7.8912 s becomes 7.89.
                 var mydata = new
                 {
-                    RunDatetime = DateTime.Now,
-                    UrlAddress = targetUrl,
-                    Engine = "[DalnoviaDemo] Live Occupancy Dashboard",
-                    Message = targetUrl,
-                    Result = resultStatus,
-                    NumOfSeconds = Math.Round(elapsedTime.TotalSeconds, 2),
-                    NumOfRecords = 19396,
-                    AvgLoadTime = performanceMetrics["LoadTime"],
-                    AvgDataSentkb = performanceMetrics["TotalTransferredKB"],
-                    AvgDataDownloadkb = performanceMetrics["TotalResourcesKB"],
-                    RecordType = "[DalnoviaDemo] Live Occupancy Dashboard"
+                    DateTime = DateTime.Now,
+                    Url = targetUrl,
+                    WebsiteName = "[DalnoviaDemo] Live Occupancy Dashboard",
+                    MethodName = targetUrl,
+                    TestResult = resultStatus,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 19396,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "[DalnoviaDemo] Live Occupancy Dashboard"
                 };
 
                 pageTestResultLog.CreateLog(mydata);

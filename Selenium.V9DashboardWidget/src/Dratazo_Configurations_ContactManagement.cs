@@ -157,17 +157,17 @@ namespace Selenium.V9DashboardWidget
 
                 var pageTestCreateLog = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
-                    PageUrl = url,
-                    Title = "V9 Configurations Contact Management",
-                    MetaData = url,
-                    PerformanceTestPassed = performanceTestPass,
-                    DurationInSeconds = Math.Round(timeTaken.TotalSeconds, 2),
-                    PageStatusCode = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Configurations Contact Management",
+                    MethodName = url,
+                    TestResult = performanceTestPass,
+                    Duration = Math.Round(timeTaken.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = res["LoadTime"],
                     TotalTransferredKB = res["TotalTransferredKB"],
                     TotalResourcesKB = res["TotalResourcesKB"],
-                    Comment = "V9 Configurations Contact Management"
+                    WidgetName = "V9 Configurations Contact Management"
                 };
 
                 pageTestResultLog.CreateLog(pageTestCreateLog);

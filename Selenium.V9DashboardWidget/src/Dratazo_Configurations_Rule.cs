@@ -66,7 +66,7 @@ namespace Selenium.V9DashboardWidget
 
         public void DashBoardReady()
         {
-            // The start time is taken before navigation, so LoadTime includes the page request
+            // The start time is taken before navigation, so Duration includes the page request
             // plus both jQuery waits.
             var dtstart = DateTime.Now;
             var Url = "https://v9.portal.example/v9/rules/index";
@@ -135,7 +135,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // This runs on success and on timeout alike, so a log entry is written either way,
-                // with Result showing the outcome.
+                // with TestResult showing the outcome.
                 var tsTotal = DateTime.Now - dtstart;
 
                 var metrics = driverUtil.GetPerformanceMetrics();
@@ -143,19 +143,19 @@ namespace Selenium.V9DashboardWidget
 
                 var logData = new
                 {
-                    Date = DateTime.Now, //Runnning date and time of the test
+                    DateTime = DateTime.Now, //Runnning date and time of the test
                     Url = Url, //Testing Url
-                    Feature = "V9 Configurations Rules", //Name of the feature that being tested
-                    Script = Url, //Test method name or Test Script name 
-                    Result = status, //Indicate if a test is a passed or failure
-                    LoadTime = Math.Round(tsTotal.TotalSeconds, 2), //Loading duration of the test URL in seconds, rounded to two(2) decimal places
+                    WebsiteName = "V9 Configurations Rules", //Name of the feature that being tested
+                    MethodName = Url, //Test method name or Test Script name 
+                    TestResult = status, //Indicate if a test is a passed or failure
+                    Duration = Math.Round(tsTotal.TotalSeconds, 2), //Loading duration of the test URL in seconds, rounded to two(2) decimal places
 
-                    SiteSpeedPerformanceConfiguration = 17048, //Last Local performance metrics captured based on a particular ReportId
+                    CompanyId = 17048, //Last Local performance metrics captured based on a particular ReportId
 
-                    SpeedLoadingTime = metrics["LoadTime"], //Current performance metrics captured based on the test URL
-                    TransferredKB = metrics["TotalTransferredKB"], //Current performance metrics captured based on the test URL
-                    ResourcesKB = metrics["TotalResourcesKB"], //Current performance metrics captured based on the test URL
-                    SpecificDetails = "V9 Configurations Rules" //Specific module that being checked
+                    LoadTime = metrics["LoadTime"], //Current performance metrics captured based on the test URL
+                    TotalTransferredKB = metrics["TotalTransferredKB"], //Current performance metrics captured based on the test URL
+                    TotalResourcesKB = metrics["TotalResourcesKB"], //Current performance metrics captured based on the test URL
+                    WidgetName = "V9 Configurations Rules" //Specific module that being checked
                 };
 
                 pageTestResultLog.CreateLog(logData);

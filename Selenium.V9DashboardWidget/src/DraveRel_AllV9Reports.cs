@@ -138,21 +138,21 @@ namespace Selenium.V9DashboardWidget
                 // the lookups below throw.
                 Dictionary<string, object> PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
-                // LoadSeconds is rounded to two decimals, for example 3.456 s becomes 3.46.
-                // ResponseSize is a fixed value.
+                // Duration is rounded to two decimals, for example 3.456 s becomes 3.46.
+                // CompanyId is a fixed value.
                 var response = new
                 {
-                    LogDate = DateTime.Now,
-                    SiteName = url,
-                    TypeOfService = "V9 All Reports",
-                    Link = url,
-                    Pass = isPass,
-                    LoadSeconds = Math.Round(timeTaken.TotalSeconds, 2),
-                    ResponseSize = 17603,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 All Reports",
+                    MethodName = url,
+                    TestResult = isPass,
+                    Duration = Math.Round(timeTaken.TotalSeconds, 2),
+                    CompanyId = 17603,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    MetricCategory = "V9 All Reports"
+                    WidgetName = "V9 All Reports"
                 };
                 pageTestResultLog.CreateLog(response);
             }

@@ -138,21 +138,21 @@ namespace Selenium.V9DashboardWidget
                 // dictionary, or the lookups below throw.
                 Dictionary<string, object> PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
-                // LoadSeconds is rounded to two decimals, for example 5.125 s becomes 5.13 or 5.12
-                // depending on floating-point representation. ResponseSize is a fixed value.
+                // Duration is rounded to two decimals, for example 5.125 s becomes 5.13 or 5.12
+                // depending on floating-point representation. CompanyId is a fixed value.
                 var response = new
                 {
-                    LogDate = DateTime.Now,
-                    SiteName = url,
-                    TypeOfService = "V9 Analytics Workspace All Workspaces",
-                    Link = url,
-                    Pass = isPass,
-                    LoadSeconds = Math.Round(timeTaken.TotalSeconds, 2),
-                    ResponseSize = 17603,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Analytics Workspace All Workspaces",
+                    MethodName = url,
+                    TestResult = isPass,
+                    Duration = Math.Round(timeTaken.TotalSeconds, 2),
+                    CompanyId = 17603,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    MetricCategory = "V9 Analytics Workspace All Workspaces"
+                    WidgetName = "V9 Analytics Workspace All Workspaces"
                 };
                 pageTestResultLog.CreateLog(response);
             }

@@ -139,21 +139,21 @@ namespace Selenium.V9DashboardWidget
                 // dictionary, or the lookups below throw.
                 Dictionary<string, object> PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
-                // LoadSeconds is rounded to two decimals, for example 9.999 s becomes 10.00.
-                // ResponseSize is a fixed value.
+                // Duration is rounded to two decimals, for example 9.999 s becomes 10.00.
+                // CompanyId is a fixed value.
                 var response = new
                 {
-                    LogDate = DateTime.Now,
-                    SiteName = url,
-                    TypeOfService = "V9 Analytics Widget > Entity Comparison",
-                    Link = url,
-                    Pass = isPass,
-                    LoadSeconds = Math.Round(timeTaken.TotalSeconds, 2),
-                    ResponseSize = 17603,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Analytics Widget > Entity Comparison",
+                    MethodName = url,
+                    TestResult = isPass,
+                    Duration = Math.Round(timeTaken.TotalSeconds, 2),
+                    CompanyId = 17603,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    MetricCategory = "V9 Analytics Widget > Entity Comparison"
+                    WidgetName = "V9 Analytics Widget > Entity Comparison"
                 };
                 pageTestResultLog.CreateLog(response);
             }

@@ -172,21 +172,21 @@ namespace Selenium.V9DashboardWidget
                 var performanceData = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceData;
 
-                // TotalLoadingTime is rounded to two places, so 8.004 seconds is stored as 8.00.
-                // DomReadyTime and the KB figures come from the browser's metrics for this page.
+                // Duration is rounded to two places, so 8.004 seconds is stored as 8.00.
+                // LoadTime and the KB figures come from the browser's metrics for this page.
                 pageTestResultLog.CreateLog(new
                 {
-                    DateOfTest = DateTime.Now,
-                    PageName = url,
-                    TestName = "V9 Analytics Widget > Pivot Table Analytics",
-                    Description = url,
-                    Status = isTestSuccess,
-                    TotalLoadingTime = Math.Round(loadingTime.TotalSeconds, 2),
-                    TotalLockedShots = 17603,
-                    DomReadyTime = performanceData["LoadTime"],
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Analytics Widget > Pivot Table Analytics",
+                    MethodName = url,
+                    TestResult = isTestSuccess,
+                    Duration = Math.Round(loadingTime.TotalSeconds, 2),
+                    CompanyId = 17603,
+                    LoadTime = performanceData["LoadTime"],
                     TotalTransferredKB = performanceData["TotalTransferredKB"],
                     TotalResourcesKB = performanceData["TotalResourcesKB"],
-                    ModuleName = "V9 Analytics Widget > Pivot Table Analytics"
+                    WidgetName = "V9 Analytics Widget > Pivot Table Analytics"
 
                 });
 

@@ -171,21 +171,21 @@ namespace Selenium.V9DashboardWidget
                 var performanceData = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceData;
 
-                // TotalLoadingTime is rounded to two places, so 2.499 seconds is stored as 2.50.
+                // Duration is rounded to two places, so 2.499 seconds is stored as 2.50.
                 // The other figures come from the browser's metrics for this page.
                 pageTestResultLog.CreateLog(new
                 {
-                    DateOfTest = DateTime.Now,
-                    PageName = url,
-                    TestName = "V9 Data Preparation",
-                    Description = url,
-                    Status = isTestSuccess,
-                    TotalLoadingTime = Math.Round(loadingTime.TotalSeconds, 2),
-                    TotalLockedShots = 17603,
-                    DomReadyTime = performanceData["LoadTime"],
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Data Preparation",
+                    MethodName = url,
+                    TestResult = isTestSuccess,
+                    Duration = Math.Round(loadingTime.TotalSeconds, 2),
+                    CompanyId = 17603,
+                    LoadTime = performanceData["LoadTime"],
                     TotalTransferredKB = performanceData["TotalTransferredKB"],
                     TotalResourcesKB = performanceData["TotalResourcesKB"],
-                    ModuleName = "V9 Data Preparation"
+                    WidgetName = "V9 Data Preparation"
 
                 });
 

@@ -139,17 +139,17 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = currentPerformanceMetrics;
                 var pageTestResult = new
                 {
-                    Timestamp = DateTime.Now,
-                    Page = specificPageUrl,
-                    PageTitle = "V9 Settings Configuration DeviceList",
-                    SpecificTest = specificPageUrl,
-                    Result = out_result,
-                    ScriptExecutionTime = Math.Round(duration.TotalSeconds, 2),
-                    TotalExecutionTimeUsed = 17603,
+                    DateTime = DateTime.Now,
+                    Url = specificPageUrl,
+                    WebsiteName = "V9 Settings Configuration DeviceList",
+                    MethodName = specificPageUrl,
+                    TestResult = out_result,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 17603,
                     LoadTime = currentPerformanceMetrics["LoadTime"],
                     TotalTransferredKB = currentPerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = currentPerformanceMetrics["TotalResourcesKB"],
-                    RawDataFile = "V9 Settings Configuration DeviceList"
+                    WidgetName = "V9 Settings Configuration DeviceList"
                 };
                 pageTestResultLog.CreateLog(pageTestResult);
             }

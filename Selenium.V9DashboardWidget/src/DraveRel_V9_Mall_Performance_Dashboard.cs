@@ -151,17 +151,17 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = performanceMetrics;
 
                 var test_log = new {
-                    db_date = DateTime.Now,
-                    page_uri = url ,
-                    page_name = "[DraveRel] V9 Mall Performance Dashboard",
-                    page_title = url,
-                    page_open_result = isDashBoardReady,
-                    load_time = Math.Round(loadTime.TotalSeconds, 2),
-                    object_id = 17603,
-                    gcfm = performanceMetrics["LoadTime"],
-                    net =  performanceMetrics["TotalTransferredKB"],       // Transferred KB!
-                    net2 = performanceMetrics["TotalResourcesKB"],
-                    url_label = "[DraveRel] V9 Mall Performance Dashboard"
+                    DateTime = DateTime.Now,
+                    Url = url ,
+                    WebsiteName = "[DraveRel] V9 Mall Performance Dashboard",
+                    MethodName = url,
+                    TestResult = isDashBoardReady,
+                    Duration = Math.Round(loadTime.TotalSeconds, 2),
+                    CompanyId = 17603,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB =  performanceMetrics["TotalTransferredKB"],       // Transferred KB!
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "[DraveRel] V9 Mall Performance Dashboard"
                 };
 
                 // The row is written before the assertion that ends the test, so every run leaves

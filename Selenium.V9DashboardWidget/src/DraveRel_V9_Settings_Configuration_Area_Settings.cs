@@ -89,7 +89,7 @@ namespace Selenium.V9DashboardWidget
             Boolean hasPageLoaded = false;
 
 
-            // Timing starts after navigation is requested, so the first logged LoadTime covers
+            // Timing starts after navigation is requested, so the first logged Duration covers
             // both waits below.
             DateTime startTime100 = DateTime.Now;
             try
@@ -175,7 +175,7 @@ namespace Selenium.V9DashboardWidget
                 try
                 {
                     // Measured in the finally block so a timed-out load is still logged with its
-                    // elapsed time. Example: 4.567 s gives LoadTime 4.57.
+                    // elapsed time. Example: 4.567 s gives Duration 4.57.
                     TimeSpan timeTaken100 = DateTime.Now - startTime100;
                     string timeTakenStr = string.Format("{0:0.00}", timeTaken100.TotalSeconds);
 
@@ -184,27 +184,27 @@ namespace Selenium.V9DashboardWidget
                     Dictionary<string, object> performanceMetrics = driverUtil.GetPerformanceMetrics();
                     // Stores the latest snapshot on driverUtil, which each later tab overwrites.
                     driverUtil.PerformanceMetrics = performanceMetrics;
-                    // One log record per tab. Url and ActualURL both hold the requested address,
-                    // and PayloadBytes is the same fixed figure for every tab.
+                    // One log record per tab. Url and MethodName both hold the requested address,
+                    // and CompanyId is the same fixed figure for every tab.
                     var result = new
                     {
-                        CurrentDatetime = DateTime.Now,
+                        DateTime = DateTime.Now,
                         Url = url,
-                        PageTitle = "V9 Configuration_AreaSettings > Area Info Tab",
-                        ActualURL = url,
-                        PageLoaded = hasPageLoaded,
-                        LoadTime = Math.Round(timeTaken100.TotalSeconds, 2),
-                        PayloadBytes = 17603,
-                        Performance = performanceMetrics["LoadTime"],
+                        WebsiteName = "V9 Configuration_AreaSettings > Area Info Tab",
+                        MethodName = url,
+                        TestResult = hasPageLoaded,
+                        Duration = Math.Round(timeTaken100.TotalSeconds, 2),
+                        CompanyId = 17603,
+                        LoadTime = performanceMetrics["LoadTime"],
                         TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                         TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                        FeatureTestName = "V9 Configuration_AreaSettings > Area Info Tab"
+                        WidgetName = "V9 Configuration_AreaSettings > Area Info Tab"
                     };
 
                     pageTestResultLog.CreateLog(result);
 
                     // Timing for the Dataset tab starts before waiting for its header, so the wait
-                    // is counted in its LoadTime.
+                    // is counted in its Duration.
                     DateTime startTime101 = DateTime.Now;
                     // Finds the tab by its visible label inside the tab strip's item class; a
                     // change to either the label or the class breaks this lookup.
@@ -273,17 +273,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = performanceMetrics101;
                     var result101 = new
                     {
-                        CurrentDatetime = DateTime.Now,
+                        DateTime = DateTime.Now,
                         Url = url,
-                        PageTitle = "V9 Configuration_AreaSettings > Dataset Tab",
-                        ActualURL = url,
-                        PageLoaded = hasPageLoaded,
-                        LoadTime = Math.Round(timeTaken101.TotalSeconds, 2),
-                        PayloadBytes = 17603,
-                        Performance = performanceMetrics101["LoadTime"],
+                        WebsiteName = "V9 Configuration_AreaSettings > Dataset Tab",
+                        MethodName = url,
+                        TestResult = hasPageLoaded,
+                        Duration = Math.Round(timeTaken101.TotalSeconds, 2),
+                        CompanyId = 17603,
+                        LoadTime = performanceMetrics101["LoadTime"],
                         TotalTransferredKB = performanceMetrics101["TotalTransferredKB"],
                         TotalResourcesKB = performanceMetrics101["TotalResourcesKB"],
-                        FeatureTestName = "V9 Configuration_AreaSettings > Dataset Tab"
+                        WidgetName = "V9 Configuration_AreaSettings > Dataset Tab"
                     };
 
                     pageTestResultLog.CreateLog(result101);
@@ -352,17 +352,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = performanceMetrics102;
                     var result102 = new
                     {
-                        CurrentDatetime = DateTime.Now,
+                        DateTime = DateTime.Now,
                         Url = url,
-                        PageTitle = "V9 Configuration_AreaSettings > Operating Hours Tab",
-                        ActualURL = url,
-                        PageLoaded = hasPageLoaded,
-                        LoadTime = Math.Round(timeTaken102.TotalSeconds, 2),
-                        PayloadBytes = 17603,
-                        Performance = performanceMetrics102["LoadTime"],
+                        WebsiteName = "V9 Configuration_AreaSettings > Operating Hours Tab",
+                        MethodName = url,
+                        TestResult = hasPageLoaded,
+                        Duration = Math.Round(timeTaken102.TotalSeconds, 2),
+                        CompanyId = 17603,
+                        LoadTime = performanceMetrics102["LoadTime"],
                         TotalTransferredKB = performanceMetrics102["TotalTransferredKB"],
                         TotalResourcesKB = performanceMetrics102["TotalResourcesKB"],
-                        FeatureTestName = "V9 Configuration_AreaSettings > Operating Hours Tab"
+                        WidgetName = "V9 Configuration_AreaSettings > Operating Hours Tab"
                     };
 
                     pageTestResultLog.CreateLog(result102);

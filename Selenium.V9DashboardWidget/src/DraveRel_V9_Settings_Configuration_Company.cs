@@ -82,7 +82,7 @@ namespace Selenium.V9DashboardWidget
             Boolean hasPageLoaded = false;
 
 
-            // Covers navigation plus both idle waits for the first tab's LoadTime.
+            // Covers navigation plus both idle waits for the first tab's Duration.
             DateTime startTime100 = DateTime.Now;
             try
             {
@@ -177,21 +177,21 @@ namespace Selenium.V9DashboardWidget
                     Dictionary<string, object> performanceMetrics = driverUtil.GetPerformanceMetrics();
                     // Kept on driverUtil as the latest snapshot; each later tab replaces it.
                     driverUtil.PerformanceMetrics = performanceMetrics;
-                    // Record for the default tab. The PageTitle and FeatureTestName text
+                    // Record for the default tab. The WebsiteName and WidgetName text
                     // identifies which tab an entry belongs to.
                     var result = new
                     {
-                        CurrentDatetime = DateTime.Now,
+                        DateTime = DateTime.Now,
                         Url = url,
-                        PageTitle = "V9 Configuration_CompanySettings > Settings Tab",
-                        ActualURL = url,
-                        PageLoaded = hasPageLoaded,
-                        LoadTime = Math.Round(timeTaken100.TotalSeconds, 2),
-                        PayloadBytes = 17603,
-                        Performance = performanceMetrics["LoadTime"],
+                        WebsiteName = "V9 Configuration_CompanySettings > Settings Tab",
+                        MethodName = url,
+                        TestResult = hasPageLoaded,
+                        Duration = Math.Round(timeTaken100.TotalSeconds, 2),
+                        CompanyId = 17603,
+                        LoadTime = performanceMetrics["LoadTime"],
                         TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                         TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                        FeatureTestName = "V9 Configuration_CompanySettings > Settings Tab"
+                        WidgetName = "V9 Configuration_CompanySettings > Settings Tab"
                     };
 
                     pageTestResultLog.CreateLog(result);
@@ -249,7 +249,7 @@ namespace Selenium.V9DashboardWidget
                         });
 
                         // The flag is set again for each tab and cleared when its wait times out,
-                        // so a log entry's PageLoaded is that tab's own result.
+                        // so a log entry's TestResult is that tab's own result.
                         Console.WriteLine("Page Ready");
                         hasPageLoaded = true;
 
@@ -267,17 +267,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = performanceMetrics101;
                     var result101 = new
                     {
-                        CurrentDatetime = DateTime.Now,
+                        DateTime = DateTime.Now,
                         Url = url,
-                        PageTitle = "V9 Configuration_CompanySettings > Billing Tab",
-                        ActualURL = url,
-                        PageLoaded = hasPageLoaded,
-                        LoadTime = Math.Round(timeTaken101.TotalSeconds, 2),
-                        PayloadBytes = 17603,
-                        Performance = performanceMetrics101["LoadTime"],
+                        WebsiteName = "V9 Configuration_CompanySettings > Billing Tab",
+                        MethodName = url,
+                        TestResult = hasPageLoaded,
+                        Duration = Math.Round(timeTaken101.TotalSeconds, 2),
+                        CompanyId = 17603,
+                        LoadTime = performanceMetrics101["LoadTime"],
                         TotalTransferredKB = performanceMetrics101["TotalTransferredKB"],
                         TotalResourcesKB = performanceMetrics101["TotalResourcesKB"],
-                        FeatureTestName = "V9 Configuration_CompanySettings > Billing Tab"
+                        WidgetName = "V9 Configuration_CompanySettings > Billing Tab"
                     };
 
                     pageTestResultLog.CreateLog(result101);
@@ -347,17 +347,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = performanceMetrics102;
                     var result102 = new
                     {
-                        CurrentDatetime = DateTime.Now,
+                        DateTime = DateTime.Now,
                         Url = url,
-                        PageTitle = "V9 Configuration_CompanySettings > Report Configuration Tab",
-                        ActualURL = url,
-                        PageLoaded = hasPageLoaded,
-                        LoadTime = Math.Round(timeTaken102.TotalSeconds, 2),
-                        PayloadBytes = 17603,
-                        Performance = performanceMetrics102["LoadTime"],
+                        WebsiteName = "V9 Configuration_CompanySettings > Report Configuration Tab",
+                        MethodName = url,
+                        TestResult = hasPageLoaded,
+                        Duration = Math.Round(timeTaken102.TotalSeconds, 2),
+                        CompanyId = 17603,
+                        LoadTime = performanceMetrics102["LoadTime"],
                         TotalTransferredKB = performanceMetrics102["TotalTransferredKB"],
                         TotalResourcesKB = performanceMetrics102["TotalResourcesKB"],
-                        FeatureTestName = "V9 Configuration_CompanySettings > Report Configuration Tab"
+                        WidgetName = "V9 Configuration_CompanySettings > Report Configuration Tab"
                     };
 
                     pageTestResultLog.CreateLog(result102);
@@ -424,17 +424,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = performanceMetrics103;
                     var result103 = new
                     {
-                        CurrentDatetime = DateTime.Now,
+                        DateTime = DateTime.Now,
                         Url = url,
-                        PageTitle = "V9 Configuration_CompanySettings > Email Server Tab",
-                        ActualURL = url,
-                        PageLoaded = hasPageLoaded,
-                        LoadTime = Math.Round(timeTaken103.TotalSeconds, 2),
-                        PayloadBytes = 17603,
-                        Performance = performanceMetrics103["LoadTime"],
+                        WebsiteName = "V9 Configuration_CompanySettings > Email Server Tab",
+                        MethodName = url,
+                        TestResult = hasPageLoaded,
+                        Duration = Math.Round(timeTaken103.TotalSeconds, 2),
+                        CompanyId = 17603,
+                        LoadTime = performanceMetrics103["LoadTime"],
                         TotalTransferredKB = performanceMetrics103["TotalTransferredKB"],
                         TotalResourcesKB = performanceMetrics103["TotalResourcesKB"],
-                        FeatureTestName = "V9 Configuration_CompanySettings > Email Server Tab"
+                        WidgetName = "V9 Configuration_CompanySettings > Email Server Tab"
                     };
 
                     pageTestResultLog.CreateLog(result103);
@@ -503,17 +503,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = performanceMetrics104;
                     var result104 = new
                     {
-                        CurrentDatetime = DateTime.Now,
+                        DateTime = DateTime.Now,
                         Url = url,
-                        PageTitle = "V9 Configuration_CompanySettings > Data Tab",
-                        ActualURL = url,
-                        PageLoaded = hasPageLoaded,
-                        LoadTime = Math.Round(timeTaken104.TotalSeconds, 2),
-                        PayloadBytes = 17603,
-                        Performance = performanceMetrics104["LoadTime"],
+                        WebsiteName = "V9 Configuration_CompanySettings > Data Tab",
+                        MethodName = url,
+                        TestResult = hasPageLoaded,
+                        Duration = Math.Round(timeTaken104.TotalSeconds, 2),
+                        CompanyId = 17603,
+                        LoadTime = performanceMetrics104["LoadTime"],
                         TotalTransferredKB = performanceMetrics104["TotalTransferredKB"],
                         TotalResourcesKB = performanceMetrics104["TotalResourcesKB"],
-                        FeatureTestName = "V9 Configuration_CompanySettings > Data Tab"
+                        WidgetName = "V9 Configuration_CompanySettings > Data Tab"
                     };
 
                     pageTestResultLog.CreateLog(result104);

@@ -164,21 +164,21 @@ namespace Selenium.V9DashboardWidget
                     // throws KeyNotFoundException, which the bare catch further down absorbs.
                     Dictionary<string, object> PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                     driverUtil.PerformanceMetrics = PerformanceMetrics;
-                    // The anonymous object's property names form the log record. PageURL and
-                    // Screenshot_Type carry the same tab label.
+                    // The anonymous object's property names form the log record. WebsiteName and
+                    // WidgetName carry the same tab label.
                     var paramerter_load = new
                     {
-                        Log_Time = DateTime.Now,
-                        WebPage_URL = FullUrl,
-                        PageURL = "V9 Configuration_CompanySettings > Billing Info > Transaction Tab",
-                        title = FullUrl,
-                        IsSuccess = _IsSuccess == true,
-                        execution_in_seconds = Math.Round(duration_time_load.TotalSeconds, 2),
-                        Company_ID = 17603,
+                        DateTime = DateTime.Now,
+                        Url = FullUrl,
+                        WebsiteName = "V9 Configuration_CompanySettings > Billing Info > Transaction Tab",
+                        MethodName = FullUrl,
+                        TestResult = _IsSuccess == true,
+                        Duration = Math.Round(duration_time_load.TotalSeconds, 2),
+                        CompanyId = 17603,
                         LoadTime = PerformanceMetrics["LoadTime"],
                         TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                         TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                        Screenshot_Type = "V9 Configuration_CompanySettings > Billing Info > Transaction Tab"
+                        WidgetName = "V9 Configuration_CompanySettings > Billing Info > Transaction Tab"
                     };
                     pageTestResultLog.CreateLog(paramerter_load);
 
@@ -239,17 +239,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = PerformanceMetricsTab2;
                     var paramertertab2 = new
                     {
-                        Log_Time = DateTime.Now,
-                        WebPage_URL = FullUrl,
-                        PageURL = "V9 Configuration_CompanySettings > Billing Info > Settings Tab",
-                        title = FullUrl,
-                        IsSuccess = _IsSuccess == true,
-                        execution_in_seconds = Math.Round(durationTab2.TotalSeconds, 2),
-                        Company_ID = 17603,
+                        DateTime = DateTime.Now,
+                        Url = FullUrl,
+                        WebsiteName = "V9 Configuration_CompanySettings > Billing Info > Settings Tab",
+                        MethodName = FullUrl,
+                        TestResult = _IsSuccess == true,
+                        Duration = Math.Round(durationTab2.TotalSeconds, 2),
+                        CompanyId = 17603,
                         LoadTime = PerformanceMetricsTab2["LoadTime"],
                         TotalTransferredKB = PerformanceMetricsTab2["TotalTransferredKB"],
                         TotalResourcesKB = PerformanceMetricsTab2["TotalResourcesKB"],
-                        Screenshot_Type = "V9 Configuration_CompanySettings > Billing Info > Settings Tab"
+                        WidgetName = "V9 Configuration_CompanySettings > Billing Info > Settings Tab"
                     };
                     pageTestResultLog.CreateLog(paramertertab2);
 

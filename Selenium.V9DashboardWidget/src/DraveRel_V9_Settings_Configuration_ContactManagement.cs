@@ -162,21 +162,21 @@ namespace Selenium.V9DashboardWidget
                     // A missing key throws and skips every later tab.
                     Dictionary<string, object> PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                     driverUtil.PerformanceMetrics = PerformanceMetrics;
-                    // PageURL and Screenshot_Type carry the same label, so they name the tab in
+                    // WebsiteName and WidgetName carry the same label, so they name the tab in
                     // the log.
                     var paramerter_load = new
                     {
-                        Log_Time = DateTime.Now,
-                        WebPage_URL = FullUrl,
-                        PageURL = "V9 Configuration_ContactManagement > Admin Tab",
-                        title = FullUrl,
-                        IsSuccess = _IsSuccess == true,
-                        execution_in_seconds = Math.Round(duration_time_load.TotalSeconds, 2),
-                        Company_ID = 17603,
+                        DateTime = DateTime.Now,
+                        Url = FullUrl,
+                        WebsiteName = "V9 Configuration_ContactManagement > Admin Tab",
+                        MethodName = FullUrl,
+                        TestResult = _IsSuccess == true,
+                        Duration = Math.Round(duration_time_load.TotalSeconds, 2),
+                        CompanyId = 17603,
                         LoadTime = PerformanceMetrics["LoadTime"],
                         TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                         TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                        Screenshot_Type = "V9 Configuration_ContactManagement > Admin Tab"
+                        WidgetName = "V9 Configuration_ContactManagement > Admin Tab"
                     };
                     pageTestResultLog.CreateLog(paramerter_load);
 
@@ -242,17 +242,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = PerformanceMetricsTab2;
                     var paramertertab2 = new
                     {
-                        Log_Time = DateTime.Now,
-                        WebPage_URL = FullUrl,
-                        PageURL = "V9 Configuration_ContactManagement > Technical Tab",
-                        title = FullUrl,
-                        IsSuccess = _IsSuccess == true,
-                        execution_in_seconds = Math.Round(durationTab2.TotalSeconds, 2),
-                        Company_ID = 17603,
+                        DateTime = DateTime.Now,
+                        Url = FullUrl,
+                        WebsiteName = "V9 Configuration_ContactManagement > Technical Tab",
+                        MethodName = FullUrl,
+                        TestResult = _IsSuccess == true,
+                        Duration = Math.Round(durationTab2.TotalSeconds, 2),
+                        CompanyId = 17603,
                         LoadTime = PerformanceMetricsTab2["LoadTime"],
                         TotalTransferredKB = PerformanceMetricsTab2["TotalTransferredKB"],
                         TotalResourcesKB = PerformanceMetricsTab2["TotalResourcesKB"],
-                        Screenshot_Type = "V9 Configuration_ContactManagement > Technical Tab"
+                        WidgetName = "V9 Configuration_ContactManagement > Technical Tab"
                     };
                     pageTestResultLog.CreateLog(paramertertab2);
 
@@ -312,17 +312,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = PerformanceMetricsTab3;
                     var Tab3paramertertab2 = new
                     {
-                        Log_Time = DateTime.Now,
-                        WebPage_URL = FullUrl,
-                        PageURL = "V9 Configuration_ContactManagement > Data Tab",
-                        title = FullUrl,
-                        IsSuccess = _IsSuccess == true,
-                        execution_in_seconds = Math.Round(durationTab3.TotalSeconds, 2),
-                        Company_ID = 17603,
+                        DateTime = DateTime.Now,
+                        Url = FullUrl,
+                        WebsiteName = "V9 Configuration_ContactManagement > Data Tab",
+                        MethodName = FullUrl,
+                        TestResult = _IsSuccess == true,
+                        Duration = Math.Round(durationTab3.TotalSeconds, 2),
+                        CompanyId = 17603,
                         LoadTime = PerformanceMetricsTab3["LoadTime"],
                         TotalTransferredKB = PerformanceMetricsTab3["TotalTransferredKB"],
                         TotalResourcesKB = PerformanceMetricsTab3["TotalResourcesKB"],
-                        Screenshot_Type = "V9 Configuration_ContactManagement > Data Tab"
+                        WidgetName = "V9 Configuration_ContactManagement > Data Tab"
                     };
                     pageTestResultLog.CreateLog(Tab3paramertertab2);
                 }

@@ -154,7 +154,7 @@ namespace Selenium.V9DashboardWidget
                 try
                 {
                     // Elapsed wall-clock time, for example 3.456 s becomes "3.46" here and 3.46 in
-                    // Response. The string format follows the current culture's decimal separator.
+                    // Duration. The string format follows the current culture's decimal separator.
                     TimeSpan tspanTemp = (DateTime.Now) - stime;
                     string pageTotalSeconds = String.Format("{0:0.00}", tspanTemp.TotalSeconds);
                     // Indexing the returned dictionary throws KeyNotFoundException if "LoadTime",
@@ -162,27 +162,27 @@ namespace Selenium.V9DashboardWidget
                     // walk.
                     Dictionary<string, object> pageTestResult2 = driverUtil.GetPerformanceMetrics();
                     driverUtil.PerformanceMetrics = pageTestResult2;
-                    // Successed reports isTrue at this moment, which is only true if the second
+                    // TestResult reports isTrue at this moment, which is only true if the second
                     // settle wait succeeded.
                     var logData32 = new
                     {
-                        TestDateTime = DateTime.Now,
-                        PageUrl = url,
-                        Title = "V9 Configuration_DeviceSettings > Device Info Tab",
-                        TestName = url,
-                        Successed = isTrue,
-                        Response = Math.Round(tspanTemp.TotalSeconds, 2),
-                        Byte = 17603,
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Device Info Tab",
+                        MethodName = url,
+                        TestResult = isTrue,
+                        Duration = Math.Round(tspanTemp.TotalSeconds, 2),
+                        CompanyId = 17603,
                         LoadTime = pageTestResult2["LoadTime"],
                         TotalTransferredKB = pageTestResult2["TotalTransferredKB"],
                         TotalResourcesKB = pageTestResult2["TotalResourcesKB"],
-                        remark = "V9 Configuration_DeviceSettings > Device Info Tab"
+                        WidgetName = "V9 Configuration_DeviceSettings > Device Info Tab"
                     };
                     pageTestResultLog.CreateLog(logData32);
                     allPassed &= isTrue;
 
                     // Each tab's timer starts before waiting for the tab to appear, so its
-                    // Response includes the visibility wait, the click and the settle wait.
+                    // Duration includes the visibility wait, the click and the settle wait.
                     DateTime timeTemp = DateTime.Now;
                     isTrue = false;
 
@@ -231,7 +231,7 @@ namespace Selenium.V9DashboardWidget
                             }
                         });
                         Console.WriteLine("Page Ready");
-                        // isTrue is reset before each tab, so each tab's Successed reflects its
+                        // isTrue is reset before each tab, so each tab's TestResult reflects its
                         // own settle wait.
                         isTrue = true;
                     }
@@ -246,17 +246,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = pageTestResult1;
                     var logData5 = new
                     {
-                        TestDateTime = DateTime.Now,
-                        PageUrl = url,
-                        Title = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab",
-                        TestName = url,
-                        Successed = isTrue,
-                        Response = Math.Round(tspanTemp2.TotalSeconds, 2),
-                        Byte = 17603,
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab",
+                        MethodName = url,
+                        TestResult = isTrue,
+                        Duration = Math.Round(tspanTemp2.TotalSeconds, 2),
+                        CompanyId = 17603,
                         LoadTime = pageTestResult1["LoadTime"],
                         TotalTransferredKB = pageTestResult1["TotalTransferredKB"],
                         TotalResourcesKB = pageTestResult1["TotalResourcesKB"],
-                        remark = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab"
+                        WidgetName = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab"
                     };
                     pageTestResultLog.CreateLog(logData5);
                     allPassed &= isTrue;
@@ -316,17 +316,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = pageTestResult3;
                     var logData6 = new
                     {
-                        TestDateTime = DateTime.Now,
-                        PageUrl = url,
-                        Title = "V9 Configuration_DeviceSettings > Settings Tab",
-                        TestName = url,
-                        Successed = isTrue,
-                        Response = Math.Round(tspanTemp3.TotalSeconds, 2),
-                        Byte = 17603,
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Settings Tab",
+                        MethodName = url,
+                        TestResult = isTrue,
+                        Duration = Math.Round(tspanTemp3.TotalSeconds, 2),
+                        CompanyId = 17603,
                         LoadTime = pageTestResult3["LoadTime"],
                         TotalTransferredKB = pageTestResult3["TotalTransferredKB"],
                         TotalResourcesKB = pageTestResult3["TotalResourcesKB"],
-                        remark = "V9 Configuration_DeviceSettings > Settings Tab"
+                        WidgetName = "V9 Configuration_DeviceSettings > Settings Tab"
                     };
                     pageTestResultLog.CreateLog(logData6);
                     allPassed &= isTrue;
@@ -384,17 +384,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = pageTestResult4;
                     var logData7 = new
                     {
-                        TestDateTime = DateTime.Now,
-                        PageUrl = url,
-                        Title = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab",
-                        TestName = url,
-                        Successed = isTrue,
-                        Response = Math.Round(tspanTemp4.TotalSeconds, 2),
-                        Byte = 17603,
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab",
+                        MethodName = url,
+                        TestResult = isTrue,
+                        Duration = Math.Round(tspanTemp4.TotalSeconds, 2),
+                        CompanyId = 17603,
                         LoadTime = pageTestResult4["LoadTime"],
                         TotalTransferredKB = pageTestResult4["TotalTransferredKB"],
                         TotalResourcesKB = pageTestResult4["TotalResourcesKB"],
-                        remark = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab"
+                        WidgetName = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab"
                     };
                     pageTestResultLog.CreateLog(logData7);
                     allPassed &= isTrue;
@@ -453,17 +453,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = pageTestResult5;
                     var logData8 = new
                     {
-                        TestDateTime = DateTime.Now,
-                        PageUrl = url,
-                        Title = "V9 Configuration_DeviceSettings > Data Integrity Tab",
-                        TestName = url,
-                        Successed = isTrue,
-                        Response = Math.Round(tspanTemp5.TotalSeconds, 2),
-                        Byte = 17603,
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Data Integrity Tab",
+                        MethodName = url,
+                        TestResult = isTrue,
+                        Duration = Math.Round(tspanTemp5.TotalSeconds, 2),
+                        CompanyId = 17603,
                         LoadTime = pageTestResult5["LoadTime"],
                         TotalTransferredKB = pageTestResult5["TotalTransferredKB"],
                         TotalResourcesKB = pageTestResult5["TotalResourcesKB"],
-                        remark = "V9 Configuration_DeviceSettings > Data Integrity Tab"
+                        WidgetName = "V9 Configuration_DeviceSettings > Data Integrity Tab"
                     };
                     pageTestResultLog.CreateLog(logData8);
                     allPassed &= isTrue;
@@ -521,17 +521,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = pageTestResult6;
                     var logData9 = new
                     {
-                        TestDateTime = DateTime.Now,
-                        PageUrl = url,
-                        Title = "V9 Configuration_DeviceSettings > Tickets & Activity Log",
-                        TestName = url,
-                        Successed = isTrue,
-                        Response = Math.Round(tspanTemp6.TotalSeconds, 2),
-                        Byte = 17603,
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Tickets & Activity Log",
+                        MethodName = url,
+                        TestResult = isTrue,
+                        Duration = Math.Round(tspanTemp6.TotalSeconds, 2),
+                        CompanyId = 17603,
                         LoadTime = pageTestResult6["LoadTime"],
                         TotalTransferredKB = pageTestResult6["TotalTransferredKB"],
                         TotalResourcesKB = pageTestResult6["TotalResourcesKB"],
-                        remark = "V9 Configuration_DeviceSettings > Tickets & Activity Log"
+                        WidgetName = "V9 Configuration_DeviceSettings > Tickets & Activity Log"
                     };
                     pageTestResultLog.CreateLog(logData9);
                     allPassed &= isTrue;

@@ -136,7 +136,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // Runs whether or not the waits timed out. Elapsed 2.345 s is logged as 2.35 in
-                // Response.
+                // Duration.
                 TimeSpan tspanTemp = (DateTime.Now) - stime;
                 string pageTotalSeconds = String.Format("{0:0.00}", tspanTemp.TotalSeconds);
                 // This code is not inside a try. A missing metrics key throws from finally and
@@ -145,17 +145,17 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = pageTestResult1;
                 var logData321 = new
                 {
-                    TestDateTime = DateTime.Now,
-                    PageUrl = url,
-                    Title = "V9 SupportTicket_TicketList",
-                    TestName = url,
-                    Successed = isTrue,
-                    Response = Math.Round(tspanTemp.TotalSeconds, 2),
-                    Byte = 17603,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 SupportTicket_TicketList",
+                    MethodName = url,
+                    TestResult = isTrue,
+                    Duration = Math.Round(tspanTemp.TotalSeconds, 2),
+                    CompanyId = 17603,
                     LoadTime = pageTestResult1["LoadTime"],
                     TotalTransferredKB = pageTestResult1["TotalTransferredKB"],
                     TotalResourcesKB = pageTestResult1["TotalResourcesKB"],
-                    remark = "V9 SupportTicket_TicketList"
+                    WidgetName = "V9 SupportTicket_TicketList"
                 };
                 pageTestResultLog.CreateLog(logData321);
             }

@@ -75,7 +75,7 @@ namespace Selenium.V9DashboardWidget
             // Navigate to URL
             _webDriver.Navigate().GoToUrl(dashBoardUrl);
 
-            // The clock starts after GoToUrl returns, so ResponseTime covers only the background
+            // The clock starts after GoToUrl returns, so Duration covers only the background
             // loading after navigation.
             DateTime StartDt = DateTime.Now;
             bool isDashBoardReady = false;
@@ -153,17 +153,17 @@ namespace Selenium.V9DashboardWidget
                 // in finally.
                 var item = new
                 {
-                    CreatedOn = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = dashBoardUrl,
-                    PageName = "[ELVABEX] V9 Mall Level Report (Daily)",
-                    Screen = dashBoardUrl,
-                    IsPassed = isDashBoardReady ? true : false,
-                    ResponseTime = Math.Round(ts.TotalSeconds, 2),
-                    PageId = 19110,
+                    WebsiteName = "[ELVABEX] V9 Mall Level Report (Daily)",
+                    MethodName = dashBoardUrl,
+                    TestResult = isDashBoardReady ? true : false,
+                    Duration = Math.Round(ts.TotalSeconds, 2),
+                    CompanyId = 19110,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    PageFolderName = "[ELVABEX] V9 Mall Level Report (Daily)"
+                    WidgetName = "[ELVABEX] V9 Mall Level Report (Daily)"
                 };
                 pageTestResultLog.CreateLog(item);
             }

@@ -137,7 +137,7 @@ namespace Selenium.V9DashboardWidget
             {
 
                 // Runs after success or timeout alike, so a log entry is always written, with
-                // _Status recording whether both waits passed.
+                // TestResult recording whether both waits passed.
                 TimeSpan total = System.DateTime.Now - sw;
                 String loadtime = String.Format("{0:0.00}", total.TotalSeconds);
                 var metrics = driverUtil.GetPerformanceMetrics();
@@ -148,17 +148,17 @@ namespace Selenium.V9DashboardWidget
 
                 var ndata = new
                 {
-                    _Datetime = System.DateTime.Now,
-                    _Url = baseUrl,
-                    _WidgetName = "[ELVABEX] V9 Mall Level Report (Monthly)",
-                    _SuiteUrl = (baseUrl),
-                    _Status = Pagestatus,
-                    _Time = Math.Round(total.TotalSeconds, 2),
-                    _TestId = 19110,
-                    _LoadTime = metrics["LoadTime"],
-                    _TotalTransferredKB = metrics["TotalTransferredKB"],
-                    _TotalResourcesKB = metrics["TotalResourcesKB"],
-                    _ElementTestedName = "[ELVABEX] V9 Mall Level Report (Monthly)"
+                    DateTime = System.DateTime.Now,
+                    Url = baseUrl,
+                    WebsiteName = "[ELVABEX] V9 Mall Level Report (Monthly)",
+                    MethodName = (baseUrl),
+                    TestResult = Pagestatus,
+                    Duration = Math.Round(total.TotalSeconds, 2),
+                    CompanyId = 19110,
+                    LoadTime = metrics["LoadTime"],
+                    TotalTransferredKB = metrics["TotalTransferredKB"],
+                    TotalResourcesKB = metrics["TotalResourcesKB"],
+                    WidgetName = "[ELVABEX] V9 Mall Level Report (Monthly)"
                 };
                 pageTestResultLog.CreateLog(ndata);
             }

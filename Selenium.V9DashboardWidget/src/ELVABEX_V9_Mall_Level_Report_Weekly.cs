@@ -59,7 +59,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.Navigate().GoToUrl(baseUrl);
 
 
-            // The clock starts after navigation, so the logged _Time measures only the waits for
+            // The clock starts after navigation, so the logged Duration measures only the waits for
             // data requests.
             var sw = System.DateTime.Now;
             bool Pagestatus = false;
@@ -146,17 +146,17 @@ namespace Selenium.V9DashboardWidget
 
                 var ndata = new
                 {
-                    _Datetime = System.DateTime.Now,
-                    _Url = baseUrl,
-                    _WidgetName = "[ELVABEX] V9 Mall Level Report (Weekly)",
-                    _SuiteUrl = (baseUrl),
-                    _Status = Pagestatus,
-                    _Time = Math.Round(total.TotalSeconds, 2),
-                    _TestId = 19110,
-                    _LoadTime = metrics["LoadTime"],
-                    _TotalTransferredKB = metrics["TotalTransferredKB"],
-                    _TotalResourcesKB = metrics["TotalResourcesKB"],
-                    _ElementTestedName = "[ELVABEX] V9 Mall Level Report (Weekly)"
+                    DateTime = System.DateTime.Now,
+                    Url = baseUrl,
+                    WebsiteName = "[ELVABEX] V9 Mall Level Report (Weekly)",
+                    MethodName = (baseUrl),
+                    TestResult = Pagestatus,
+                    Duration = Math.Round(total.TotalSeconds, 2),
+                    CompanyId = 19110,
+                    LoadTime = metrics["LoadTime"],
+                    TotalTransferredKB = metrics["TotalTransferredKB"],
+                    TotalResourcesKB = metrics["TotalResourcesKB"],
+                    WidgetName = "[ELVABEX] V9 Mall Level Report (Weekly)"
                 };
                 pageTestResultLog.CreateLog(ndata);
             }

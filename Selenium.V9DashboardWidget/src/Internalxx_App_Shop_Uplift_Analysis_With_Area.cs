@@ -152,21 +152,21 @@ namespace Selenium.V9DashboardWidget
                 foreach(var metric in performanceMetrics) {
                     string url = metric["Url"].ToString();
                     if (url.Contains("DashboardItemGetAction")) {
-                        // LoadTime_sec is the same whole-page figure on every row of this run;
-                        // LoadTime_mills is always 0 here.
+                        // Duration is the same whole-page figure on every row of this run;
+                        // CompanyId is always 0 here.
                         object createLog = new
                         {
-                            TestDate = DateTime.Now,
-                            PageUrl = dashboardURL,
-                            PageName = "[InternalXX-App] Shop Uplift Analysis With Area",
-                            ApiUrl = metric["Url"],
-                            IsPageReady = finalResult,
-                            LoadTime_sec = Math.Round(duration.TotalSeconds, 2),
-                            LoadTime_mills = 0,
-                            PaintTime = metric["LoadTime"],
+                            DateTime = DateTime.Now,
+                            Url = dashboardURL,
+                            WebsiteName = "[InternalXX-App] Shop Uplift Analysis With Area",
+                            MethodName = metric["Url"],
+                            TestResult = finalResult,
+                            Duration = Math.Round(duration.TotalSeconds, 2),
+                            CompanyId = 0,
+                            LoadTime = metric["LoadTime"],
                             TotalTransferredKB = metric["TotalTransferredKB"],
                             TotalResourcesKB = metric["TotalResourcesKB"],
-                            Description = "CSP with Area"
+                            WidgetName = "CSP with Area"
                         };
                         pageTestResultLog.CreateLog(createLog);
                     }

@@ -160,21 +160,21 @@ namespace Selenium.V9DashboardWidget
                     string url = metric["Url"].ToString();
                     if (url.Contains("DashboardItemGetAction"))
                     {
-                        // Every row from one run shares the whole-page LoadTime_sec; PaintTime and
+                        // Every row from one run shares the whole-page Duration; LoadTime and
                         // sizes are per request.
                         object createLog = new
                         {
-                            TestDate = DateTime.Now,
-                            PageUrl = dashboardURL,
-                            PageName = "[InternalXX-App] Shop Uplift Analysis Without Area",
-                            ApiUrl = metric["Url"],
-                            IsPageReady = finalResult,
-                            LoadTime_sec = Math.Round(duration.TotalSeconds, 2),
-                            LoadTime_mills = 0,
-                            PaintTime = metric["LoadTime"],
+                            DateTime = DateTime.Now,
+                            Url = dashboardURL,
+                            WebsiteName = "[InternalXX-App] Shop Uplift Analysis Without Area",
+                            MethodName = metric["Url"],
+                            TestResult = finalResult,
+                            Duration = Math.Round(duration.TotalSeconds, 2),
+                            CompanyId = 0,
+                            LoadTime = metric["LoadTime"],
                             TotalTransferredKB = metric["TotalTransferredKB"],
                             TotalResourcesKB = metric["TotalResourcesKB"],
-                            Description = "CSP without Area"
+                            WidgetName = "CSP without Area"
                         };
                         pageTestResultLog.CreateLog(createLog);
                     }

@@ -128,7 +128,7 @@ namespace Selenium.V9DashboardWidget
 
 
                         Console.WriteLine("Page Ready");
-                        // Set only when both waits pass. The logged Result reflects this.
+                        // Set only when both waits pass. The logged TestResult reflects this.
                         IsLoaded = true;
                     }
                     catch (WebDriverTimeoutException)
@@ -150,7 +150,7 @@ namespace Selenium.V9DashboardWidget
 
             finally
             {
-                // TotalTime below is this span rounded to two places, so 16.447 s is stored as
+                // Duration below is this span rounded to two places, so 16.447 s is stored as
                 // 16.45.
                 var respondTime = DateTime.Now - startTime;
                 string loadTime = string.Format("{0:0.00}", respondTime.TotalSeconds);
@@ -164,23 +164,23 @@ namespace Selenium.V9DashboardWidget
                 var Rs_PageTests = new
                 {
 
-                    Date = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = URLExpected,
-                    TestName = "[IxlaNix] Store Performance Dashboard",
-                    TestCriteria = URLExpected,
-                    Result = IsLoaded,
-                    TotalTime = Math.Round(respondTime.TotalSeconds,2),
-                    AverageResponseTime = 16441,
+                    WebsiteName = "[IxlaNix] Store Performance Dashboard",
+                    MethodName = URLExpected,
+                    TestResult = IsLoaded,
+                    Duration = Math.Round(respondTime.TotalSeconds,2),
+                    CompanyId = 16441,
                     LoadTime = Rs_MetricData["LoadTime"],
                     TotalTransferredKB = Rs_MetricData["TotalTransferredKB"],
                     TotalResourcesKB = Rs_MetricData["TotalResourcesKB"],
-                    Message = "[IxlaNix] Store Performance Dashboard"
+                    WidgetName = "[IxlaNix] Store Performance Dashboard"
 
 
                 };
 
 
-                // Result is captured here, before the flag is reassigned below.
+                // TestResult is captured here, before the flag is reassigned below.
                 pageTestResultLog.CreateLog(Rs_PageTests);
 
             }

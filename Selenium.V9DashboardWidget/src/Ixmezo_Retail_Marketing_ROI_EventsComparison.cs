@@ -141,7 +141,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // Example: a wait that takes 12.3456 s is recorded as
-                // ProcessingCompletedTimeInSeconds 12.35.
+                // Duration 12.35.
                 TimeSpan elapsedTime = DateTime.Now - start_time;
                 string formattedTime = string.Format("{0:0.00}", elapsedTime.TotalSeconds);
                 // The metrics are read after the wait even if it timed out, so they describe
@@ -150,17 +150,17 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
                 var log = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = a,
-                    DisplayName = "[Ixmezo] V9 Retail Marketing ROI Event Comparison",
-                    LoginUsername = a,
-                    IsResultSuccess = success,
-                    ProcessingCompletedTimeInSeconds = Math.Round(elapsedTime.TotalSeconds, 2),
-                    ProcessRunCount = 17048,
+                    WebsiteName = "[Ixmezo] V9 Retail Marketing ROI Event Comparison",
+                    MethodName = a,
+                    TestResult = success,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    PageTestDisplayName = "[Ixmezo] V9 Retail Marketing ROI Event Comparison",
+                    WidgetName = "[Ixmezo] V9 Retail Marketing ROI Event Comparison",
                 };
                 this.pageTestResultLog.CreateLog(log);
                 var healthCheckLogService = new ServiceHealthCheckLog[]

@@ -150,20 +150,20 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = performanceMetrics;
 
 
-                // Written whether or not the waits succeeded, with IsSuccess recording the result.
+                // Written whether or not the waits succeeded, with TestResult recording the result.
                 var log = new
                 {
-                    CreatedDateTime = DateTime.Now,
-                    PageUrl = pagePerformance_Url,
-                    PageName = "[Ixmezo] V9 Retail Marketing ROI Festive Season Footfall and Sales",
-                    RequestUrl = pagePerformance_Url,
-                    IsSuccess = isSuccess,
-                    LoadingTime = Math.Round(loadTime.TotalSeconds, 2),
-                    DashboardId = 17048,
+                    DateTime = DateTime.Now,
+                    Url = pagePerformance_Url,
+                    WebsiteName = "[Ixmezo] V9 Retail Marketing ROI Festive Season Footfall and Sales",
+                    MethodName = pagePerformance_Url,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(loadTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    Remarks = "[Ixmezo] V9 Retail Marketing ROI Festive Season Footfall and Sales"
+                    WidgetName = "[Ixmezo] V9 Retail Marketing ROI Festive Season Footfall and Sales"
                 };
 
                 // Logged before the API calls, so the results row survives a failed post.

@@ -133,8 +133,8 @@ namespace Selenium.V9DashboardWidget
             }
             finally
             {
-                // The log entry is written whether or not a wait timed out; _Status records which
-                // case occurred.
+                // The log entry is written whether or not a wait timed out; TestResult records
+                // which case occurred.
                 TimeSpan total = System.DateTime.Now - sw;
                 String loadtime = String.Format("{0:0.00}", total.TotalSeconds);
                 var metrics = driverUtil.GetPerformanceMetrics();
@@ -145,17 +145,17 @@ namespace Selenium.V9DashboardWidget
 
                 var ndata = new
                 {
-                    _Datetime = System.DateTime.Now,
-                    _Url = baseUrl,
-                    _WidgetName = "[IxnorexMall] V9 Mall Performance Dashboard",
-                    _SuiteUrl = (baseUrl),
-                    _Status = Pagestatus,
-                    _Time = Math.Round(total.TotalSeconds, 2),
-                    _TestId = 18998,
-                    _LoadTime = metrics["LoadTime"],
-                    _TotalTransferredKB = metrics["TotalTransferredKB"],
-                    _TotalResourcesKB = metrics["TotalResourcesKB"],
-                    _ElementTestedName = "[IxnorexMall] V9 Mall Performance Dashboard"
+                    DateTime = System.DateTime.Now,
+                    Url = baseUrl,
+                    WebsiteName = "[IxnorexMall] V9 Mall Performance Dashboard",
+                    MethodName = (baseUrl),
+                    TestResult = Pagestatus,
+                    Duration = Math.Round(total.TotalSeconds, 2),
+                    CompanyId = 18998,
+                    LoadTime = metrics["LoadTime"],
+                    TotalTransferredKB = metrics["TotalTransferredKB"],
+                    TotalResourcesKB = metrics["TotalResourcesKB"],
+                    WidgetName = "[IxnorexMall] V9 Mall Performance Dashboard"
                 };
                 pageTestResultLog.CreateLog(ndata);
             }

@@ -147,21 +147,21 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> metrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = metrics;
 
-                // Status is copied from testCaseResult here. TotalSeconds is rounded to two
+                // TestResult is copied from testCaseResult here. TotalSeconds is rounded to two
                 // places, so 8.004 is logged as 8.
                 var result = new
                 {
-                    TestDateTime = DateTime.Now,
-                    PageURL = sitetoTest,
-                    PageName = "[Jalvovio] Live Occupancy Dashboard",
-                    TestURL = sitetoTest,
-                    Status = testCaseResult,
-                    ExecutionTimeInSec = Math.Round(executionTime.TotalSeconds, 2),
-                    TestCaseId = 19353,
+                    DateTime = DateTime.Now,
+                    Url = sitetoTest,
+                    WebsiteName = "[Jalvovio] Live Occupancy Dashboard",
+                    MethodName = sitetoTest,
+                    TestResult = testCaseResult,
+                    Duration = Math.Round(executionTime.TotalSeconds, 2),
+                    CompanyId = 19353,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    Remarks = "[Jalvovio] Live Occupancy Dashboard"
+                    WidgetName = "[Jalvovio] Live Occupancy Dashboard"
                 };
                 pageTestResultLog.CreateLog(result);                
             }

@@ -148,21 +148,21 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> metrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = metrics;
 
-                // This row uses the same TestCaseId as the non-public Jalvovio fixture.
-                // ExecutionTimeInSec rounds to two decimals, so 15.678 is logged as 15.68.
+                // This row uses the same CompanyId as the non-public Jalvovio fixture.
+                // Duration rounds to two decimals, so 15.678 is logged as 15.68.
                 var result = new
                 {
-                    TestDateTime = DateTime.Now,
-                    PageURL = sitetoTest,
-                    PageName = "[Jalvovio] Live Occupancy Dashboard (Public View)",
-                    TestURL = sitetoTest,
-                    Status = testCaseResult,
-                    ExecutionTimeInSec = Math.Round(executionTime.TotalSeconds, 2),
-                    TestCaseId = 19353,
+                    DateTime = DateTime.Now,
+                    Url = sitetoTest,
+                    WebsiteName = "[Jalvovio] Live Occupancy Dashboard (Public View)",
+                    MethodName = sitetoTest,
+                    TestResult = testCaseResult,
+                    Duration = Math.Round(executionTime.TotalSeconds, 2),
+                    CompanyId = 19353,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    Remarks = "[Jalvovio] Live Occupancy Dashboard (Public View)"
+                    WidgetName = "[Jalvovio] Live Occupancy Dashboard (Public View)"
                 };
                 pageTestResultLog.CreateLog(result);                
             }

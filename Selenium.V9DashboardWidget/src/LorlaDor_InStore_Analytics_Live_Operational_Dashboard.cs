@@ -157,20 +157,20 @@ namespace Selenium.V9DashboardWidget
 
                 // Kept on driverUtil as well so later code reading the property sees this run.
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // LoadTime_mills is the fixed value 17048, not a measurement.
+                // CompanyId is the fixed value 17048, not a measurement.
                 object createLog = new
                 {
-                    TestDate = DateTime.Now,
-                    PageUrl = dashboardURL,
-                    PageName = "[LorlaDor] In-Store Analytics Live Operational Dashboard",
-                    ApiUrl = dashboardURL,
-                    IsPageReady = finalResult,
-                    LoadTime_sec = Math.Round(duration.TotalSeconds, 2),
-                    LoadTime_mills = 17048,
-                    PaintTime = performanceMetrics["LoadTime"],
+                    DateTime = DateTime.Now,
+                    Url = dashboardURL,
+                    WebsiteName = "[LorlaDor] In-Store Analytics Live Operational Dashboard",
+                    MethodName = dashboardURL,
+                    TestResult = finalResult,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    Description = "[LorlaDor] In-Store Analytics Live Operational Dashboard"
+                    WidgetName = "[LorlaDor] In-Store Analytics Live Operational Dashboard"
                 };
                 // Written before the health log calls, so the result row is stored even if one of
                 // those calls fails.

@@ -164,20 +164,20 @@ namespace Selenium.V9DashboardWidget
                 var myPerfManager = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = myPerfManager;
 
-                // Site_Response_Time keeps two decimals. For example, 4.567 s is stored as 4.57.
+                // Duration keeps two decimals. For example, 4.567 s is stored as 4.57.
                 var databaseLog = new
                 {
-                    ServiceCheckTime = DateTime.Now,
-                    URL = dm,
-                    HealthCheckAppName = "[LorlaDor] In-Store Analytics Shopper Demographics & Engagement Analytics",
-                    Site_URL = dm,
-                    Live_Status = status,
-                    Site_Response_Time = Math.Round(pageLoadDuration.TotalSeconds, 2),
-                    TestCaseId = 17048,
-                    loadTime = myPerfManager["LoadTime"],
+                    DateTime = DateTime.Now,
+                    Url = dm,
+                    WebsiteName = "[LorlaDor] In-Store Analytics Shopper Demographics & Engagement Analytics",
+                    MethodName = dm,
+                    TestResult = status,
+                    Duration = Math.Round(pageLoadDuration.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = myPerfManager["LoadTime"],
                     TotalTransferredKB = myPerfManager["TotalTransferredKB"],
                     TotalResourcesKB = myPerfManager["TotalResourcesKB"],
-                    AppName = "[LorlaDor] In-Store Analytics Shopper Demographics & Engagement Analytics",
+                    WidgetName = "[LorlaDor] In-Store Analytics Shopper Demographics & Engagement Analytics",
                 };
 
 

@@ -158,20 +158,20 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = myPerfManager;
                 
 
-                // Site_Response_Time keeps two decimals. For example, 12.345 s becomes 12.35.
+                // Duration keeps two decimals. For example, 12.345 s becomes 12.35.
                 var databaseLog = new
                 {
-                    ServiceCheckTime = DateTime.Now,
-                    URL = dm,
-                    HealthCheckAppName = "[LorlaDor] In-Store Analytics Shopper Engagement Dashboard",
-                    Site_URL = dm,
-                    Live_Status = status,
-                    Site_Response_Time = Math.Round(pageLoadDuration.TotalSeconds, 2),
-                    TestCaseId = 17048,
-                    loadTime = myPerfManager["LoadTime"],
+                    DateTime = DateTime.Now,
+                    Url = dm,
+                    WebsiteName = "[LorlaDor] In-Store Analytics Shopper Engagement Dashboard",
+                    MethodName = dm,
+                    TestResult = status,
+                    Duration = Math.Round(pageLoadDuration.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = myPerfManager["LoadTime"],
                     TotalTransferredKB = myPerfManager["TotalTransferredKB"],
                     TotalResourcesKB = myPerfManager["TotalResourcesKB"],
-                    AppName = "[LorlaDor] In-Store Analytics Shopper Engagement Dashboard",
+                    WidgetName = "[LorlaDor] In-Store Analytics Shopper Engagement Dashboard",
                 };
 
 

@@ -157,20 +157,20 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = myPerfManager;
 
 
-                // Site_Response_Time keeps two decimals. For example, 7.891 s becomes 7.89.
+                // Duration keeps two decimals. For example, 7.891 s becomes 7.89.
                 var databaseLog = new
                 {
-                    ServiceCheckTime = DateTime.Now,
-                    URL = dm,
-                    HealthCheckAppName = "[LorlaDor] Retail Queue Management Daily Report",
-                    Site_URL = dm,
-                    Live_Status = status,
-                    Site_Response_Time = Math.Round(pageLoadDuration.TotalSeconds, 2),
-                    TestCaseId = 17048,
-                    loadTime = myPerfManager["LoadTime"],
+                    DateTime = DateTime.Now,
+                    Url = dm,
+                    WebsiteName = "[LorlaDor] Retail Queue Management Daily Report",
+                    MethodName = dm,
+                    TestResult = status,
+                    Duration = Math.Round(pageLoadDuration.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = myPerfManager["LoadTime"],
                     TotalTransferredKB = myPerfManager["TotalTransferredKB"],
                     TotalResourcesKB = myPerfManager["TotalResourcesKB"],
-                    AppName = "[LorlaDor] Retail Queue Management Daily Report",
+                    WidgetName = "[LorlaDor] Retail Queue Management Daily Report",
                 };
 
 

@@ -76,7 +76,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(URLExpected);
             _webDriver.Navigate().GoToUrl(URLExpected);
 
-            // The clock starts after GoToUrl returns, so TotalTime covers only the idle waits, not
+            // The clock starts after GoToUrl returns, so Duration covers only the idle waits, not
             // the initial navigation.
             var startTime = DateTime.Now;
             bool IsLoaded = false;
@@ -122,7 +122,7 @@ namespace Selenium.V9DashboardWidget
 
                         Console.WriteLine("Page Ready");
                         // Set only after both waits have passed. A timeout leaves it false for the
-                        // logged Result.
+                        // logged TestResult.
                         IsLoaded = true;
                     }
                     catch (WebDriverTimeoutException)
@@ -152,20 +152,20 @@ namespace Selenium.V9DashboardWidget
 
                 var Rs_PageTests = new
                 {
-                    Date = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = URLExpected,
-                    TestName = "[LorlaDor] Retail Queue Management Integration Definition",
-                    TestCriteria = URLExpected,
-                    Result = IsLoaded,
-                    TotalTime = Math.Round(respondTime.TotalSeconds, 2),
-                    AverageResponseTime = 17048,
+                    WebsiteName = "[LorlaDor] Retail Queue Management Integration Definition",
+                    MethodName = URLExpected,
+                    TestResult = IsLoaded,
+                    Duration = Math.Round(respondTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = Rs_MetricData["LoadTime"],
                     TotalTransferredKB = Rs_MetricData["TotalTransferredKB"],
                     TotalResourcesKB = Rs_MetricData["TotalResourcesKB"],
-                    Message = "[LorlaDor] Retail Queue Management Integration Definition"
+                    WidgetName = "[LorlaDor] Retail Queue Management Integration Definition"
                 };
 
-                // Result is captured here, before the flag is reassigned further down.
+                // TestResult is captured here, before the flag is reassigned further down.
                 pageTestResultLog.CreateLog(Rs_PageTests);
 
                 //to V9 Service Health Check

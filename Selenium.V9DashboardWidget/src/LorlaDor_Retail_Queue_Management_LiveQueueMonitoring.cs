@@ -75,7 +75,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(URLExpected);
             _webDriver.Navigate().GoToUrl(URLExpected);
 
-            // Timing starts after GoToUrl returns, so navigation time is not part of TotalTime.
+            // Timing starts after GoToUrl returns, so navigation time is not part of Duration.
             var startTime = DateTime.Now;
             bool IsLoaded = false;
             try
@@ -118,7 +118,7 @@ namespace Selenium.V9DashboardWidget
 
 
                         Console.WriteLine("Page Ready");
-                        // Becomes true only when both waits succeed. The logged Result reflects
+                        // Becomes true only when both waits succeed. The logged TestResult reflects
                         // this.
                         IsLoaded = true;
                     }
@@ -149,20 +149,20 @@ namespace Selenium.V9DashboardWidget
 
                 var Rs_PageTests = new
                 {
-                    Date = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = URLExpected,
-                    TestName = "[LorlaDor] Retail Queue Management Live Queue Monitoring",
-                    TestCriteria = URLExpected,
-                    Result = IsLoaded,
-                    TotalTime = Math.Round(respondTime.TotalSeconds, 2),
-                    AverageResponseTime = 17048,
+                    WebsiteName = "[LorlaDor] Retail Queue Management Live Queue Monitoring",
+                    MethodName = URLExpected,
+                    TestResult = IsLoaded,
+                    Duration = Math.Round(respondTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = Rs_MetricData["LoadTime"],
                     TotalTransferredKB = Rs_MetricData["TotalTransferredKB"],
                     TotalResourcesKB = Rs_MetricData["TotalResourcesKB"],
-                    Message = "[LorlaDor] Retail Queue Management Live Queue Monitoring"
+                    WidgetName = "[LorlaDor] Retail Queue Management Live Queue Monitoring"
                 };
 
-                // Result is read at this point, before the flag is reassigned below.
+                // TestResult is read at this point, before the flag is reassigned below.
                 pageTestResultLog.CreateLog(Rs_PageTests);
 
                 //to V9 Service Health Check
@@ -181,7 +181,7 @@ namespace Selenium.V9DashboardWidget
                     Utility.CallApi(serviceHealthCheckLog).Wait();
                 }
 
-                IsLoaded = Rs_PageTests.Result;
+                IsLoaded = Rs_PageTests.TestResult;
 
             }
 

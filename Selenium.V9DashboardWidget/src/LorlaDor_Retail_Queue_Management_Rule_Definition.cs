@@ -74,7 +74,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(URLExpected);
             _webDriver.Navigate().GoToUrl(URLExpected);
 
-            // Taken after GoToUrl returns, so TotalTime measures only the idle waits.
+            // Taken after GoToUrl returns, so Duration measures only the idle waits.
             var startTime = DateTime.Now;
             bool IsLoaded = false;
             try
@@ -118,7 +118,7 @@ namespace Selenium.V9DashboardWidget
 
                         Console.WriteLine("Page Ready");
                         // True only when both waits succeed. A timeout leaves it false for the
-                        // logged Result.
+                        // logged TestResult.
                         IsLoaded = true;
                     }
                     catch (WebDriverTimeoutException)
@@ -147,20 +147,20 @@ namespace Selenium.V9DashboardWidget
 
                 var Rs_PageTests = new
                 {
-                    Date = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = URLExpected,
-                    TestName = "[LorlaDor] Retail Queue Management Rule Definition",
-                    TestCriteria = URLExpected,
-                    Result = IsLoaded,
-                    TotalTime = Math.Round(respondTime.TotalSeconds, 2),
-                    AverageResponseTime = 17048,
+                    WebsiteName = "[LorlaDor] Retail Queue Management Rule Definition",
+                    MethodName = URLExpected,
+                    TestResult = IsLoaded,
+                    Duration = Math.Round(respondTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = Rs_MetricData["LoadTime"],
                     TotalTransferredKB = Rs_MetricData["TotalTransferredKB"],
                     TotalResourcesKB = Rs_MetricData["TotalResourcesKB"],
-                    Message = "[LorlaDor] Retail Queue Management Rule Definition"
+                    WidgetName = "[LorlaDor] Retail Queue Management Rule Definition"
                 };
 
-                // The log row takes Result from the waits, because the flag is only reassigned
+                // The log row takes TestResult from the waits, because the flag is only reassigned
                 // afterwards.
                 pageTestResultLog.CreateLog(Rs_PageTests);
 

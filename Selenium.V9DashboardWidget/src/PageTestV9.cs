@@ -90,7 +90,7 @@ namespace Selenium.V9DashboardWidget
             // Start high-precision timing
             DateTime startTime = DateTime.Now;
             // Set to true only when both waits below complete; its value at that point is written
-            // to the log as page_open_result.
+            // to the log as TestResult.
             bool isDashBoardReady = false;
             try
             {
@@ -168,17 +168,17 @@ namespace Selenium.V9DashboardWidget
                 // and network figures gathered up to that point.
                 var test_log = new
                 {
-                    db_date = DateTime.Now,
-                    page_uri = url,
-                    page_name = "[DraveRel] V9 Area/Area Group Level Report (Monthly)",
-                    page_title = url,
-                    page_open_result = isDashBoardReady,
-                    load_time = Math.Round(loadTime.TotalSeconds, 2),
-                    object_id = 17603,
-                    gcfm = performanceMetrics["LoadTime"],
-                    net = performanceMetrics["TotalTransferredKB"],       // Transferred KB!
-                    net2 = performanceMetrics["TotalResourcesKB"],
-                    url_label = "[DraveRel] V9 Area/Area Group Level Report (Monthly)"
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[DraveRel] V9 Area/Area Group Level Report (Monthly)",
+                    MethodName = url,
+                    TestResult = isDashBoardReady,
+                    Duration = Math.Round(loadTime.TotalSeconds, 2),
+                    CompanyId = 17603,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],       // Transferred KB!
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "[DraveRel] V9 Area/Area Group Level Report (Monthly)"
                 };
 
                 // Logging happens before the assertions below, because Assert.Pass and Assert.Fail
@@ -342,21 +342,21 @@ namespace Selenium.V9DashboardWidget
 
                 driverUtil.PerformanceMetrics = performanceMetrics;
 
-                // page_name and url_label must change together, because they identify the weekly
-                // row among rows that share the same object_id.
+                // WebsiteName and WidgetName must change together, because they identify the weekly
+                // row among rows that share the same CompanyId.
                 var test_log = new
                 {
-                    db_date = DateTime.Now,
-                    page_uri = url,
-                    page_name = "[DraveRel] V9 Area/Area Group Level Report (Weekly)",
-                    page_title = url,
-                    page_open_result = isDashBoardReady,
-                    load_time = Math.Round(loadTime.TotalSeconds, 2),
-                    object_id = 17603,
-                    gcfm = performanceMetrics["LoadTime"],
-                    net = performanceMetrics["TotalTransferredKB"],       // Transferred KB!
-                    net2 = performanceMetrics["TotalResourcesKB"],
-                    url_label = "[DraveRel] V9 Area/Area Group Level Report (Weekly)"
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[DraveRel] V9 Area/Area Group Level Report (Weekly)",
+                    MethodName = url,
+                    TestResult = isDashBoardReady,
+                    Duration = Math.Round(loadTime.TotalSeconds, 2),
+                    CompanyId = 17603,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],       // Transferred KB!
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "[DraveRel] V9 Area/Area Group Level Report (Weekly)"
                 };
 
                 pageTestResultLog.CreateLog(test_log);
@@ -438,7 +438,7 @@ namespace Selenium.V9DashboardWidget
 
         public void DashBoardReady()
         {
-            // This page takes no dashboardId, so every run records the same page_uri.
+            // This page takes no dashboardId, so every run records the same Url.
             string url = "https://v9.portal.example/v9/dashboard/v9Dashboard";
             Console.WriteLine(url);
             _webDriver = driverUtil.getDriverAndSetUrl(url);
@@ -513,17 +513,17 @@ namespace Selenium.V9DashboardWidget
 
                 var test_log = new
                 {
-                    db_date = DateTime.Now,
-                    page_uri = url,
-                    page_name = "V9 All Dashboard",
-                    page_title = url,
-                    page_open_result = isDashBoardReady,
-                    load_time = Math.Round(loadTime.TotalSeconds, 2),
-                    object_id = 17603,
-                    gcfm = performanceMetrics["LoadTime"],
-                    net = performanceMetrics["TotalTransferredKB"],       // Transferred KB!
-                    net2 = performanceMetrics["TotalResourcesKB"],
-                    url_label = "V9 All Dashboard"
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 All Dashboard",
+                    MethodName = url,
+                    TestResult = isDashBoardReady,
+                    Duration = Math.Round(loadTime.TotalSeconds, 2),
+                    CompanyId = 17603,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],       // Transferred KB!
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V9 All Dashboard"
                 };
 
                 pageTestResultLog.CreateLog(test_log);

@@ -140,20 +140,20 @@ namespace Selenium.V9DashboardWidget
                 // still report sizes and times.
                 var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
-                // LoginUsername carries the page URL, so log consumers see the URL in that field.
+                // MethodName carries the page URL, so log consumers see the URL in that field.
                 var log = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = a,
-                    DisplayName = "Partner Portal Project Company",
-                    LoginUsername = a,
-                    IsResultSuccess = success,
-                    ProcessingCompletedTimeInSeconds = Math.Round(elapsedTime.TotalSeconds, 2),
-                    ProcessRunCount = 17048,
+                    WebsiteName = "Partner Portal Project Company",
+                    MethodName = a,
+                    TestResult = success,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    PageTestDisplayName = "Partner Portal Project Company",
+                    WidgetName = "Partner Portal Project Company",
                 };
                 this.pageTestResultLog.CreateLog(log);
                 var healthCheckLogService = new ServiceHealthCheckLog[]

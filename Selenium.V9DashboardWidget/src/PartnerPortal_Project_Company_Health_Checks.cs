@@ -134,21 +134,21 @@ namespace Selenium.V9DashboardWidget
                 string formattedTime = string.Format("{0:0.00}", elapsedTime.TotalSeconds);
                 var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
-                // DisplayName and PageTestDisplayName hold the same text, so both should be
+                // WebsiteName and WidgetName hold the same text, so both should be
                 // changed together.
                 var log = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = a,
-                    DisplayName = "Partner Portal Project Company Health Checks",
-                    LoginUsername = a,
-                    IsResultSuccess = success,
-                    ProcessingCompletedTimeInSeconds = Math.Round(elapsedTime.TotalSeconds, 2),
-                    ProcessRunCount = 17048,
+                    WebsiteName = "Partner Portal Project Company Health Checks",
+                    MethodName = a,
+                    TestResult = success,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    PageTestDisplayName = "Partner Portal Project Company Health Checks",
+                    WidgetName = "Partner Portal Project Company Health Checks",
                 };
                 this.pageTestResultLog.CreateLog(log);
                 var healthCheckLogService = new ServiceHealthCheckLog[]

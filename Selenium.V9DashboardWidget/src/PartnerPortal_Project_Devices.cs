@@ -138,21 +138,21 @@ namespace Selenium.V9DashboardWidget
                 string formattedTime = string.Format("{0:0.00}", elapsedTime.TotalSeconds);
                 var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
-                // CreatedUtcDateTime here is local time, while the health records below use
+                // DateTime here is local time, while the health records below use
                 // UtcNow.
                 var log = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = a,
-                    DisplayName = "Partner Portal Project Devices",
-                    LoginUsername = a,
-                    IsResultSuccess = success,
-                    ProcessingCompletedTimeInSeconds = Math.Round(elapsedTime.TotalSeconds, 2),
-                    ProcessRunCount = 17048,
+                    WebsiteName = "Partner Portal Project Devices",
+                    MethodName = a,
+                    TestResult = success,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    PageTestDisplayName = "Partner Portal Project Devices",
+                    WidgetName = "Partner Portal Project Devices",
                 };
                 this.pageTestResultLog.CreateLog(log);
                 var healthCheckLogService = new ServiceHealthCheckLog[]

@@ -70,7 +70,7 @@ namespace Selenium.V9DashboardWidget
             Console.WriteLine(url);
             _webDriver = driverUtil.getDriverAndSetUrl(url);
             _webDriver.Navigate().GoToUrl(url);
-            // The clock starts after GoToUrl has returned, so LoadSeconds covers the readiness
+            // The clock starts after GoToUrl has returned, so Duration covers the readiness
             // waits and not the initial navigation.
             var startTime = DateTime.Now;
             bool isPass = false;
@@ -146,21 +146,21 @@ namespace Selenium.V9DashboardWidget
                 // KeyNotFoundException inside the finally block.
                 Dictionary<string, object> PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
-                // LoadSeconds rounds to two decimals, for example 12.3456 s becomes 12.35.
-                // ResponseSize is a fixed value, not a measured one.
+                // Duration rounds to two decimals, for example 12.3456 s becomes 12.35.
+                // CompanyId is a fixed value, not a measured one.
                 var ti = new
                 {
-                    LogDate = DateTime.Now,
-                    SiteName = url,
-                    TypeOfService = "Partner Portal Lead Management",
-                    Link = url,
-                    Pass = isPass,
-                    LoadSeconds = Math.Round(timeTaken.TotalSeconds, 2),
-                    ResponseSize = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "Partner Portal Lead Management",
+                    MethodName = url,
+                    TestResult = isPass,
+                    Duration = Math.Round(timeTaken.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    MetricCategory = "Partner Portal Lead Management"
+                    WidgetName = "Partner Portal Lead Management"
                 };
                 pageTestResultLog.CreateLog(ti);
 

@@ -69,7 +69,7 @@ namespace Selenium.V9DashboardWidget
             Console.WriteLine(url);
             _webDriver = driverUtil.getDriverAndSetUrl(url);
             _webDriver.Navigate().GoToUrl(url);
-            // The clock starts after GoToUrl has returned, so LoadSeconds measures the readiness
+            // The clock starts after GoToUrl has returned, so Duration measures the readiness
             // waits and not the initial navigation.
             var startTime = DateTime.Now;
             bool isPass = false;
@@ -144,21 +144,21 @@ namespace Selenium.V9DashboardWidget
                 // KeyNotFoundException is thrown inside the finally block.
                 Dictionary<string, object> PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
-                // LoadSeconds rounds to two decimals, for example 8.016 s becomes 8.02.
-                // ResponseSize is a fixed value.
+                // Duration rounds to two decimals, for example 8.016 s becomes 8.02.
+                // CompanyId is a fixed value.
                 var ti = new
                 {
-                    LogDate = DateTime.Now,
-                    SiteName = url,
-                    TypeOfService = "Partner Portal Stage Change Request",
-                    Link = url,
-                    Pass = isPass,
-                    LoadSeconds = Math.Round(timeTaken.TotalSeconds, 2),
-                    ResponseSize = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "Partner Portal Stage Change Request",
+                    MethodName = url,
+                    TestResult = isPass,
+                    Duration = Math.Round(timeTaken.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    MetricCategory = "Partner Portal Stage Change Request"
+                    WidgetName = "Partner Portal Stage Change Request"
                 };
                 pageTestResultLog.CreateLog(ti);
 

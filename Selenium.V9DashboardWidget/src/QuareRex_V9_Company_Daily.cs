@@ -60,7 +60,7 @@ namespace Selenium.V9DashboardWidget
 
             _webDriver = driverUtil.getDriverAndSetUrl(InputUrl);
             _webDriver.Navigate().GoToUrl(InputUrl);
-            // The timer starts after navigation, so timeElapsed reflects only the AJAX-idle waits.
+            // The timer starts after navigation, so Duration reflects only the AJAX-idle waits.
             DateTime startElement = DateTime.Now;
             Boolean result = false;
             try
@@ -127,21 +127,21 @@ namespace Selenium.V9DashboardWidget
                 // The metrics are kept on driverUtil as well as logged below.
                 driverUtil.PerformanceMetrics = metrics;
 
-                // flowNodeId 19354 is shared by several QuareRex fixtures, so their entries are
-                // told apart by title and testName.
+                // CompanyId 19354 is shared by several QuareRex fixtures, so their entries are
+                // told apart by WebsiteName and WidgetName.
                 var PageResult = new
                 {
                     DateTime = DateTime.Now,
-                    url = InputUrl,
-                    title = "[QuareRex] V9 Company Daily",
-                    macroPath = InputUrl,
-                    passed = result,
-                    timeElapsed = Math.Round(timespan.TotalSeconds, 2),
-                    flowNodeId = 19354,
-                    loadTime = metrics["LoadTime"],
-                    totalTransferredKB = metrics["TotalTransferredKB"],
-                    totalResourcesKB = metrics["TotalResourcesKB"],
-                    testName = "[QuareRex] V9 Company Daily",
+                    Url = InputUrl,
+                    WebsiteName = "[QuareRex] V9 Company Daily",
+                    MethodName = InputUrl,
+                    TestResult = result,
+                    Duration = Math.Round(timespan.TotalSeconds, 2),
+                    CompanyId = 19354,
+                    LoadTime = metrics["LoadTime"],
+                    TotalTransferredKB = metrics["TotalTransferredKB"],
+                    TotalResourcesKB = metrics["TotalResourcesKB"],
+                    WidgetName = "[QuareRex] V9 Company Daily",
                 };
                 pageTestResultLog.CreateLog(PageResult);
             }

@@ -60,7 +60,7 @@ namespace Selenium.V9DashboardWidget
             String InputUrl = "https://v9.fensatix.example/v9/Report/DashboardViewer?dashboardId=20132";
             Console.WriteLine(InputUrl);
 
-            // The dashboardId differs from the other QuareRex fixtures, but the flowNodeId logged
+            // The dashboardId differs from the other QuareRex fixtures, but the CompanyId logged
             // below is the same.
             _webDriver = driverUtil.getDriverAndSetUrl(InputUrl);
             _webDriver.Navigate().GoToUrl(InputUrl);
@@ -132,23 +132,23 @@ namespace Selenium.V9DashboardWidget
                 var metrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = metrics;
 
-                // passed captures result before the assignment that follows CreateLog.
+                // TestResult captures result before the assignment that follows CreateLog.
                 var PageResult = new
                 {
                     DateTime = DateTime.Now,
-                    url = InputUrl,
-                    title = "[QuareRex] V9 Queue Overview",
-                    macroPath = InputUrl,
-                    passed = result,
-                    timeElapsed = Math.Round(timespan.TotalSeconds, 2),
-                    flowNodeId = 19354,
-                    loadTime = metrics["LoadTime"],
-                    totalTransferredKB = metrics["TotalTransferredKB"],
-                    totalResourcesKB = metrics["TotalResourcesKB"],
-                    testName = "[QuareRex] V9 Queue Overview",
+                    Url = InputUrl,
+                    WebsiteName = "[QuareRex] V9 Queue Overview",
+                    MethodName = InputUrl,
+                    TestResult = result,
+                    Duration = Math.Round(timespan.TotalSeconds, 2),
+                    CompanyId = 19354,
+                    LoadTime = metrics["LoadTime"],
+                    TotalTransferredKB = metrics["TotalTransferredKB"],
+                    TotalResourcesKB = metrics["TotalResourcesKB"],
+                    WidgetName = "[QuareRex] V9 Queue Overview",
                 };
                 pageTestResultLog.CreateLog(PageResult);
-                result = PageResult.passed;
+                result = PageResult.TestResult;
             }
 
             if (result == true)

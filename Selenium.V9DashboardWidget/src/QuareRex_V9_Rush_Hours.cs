@@ -127,21 +127,21 @@ namespace Selenium.V9DashboardWidget
                 var metrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = metrics;
 
-                // flowNodeId 19354 matches the other QuareRex fixtures, so title and testName are
-                // what separate their entries.
+                // CompanyId 19354 matches the other QuareRex fixtures, so WebsiteName and
+                // WidgetName are what separate their entries.
                 var PageResult = new
                 {
                     DateTime = DateTime.Now,
-                    url = InputUrl,
-                    title = "[QuareRex] V9 Rush Hours",
-                    macroPath = InputUrl,
-                    passed = result,
-                    timeElapsed = Math.Round(timespan.TotalSeconds, 2),
-                    flowNodeId = 19354,
-                    loadTime = metrics["LoadTime"],
-                    totalTransferredKB = metrics["TotalTransferredKB"],
-                    totalResourcesKB = metrics["TotalResourcesKB"],
-                    testName = "[QuareRex] V9 Rush Hours",
+                    Url = InputUrl,
+                    WebsiteName = "[QuareRex] V9 Rush Hours",
+                    MethodName = InputUrl,
+                    TestResult = result,
+                    Duration = Math.Round(timespan.TotalSeconds, 2),
+                    CompanyId = 19354,
+                    LoadTime = metrics["LoadTime"],
+                    TotalTransferredKB = metrics["TotalTransferredKB"],
+                    TotalResourcesKB = metrics["TotalResourcesKB"],
+                    WidgetName = "[QuareRex] V9 Rush Hours",
                 };
                 pageTestResultLog.CreateLog(PageResult);
             }

@@ -132,8 +132,8 @@ namespace Selenium.V9DashboardWidget
                         });
 
                         Console.WriteLine("Page Ready");
-                        // The flag is set only when both waits succeed. It feeds the Outcome field
-                        // below.
+                        // The flag is set only when both waits succeed. It feeds the TestResult
+                        // field below.
                         isElementReady = true;
                     }
                     catch (WebDriverTimeoutException)
@@ -168,17 +168,17 @@ namespace Selenium.V9DashboardWidget
                 //Create the result log
                var pageResult = new
                 {
-                    CreatedDateTime = DateTime.Now,
-                    Page_Url = url,
-                    Page_Title = "V9 All Reports",
-                    StartAction = url,
-                    Outcome = isElementReady,
-                    TotalTimeSec = Math.Round(totalTime.TotalSeconds, 2),
-                    WidgetSampleResult = 19425,
-                    Result = performanceMetrics["LoadTime"],
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 All Reports",
+                    MethodName = url,
+                    TestResult = isElementReady,
+                    Duration = Math.Round(totalTime.TotalSeconds, 2),
+                    CompanyId = 19425,
+                    LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    RepeaceEvent = "V9 All Reports",
+                    WidgetName = "V9 All Reports",
                 };
                
                 // Create the result log

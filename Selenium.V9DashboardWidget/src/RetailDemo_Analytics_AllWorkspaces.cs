@@ -131,7 +131,7 @@ namespace Selenium.V9DashboardWidget
 
                         Console.WriteLine("Page Ready");
                         // True only when both idle checks passed. The value is copied into
-                        // Outcome.
+                        // TestResult.
                         isElementReady = true;
                     }
                     catch (WebDriverTimeoutException)
@@ -166,25 +166,25 @@ namespace Selenium.V9DashboardWidget
                 //Create the result log
                var pageResult = new
                 {
-                    CreatedDateTime = DateTime.Now,
-                    Page_Url = url,
-                    Page_Title = "V9 Analytics Workspace All Workspaces",
-                    StartAction = url,
-                    Outcome = isElementReady,
-                    TotalTimeSec = Math.Round(totalTime.TotalSeconds, 2),
-                    WidgetSampleResult = 19425,
-                    Result = performanceMetrics["LoadTime"],
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Analytics Workspace All Workspaces",
+                    MethodName = url,
+                    TestResult = isElementReady,
+                    Duration = Math.Round(totalTime.TotalSeconds, 2),
+                    CompanyId = 19425,
+                    LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    RepeaceEvent = "V9 Analytics Workspace All Workspaces",
+                    WidgetName = "V9 Analytics Workspace All Workspaces",
                 };
                 
                 // Create the result log
                    pageTestResultLog.CreateLog(pageResult);
                 
-                // This assignment happens after pageResult is created, so the logged Outcome is
+                // This assignment happens after pageResult is created, so the logged TestResult is
                 // unaffected.
-                isElementReady = pageResult.Outcome;
+                isElementReady = pageResult.TestResult;
             }
 
 

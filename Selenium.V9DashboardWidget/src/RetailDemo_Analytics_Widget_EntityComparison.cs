@@ -129,7 +129,7 @@ namespace Selenium.V9DashboardWidget
                         });
 
                         Console.WriteLine("Page Ready");
-                        // Set only when both waits succeed. It becomes the logged Outcome.
+                        // Set only when both waits succeed. It becomes the logged TestResult.
                         isElementReady = true;
                     }
                     catch (WebDriverTimeoutException)
@@ -150,7 +150,7 @@ namespace Selenium.V9DashboardWidget
             }
             finally
             {
-                // A wait of 5.678 seconds is rounded to 5.68 for TotalTimeSec.
+                // A wait of 5.678 seconds is rounded to 5.68 for Duration.
                 TimeSpan totalTime = DateTime.Now - start;
                 string totalSeconds = string.Format("{0:0.00}", totalTime.TotalSeconds);
 
@@ -163,24 +163,25 @@ namespace Selenium.V9DashboardWidget
                 //Create the result log
                var pageResult = new
                 {
-                    CreatedDateTime = DateTime.Now,
-                    Page_Url = url,
-                    Page_Title = "V9 Analytics Widget > Entity Comparison",
-                    StartAction = url,
-                    Outcome = isElementReady,
-                    TotalTimeSec = Math.Round(totalTime.TotalSeconds, 2),
-                    WidgetSampleResult = 17048,
-                    Result = performanceMetrics["LoadTime"],
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Analytics Widget > Entity Comparison",
+                    MethodName = url,
+                    TestResult = isElementReady,
+                    Duration = Math.Round(totalTime.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    RepeaceEvent = "V9 Analytics Widget > Entity Comparison",
+                    WidgetName = "V9 Analytics Widget > Entity Comparison",
                 };
                 
                 // Create the result log
                    pageTestResultLog.CreateLog(pageResult);
                 
-                // Set after pageResult is built, so the Outcome already captured stays as it was.
-                isElementReady = pageResult.Outcome;
+                // Set after pageResult is built, so the TestResult already captured stays as it
+                // was.
+                isElementReady = pageResult.TestResult;
             }
 
             // Assert.Pass and Assert.Fail throw to finish the test immediately.

@@ -130,7 +130,7 @@ namespace Selenium.V9DashboardWidget
                         });
 
                         Console.WriteLine("Page Ready");
-                        // True only if both waits passed. It is recorded as Outcome.
+                        // True only if both waits passed. It is recorded as TestResult.
                         isElementReady = true;
                     }
                     catch (WebDriverTimeoutException)
@@ -165,17 +165,17 @@ namespace Selenium.V9DashboardWidget
                 //Create the result log
                var pageResult = new
                 {
-                    CreatedDateTime = DateTime.Now,
-                    Page_Url = url,
-                    Page_Title = "V9 Analytics Widget > Heatmap Table Analytics",
-                    StartAction = url,
-                    Outcome = isElementReady,
-                    TotalTimeSec = Math.Round(totalTime.TotalSeconds, 2),
-                    WidgetSampleResult = 19425,
-                    Result = performanceMetrics["LoadTime"],
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Analytics Widget > Heatmap Table Analytics",
+                    MethodName = url,
+                    TestResult = isElementReady,
+                    Duration = Math.Round(totalTime.TotalSeconds, 2),
+                    CompanyId = 19425,
+                    LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    RepeaceEvent = "V9 Analytics Widget > Heatmap Table Analytics",
+                    WidgetName = "V9 Analytics Widget > Heatmap Table Analytics",
                 };
                 
                 // Create the result log

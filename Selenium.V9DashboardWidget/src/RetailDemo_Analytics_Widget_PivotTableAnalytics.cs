@@ -127,7 +127,7 @@ namespace Selenium.V9DashboardWidget
                         });
 
                         Console.WriteLine("Page Ready");
-                        // Only true when both waits succeed. It is logged as Outcome.
+                        // Only true when both waits succeed. It is logged as TestResult.
                         isElementReady = true;
                     }
                     catch (WebDriverTimeoutException)
@@ -161,24 +161,24 @@ namespace Selenium.V9DashboardWidget
                 //Create the result log
                var pageResult = new
                 {
-                    CreatedDateTime = DateTime.Now,
-                    Page_Url = url,
-                    Page_Title = "V9 Analytics Widget > Pivot Table Analytics",
-                    StartAction = url,
-                    Outcome = isElementReady,
-                    TotalTimeSec = Math.Round(totalTime.TotalSeconds, 2),
-                    WidgetSampleResult = 19425,
-                    Result = performanceMetrics["LoadTime"],
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Analytics Widget > Pivot Table Analytics",
+                    MethodName = url,
+                    TestResult = isElementReady,
+                    Duration = Math.Round(totalTime.TotalSeconds, 2),
+                    CompanyId = 19425,
+                    LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    RepeaceEvent = "V9 Analytics Widget > Pivot Table Analytics",
+                    WidgetName = "V9 Analytics Widget > Pivot Table Analytics",
                 };
                 
                 // Create the result log
                    pageTestResultLog.CreateLog(pageResult);
                 
-                // Taken from the logged Outcome, so the assertion below matches the log.
-                isElementReady = pageResult.Outcome;
+                // Taken from the logged TestResult, so the assertion below matches the log.
+                isElementReady = pageResult.TestResult;
             }
 
             // Assert.Pass and Assert.Fail each throw to end the test.

@@ -63,7 +63,7 @@ namespace Selenium.V9DashboardWidget
             Console.WriteLine(URL);
             _webDriver = driverUtil.getDriverAndSetUrl(URL);
             _webDriver.Navigate().GoToUrl(URL);
-            // Timing begins after navigation returns, so the logged TimeTaken measures only the
+            // Timing begins after navigation returns, so the logged Duration measures only the
             // ajax wait.
             DateTime startTime = DateTime.Now;
             bool isPass = false;
@@ -144,8 +144,8 @@ namespace Selenium.V9DashboardWidget
                 var PageMetric = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PageMetric;
                 // Seconds are rounded to two decimals, for example 12.3456 becomes 12.35.
-                var pageTestResult = new { LogDateTime = DateTime.Now, PageUrl = URL, PageName = "V9 Analytics Widget > Time Series Comparison", RequestUrl = URL,
-                    IsPass = isPass, TimeTaken = Math.Round(timeTaken.TotalSeconds, 2), ReferenceId = 19425, LoadTime = PageMetric["LoadTime"], TotalTransferredKB = PageMetric["TotalTransferredKB"], TotalResourcesKB = PageMetric["TotalResourcesKB"], Remark = "V9 Analytics Widget > Time Series Comparison" };
+                var pageTestResult = new { DateTime = DateTime.Now, Url = URL, WebsiteName = "V9 Analytics Widget > Time Series Comparison", MethodName = URL,
+                    TestResult = isPass, Duration = Math.Round(timeTaken.TotalSeconds, 2), CompanyId = 19425, LoadTime = PageMetric["LoadTime"], TotalTransferredKB = PageMetric["TotalTransferredKB"], TotalResourcesKB = PageMetric["TotalResourcesKB"], WidgetName = "V9 Analytics Widget > Time Series Comparison" };
                 pageTestResultLog.CreateLog(pageTestResult);
 
             }

@@ -63,7 +63,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(URL);
             _webDriver.Navigate().GoToUrl(URL);
             // The start time is taken after GoToUrl, so the initial document load is excluded from
-            // TimeTaken.
+            // Duration.
             DateTime startTime = DateTime.Now;
             bool isPass = false;
 
@@ -140,9 +140,9 @@ namespace Selenium.V9DashboardWidget
                 // returned metrics, since the entry reads them by key.
                 var PageMetric = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PageMetric;
-                // TimeTaken keeps two decimals, for example 7.891 s is logged as 7.89.
-                var pageTestResult = new { LogDateTime = DateTime.Now, PageUrl = URL, PageName = "V9 Configurations Rules", RequestUrl = URL,
-                    IsPass = isPass, TimeTaken = Math.Round(timeTaken.TotalSeconds, 2), ReferenceId = 19425, LoadTime = PageMetric["LoadTime"], TotalTransferredKB = PageMetric["TotalTransferredKB"], TotalResourcesKB = PageMetric["TotalResourcesKB"], Remark = "V9 Configurations Rules" };
+                // Duration keeps two decimals, for example 7.891 s is logged as 7.89.
+                var pageTestResult = new { DateTime = DateTime.Now, Url = URL, WebsiteName = "V9 Configurations Rules", MethodName = URL,
+                    TestResult = isPass, Duration = Math.Round(timeTaken.TotalSeconds, 2), CompanyId = 19425, LoadTime = PageMetric["LoadTime"], TotalTransferredKB = PageMetric["TotalTransferredKB"], TotalResourcesKB = PageMetric["TotalResourcesKB"], WidgetName = "V9 Configurations Rules" };
                 pageTestResultLog.CreateLog(pageTestResult);
 
             }

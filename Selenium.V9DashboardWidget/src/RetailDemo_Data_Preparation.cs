@@ -65,7 +65,7 @@ namespace Selenium.V9DashboardWidget
             Console.WriteLine(URL);
             _webDriver = driverUtil.getDriverAndSetUrl(URL);
             _webDriver.Navigate().GoToUrl(URL);
-            // The clock starts after GoToUrl returns, so TimeTaken covers only the background
+            // The clock starts after GoToUrl returns, so Duration covers only the background
             // loading wait and not the first document load.
             DateTime startTime = DateTime.Now;
             bool isPass = false;
@@ -145,9 +145,9 @@ namespace Selenium.V9DashboardWidget
                 // because each is read by key below.
                 var PageMetric = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PageMetric;
-                // TimeTaken is rounded to two places, for example 4.567 s is logged as 4.57.
-                var pageTestResult = new { LogDateTime = DateTime.Now, PageUrl = URL, PageName = "V9 Data Preparation", RequestUrl = URL,
-                    IsPass = isPass, TimeTaken = Math.Round(timeTaken.TotalSeconds, 2), ReferenceId = 19425, LoadTime = PageMetric["LoadTime"], TotalTransferredKB = PageMetric["TotalTransferredKB"], TotalResourcesKB = PageMetric["TotalResourcesKB"], Remark = "V9 Data Preparation" };
+                // Duration is rounded to two places, for example 4.567 s is logged as 4.57.
+                var pageTestResult = new { DateTime = DateTime.Now, Url = URL, WebsiteName = "V9 Data Preparation", MethodName = URL,
+                    TestResult = isPass, Duration = Math.Round(timeTaken.TotalSeconds, 2), CompanyId = 19425, LoadTime = PageMetric["LoadTime"], TotalTransferredKB = PageMetric["TotalTransferredKB"], TotalResourcesKB = PageMetric["TotalResourcesKB"], WidgetName = "V9 Data Preparation" };
                 pageTestResultLog.CreateLog(pageTestResult);
 
             }

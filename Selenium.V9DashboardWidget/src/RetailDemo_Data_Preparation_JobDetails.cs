@@ -142,10 +142,10 @@ namespace Selenium.V9DashboardWidget
                 // The metrics must contain the three keys read into the entry.
                 var PageMetric = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PageMetric;
-                // TimeTaken is rounded to two decimals, for example 3.005 s is logged as about 3.0
+                // Duration is rounded to two decimals, for example 3.005 s is logged as about 3.0
                 // or 3.01 depending on the binary value.
-                var pageTestResult = new { LogDateTime = DateTime.Now, PageUrl = URL, PageName = "V9 Data Preparation Job Details", RequestUrl = URL,
-                    IsPass = isPass, TimeTaken = Math.Round(timeTaken.TotalSeconds, 2), ReferenceId = 19425, LoadTime = PageMetric["LoadTime"], TotalTransferredKB = PageMetric["TotalTransferredKB"], TotalResourcesKB = PageMetric["TotalResourcesKB"], Remark = "V9 Data Preparation Job Details" };
+                var pageTestResult = new { DateTime = DateTime.Now, Url = URL, WebsiteName = "V9 Data Preparation Job Details", MethodName = URL,
+                    TestResult = isPass, Duration = Math.Round(timeTaken.TotalSeconds, 2), CompanyId = 19425, LoadTime = PageMetric["LoadTime"], TotalTransferredKB = PageMetric["TotalTransferredKB"], TotalResourcesKB = PageMetric["TotalResourcesKB"], WidgetName = "V9 Data Preparation Job Details" };
                 pageTestResultLog.CreateLog(pageTestResult);
 
             }

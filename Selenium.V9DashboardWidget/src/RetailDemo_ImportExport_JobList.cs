@@ -62,7 +62,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(URL);
             _webDriver.Navigate().GoToUrl(URL);
             // The clock starts after GoToUrl, so the initial document load is excluded from
-            // TimeTaken.
+            // Duration.
             DateTime startTime = DateTime.Now;
             bool isPass = false;
 
@@ -140,8 +140,8 @@ namespace Selenium.V9DashboardWidget
                 var PageMetric = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PageMetric;
                 // Seconds are rounded to two decimals, for example 9.999 s is logged as 10.
-                var pageTestResult = new { LogDateTime = DateTime.Now, PageUrl = URL, PageName = "V9 ImportExport JobList", RequestUrl = URL,
-                    IsPass = isPass, TimeTaken = Math.Round(timeTaken.TotalSeconds, 2), ReferenceId = 19425, LoadTime = PageMetric["LoadTime"], TotalTransferredKB = PageMetric["TotalTransferredKB"], TotalResourcesKB = PageMetric["TotalResourcesKB"], Remark = "V9 ImportExport JobList" };
+                var pageTestResult = new { DateTime = DateTime.Now, Url = URL, WebsiteName = "V9 ImportExport JobList", MethodName = URL,
+                    TestResult = isPass, Duration = Math.Round(timeTaken.TotalSeconds, 2), CompanyId = 19425, LoadTime = PageMetric["LoadTime"], TotalTransferredKB = PageMetric["TotalTransferredKB"], TotalResourcesKB = PageMetric["TotalResourcesKB"], WidgetName = "V9 ImportExport JobList" };
                 pageTestResultLog.CreateLog(pageTestResult);
 
             }

@@ -143,9 +143,9 @@ namespace Selenium.V9DashboardWidget
                 // The result must hold the LoadTime, TotalTransferredKB and TotalResourcesKB keys.
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // loadtime is this test's own timing rounded to two places, for example 4.567 s
-                // gives 4.57. loadtime1 comes from the browser metrics instead.
-                var data = new {date = DateTime.Now,url = url,title = "V9 Tuning Progress",fullurl = url,status = isPageReady, loadtime = Math.Round(timediff.TotalSeconds,2), concurencyUser = 19425, loadtime1 = performanceMetrics["LoadTime"], totalSizeTransferred = performanceMetrics["TotalTransferredKB"],totalSizeResources = performanceMetrics["TotalResourcesKB"],testName = "V9 Tuning Progress" };  
+                // Duration is this test's own timing rounded to two places, for example 4.567 s
+                // gives 4.57. LoadTime comes from the browser metrics instead.
+                var data = new {DateTime = DateTime.Now,Url = url,WebsiteName = "V9 Tuning Progress",MethodName = url,TestResult = isPageReady, Duration = Math.Round(timediff.TotalSeconds,2), CompanyId = 19425, LoadTime = performanceMetrics["LoadTime"], TotalTransferredKB = performanceMetrics["TotalTransferredKB"],TotalResourcesKB = performanceMetrics["TotalResourcesKB"],WidgetName = "V9 Tuning Progress" };  
 				
                 // // Creating the log result
                 pageTestResultLog.CreateLog(data);

@@ -142,9 +142,9 @@ namespace Selenium.V9DashboardWidget
                 // LoadTime, TotalTransferredKB and TotalResourcesKB keys must be present.
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // loadtime is rounded to two places, for example 2.345 s gives 2.35 (banker's
-                // rounding) or 2.35. loadtime1 is the browser-reported value, kept separately.
-                var data = new {date = DateTime.Now,url = url,title = "V9 Settings_Configuration_Area",fullurl = url,status = isPageReady, loadtime = Math.Round(timediff.TotalSeconds,2), concurencyUser = 19425, loadtime1 = performanceMetrics["LoadTime"], totalSizeTransferred = performanceMetrics["TotalTransferredKB"],totalSizeResources = performanceMetrics["TotalResourcesKB"],testName = "V9 Settings_Configuration_Area" };  
+                // Duration is rounded to two places, for example 2.345 s gives 2.35 (banker's
+                // rounding) or 2.35. LoadTime is the browser-reported value, kept separately.
+                var data = new {DateTime = DateTime.Now,Url = url,WebsiteName = "V9 Settings_Configuration_Area",MethodName = url,TestResult = isPageReady, Duration = Math.Round(timediff.TotalSeconds,2), CompanyId = 19425, LoadTime = performanceMetrics["LoadTime"], TotalTransferredKB = performanceMetrics["TotalTransferredKB"],TotalResourcesKB = performanceMetrics["TotalResourcesKB"],WidgetName = "V9 Settings_Configuration_Area" };  
 				
                 // // Creating the log result
                 pageTestResultLog.CreateLog(data);

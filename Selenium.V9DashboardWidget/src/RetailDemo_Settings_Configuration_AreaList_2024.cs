@@ -143,9 +143,9 @@ namespace Selenium.V9DashboardWidget
                 // keys.
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // loadtime is rounded to two places, for example 7.891 s gives 7.89. loadtime1
+                // Duration is rounded to two places, for example 7.891 s gives 7.89. LoadTime
                 // holds the browser's own figure.
-                var data = new {date = DateTime.Now,url = url,title = "V9 Settings_Configuration_AreaList_2024",fullurl = url,status = isPageReady, loadtime = Math.Round(timediff.TotalSeconds,2), concurencyUser = 19425, loadtime1 = performanceMetrics["LoadTime"], totalSizeTransferred = performanceMetrics["TotalTransferredKB"],totalSizeResources = performanceMetrics["TotalResourcesKB"],testName = "V9 Settings_Configuration_AreaList_2024" };  
+                var data = new {DateTime = DateTime.Now,Url = url,WebsiteName = "V9 Settings_Configuration_AreaList_2024",MethodName = url,TestResult = isPageReady, Duration = Math.Round(timediff.TotalSeconds,2), CompanyId = 19425, LoadTime = performanceMetrics["LoadTime"], TotalTransferredKB = performanceMetrics["TotalTransferredKB"],TotalResourcesKB = performanceMetrics["TotalResourcesKB"],WidgetName = "V9 Settings_Configuration_AreaList_2024" };  
 				
                 // // Creating the log result
                 pageTestResultLog.CreateLog(data);

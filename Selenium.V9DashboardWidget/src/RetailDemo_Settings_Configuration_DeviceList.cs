@@ -142,9 +142,9 @@ namespace Selenium.V9DashboardWidget
                 // TotalTransferredKB and TotalResourcesKB keys must exist.
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // loadtime is rounded to two places, for example 0.506 s gives 0.51. loadtime1
+                // Duration is rounded to two places, for example 0.506 s gives 0.51. LoadTime
                 // comes from the browser metrics rather than this timer.
-                var data = new {date = DateTime.Now,url = url,title = "V9 Settings Configuration DeviceList",fullurl = url,status = isPageReady, loadtime = Math.Round(timediff.TotalSeconds,2), concurencyUser = 19425, loadtime1 = performanceMetrics["LoadTime"], totalSizeTransferred = performanceMetrics["TotalTransferredKB"],totalSizeResources = performanceMetrics["TotalResourcesKB"],testName = "V9 Settings Configuration DeviceList" };  
+                var data = new {DateTime = DateTime.Now,Url = url,WebsiteName = "V9 Settings Configuration DeviceList",MethodName = url,TestResult = isPageReady, Duration = Math.Round(timediff.TotalSeconds,2), CompanyId = 19425, LoadTime = performanceMetrics["LoadTime"], TotalTransferredKB = performanceMetrics["TotalTransferredKB"],TotalResourcesKB = performanceMetrics["TotalResourcesKB"],WidgetName = "V9 Settings Configuration DeviceList" };  
 				
                 // // Creating the log result
                 pageTestResultLog.CreateLog(data);

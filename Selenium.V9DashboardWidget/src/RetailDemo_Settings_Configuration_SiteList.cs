@@ -142,9 +142,9 @@ namespace Selenium.V9DashboardWidget
                 // out. The LoadTime, TotalTransferredKB and TotalResourcesKB keys must be present.
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // loadtime is rounded to two places, for example 12.004 s gives 12.0. loadtime1 is
+                // Duration is rounded to two places, for example 12.004 s gives 12.0. LoadTime is
                 // the browser-reported figure, kept separately.
-                var data = new {date = DateTime.Now,url = url,title = "V9 Settings Configuration SiteList",fullurl = url,status = isPageReady, loadtime = Math.Round(timediff.TotalSeconds,2), concurencyUser = 19425, loadtime1 = performanceMetrics["LoadTime"], totalSizeTransferred = performanceMetrics["TotalTransferredKB"],totalSizeResources = performanceMetrics["TotalResourcesKB"],testName = "V9 Settings Configuration SiteList" };  
+                var data = new {DateTime = DateTime.Now,Url = url,WebsiteName = "V9 Settings Configuration SiteList",MethodName = url,TestResult = isPageReady, Duration = Math.Round(timediff.TotalSeconds,2), CompanyId = 19425, LoadTime = performanceMetrics["LoadTime"], TotalTransferredKB = performanceMetrics["TotalTransferredKB"],TotalResourcesKB = performanceMetrics["TotalResourcesKB"],WidgetName = "V9 Settings Configuration SiteList" };  
 				
                 // // Creating the log result
                 pageTestResultLog.CreateLog(data);

@@ -148,7 +148,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // The finally block also runs after a timeout, so failed loads are still logged
-                // with PageLoadStatus false.
+                // with TestResult false.
                 TimeSpan duration = DateTime.Now - startTime;
 
 
@@ -159,20 +159,20 @@ namespace Selenium.V9DashboardWidget
                 var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
 
-                // TestDuration is rounded to two decimals, for example 8.004 s becomes 8.00.
+                // Duration is rounded to two decimals, for example 8.004 s becomes 8.00.
                 var log = new
                 {
-                    Date = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = url1,
-                    TestName = "[RetailDemo] V9 Office Live Occupancy",
-                    TestDescription = url1,
-                    PageLoadStatus = success,
-                    TestDuration = Math.Round(duration.TotalSeconds, 2),
-                    CheckPoint = 19425,
+                    WebsiteName = "[RetailDemo] V9 Office Live Occupancy",
+                    MethodName = url1,
+                    TestResult = success,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 19425,
                     LoadTime = PerformanceMetrics["LoadTime"],
-                    Throughput = PerformanceMetrics["TotalTransferredKB"],
-                    NetworkRequestKB = PerformanceMetrics["TotalResourcesKB"],
-                    Section = "[RetailDemo] V9 Office Live Occupancy"
+                    TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
+                    WidgetName = "[RetailDemo] V9 Office Live Occupancy"
                 };
 
                 pageTestResultLog.CreateLog(log);

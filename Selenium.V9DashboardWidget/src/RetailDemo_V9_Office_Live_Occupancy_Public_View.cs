@@ -145,7 +145,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // This runs on the timeout path as well, so a failed load is logged with
-                // PageLoadStatus false.
+                // TestResult false.
                 TimeSpan duration = DateTime.Now - startTime;
 
 
@@ -156,20 +156,20 @@ namespace Selenium.V9DashboardWidget
                 var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
 
-                // TestDuration is rounded to two decimals, for example 15.678 s becomes 15.68.
+                // Duration is rounded to two decimals, for example 15.678 s becomes 15.68.
                 var log = new
                 {
-                    Date = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = url1,
-                    TestName = "[RetailDemo] V9 Office Live Occupancy (Public View)",
-                    TestDescription = url1,
-                    PageLoadStatus = success,
-                    TestDuration = Math.Round(duration.TotalSeconds, 2),
-                    CheckPoint = 19425,
+                    WebsiteName = "[RetailDemo] V9 Office Live Occupancy (Public View)",
+                    MethodName = url1,
+                    TestResult = success,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 19425,
                     LoadTime = PerformanceMetrics["LoadTime"],
-                    Throughput = PerformanceMetrics["TotalTransferredKB"],
-                    NetworkRequestKB = PerformanceMetrics["TotalResourcesKB"],
-                    Section = "[RetailDemo] V9 Office Live Occupancy (Public View)"
+                    TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
+                    WidgetName = "[RetailDemo] V9 Office Live Occupancy (Public View)"
                 };
 
                 pageTestResultLog.CreateLog(log);

@@ -153,21 +153,21 @@ namespace Selenium.V9DashboardWidget
                 var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
 
-                // TestDuration keeps two decimals: 20.005 s is logged as 20.01 or 20.00, depending
+                // Duration keeps two decimals: 20.005 s is logged as 20.01 or 20.00, depending
                 // on binary rounding.
                 var log = new
                 {
-                    Date = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = url1,
-                    TestName = "[RetailDemo] V9 Regional Live Footfall Dashboard",
-                    TestDescription = url1,
-                    PageLoadStatus = success,
-                    TestDuration = Math.Round(duration.TotalSeconds, 2),
-                    CheckPoint = 19425,
+                    WebsiteName = "[RetailDemo] V9 Regional Live Footfall Dashboard",
+                    MethodName = url1,
+                    TestResult = success,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 19425,
                     LoadTime = PerformanceMetrics["LoadTime"],
-                    Throughput = PerformanceMetrics["TotalTransferredKB"],
-                    NetworkRequestKB = PerformanceMetrics["TotalResourcesKB"],
-                    Section = "[RetailDemo] V9 Regional Live Footfall Dashboard"
+                    TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
+                    WidgetName = "[RetailDemo] V9 Regional Live Footfall Dashboard"
                 };
 
                 pageTestResultLog.CreateLog(log);

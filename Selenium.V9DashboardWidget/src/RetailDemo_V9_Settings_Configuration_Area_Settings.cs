@@ -77,13 +77,13 @@ namespace Selenium.V9DashboardWidget
         public void DashBoardReady()
         {
             // The AreaId and AreaName query values pick which area's settings are opened. They are
-            // also written to every log entry as Url and DataTestURL.
+            // also written to every log entry as Url and MethodName.
             string URL2 = "https://v9.portal.example/v9/Configuration/AreaSettings?AreaId=16963&AreaName=UAT_SpaceSense%20Main%20Entrance";
             Console.WriteLine(URL2);
             _webDriver = driverUtil.getDriverAndSetUrl(URL2);
             _webDriver.Navigate().GoToUrl(URL2);
 
-            // Area Info timing starts after navigation returns, so ResponseTime covers only the
+            // Area Info timing starts after navigation returns, so Duration covers only the
             // jQuery settle waits, not the initial page request.
             DateTime TimeStart = DateTime.Now;
             bool result = false;
@@ -165,21 +165,21 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = metrics;
                     var log = new
                     {
-                        DateTimeStamp = DateTime.Now,
+                        DateTime = DateTime.Now,
                         Url = URL2,
-                        PageCode = "V9 Configuration_AreaSettings > Area Info Tab",
-                        DataTestURL = URL2,
-                        DataResult = result,
-                        ResponseTime = Math.Round(Time.TotalSeconds, 2),
-                        PageScore = 19425,
+                        WebsiteName = "V9 Configuration_AreaSettings > Area Info Tab",
+                        MethodName = URL2,
+                        TestResult = result,
+                        Duration = Math.Round(Time.TotalSeconds, 2),
+                        CompanyId = 19425,
                         LoadTime = metrics["LoadTime"],
                         TotalTransferredKB = metrics["TotalTransferredKB"],
                         TotalResourcesKB = metrics["TotalResourcesKB"],
-                        TestName = "V9 Configuration_AreaSettings > Area Info Tab"
+                        WidgetName = "V9 Configuration_AreaSettings > Area Info Tab"
                     };
                     pageTestResultLog.CreateLog(log);
 
-                    // Each tab's clock starts before waiting for its header, so its ResponseTime
+                    // Each tab's clock starts before waiting for its header, so its Duration
                     // covers the wait for the header, the click and the jQuery settle.
                     DateTime TimeStart2 = DateTime.Now;
                     // @class is compared as the whole attribute string, so a tab header whose
@@ -240,17 +240,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = metrics2;
                     var log2 = new
                     {
-                        DateTimeStamp = DateTime.Now,
+                        DateTime = DateTime.Now,
                         Url = URL2,
-                        PageCode = "V9 Configuration_AreaSettings > Dataset Tab",
-                        DataTestURL = URL2,
-                        DataResult = result,
-                        ResponseTime = Math.Round(Time2.TotalSeconds, 2),
-                        PageScore = 19425,
+                        WebsiteName = "V9 Configuration_AreaSettings > Dataset Tab",
+                        MethodName = URL2,
+                        TestResult = result,
+                        Duration = Math.Round(Time2.TotalSeconds, 2),
+                        CompanyId = 19425,
                         LoadTime = metrics2["LoadTime"],
                         TotalTransferredKB = metrics2["TotalTransferredKB"],
                         TotalResourcesKB = metrics2["TotalResourcesKB"],
-                        TestName = "V9 Configuration_AreaSettings > Dataset Tab"
+                        WidgetName = "V9 Configuration_AreaSettings > Dataset Tab"
                     };
                     // The entry order in the log follows the click order: Area Info, Dataset, then
                     // Operating Hours.
@@ -310,17 +310,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = metrics3;
                     var log3 = new
                     {
-                        DateTimeStamp = DateTime.Now,
+                        DateTime = DateTime.Now,
                         Url = URL2,
-                        PageCode = "V9 Configuration_AreaSettings > Operating Hours Tab",
-                        DataTestURL = URL2,
-                        DataResult = result,
-                        ResponseTime = Math.Round(Time3.TotalSeconds, 2),
-                        PageScore = 19425,
+                        WebsiteName = "V9 Configuration_AreaSettings > Operating Hours Tab",
+                        MethodName = URL2,
+                        TestResult = result,
+                        Duration = Math.Round(Time3.TotalSeconds, 2),
+                        CompanyId = 19425,
                         LoadTime = metrics3["LoadTime"],
                         TotalTransferredKB = metrics3["TotalTransferredKB"],
                         TotalResourcesKB = metrics3["TotalResourcesKB"],
-                        TestName = "V9 Configuration_AreaSettings > Operating Hours Tab"
+                        WidgetName = "V9 Configuration_AreaSettings > Operating Hours Tab"
                     };
                     pageTestResultLog.CreateLog(log3);
 

@@ -81,7 +81,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.Navigate().GoToUrl(URL2);
 
             // The Settings tab timer starts after navigation returns, so the initial page request
-            // is not counted in its ResponseTime.
+            // is not counted in its Duration.
             DateTime TimeStart = DateTime.Now;
             bool result = false;
             try
@@ -147,7 +147,7 @@ namespace Selenium.V9DashboardWidget
             {
                 bool pageResult = result;
                 // This runs in finally, so the tab walk still happens after an initial timeout.
-                // The first entry then logs DataResult false.
+                // The first entry then logs TestResult false.
                 try
                 {
                     // Calculate elapsed time
@@ -163,22 +163,22 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = metrics;
                     var log = new
                     {
-                        DateTimeStamp = DateTime.Now,
+                        DateTime = DateTime.Now,
                         Url = URL2,
-                        PageCode = "V9 Configuration_CompanySettings > Settings Tab",
-                        DataTestURL = URL2,
-                        DataResult = result,
-                        ResponseTime = Math.Round(Time.TotalSeconds, 2),
-                        PageScore = 19425,
+                        WebsiteName = "V9 Configuration_CompanySettings > Settings Tab",
+                        MethodName = URL2,
+                        TestResult = result,
+                        Duration = Math.Round(Time.TotalSeconds, 2),
+                        CompanyId = 19425,
                         LoadTime = metrics["LoadTime"],
                         TotalTransferredKB = metrics["TotalTransferredKB"],
                         TotalResourcesKB = metrics["TotalResourcesKB"],
-                        TestName = "V9 Configuration_CompanySettings > Settings Tab"
+                        WidgetName = "V9 Configuration_CompanySettings > Settings Tab"
                     };
                     pageTestResultLog.CreateLog(log);
 
                     // Each tab's timer starts before waiting for its header, so the header wait,
-                    // the click and the jQuery settle all count toward its ResponseTime.
+                    // the click and the jQuery settle all count toward its Duration.
                     DateTime TimeStart2 = DateTime.Now;
                     // The match relies on the class attribute being exactly 'dx-item dx-tab' and
                     // on the span text being exactly 'Billing'. Any change to either stops the
@@ -240,17 +240,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = metrics2;
                     var log2 = new
                     {
-                        DateTimeStamp = DateTime.Now,
+                        DateTime = DateTime.Now,
                         Url = URL2,
-                        PageCode = "V9 Configuration_CompanySettings > Billing Tab",
-                        DataTestURL = URL2,
-                        DataResult = result,
-                        ResponseTime = Math.Round(Time2.TotalSeconds, 2),
-                        PageScore = 19425,
+                        WebsiteName = "V9 Configuration_CompanySettings > Billing Tab",
+                        MethodName = URL2,
+                        TestResult = result,
+                        Duration = Math.Round(Time2.TotalSeconds, 2),
+                        CompanyId = 19425,
                         LoadTime = metrics2["LoadTime"],
                         TotalTransferredKB = metrics2["TotalTransferredKB"],
                         TotalResourcesKB = metrics2["TotalResourcesKB"],
-                        TestName = "V9 Configuration_CompanySettings > Billing Tab"
+                        WidgetName = "V9 Configuration_CompanySettings > Billing Tab"
                     };
                     pageTestResultLog.CreateLog(log2);
 
@@ -310,17 +310,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = metrics3;
                     var log3 = new
                     {
-                        DateTimeStamp = DateTime.Now,
+                        DateTime = DateTime.Now,
                         Url = URL2,
-                        PageCode = "V9 Configuration_CompanySettings > Report Configuration Tab",
-                        DataTestURL = URL2,
-                        DataResult = result,
-                        ResponseTime = Math.Round(Time3.TotalSeconds, 2),
-                        PageScore = 19425,
+                        WebsiteName = "V9 Configuration_CompanySettings > Report Configuration Tab",
+                        MethodName = URL2,
+                        TestResult = result,
+                        Duration = Math.Round(Time3.TotalSeconds, 2),
+                        CompanyId = 19425,
                         LoadTime = metrics3["LoadTime"],
                         TotalTransferredKB = metrics3["TotalTransferredKB"],
                         TotalResourcesKB = metrics3["TotalResourcesKB"],
-                        TestName = "V9 Configuration_CompanySettings > Report Configuration Tab"
+                        WidgetName = "V9 Configuration_CompanySettings > Report Configuration Tab"
                     };
                     pageTestResultLog.CreateLog(log3);
 
@@ -380,17 +380,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = metrics4;
                     var log4 = new
                     {
-                        DateTimeStamp = DateTime.Now,
+                        DateTime = DateTime.Now,
                         Url = URL2,
-                        PageCode = "V9 Configuration_CompanySettings > Email Server Tab",
-                        DataTestURL = URL2,
-                        DataResult = result,
-                        ResponseTime = Math.Round(Time4.TotalSeconds, 2),
-                        PageScore = 19425,
+                        WebsiteName = "V9 Configuration_CompanySettings > Email Server Tab",
+                        MethodName = URL2,
+                        TestResult = result,
+                        Duration = Math.Round(Time4.TotalSeconds, 2),
+                        CompanyId = 19425,
                         LoadTime = metrics4["LoadTime"],
                         TotalTransferredKB = metrics4["TotalTransferredKB"],
                         TotalResourcesKB = metrics4["TotalResourcesKB"],
-                        TestName = "V9 Configuration_CompanySettings > Email Server Tab"
+                        WidgetName = "V9 Configuration_CompanySettings > Email Server Tab"
                     };
                     pageTestResultLog.CreateLog(log4);
 
@@ -450,17 +450,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = metrics5;
                     var log5 = new
                     {
-                        DateTimeStamp = DateTime.Now,
+                        DateTime = DateTime.Now,
                         Url = URL2,
-                        PageCode = "V9 Configuration_CompanySettings > Data Tab",
-                        DataTestURL = URL2,
-                        DataResult = result,
-                        ResponseTime = Math.Round(Time5.TotalSeconds, 2),
-                        PageScore = 19425,
+                        WebsiteName = "V9 Configuration_CompanySettings > Data Tab",
+                        MethodName = URL2,
+                        TestResult = result,
+                        Duration = Math.Round(Time5.TotalSeconds, 2),
+                        CompanyId = 19425,
                         LoadTime = metrics5["LoadTime"],
                         TotalTransferredKB = metrics5["TotalTransferredKB"],
                         TotalResourcesKB = metrics5["TotalResourcesKB"],
-                        TestName = "V9 Configuration_CompanySettings > Data Tab"
+                        WidgetName = "V9 Configuration_CompanySettings > Data Tab"
                     };
                     pageTestResultLog.CreateLog(log5);
                 }

@@ -128,17 +128,17 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics =  performanceMetrics;
                 var rlog = new { 
-                    Time = DateTime.Now,
-                    TestPage = target, 
-                    Test = "V9 Configuration_CompanySettings > Billing Info > Transaction Tab",
-                    TestUrl =  target,
-                    Success = functionalPass,
-                    Duration_sec = Math.Round(duration.TotalSeconds,2),
-                    TransferredKB = 19425,
+                    DateTime = DateTime.Now,
+                    Url = target, 
+                    WebsiteName = "V9 Configuration_CompanySettings > Billing Info > Transaction Tab",
+                    MethodName =  target,
+                    TestResult = functionalPass,
+                    Duration = Math.Round(duration.TotalSeconds,2),
+                    CompanyId = 19425,
                     LoadTime = performanceMetrics["LoadTime"], 
-                    HttpReqTransferred = performanceMetrics["TotalTransferredKB"], 
-                    ResourcesTransferred = performanceMetrics["TotalResourcesKB"],
-                    Action = "V9 Configuration_CompanySettings > Billing Info > Transaction Tab"
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"], 
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V9 Configuration_CompanySettings > Billing Info > Transaction Tab"
                 };
                 pageTestResultLog.CreateLog(rlog);
 
@@ -179,17 +179,17 @@ namespace Selenium.V9DashboardWidget
                 performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics =  performanceMetrics;
                 var rlog2 = new { 
-                    Time = DateTime.Now,
-                    TestPage = target, 
-                    Test = "V9 Configuration_CompanySettings > Billing Info > Settings Tab",
-                    TestUrl =  target,
-                    Success = functionalPass,
-                    Duration_sec = Math.Round(duration.TotalSeconds,2),
-                    TransferredKB = 19425,
+                    DateTime = DateTime.Now,
+                    Url = target, 
+                    WebsiteName = "V9 Configuration_CompanySettings > Billing Info > Settings Tab",
+                    MethodName =  target,
+                    TestResult = functionalPass,
+                    Duration = Math.Round(duration.TotalSeconds,2),
+                    CompanyId = 19425,
                     LoadTime = performanceMetrics["LoadTime"], 
-                    HttpReqTransferred = performanceMetrics["TotalTransferredKB"], 
-                    ResourcesTransferred = performanceMetrics["TotalResourcesKB"],
-                    Action = "V9 Configuration_CompanySettings > Billing Info > Settings Tab"
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"], 
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V9 Configuration_CompanySettings > Billing Info > Settings Tab"
                 };
                 pageTestResultLog.CreateLog(rlog2);
                 }

@@ -126,17 +126,17 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics =  performanceMetrics;
                 var rlog = new { 
-                    Time = DateTime.Now,
-                    TestPage = target, 
-                    Test = "V9 Configuration_ContactManagement > Technical Tab",
-                    TestUrl =  target,
-                    Success = functionalPass,
-                    Duration_sec = Math.Round(duration.TotalSeconds,2),
-                    TransferredKB = 19425,
+                    DateTime = DateTime.Now,
+                    Url = target, 
+                    WebsiteName = "V9 Configuration_ContactManagement > Technical Tab",
+                    MethodName =  target,
+                    TestResult = functionalPass,
+                    Duration = Math.Round(duration.TotalSeconds,2),
+                    CompanyId = 19425,
                     LoadTime = performanceMetrics["LoadTime"], 
-                    HttpReqTransferred = performanceMetrics["TotalTransferredKB"], 
-                    ResourcesTransferred = performanceMetrics["TotalResourcesKB"],
-                    Action = "V9 Configuration_ContactManagement > Technical Tab"
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"], 
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V9 Configuration_ContactManagement > Technical Tab"
                 };
                 // The first entry is labeled Technical tab because that tab is shown before any
                 // click.
@@ -184,17 +184,17 @@ namespace Selenium.V9DashboardWidget
                 performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics =  performanceMetrics;
                 var rlog2 = new { 
-                    Time = DateTime.Now,
-                    TestPage = target, 
-                    Test = "V9 Configuration_ContactManagement > Data Tab",
-                    TestUrl =  target,
-                    Success = functionalPass,
-                    Duration_sec = Math.Round(duration.TotalSeconds,2),
-                    TransferredKB = 19425,
+                    DateTime = DateTime.Now,
+                    Url = target, 
+                    WebsiteName = "V9 Configuration_ContactManagement > Data Tab",
+                    MethodName =  target,
+                    TestResult = functionalPass,
+                    Duration = Math.Round(duration.TotalSeconds,2),
+                    CompanyId = 19425,
                     LoadTime = performanceMetrics["LoadTime"], 
-                    HttpReqTransferred = performanceMetrics["TotalTransferredKB"], 
-                    ResourcesTransferred = performanceMetrics["TotalResourcesKB"],
-                    Action = "V9 Configuration_ContactManagement > Data Tab"
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"], 
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V9 Configuration_ContactManagement > Data Tab"
                 };
                 pageTestResultLog.CreateLog(rlog2);
                 
@@ -238,17 +238,17 @@ namespace Selenium.V9DashboardWidget
                 performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics =  performanceMetrics;
                 var rlog3 = new { 
-                    Time = DateTime.Now,
-                    TestPage = target, 
-                    Test = "V9 Configuration_ContactManagement > Commercial Tab",
-                    TestUrl =  target,
-                    Success = functionalPass,
-                    Duration_sec = Math.Round(duration.TotalSeconds,2),
-                    TransferredKB = 19425,
+                    DateTime = DateTime.Now,
+                    Url = target, 
+                    WebsiteName = "V9 Configuration_ContactManagement > Commercial Tab",
+                    MethodName =  target,
+                    TestResult = functionalPass,
+                    Duration = Math.Round(duration.TotalSeconds,2),
+                    CompanyId = 19425,
                     LoadTime = performanceMetrics["LoadTime"], 
-                    HttpReqTransferred = performanceMetrics["TotalTransferredKB"], 
-                    ResourcesTransferred = performanceMetrics["TotalResourcesKB"],
-                    Action = "V9 Configuration_ContactManagement > Commercial Tab"
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"], 
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V9 Configuration_ContactManagement > Commercial Tab"
                 };
                 pageTestResultLog.CreateLog(rlog3);
                 }

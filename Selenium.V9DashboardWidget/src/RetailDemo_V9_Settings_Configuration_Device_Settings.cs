@@ -165,21 +165,21 @@ namespace Selenium.V9DashboardWidget
 
                     driverUtil.PerformanceMetrics = metrics;
                     // This anonymous object sets the fields of each log entry. Every tab reuses
-                    // the same url and destination, so tabs are told apart only by name and
-                    // TestItem.
+                    // the same Url and MethodName, so tabs are told apart only by WebsiteName and
+                    // WidgetName.
                     var resultValue = new
                     {
-                        time = DateTime.Now,
-                        url = url,
-                        name = "V9 Configuration_DeviceSettings > Device Info Tab",
-                        destination = url,
-                        result = result,
-                        duration = Math.Round(elapsedTimeSpan.TotalSeconds, 2),
-                        numCamera = 19425,
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Device Info Tab",
+                        MethodName = url,
+                        TestResult = result,
+                        Duration = Math.Round(elapsedTimeSpan.TotalSeconds, 2),
+                        CompanyId = 19425,
                         LoadTime = metrics["LoadTime"],
-                        TotalTransferred = metrics["TotalTransferredKB"],
-                        TotalResources = metrics["TotalResourcesKB"],
-                        TestItem = "V9 Configuration_DeviceSettings > Device Info Tab",
+                        TotalTransferredKB = metrics["TotalTransferredKB"],
+                        TotalResourcesKB = metrics["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_DeviceSettings > Device Info Tab",
                     };
                     pageTestResultLog.CreateLog(resultValue);
                     //---------------Right Side Action Log-----------------//
@@ -246,17 +246,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = metrics_3;
                     var resultValue_3 = new
                     {
-                        time = DateTime.Now,
-                        url = url,
-                        name = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab",
-                        destination = url,
-                        result = result,
-                        duration = Math.Round(elapsedTimeSpan_3.TotalSeconds, 2),
-                        numCamera = 19425,
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab",
+                        MethodName = url,
+                        TestResult = result,
+                        Duration = Math.Round(elapsedTimeSpan_3.TotalSeconds, 2),
+                        CompanyId = 19425,
                         LoadTime = metrics_3["LoadTime"],
-                        TotalTransferred = metrics_3["TotalTransferredKB"],
-                        TotalResources = metrics_3["TotalResourcesKB"],
-                        TestItem = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab",
+                        TotalTransferredKB = metrics_3["TotalTransferredKB"],
+                        TotalResourcesKB = metrics_3["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab",
                     };
                     pageTestResultLog.CreateLog(resultValue_3);
 
@@ -313,17 +313,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = metrics_4;
                     var resultValue_4 = new
                     {
-                        time = DateTime.Now,
-                        url = url,
-                        name = "V9 Configuration_DeviceSettings > Settings Tab",
-                        destination = url,
-                        result = result,
-                        duration = Math.Round(elapsedTimeSpan_4.TotalSeconds, 2),
-                        numCamera = 19425,
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Settings Tab",
+                        MethodName = url,
+                        TestResult = result,
+                        Duration = Math.Round(elapsedTimeSpan_4.TotalSeconds, 2),
+                        CompanyId = 19425,
                         LoadTime = metrics_4["LoadTime"],
-                        TotalTransferred = metrics_4["TotalTransferredKB"],
-                        TotalResources = metrics_4["TotalResourcesKB"],
-                        TestItem = "V9 Configuration_DeviceSettings > Settings Tab",
+                        TotalTransferredKB = metrics_4["TotalTransferredKB"],
+                        TotalResourcesKB = metrics_4["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_DeviceSettings > Settings Tab",
                     };
                     pageTestResultLog.CreateLog(resultValue_4);
 
@@ -383,17 +383,17 @@ namespace Selenium.V9DashboardWidget
                     var resultValue_5 = new
                     {
 
-                        time = DateTime.Now,
-                        url = url,
-                        name = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab",
-                        destination = url,
-                        result = result,
-                        duration = Math.Round(elapsedTimeSpan_5.TotalSeconds, 2),
-                        numCamera = 19425,
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab",
+                        MethodName = url,
+                        TestResult = result,
+                        Duration = Math.Round(elapsedTimeSpan_5.TotalSeconds, 2),
+                        CompanyId = 19425,
                         LoadTime = metrics_5["LoadTime"],
-                        TotalTransferred = metrics_5["TotalTransferredKB"],
-                        TotalResources = metrics_5["TotalResourcesKB"],
-                        TestItem = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab",
+                        TotalTransferredKB = metrics_5["TotalTransferredKB"],
+                        TotalResourcesKB = metrics_5["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab",
                     };
                     pageTestResultLog.CreateLog(resultValue_5);
 
@@ -453,17 +453,17 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = metrics_6;
                     var resultValue_6 = new
                     {
-                        time = DateTime.Now,
-                        url = url,
-                        name = "V9 Configuration_DeviceSettings > Data Integrity Tab",
-                        destination = url,
-                        result = result,
-                        duration = Math.Round(elapsedTimeSpan_6.TotalSeconds, 2),
-                        numCamera = 19425,
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Data Integrity Tab",
+                        MethodName = url,
+                        TestResult = result,
+                        Duration = Math.Round(elapsedTimeSpan_6.TotalSeconds, 2),
+                        CompanyId = 19425,
                         LoadTime = metrics_6["LoadTime"],
-                        TotalTransferred = metrics_6["TotalTransferredKB"],
-                        TotalResources = metrics_6["TotalResourcesKB"],
-                        TestItem = "V9 Configuration_DeviceSettings > Data Integrity Tab",
+                        TotalTransferredKB = metrics_6["TotalTransferredKB"],
+                        TotalResourcesKB = metrics_6["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_DeviceSettings > Data Integrity Tab",
                     };
                     pageTestResultLog.CreateLog(resultValue_6);
 
@@ -522,17 +522,17 @@ namespace Selenium.V9DashboardWidget
                     var resultValue9 = new
                     {
 
-                        time = DateTime.Now,
-                        url = url,
-                        name = "V9 Configuration_DeviceSettings > Tickets & Activity Log",
-                        destination = url,
-                        result = result,
-                        duration = Math.Round(elapsedTimeSpan9.TotalSeconds, 2),
-                        numCamera = 19425,
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_DeviceSettings > Tickets & Activity Log",
+                        MethodName = url,
+                        TestResult = result,
+                        Duration = Math.Round(elapsedTimeSpan9.TotalSeconds, 2),
+                        CompanyId = 19425,
                         LoadTime = metrics9["LoadTime"],
-                        TotalTransferred = metrics9["TotalTransferredKB"],
-                        TotalResources = metrics9["TotalResourcesKB"],
-                        TestItem = "V9 Configuration_DeviceSettings > Tickets & Activity Log",
+                        TotalTransferredKB = metrics9["TotalTransferredKB"],
+                        TotalResourcesKB = metrics9["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_DeviceSettings > Tickets & Activity Log",
                     };
                     pageTestResultLog.CreateLog(resultValue9);
 

@@ -150,17 +150,17 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = metrics;
                 var resultValue = new
                 {
-                    time = DateTime.Now,
-                    url = url,
-                    name = "[RetailDemo] V9 Store Sales Report (Daily)",
-                    destination = url,
-                    result = result,
-                    duration = Math.Round(elapsedTimeSpan.TotalSeconds, 2),
-                    numCamera = 19425,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[RetailDemo] V9 Store Sales Report (Daily)",
+                    MethodName = url,
+                    TestResult = result,
+                    Duration = Math.Round(elapsedTimeSpan.TotalSeconds, 2),
+                    CompanyId = 19425,
                     LoadTime = metrics["LoadTime"],
-                    TotalTransferred = metrics["TotalTransferredKB"],
-                    TotalResources = metrics["TotalResourcesKB"],
-                    TestItem = "[RetailDemo] V9 Store Sales Report (Daily)",
+                    TotalTransferredKB = metrics["TotalTransferredKB"],
+                    TotalResourcesKB = metrics["TotalResourcesKB"],
+                    WidgetName = "[RetailDemo] V9 Store Sales Report (Daily)",
                 };
                 pageTestResultLog.CreateLog(resultValue);
             }

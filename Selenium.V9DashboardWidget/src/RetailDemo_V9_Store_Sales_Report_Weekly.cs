@@ -75,7 +75,7 @@ namespace Selenium.V9DashboardWidget
             // Navigate to URL
             _webDriver.Navigate().GoToUrl(dashBoardUrl);
 
-            // The clock starts after GoToUrl returns, so ResponseTime covers only the background
+            // The clock starts after GoToUrl returns, so Duration covers only the background
             // loading after navigation.
             DateTime StartDt = DateTime.Now;
             bool isDashBoardReady = false;
@@ -153,17 +153,17 @@ namespace Selenium.V9DashboardWidget
                 // in finally.
                 var item = new
                 {
-                    CreatedOn = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = dashBoardUrl,
-                    PageName = "[RetailDemo] V9 Store Sales Report (Weekly)",
-                    Screen = dashBoardUrl,
-                    IsPassed = isDashBoardReady ? true : false,
-                    ResponseTime = Math.Round(ts.TotalSeconds, 2),
-                    PageId = 19425,
+                    WebsiteName = "[RetailDemo] V9 Store Sales Report (Weekly)",
+                    MethodName = dashBoardUrl,
+                    TestResult = isDashBoardReady ? true : false,
+                    Duration = Math.Round(ts.TotalSeconds, 2),
+                    CompanyId = 19425,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    PageFolderName = "[RetailDemo] V9 Store Sales Report (Weekly)"
+                    WidgetName = "[RetailDemo] V9 Store Sales Report (Weekly)"
                 };
                 pageTestResultLog.CreateLog(item);
             }

@@ -144,7 +144,7 @@ namespace Selenium.V9DashboardWidget
             }
             finally
             {
-                // This runs on timeout too, so a record with PageLoadStatus false is still
+                // This runs on timeout too, so a record with TestResult false is still
                 // written.
                 TimeSpan duration = DateTime.Now - startTime;
 
@@ -156,20 +156,20 @@ namespace Selenium.V9DashboardWidget
                 var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
 
-                // TestDuration keeps two decimals: 12.3456 s is logged as 12.35.
+                // Duration keeps two decimals: 12.3456 s is logged as 12.35.
                 var log = new
                 {
-                    Date = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = url1,
-                    TestName = "V9 Dashboard All Dashboards",
-                    TestDescription = url1,
-                    PageLoadStatus = success,
-                    TestDuration = Math.Round(duration.TotalSeconds, 2),
-                    CheckPoint = 19425,
+                    WebsiteName = "V9 Dashboard All Dashboards",
+                    MethodName = url1,
+                    TestResult = success,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 19425,
                     LoadTime = PerformanceMetrics["LoadTime"],
-                    Throughput = PerformanceMetrics["TotalTransferredKB"],
-                    NetworkRequestKB = PerformanceMetrics["TotalResourcesKB"],
-                    Section = "V9 Dashboard All Dashboards"
+                    TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V9 Dashboard All Dashboards"
                 };
 
                 pageTestResultLog.CreateLog(log);

@@ -148,21 +148,21 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> metrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = metrics;
 
-                // Status takes the value of testCaseResult at this moment. Seconds are rounded to
-                // two places, so 21.996 is logged as 22.
+                // TestResult takes the value of testCaseResult at this moment. Seconds are rounded
+                // to two places, so 21.996 is logged as 22.
                 var result = new
                 {
-                    TestDateTime = DateTime.Now,
-                    PageURL = sitetoTest,
-                    PageName = "[Syneria] Live Occupancy Dashboard (Staff View)",
-                    TestURL = sitetoTest,
-                    Status = testCaseResult,
-                    ExecutionTimeInSec = Math.Round(executionTime.TotalSeconds, 2),
-                    TestCaseId = 18907,
+                    DateTime = DateTime.Now,
+                    Url = sitetoTest,
+                    WebsiteName = "[Syneria] Live Occupancy Dashboard (Staff View)",
+                    MethodName = sitetoTest,
+                    TestResult = testCaseResult,
+                    Duration = Math.Round(executionTime.TotalSeconds, 2),
+                    CompanyId = 18907,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    Remarks = "[Syneria] Live Occupancy Dashboard (Staff View)"
+                    WidgetName = "[Syneria] Live Occupancy Dashboard (Staff View)"
                 };
                 pageTestResultLog.CreateLog(result);                
             }

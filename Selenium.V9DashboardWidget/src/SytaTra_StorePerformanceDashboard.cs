@@ -53,7 +53,7 @@ namespace Selenium.V9DashboardWidget
 
         public void DashBoardReady()
         {
-            // Unlike the other tests, the clock starts before navigation, so _Time includes page
+            // Unlike the other tests, the clock starts before navigation, so Duration includes page
             // load, the location selection, and the data waits.
             var sw = System.DateTime.Now;
             var baseUrl = "https://v9.dashboard.example/v9/dashboard?dashboardId=19930";
@@ -229,17 +229,17 @@ namespace Selenium.V9DashboardWidget
                     // metrics and names differ.
                     var ndata = new
                     {
-                        _Datetime = System.DateTime.Now,
-                        _Url = baseUrl,
-                        _WidgetName = "Store Performance Dashboard",
-                        _SuiteUrl = metrics["Url"],
-                        _Status = Pagestatus,
-                        _Time = Math.Round(total.TotalSeconds, 2),
-                        _TestId = 19278,
-                        _LoadTime = metrics["LoadTime"],
-                        _TotalTransferredKB = metrics["TotalTransferredKB"],
-                        _TotalResourcesKB = metrics["TotalResourcesKB"],
-                        _ElementTestedName = metrics["WidgetName"]
+                        DateTime = System.DateTime.Now,
+                        Url = baseUrl,
+                        WebsiteName = "Store Performance Dashboard",
+                        MethodName = metrics["Url"],
+                        TestResult = Pagestatus,
+                        Duration = Math.Round(total.TotalSeconds, 2),
+                        CompanyId = 19278,
+                        LoadTime = metrics["LoadTime"],
+                        TotalTransferredKB = metrics["TotalTransferredKB"],
+                        TotalResourcesKB = metrics["TotalResourcesKB"],
+                        WidgetName = metrics["WidgetName"]
                     };
                     pageTestResultLog.CreateLog(ndata);
                 }

@@ -131,20 +131,20 @@ namespace Selenium.V9DashboardWidget
                 var metrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = metrics;
 
-                // The passed field records result as the waits above left it.
+                // The TestResult field records result as the waits above left it.
                 var PageResult = new
                 {
                     DateTime = DateTime.Now,
-                    url = InputUrl,
-                    title = "[SyvoVio] V9 Store Footfall Report (Weekly)",
-                    macroPath = InputUrl,
-                    passed = result,
-                    timeElapsed = Math.Round(timespan.TotalSeconds, 2),
-                    flowNodeId = 19273,
-                    loadTime = metrics["LoadTime"],
-                    totalTransferredKB = metrics["TotalTransferredKB"],
-                    totalResourcesKB = metrics["TotalResourcesKB"],
-                    testName = "[SyvoVio] V9 Store Footfall Report (Weekly)",
+                    Url = InputUrl,
+                    WebsiteName = "[SyvoVio] V9 Store Footfall Report (Weekly)",
+                    MethodName = InputUrl,
+                    TestResult = result,
+                    Duration = Math.Round(timespan.TotalSeconds, 2),
+                    CompanyId = 19273,
+                    LoadTime = metrics["LoadTime"],
+                    TotalTransferredKB = metrics["TotalTransferredKB"],
+                    TotalResourcesKB = metrics["TotalResourcesKB"],
+                    WidgetName = "[SyvoVio] V9 Store Footfall Report (Weekly)",
                 };
                 pageTestResultLog.CreateLog(PageResult);
             }

@@ -75,7 +75,7 @@ namespace Selenium.V9DashboardWidget
             // Navigate to URL
             _webDriver.Navigate().GoToUrl(dashBoardUrl);
 
-            // The clock starts after GoToUrl returns, so ResponseTime covers only the background
+            // The clock starts after GoToUrl returns, so Duration covers only the background
             // loading after navigation.
             DateTime StartDt = DateTime.Now;
             bool isDashBoardReady = false;
@@ -153,17 +153,17 @@ namespace Selenium.V9DashboardWidget
                 // in finally.
                 var item = new
                 {
-                    CreatedOn = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = dashBoardUrl,
-                    PageName = "[TaldeViaDemo] Store Performance Dashboard",
-                    Screen = dashBoardUrl,
-                    IsPassed = isDashBoardReady ? true : false,
-                    ResponseTime = Math.Round(ts.TotalSeconds, 2),
-                    PageId = 19269,
+                    WebsiteName = "[TaldeViaDemo] Store Performance Dashboard",
+                    MethodName = dashBoardUrl,
+                    TestResult = isDashBoardReady ? true : false,
+                    Duration = Math.Round(ts.TotalSeconds, 2),
+                    CompanyId = 19269,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    PageFolderName = "[TaldeViaDemo] Store Performance Dashboard"
+                    WidgetName = "[TaldeViaDemo] Store Performance Dashboard"
                 };
                 pageTestResultLog.CreateLog(item);
             }

@@ -161,17 +161,17 @@ public class Velrator_V9_Settings_Configuration_Area_Settings
                 // present in the metrics returned by GetPerformanceMetrics.
                 var columnValues = new
                 {
-                    date = DateTime.Now,
-                    PageCode = url,
-                    PageName = "V9 Configuration_AreaSettings > Area Info Tab",
-                    PageUrl = url,
-                    IsPass = pass,
-                    ExecutionTime = Math.Round(PerfElapsed.TotalSeconds, 2),
-                    ExecutionId = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Configuration_AreaSettings > Area Info Tab",
+                    MethodName = url,
+                    TestResult = pass,
+                    Duration = Math.Round(PerfElapsed.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    Remarks = "V9 Configuration_AreaSettings > Area Info Tab"
+                    WidgetName = "V9 Configuration_AreaSettings > Area Info Tab"
                 };
 
                 pageTestResultLog.CreateLog(columnValues);
@@ -241,17 +241,17 @@ public class Velrator_V9_Settings_Configuration_Area_Settings
 
                 var columnValues1 = new
                 {
-                    date = DateTime.Now,
-                    PageCode = url,
-                    PageName = "V9 Configuration_AreaSettings > Dataset Tab",
-                    PageUrl = url,
-                    IsPass = pass,
-                    ExecutionTime = Math.Round(PerfElapsed.TotalSeconds, 2),
-                    ExecutionId = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Configuration_AreaSettings > Dataset Tab",
+                    MethodName = url,
+                    TestResult = pass,
+                    Duration = Math.Round(PerfElapsed.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metricsTab2["LoadTime"],
                     TotalTransferredKB = metricsTab2["TotalTransferredKB"],
                     TotalResourcesKB = metricsTab2["TotalResourcesKB"],
-                    Remarks = "V9 Configuration_AreaSettings > Dataset Tab"
+                    WidgetName = "V9 Configuration_AreaSettings > Dataset Tab"
                 };
 
                 pageTestResultLog.CreateLog(columnValues1);
@@ -310,17 +310,17 @@ public class Velrator_V9_Settings_Configuration_Area_Settings
 
                 var columnValues2 = new
                 {
-                    date = DateTime.Now,
-                    PageCode = url,
-                    PageName = "V9 Configuration_AreaSettings > Operating Hours Tab",
-                    PageUrl = url,
-                    IsPass = pass,
-                    ExecutionTime = Math.Round(PerfElapsed.TotalSeconds, 2),
-                    ExecutionId = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Configuration_AreaSettings > Operating Hours Tab",
+                    MethodName = url,
+                    TestResult = pass,
+                    Duration = Math.Round(PerfElapsed.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metricsTab3["LoadTime"],
                     TotalTransferredKB = metricsTab3["TotalTransferredKB"],
                     TotalResourcesKB = metricsTab3["TotalResourcesKB"],
-                    Remarks = "V9 Configuration_AreaSettings > Operating Hours Tab"
+                    WidgetName = "V9 Configuration_AreaSettings > Operating Hours Tab"
                 };
 
                 pageTestResultLog.CreateLog(columnValues2);
@@ -501,17 +501,17 @@ public class Velrator_V9_Settings_Configuration_Company
                 // click.
                 var columnValues = new
                 {
-                    date = DateTime.Now,
-                    PageCode = url,
-                    PageName = "V9 Configuration_CompanySettings > Settings Tab",
-                    PageUrl = url,
-                    IsPass = pass,
-                    ExecutionTime = Math.Round(PerfElapsed.TotalSeconds, 2),
-                    ExecutionId = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Configuration_CompanySettings > Settings Tab",
+                    MethodName = url,
+                    TestResult = pass,
+                    Duration = Math.Round(PerfElapsed.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    Remarks = "V9 Configuration_CompanySettings > Settings Tab"
+                    WidgetName = "V9 Configuration_CompanySettings > Settings Tab"
                 };
 
                 pageTestResultLog.CreateLog(columnValues);
@@ -575,17 +575,17 @@ public class Velrator_V9_Settings_Configuration_Company
 
                 var columnValues1 = new
                 {
-                    date = DateTime.Now,
-                    PageCode = url,
-                    PageName = "V9 Configuration_CompanySettings > Billing Tab",
-                    PageUrl = url,
-                    IsPass = pass,
-                    ExecutionTime = Math.Round(PerfElapsed.TotalSeconds, 2),
-                    ExecutionId = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Configuration_CompanySettings > Billing Tab",
+                    MethodName = url,
+                    TestResult = pass,
+                    Duration = Math.Round(PerfElapsed.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metricsTab2["LoadTime"],
                     TotalTransferredKB = metricsTab2["TotalTransferredKB"],
                     TotalResourcesKB = metricsTab2["TotalResourcesKB"],
-                    Remarks = "V9 Configuration_CompanySettings > Billing Tab"
+                    WidgetName = "V9 Configuration_CompanySettings > Billing Tab"
                 };
 
                 pageTestResultLog.CreateLog(columnValues1);
@@ -644,17 +644,17 @@ public class Velrator_V9_Settings_Configuration_Company
 
                 var columnValues2 = new
                 {
-                    date = DateTime.Now,
-                    PageCode = url,
-                    PageName = "V9 Configuration_CompanySettings > Report Configuration Tab",
-                    PageUrl = url,
-                    IsPass = pass,
-                    ExecutionTime = Math.Round(PerfElapsed.TotalSeconds, 2),
-                    ExecutionId = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Configuration_CompanySettings > Report Configuration Tab",
+                    MethodName = url,
+                    TestResult = pass,
+                    Duration = Math.Round(PerfElapsed.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metricsTab3["LoadTime"],
                     TotalTransferredKB = metricsTab3["TotalTransferredKB"],
                     TotalResourcesKB = metricsTab3["TotalResourcesKB"],
-                    Remarks = "V9 Configuration_CompanySettings > Report Configuration Tab"
+                    WidgetName = "V9 Configuration_CompanySettings > Report Configuration Tab"
                 };
 
                 pageTestResultLog.CreateLog(columnValues2);
@@ -713,17 +713,17 @@ public class Velrator_V9_Settings_Configuration_Company
 
                 var columnValues3 = new
                 {
-                    date = DateTime.Now,
-                    PageCode = url,
-                    PageName = "V9 Configuration_CompanySettings > Email Server Tab",
-                    PageUrl = url,
-                    IsPass = pass,
-                    ExecutionTime = Math.Round(PerfElapsed.TotalSeconds, 2),
-                    ExecutionId = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Configuration_CompanySettings > Email Server Tab",
+                    MethodName = url,
+                    TestResult = pass,
+                    Duration = Math.Round(PerfElapsed.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metricsTab4["LoadTime"],
                     TotalTransferredKB = metricsTab4["TotalTransferredKB"],
                     TotalResourcesKB = metricsTab4["TotalResourcesKB"],
-                    Remarks = "V9 Configuration_CompanySettings > Email Server Tab"
+                    WidgetName = "V9 Configuration_CompanySettings > Email Server Tab"
                 };
 
                 pageTestResultLog.CreateLog(columnValues3);
@@ -784,17 +784,17 @@ public class Velrator_V9_Settings_Configuration_Company
 
                 var columnValues4 = new
                 {
-                    date = DateTime.Now,
-                    PageCode = url,
-                    PageName = "V9 Configuration_CompanySettings > Data Tab",
-                    PageUrl = url,
-                    IsPass = pass,
-                    ExecutionTime = Math.Round(PerfElapsed.TotalSeconds, 2),
-                    ExecutionId = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Configuration_CompanySettings > Data Tab",
+                    MethodName = url,
+                    TestResult = pass,
+                    Duration = Math.Round(PerfElapsed.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metricsTab5["LoadTime"],
                     TotalTransferredKB = metricsTab5["TotalTransferredKB"],
                     TotalResourcesKB = metricsTab5["TotalResourcesKB"],
-                    Remarks = "V9 Configuration_CompanySettings > Data Tab"
+                    WidgetName = "V9 Configuration_CompanySettings > Data Tab"
                 };
 
                 pageTestResultLog.CreateLog(columnValues4);

@@ -73,7 +73,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.Navigate().GoToUrl(DashBoardUrl);
 
 
-            // Started after navigation returns, so LoadingTime excludes the initial document load.
+            // Started after navigation returns, so Duration excludes the initial document load.
             var loadingTimeStartSecond = DateTime.Now;
 
             var isSuccess = false;
@@ -148,21 +148,21 @@ namespace Selenium.V9DashboardWidget
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
 
-                // Logged even after a timeout; the logged DashboardId is not the same number as
+                // Logged even after a timeout; the logged CompanyId is not the same number as
                 // the dashboardId in the page URL.
                 var log = new
                 {
-                    CreatedDateTime = DateTime.Now,
-                    PageUrl = DashBoardUrl,
-                    PageName = "[TorviRix] V9 Area/Area Group Level Report (Monthly)",
-                    RequestUrl = DashBoardUrl,
-                    IsSuccess = isSuccess,
-                    LoadingTime = Math.Round(loadTime.TotalSeconds, 2),
-                    DashboardId = 19172,
+                    DateTime = DateTime.Now,
+                    Url = DashBoardUrl,
+                    WebsiteName = "[TorviRix] V9 Area/Area Group Level Report (Monthly)",
+                    MethodName = DashBoardUrl,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(loadTime.TotalSeconds, 2),
+                    CompanyId = 19172,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    Remarks = "[TorviRix] V9 Area/Area Group Level Report (Monthly)"
+                    WidgetName = "[TorviRix] V9 Area/Area Group Level Report (Monthly)"
                 };
 
                 pageTestResultLog.CreateLog(log);

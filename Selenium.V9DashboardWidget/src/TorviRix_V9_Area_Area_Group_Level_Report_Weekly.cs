@@ -148,21 +148,21 @@ namespace Selenium.V9DashboardWidget
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
 
-                // Logged on timeout too; the logged DashboardId matches the monthly fixture's, not
+                // Logged on timeout too; the logged CompanyId matches the monthly fixture's, not
                 // this URL's dashboardId.
                 var log = new
                 {
-                    CreatedDateTime = DateTime.Now,
-                    PageUrl = DashBoardUrl,
-                    PageName = "[TorviRix] V9 Area/Area Group Level Report (Weekly)",
-                    RequestUrl = DashBoardUrl,
-                    IsSuccess = isSuccess,
-                    LoadingTime = Math.Round(loadTime.TotalSeconds, 2),
-                    DashboardId = 19172,
+                    DateTime = DateTime.Now,
+                    Url = DashBoardUrl,
+                    WebsiteName = "[TorviRix] V9 Area/Area Group Level Report (Weekly)",
+                    MethodName = DashBoardUrl,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(loadTime.TotalSeconds, 2),
+                    CompanyId = 19172,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    Remarks = "[TorviRix] V9 Area/Area Group Level Report (Weekly)"
+                    WidgetName = "[TorviRix] V9 Area/Area Group Level Report (Weekly)"
                 };
 
                 pageTestResultLog.CreateLog(log);

@@ -76,7 +76,7 @@ namespace Selenium.V9DashboardWidget
             // Start measuring time before page load
             var startTime = DateTime.Now;
             // This stays false unless the second wait succeeds, and that value is the one stored
-            // in the record's PageReady field.
+            // in the record's TestResult field.
             bool pageReady = false;
 
             // A timeout in either wait is caught here, so the finally block still logs timings and
@@ -125,17 +125,17 @@ namespace Selenium.V9DashboardWidget
                 // keeps the figures from the latest run.
                 driverUtil.PerformanceMetrics = performanceMetrics;
 
-                // The timer starts after GoToUrl returns, so TotalTimeTaken covers only the waits,
+                // The timer starts after GoToUrl returns, so Duration covers only the waits,
                 // rounded to two places, for example 12.3456 seconds becomes 12.35.
                 var record = new
                 {
-                    TestDateTime = DateTime.Now,
-                    PageUrl = pageUrl,
-                    PageName = "V9 Bubble Map Analytics",
-                    LocationUrl = pageUrl,
-                    PageReady = pageReady,
-                    TotalTimeTaken = Math.Round(totalTimeTaken.TotalSeconds, 2),
-                    SiteDuration = 17048,
+                    DateTime = DateTime.Now,
+                    Url = pageUrl,
+                    WebsiteName = "V9 Bubble Map Analytics",
+                    MethodName = pageUrl,
+                    TestResult = pageReady,
+                    Duration = Math.Round(totalTimeTaken.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
@@ -146,7 +146,7 @@ namespace Selenium.V9DashboardWidget
                     TimeToInteractive = performanceMetrics["TimeToInteractive"],
                     JavaScriptExecutionTime = performanceMetrics["JavaScriptExecutionTime"],
                     HTTPRequestTime = performanceMetrics["HTTPRequestTime"],
-                    Description = "V9 Bubble Map Analytics"
+                    WidgetName = "V9 Bubble Map Analytics"
                 };
 
                 // The record is written before the API calls, so it is saved even when a later

@@ -83,7 +83,7 @@ namespace Selenium.V9DashboardWidget
            
           
 
-            // Timing starts after GoToUrl returns, so TotalRunningTime covers only the readiness
+            // Timing starts after GoToUrl returns, so Duration covers only the readiness
             // waits and the metric collection.
             var start = DateTime.Now;
             
@@ -164,7 +164,7 @@ namespace Selenium.V9DashboardWidget
             
                    
                     // The elapsed time includes both waits. For example, 12.345 seconds becomes
-                    // "12.35" here and 12.35 in TotalRunningTime.
+                    // "12.35" here and 12.35 in Duration.
                     var stopTime = DateTime.Now - start;
                     string FinalloadTime = string.Format("{0:0.00}", stopTime.TotalSeconds);
 
@@ -178,16 +178,16 @@ namespace Selenium.V9DashboardWidget
                      // this run even if a post fails.
                      var resultData = new
                     {
-                        TestingDateTime = DateTime.Now,
-                        URL = url,
-                        PageName = "V9 Heatmap Table",
-                        UserName = url,
-                        AssertionResults = isAssertionPass,
-                        TotalRunningTime = Math.Round(stopTime.TotalSeconds,2),
-                        NetworkResources = 17048,
-                        LoadTime_UAT = performanceMetrics["LoadTime"],
-                        NetworkTransfer_UAT = performanceMetrics["TotalTransferredKB"],
-                        NetworkResources_UAT = performanceMetrics["TotalResourcesKB"],
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Heatmap Table",
+                        MethodName = url,
+                        TestResult = isAssertionPass,
+                        Duration = Math.Round(stopTime.TotalSeconds,2),
+                        CompanyId = 17048,
+                        LoadTime = performanceMetrics["LoadTime"],
+                        TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                        TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
                         DOMContentLoaded_UAT = performanceMetrics["DOMContentLoadedTime"],
                         NumberOfRequests_UAT = performanceMetrics["TotalRequests"],
                         FirstContentfulPaint_UAT = performanceMetrics["FirstContentfulPaint"],
@@ -195,7 +195,7 @@ namespace Selenium.V9DashboardWidget
                         TimeToInteractive_UAT = performanceMetrics["TimeToInteractive"],
                         JavaScriptExecutionTime_UAT = performanceMetrics["JavaScriptExecutionTime"],
                         HTTPRequestTime_UAT = performanceMetrics["HTTPRequestTime"],
-                        StoreName = "V9 Heatmap Table"
+                        WidgetName = "V9 Heatmap Table"
                        
                     };
                     pageTestResultLog.CreateLog(resultData);

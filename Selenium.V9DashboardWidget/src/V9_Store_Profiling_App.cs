@@ -83,7 +83,7 @@ namespace Selenium.V9DashboardWidget
             
           
 
-            // Timing starts after GoToUrl returns, so TotalRunningTime covers only the readiness
+            // Timing starts after GoToUrl returns, so Duration covers only the readiness
             // waits and the metric collection.
             var start = DateTime.Now;
             
@@ -166,7 +166,7 @@ namespace Selenium.V9DashboardWidget
             
                    
                     // The elapsed time includes both waits. For example, 12.345 seconds is rounded
-                    // to 12.35 in TotalRunningTime.
+                    // to 12.35 in Duration.
                     var stopTime = DateTime.Now - start;
                     
                     // Every key read below must be present in the collection that
@@ -179,16 +179,16 @@ namespace Selenium.V9DashboardWidget
                      // this run even if a post fails.
                      var resultData = new
                     {
-                        TestingDateTime = DateTime.Now,
-                        URL = url,
-                        PageName = "V9 Store Profiling App",
-                        UserName = url,
-                        AssertionResults = isAssertionPass,
-                        TotalRunningTime = Math.Round(stopTime.TotalSeconds,2),
-                        NetworkResources = 17048,
-                        LoadTime_UAT = performanceMetrics["LoadTime"],
-                        NetworkTransfer_UAT = performanceMetrics["TotalTransferredKB"],
-                        NetworkResources_UAT = performanceMetrics["TotalResourcesKB"],
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Store Profiling App",
+                        MethodName = url,
+                        TestResult = isAssertionPass,
+                        Duration = Math.Round(stopTime.TotalSeconds,2),
+                        CompanyId = 17048,
+                        LoadTime = performanceMetrics["LoadTime"],
+                        TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                        TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
                         DOMContentLoaded_UAT = performanceMetrics["DOMContentLoadedTime"],
                         NumberOfRequests_UAT = performanceMetrics["TotalRequests"],
                         FirstContentfulPaint_UAT = performanceMetrics["FirstContentfulPaint"],
@@ -196,7 +196,7 @@ namespace Selenium.V9DashboardWidget
                         TimeToInteractive_UAT = performanceMetrics["TimeToInteractive"],
                         JavaScriptExecutionTime_UAT = performanceMetrics["JavaScriptExecutionTime"],
                         HTTPRequestTime_UAT = performanceMetrics["HTTPRequestTime"],
-                        StoreName = "V9 Store Profiling App"
+                        WidgetName = "V9 Store Profiling App"
                        
                     };
                     pageTestResultLog.CreateLog(resultData);

@@ -91,7 +91,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(url);
             _webDriver.Navigate().GoToUrl(url);
 
-            // The timer starts after GoToUrl returns, so PerformanceTime covers the jQuery waits
+            // The timer starts after GoToUrl returns, so Duration covers the jQuery waits
             // rather than the first navigation.
             DateTime startTime = DateTime.Now;
             bool UAT_Pass = false;
@@ -160,7 +160,7 @@ namespace Selenium.V9DashboardWidget
             }
             finally
             {
-                // Example: if the waits take 4.567 s, PerformanceTime is stored as 4.57.
+                // Example: if the waits take 4.567 s, Duration is stored as 4.57.
                 TimeSpan elapsed = DateTime.Now - startTime;
                 // Every key read below must exist in this dictionary. A missing key throws
                 // KeyNotFoundException inside finally.
@@ -173,13 +173,13 @@ namespace Selenium.V9DashboardWidget
                 // logger receives.
                 var PageResultLog = new
                 {
-                    Time = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = url,
-                    URLName = "V9 Store Profiling App Configurations",
-                    URLLink = url,
-                    Status = UAT_Pass,
-                    PerformanceTime = Math.Round(elapsed.TotalSeconds, 2),
-                    TestBy = 17048,
+                    WebsiteName = "V9 Store Profiling App Configurations",
+                    MethodName = url,
+                    TestResult = UAT_Pass,
+                    Duration = Math.Round(elapsed.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = ResultMetrics["LoadTime"],
                     TotalTransferredKB = ResultMetrics["TotalTransferredKB"],
                     TotalResourcesKB = ResultMetrics["TotalResourcesKB"],
@@ -190,7 +190,7 @@ namespace Selenium.V9DashboardWidget
                     TimeToInteractive = ResultMetrics["TimeToInteractive"],
                     JavaScriptExecutionTime = ResultMetrics["JavaScriptExecutionTime"],
                     HTTPRequestTime = ResultMetrics["HTTPRequestTime"],
-                    URLPath = "V9 Store Profiling App Configurations"
+                    WidgetName = "V9 Store Profiling App Configurations"
                 };
 
                 // The log row is written before the health-check calls, so it is stored even if an

@@ -159,23 +159,23 @@ namespace Selenium.V9DashboardWidget
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
 
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // LoadTime_mills is the fixed value 18767, not measured; ApiUrl repeats the
+                // CompanyId is the fixed value 18767, not measured; MethodName repeats the
                 // dashboard URL.
                 object createLog = new
                 {
-                    TestDate = DateTime.Now,
-                    PageUrl = dashboardURL,
-                    PageName = "[ValneRix] Live Occupancy Dashboard (Staff View)",
-                    ApiUrl = dashboardURL,
-                    IsPageReady = finalResult,
-                    LoadTime_sec = Math.Round(duration.TotalSeconds, 2),
-                    LoadTime_mills = 18767,
-                    PaintTime = performanceMetrics["LoadTime"],
+                    DateTime = DateTime.Now,
+                    Url = dashboardURL,
+                    WebsiteName = "[ValneRix] Live Occupancy Dashboard (Staff View)",
+                    MethodName = dashboardURL,
+                    TestResult = finalResult,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 18767,
+                    LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    Description = "[ValneRix] Live Occupancy Dashboard (Staff View)"
+                    WidgetName = "[ValneRix] Live Occupancy Dashboard (Staff View)"
                 };
-                // Runs even after a timeout, so rows with IsPageReady false are stored as well.
+                // Runs even after a timeout, so rows with TestResult false are stored as well.
                 pageTestResultLog.CreateLog(createLog);
             }
 

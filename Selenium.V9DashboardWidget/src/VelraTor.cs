@@ -147,9 +147,9 @@ namespace Selenium.V9DashboardWidget
                 // returns.
                 var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
-                // TimeTaken is rounded to two decimals, so for example 12.3456 s is stored as
-                // 12.35. PageName and Remark identify this page in the result log.
-                var PageTestResult = new { CreatedDateTime = DateTime.Now, Url = url_, PageName = "[VelraTor] V9 Apps Staff Result Set", PageUrl = url_, TestResult = testResult, TimeTaken = Math.Round(timeTaken.TotalSeconds, 2), BrowserVersion = 17048, LoadTime = PerformanceMetrics["LoadTime"], TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"], TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"], Remark = "[VelraTor] V9 Apps Staff Result Set" };
+                // Duration is rounded to two decimals, so for example 12.3456 s is stored as
+                // 12.35. WebsiteName and WidgetName identify this page in the result log.
+                var PageTestResult = new { DateTime = DateTime.Now, Url = url_, WebsiteName = "[VelraTor] V9 Apps Staff Result Set", MethodName = url_, TestResult = testResult, Duration = Math.Round(timeTaken.TotalSeconds, 2), CompanyId = 17048, LoadTime = PerformanceMetrics["LoadTime"], TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"], TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"], WidgetName = "[VelraTor] V9 Apps Staff Result Set" };
 
                 pageTestResultLog.CreateLog(PageTestResult);
 
@@ -336,7 +336,7 @@ namespace Selenium.V9DashboardWidget
                 var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
 
-                var PageTestResult = new { CreatedDateTime = DateTime.Now, Url = url_, PageName = "[VelraTor] V9 Apps Staff Validation", PageUrl = url_, TestResult = testResult, TimeTaken = Math.Round(timeTaken.TotalSeconds, 2), BrowserVersion = 17048, LoadTime = PerformanceMetrics["LoadTime"], TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"], TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"], Remark = "[VelraTor] V9 Apps Staff Validation" };
+                var PageTestResult = new { DateTime = DateTime.Now, Url = url_, WebsiteName = "[VelraTor] V9 Apps Staff Validation", MethodName = url_, TestResult = testResult, Duration = Math.Round(timeTaken.TotalSeconds, 2), CompanyId = 17048, LoadTime = PerformanceMetrics["LoadTime"], TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"], TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"], WidgetName = "[VelraTor] V9 Apps Staff Validation" };
 
                 pageTestResultLog.CreateLog(PageTestResult);
 
@@ -510,7 +510,7 @@ namespace Selenium.V9DashboardWidget
                 // object and the health entries below.
                 var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
-                var PageTestResult = new { CreatedDateTime = DateTime.Now, Url = url_, PageName = "[VelraTor] V9 Store Location Analysis", PageUrl = url_, TestResult = testResult, TimeTaken = Math.Round(timeTaken.TotalSeconds, 2), BrowserVersion = 17048, LoadTime = PerformanceMetrics["LoadTime"], TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"], TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"], Remark = "[VelraTor] V9 Store Location Analysis" };
+                var PageTestResult = new { DateTime = DateTime.Now, Url = url_, WebsiteName = "[VelraTor] V9 Store Location Analysis", MethodName = url_, TestResult = testResult, Duration = Math.Round(timeTaken.TotalSeconds, 2), CompanyId = 17048, LoadTime = PerformanceMetrics["LoadTime"], TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"], TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"], WidgetName = "[VelraTor] V9 Store Location Analysis" };
 
 
                 pageTestResultLog.CreateLog(PageTestResult);
@@ -614,7 +614,7 @@ namespace Selenium.V9DashboardWidget
         public void DashBoardReady()
         {
             // Unlike the other checks, startTime is taken before navigation, so this page's
-            // TimeTaken also includes the GoToUrl load.
+            // Duration also includes the GoToUrl load.
             DateTime startTime = DateTime.Now;
 
             string url_ = "https://v9.portal.example/FensaTix/KnowledgeCenter";
@@ -692,7 +692,7 @@ namespace Selenium.V9DashboardWidget
 
                 // This page only writes the page result log; no health-check entries are posted
                 // for it.
-                var PageTestResult = new { CreatedDateTime = DateTime.Now, Url = url_, PageName = "V8 Knowledge Center", PageUrl = url_, TestResult = testResult, TimeTaken = Math.Round(timeTaken.TotalSeconds, 2), BrowserVersion = 17048, LoadTime = PerformanceMetrics["LoadTime"], TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"], TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"], Remark = "V8 Knowledge Center" };
+                var PageTestResult = new { DateTime = DateTime.Now, Url = url_, WebsiteName = "V8 Knowledge Center", MethodName = url_, TestResult = testResult, Duration = Math.Round(timeTaken.TotalSeconds, 2), CompanyId = 17048, LoadTime = PerformanceMetrics["LoadTime"], TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"], TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"], WidgetName = "V8 Knowledge Center" };
 
                 pageTestResultLog.CreateLog(PageTestResult);
 

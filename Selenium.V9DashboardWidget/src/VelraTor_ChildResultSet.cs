@@ -141,7 +141,7 @@ namespace Selenium.V9DashboardWidget {
                 Console.WriteLine("Element not found or a timeout occurred");
             }
             finally {
-                // startTime was taken after navigation, so ResponseTime covers only the Ajax
+                // startTime was taken after navigation, so Duration covers only the Ajax
                 // waits. For example, 8.004 s is logged as 8.
                 TimeSpan ts = (DateTime.Now - startTime);
                 string getFirstContentfulPaint = String.Format("{0:0.00}", ts.TotalSeconds);
@@ -152,17 +152,17 @@ namespace Selenium.V9DashboardWidget {
                 driverUtil.PerformanceMetrics = metrics;
 
                 object pageTestResult = new {
-                    LogTime = DateTime.Now,
-                    UrlOrMenuName = dURL,
-                    WidgetName= "[VelraTor] V9 Apps Child Result Set",
-                    SubjectUrl= dURL,
-                    IsSuccess = dashboardReady,
-                    ResponseTime =  Math.Round(ts.TotalSeconds, 2),
-                    TimeOut = 17048,
+                    DateTime = DateTime.Now,
+                    Url = dURL,
+                    WebsiteName= "[VelraTor] V9 Apps Child Result Set",
+                    MethodName= dURL,
+                    TestResult = dashboardReady,
+                    Duration =  Math.Round(ts.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    ParentTestName = "[VelraTor] V9 Apps Child Result Set"
+                    WidgetName = "[VelraTor] V9 Apps Child Result Set"
                 };
                 pageTestResultLog.CreateLog(pageTestResult);
 

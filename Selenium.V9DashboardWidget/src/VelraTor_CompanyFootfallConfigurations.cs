@@ -70,7 +70,7 @@ namespace Selenium.V9DashboardWidget {
             Console.WriteLine(dURL);
             _webDriver = driverUtil.getDriverAndSetUrl(dURL);
             // The clock below starts only after GoToUrl returns, so the initial page load is
-            // outside ResponseTime.
+            // outside Duration.
             _webDriver.Navigate().GoToUrl(dURL);
 
             //Measures the time at test start
@@ -143,7 +143,7 @@ namespace Selenium.V9DashboardWidget {
                 Console.WriteLine("Element not found or a timeout occurred");
             }
             finally {
-                // For example, if the waits took 5.678 s, ResponseTime is recorded as 5.68.
+                // For example, if the waits took 5.678 s, Duration is recorded as 5.68.
                 TimeSpan ts = (DateTime.Now - startTime);
                 string getFirstContentfulPaint = String.Format("{0:0.00}", ts.TotalSeconds);
                 // GetPerformanceMetrics must return LoadTime, TotalTransferredKB,
@@ -153,17 +153,17 @@ namespace Selenium.V9DashboardWidget {
                 driverUtil.PerformanceMetrics = metrics;
 
                 object pageTestResult = new {
-                    LogTime = DateTime.Now,
-                    UrlOrMenuName = dURL,
-                    WidgetName= "[VelraTor] V9 Apps Company Footfall Configurations",
-                    SubjectUrl= dURL,
-                    IsSuccess = dashboardReady,
-                    ResponseTime =  Math.Round(ts.TotalSeconds, 2),
-                    TimeOut = 17048,
+                    DateTime = DateTime.Now,
+                    Url = dURL,
+                    WebsiteName= "[VelraTor] V9 Apps Company Footfall Configurations",
+                    MethodName= dURL,
+                    TestResult = dashboardReady,
+                    Duration =  Math.Round(ts.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    ParentTestName = "[VelraTor] V9 Apps Company Footfall Configurations"
+                    WidgetName = "[VelraTor] V9 Apps Company Footfall Configurations"
                 };
                 pageTestResultLog.CreateLog(pageTestResult);
                 // The Id is the same for all five entries and is distinct from the Child Result

@@ -225,21 +225,21 @@ namespace Selenium.V9DashboardWidget {
 
             foreach (Dictionary<string, object> metric in metrics)
             {
-                // Every row shares the same IsSuccess and ResponseTime. SubjectUrl and
-                // ParentTestName come from the individual request's metric entry.
+                // Every row shares the same TestResult and Duration. MethodName and
+                // WidgetName come from the individual request's metric entry.
                 object pageTestResult = new
                 {
-                    LogTime = DateTime.Now,
-                    UrlOrMenuName = dURL,
-                    WidgetName = "Company Footfall Report (Daily)",
-                    SubjectUrl = metric["Url"],
-                    IsSuccess = dashboardReady,
-                    ResponseTime = Math.Round(ts.TotalSeconds, 2),
-                    TimeOut = 17048,
+                    DateTime = DateTime.Now,
+                    Url = dURL,
+                    WebsiteName = "Company Footfall Report (Daily)",
+                    MethodName = metric["Url"],
+                    TestResult = dashboardReady,
+                    Duration = Math.Round(ts.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metric["LoadTime"],
                     TotalTransferredKB = metric["TotalTransferredKB"],
                     TotalResourcesKB = metric["TotalResourcesKB"],
-                    ParentTestName = metric["WidgetName"]
+                    WidgetName = metric["WidgetName"]
                 };
                                 
                 pageTestResultLog.CreateLog(pageTestResult);

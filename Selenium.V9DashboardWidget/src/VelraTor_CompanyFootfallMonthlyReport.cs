@@ -221,7 +221,7 @@ namespace Selenium.V9DashboardWidget
             }
 
             // Example: start 10:00:00.000 and end 10:00:12.345 give TotalSeconds 12.345, logged as
-            // TimeCost 12.35.
+            // Duration 12.35.
             var loadTime = DateTime.Now - loadStartTime;
             string timereport = System.String.Format("{0:0.00}", loadTime.TotalSeconds);
 
@@ -234,13 +234,13 @@ namespace Selenium.V9DashboardWidget
             {
                 var log = new
                 {
-                    TestDateTime = System.DateTime.Now,
-                    TestURL = targetURL,
-                    TestName = "Company Footfall Report (Monthly)",
-                    widget = metric["Url"],
+                    DateTime = System.DateTime.Now,
+                    Url = targetURL,
+                    WebsiteName = "Company Footfall Report (Monthly)",
+                    MethodName = metric["Url"],
                     TestResult = tileFound,
-                    TimeCost = Math.Round(loadTime.TotalSeconds, 2),
-                    DashboardId = 17048,
+                    Duration = Math.Round(loadTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metric["LoadTime"],
                     TotalTransferredKB = metric["TotalTransferredKB"],
                     TotalResourcesKB = metric["TotalResourcesKB"],

@@ -75,7 +75,7 @@ namespace Selenium.V9DashboardWidget
 
 
             // The timer starts after navigation returns, so the initial page load is left out of
-            // TimeCost.
+            // Duration.
             DateTime loadStartTime = DateTime.Now;
             
             // Waits up to 60 seconds for jQuery to report zero active AJAX requests; a timeout
@@ -145,18 +145,18 @@ namespace Selenium.V9DashboardWidget
             var PerformanceMetrics = driverUtil.GetAjaxPerformanceMetrics();
 
             // Each captured request becomes its own row, all carrying the same TestResult and
-            // TimeCost for this page.
+            // Duration for this page.
             foreach (var metric in PerformanceMetrics)
             {
                 var log = new
                 {
-                    TestDateTime = System.DateTime.Now,
-                    TestURL = targetURL,
-                    TestName = "V9 VelraTor Company Footfall Report (Weekly)",
-                    widget = metric["Url"],
+                    DateTime = System.DateTime.Now,
+                    Url = targetURL,
+                    WebsiteName = "V9 VelraTor Company Footfall Report (Weekly)",
+                    MethodName = metric["Url"],
                     TestResult = tileFound,
-                    TimeCost = Math.Round(loadTime.TotalSeconds, 2),
-                    DashboardId = 1704819811,
+                    Duration = Math.Round(loadTime.TotalSeconds, 2),
+                    CompanyId = 1704819811,
                     LoadTime = metric["LoadTime"],
                     TotalTransferredKB = metric["TotalTransferredKB"],
                     TotalResourcesKB = metric["TotalResourcesKB"],

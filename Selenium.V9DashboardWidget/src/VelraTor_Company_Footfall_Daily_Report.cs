@@ -139,13 +139,13 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
                 var log = new
                 {
-                    TestDateTime = DateTime.Now,
-                    TestURL = targetURL,
-                    TestName = "[VelraTor] Company Footfall Daily Report",
-                    widget = targetURL,
+                    DateTime = DateTime.Now,
+                    Url = targetURL,
+                    WebsiteName = "[VelraTor] Company Footfall Daily Report",
+                    MethodName = targetURL,
                     TestResult = pageLoaded,
-                    TimeCost = Math.Round(loadTime.TotalSeconds, 2),
-                    DashboardId = 17048,
+                    Duration = Math.Round(loadTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],

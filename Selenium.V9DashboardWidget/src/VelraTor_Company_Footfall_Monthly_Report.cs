@@ -73,7 +73,7 @@ namespace Selenium.V9DashboardWidget
 
             _webDriver = driverUtil.getDriverAndSetUrl(targetURL);
             _webDriver.Navigate().GoToUrl(targetURL);
-            // Timing starts after navigation returns, so TimeCost covers only the wait for AJAX to
+            // Timing starts after navigation returns, so Duration covers only the wait for AJAX to
             // go idle.
             DateTime loadStartTime = DateTime.Now;
 
@@ -139,13 +139,13 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
                 var log = new
                 {
-                    TestDateTime = DateTime.Now,
-                    TestURL = targetURL,
-                    TestName = "[VelraTor] Company Footfall Monthly Report",
-                    widget = targetURL,
+                    DateTime = DateTime.Now,
+                    Url = targetURL,
+                    WebsiteName = "[VelraTor] Company Footfall Monthly Report",
+                    MethodName = targetURL,
                     TestResult = pageLoaded,
-                    TimeCost = Math.Round(loadTime.TotalSeconds, 2),
-                    DashboardId = 17048,
+                    Duration = Math.Round(loadTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],

@@ -170,21 +170,21 @@ namespace Selenium.V9DashboardWidget
                 // out.
                 driverUtil.PerformanceMetrics = res;
 
-                // DurationInSeconds is rounded to two decimals. For example, 12.3456 s becomes
+                // Duration is rounded to two decimals. For example, 12.3456 s becomes
                 // 12.35.
                 var pageTestCreateLog = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
-                    PageUrl = url,
-                    Title = "[VelraTor] Company Footfall Weekly Report",
-                    MetaData = url,
-                    PerformanceTestPassed = performanceTestPass,
-                    DurationInSeconds = Math.Round(timeTaken.TotalSeconds, 2),
-                    PageStatusCode = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] Company Footfall Weekly Report",
+                    MethodName = url,
+                    TestResult = performanceTestPass,
+                    Duration = Math.Round(timeTaken.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = res["LoadTime"],
                     TotalTransferredKB = res["TotalTransferredKB"],
                     TotalResourcesKB = res["TotalResourcesKB"],
-                    Comment = "[VelraTor] Company Footfall Weekly Report"
+                    WidgetName = "[VelraTor] Company Footfall Weekly Report"
                 };
 
                 pageTestResultLog.CreateLog(pageTestCreateLog);

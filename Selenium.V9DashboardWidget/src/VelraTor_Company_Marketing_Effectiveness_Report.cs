@@ -172,20 +172,20 @@ namespace Selenium.V9DashboardWidget
                 // out.
                 driverUtil.PerformanceMetrics = res;
 
-                // DurationInSeconds is rounded to two decimals. For example, 8.004 s becomes 8.00.
+                // Duration is rounded to two decimals. For example, 8.004 s becomes 8.00.
                 var pageTestCreateLog = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
-                    PageUrl = url,
-                    Title = "[VelraTor] Company Marketing Effectiveness Report",
-                    MetaData = url,
-                    PerformanceTestPassed = performanceTestPass,
-                    DurationInSeconds = Math.Round(timeTaken.TotalSeconds, 2),
-                    PageStatusCode = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] Company Marketing Effectiveness Report",
+                    MethodName = url,
+                    TestResult = performanceTestPass,
+                    Duration = Math.Round(timeTaken.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = res["LoadTime"],
                     TotalTransferredKB = res["TotalTransferredKB"],
                     TotalResourcesKB = res["TotalResourcesKB"],
-                    Comment = "[VelraTor] Company Marketing Effectiveness Report"
+                    WidgetName = "[VelraTor] Company Marketing Effectiveness Report"
                 };
 
                 pageTestResultLog.CreateLog(pageTestCreateLog);

@@ -172,20 +172,20 @@ namespace Selenium.V9DashboardWidget
                 // out.
                 driverUtil.PerformanceMetrics = res;
 
-                // DurationInSeconds is rounded to two decimals. For example, 3.456 s becomes 3.46.
+                // Duration is rounded to two decimals. For example, 3.456 s becomes 3.46.
                 var pageTestCreateLog = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
-                    PageUrl = url,
-                    Title = "[VelraTor] Company Overview",
-                    MetaData = url,
-                    PerformanceTestPassed = performanceTestPass,
-                    DurationInSeconds = Math.Round(timeTaken.TotalSeconds, 2),
-                    PageStatusCode = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] Company Overview",
+                    MethodName = url,
+                    TestResult = performanceTestPass,
+                    Duration = Math.Round(timeTaken.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = res["LoadTime"],
                     TotalTransferredKB = res["TotalTransferredKB"],
                     TotalResourcesKB = res["TotalResourcesKB"],
-                    Comment = "[VelraTor] Company Overview"
+                    WidgetName = "[VelraTor] Company Overview"
                 };
 
                 pageTestResultLog.CreateLog(pageTestCreateLog);

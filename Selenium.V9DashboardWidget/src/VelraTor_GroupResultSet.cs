@@ -67,7 +67,7 @@ namespace Selenium.V9DashboardWidget
         }
 
         /// <summary>
-        /// Timing starts only after GoToUrl returns, so LoadTime measures just the
+        /// Timing starts only after GoToUrl returns, so Duration measures just the
         /// background-request waits and excludes the initial page request.
         /// </summary>
         public void DashBoardReady()
@@ -154,17 +154,17 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 var myData = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = Url,
-                    PageName = "[VelraTor] V9 Apps Group Result Set",
-                    PageTitle = Url,
-                    IsSuccessResult = isSuccess,
-                    LoadTime = Math.Round(loadtime.TotalSeconds, 2),
-                    PageSize = 17048,
-                    _LoadTime = driverUtil.PerformanceMetrics["LoadTime"],
-                    _TotalTransferredKB = driverUtil.PerformanceMetrics["TotalTransferredKB"],
-                    _TotalResourcesKB = driverUtil.PerformanceMetrics["TotalResourcesKB"],
-                    Remarks = "[VelraTor] V9 Apps Group Result Set"
+                    WebsiteName = "[VelraTor] V9 Apps Group Result Set",
+                    MethodName = Url,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(loadtime.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = driverUtil.PerformanceMetrics["LoadTime"],
+                    TotalTransferredKB = driverUtil.PerformanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = driverUtil.PerformanceMetrics["TotalResourcesKB"],
+                    WidgetName = "[VelraTor] V9 Apps Group Result Set"
                 };
 
                 // The test-log record is written before the health-check calls, so it is kept even

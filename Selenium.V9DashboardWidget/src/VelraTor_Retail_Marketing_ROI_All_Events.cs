@@ -77,7 +77,7 @@ namespace Selenium.V9DashboardWidget
             Console.WriteLine(url);
             _webDriver = driverUtil.getDriverAndSetUrl(url);
             _webDriver.Navigate().GoToUrl(url);
-            // The clock starts after GoToUrl returns, so RequestDuration covers the
+            // The clock starts after GoToUrl returns, so Duration covers the
             // background-request wait and not the initial page navigation.
             DateTime requestStartTime = DateTime.Now;
             var pageTest = false;
@@ -151,20 +151,20 @@ namespace Selenium.V9DashboardWidget
 
                 var logValue = new
                 {
-                    ExecutedTimeStamp = DateTime.Now,
-                    RequestedEndpoint = url,
-                    TestName = "[VelraTor] V9 Retail Marketing ROI All Events",
-                    EndpointTagFormula = url,
-                    Success = pageTest,
-                    RequestDuration = Math.Round(requestDuration.TotalSeconds, 2),
-                    Bandwidth = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] V9 Retail Marketing ROI All Events",
+                    MethodName = url,
+                    TestResult = pageTest,
+                    Duration = Math.Round(requestDuration.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = perfMetrics["LoadTime"],
                     TotalTransferredKB = perfMetrics["TotalTransferredKB"],
                     TotalResourcesKB = perfMetrics["TotalResourcesKB"],
-                    CreatedBy = "[VelraTor] V9 Retail Marketing ROI All Events"
+                    WidgetName = "[VelraTor] V9 Retail Marketing ROI All Events"
                 };
 
-                // The results-log row records Success, which reflects whether both waits passed.
+                // The results-log row records TestResult, which reflects whether both waits passed.
                 pageTestResultLog.CreateLog(logValue);
                 ServiceHealthCheckLog[] logValues = {
                         new ServiceHealthCheckLog {

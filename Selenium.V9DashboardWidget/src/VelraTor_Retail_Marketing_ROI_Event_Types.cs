@@ -150,20 +150,20 @@ namespace Selenium.V9DashboardWidget
 
                 var logValue = new
                 {
-                    ExecutedTimeStamp = DateTime.Now,
-                    RequestedEndpoint = url,
-                    TestName = "[VelraTor] V9 Retail Marketing ROI Event Types",
-                    EndpointTagFormula = url,
-                    Success = pageTest,
-                    RequestDuration = Math.Round(requestDuration.TotalSeconds, 2),
-                    Bandwidth = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] V9 Retail Marketing ROI Event Types",
+                    MethodName = url,
+                    TestResult = pageTest,
+                    Duration = Math.Round(requestDuration.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = perfMetrics["LoadTime"],
                     TotalTransferredKB = perfMetrics["TotalTransferredKB"],
                     TotalResourcesKB = perfMetrics["TotalResourcesKB"],
-                    CreatedBy = "[VelraTor] V9 Retail Marketing ROI Event Types"
+                    WidgetName = "[VelraTor] V9 Retail Marketing ROI Event Types"
                 };
 
-                // Success here keeps the value set by the waits, because pageTest is changed only
+                // TestResult here keeps the value set by the waits, because pageTest is changed only
                 // after this row is written.
                 pageTestResultLog.CreateLog(logValue);
                 ServiceHealthCheckLog[] logValues = {

@@ -148,20 +148,20 @@ namespace Selenium.V9DashboardWidget
 
                 var logValue = new
                 {
-                    ExecutedTimeStamp = DateTime.Now,
-                    RequestedEndpoint = url,
-                    TestName = "[VelraTor] Sales Conversion Data Import",
-                    EndpointTagFormula = url,
-                    Success = pageTest,
-                    RequestDuration = Math.Round(requestDuration.TotalSeconds, 2),
-                    Bandwidth = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] Sales Conversion Data Import",
+                    MethodName = url,
+                    TestResult = pageTest,
+                    Duration = Math.Round(requestDuration.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = perfMetrics["LoadTime"],
                     TotalTransferredKB = perfMetrics["TotalTransferredKB"],
                     TotalResourcesKB = perfMetrics["TotalResourcesKB"],
-                    CreatedBy = "[VelraTor] Sales Conversion Data Import"
+                    WidgetName = "[VelraTor] Sales Conversion Data Import"
                 };
 
-                // The log row carries the wait outcome in Success before pageTest is changed
+                // The log row carries the wait outcome in TestResult before pageTest is changed
                 // further down.
                 pageTestResultLog.CreateLog(logValue);
                 ServiceHealthCheckLog[] logValues = {

@@ -150,20 +150,20 @@ namespace Selenium.V9DashboardWidget
 
                 var logValue = new
                 {
-                    ExecutedTimeStamp = DateTime.Now,
-                    RequestedEndpoint = url,
-                    TestName = "[VelraTor] Sales Conversion Store Sales Dashboard",
-                    EndpointTagFormula = url,
-                    Success = pageTest,
-                    RequestDuration = Math.Round(requestDuration.TotalSeconds, 2),
-                    Bandwidth = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] Sales Conversion Store Sales Dashboard",
+                    MethodName = url,
+                    TestResult = pageTest,
+                    Duration = Math.Round(requestDuration.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = perfMetrics["LoadTime"],
                     TotalTransferredKB = perfMetrics["TotalTransferredKB"],
                     TotalResourcesKB = perfMetrics["TotalResourcesKB"],
-                    CreatedBy = "[VelraTor] Sales Conversion Store Sales Dashboard"
+                    WidgetName = "[VelraTor] Sales Conversion Store Sales Dashboard"
                 };
 
-                // Success records the wait result, since pageTest is changed only after this row
+                // TestResult records the wait result, since pageTest is changed only after this row
                 // is written.
                 pageTestResultLog.CreateLog(logValue);
                 ServiceHealthCheckLog[] logValues = {

@@ -69,7 +69,7 @@ namespace Selenium.V9DashboardWidget
             System.Console.WriteLine(url);
             _webDriver = driverUtil.getDriverAndSetUrl(url);
 
-            // Navigation returns before the timer starts, so LoadDuration covers only the jQuery
+            // Navigation returns before the timer starts, so Duration covers only the jQuery
             // waits and not the request.
             _webDriver.Navigate().GoToUrl(url);
 
@@ -150,19 +150,19 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = performanceMetrics;
 
                 var CommandType = "[VelraTor] V9 Apps Site Footfall Configurations";
-                // IsPass is logged here before isPASS changes later in this block.
+                // TestResult is logged here before isPASS changes later in this block.
                 pageTestResultLog.CreateLog(new {
-                    _Datetime = DateTime.Now,
-                    Urls = url,
-                    TestName = CommandType,
-                    PatternUrl = url,
-                    IsPass = isPASS,
-                    LoadDuration = Math.Round(elapsedTime.TotalSeconds, 2),
-                    MinimumThresholdDuration = 17048,
-                    PerformanceMetrics_LoadTime = performanceMetrics["LoadTime"],
-                    PerformanceMetrics_TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
-                    PerformanceMetrics_TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    TestType = CommandType,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = CommandType,
+                    MethodName = url,
+                    TestResult = isPASS,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = CommandType,
                 });
 
                 // All five entries share one Id for this page and differ only by HealthCheckType.

@@ -70,7 +70,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(url);
 
             // The timer starts after this call returns, so the request time is not part of
-            // LoadDuration.
+            // Duration.
             _webDriver.Navigate().GoToUrl(url);
 
             DateTime startLoadTime = DateTime.Now;
@@ -150,20 +150,20 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = performanceMetrics;
 
                 var CommandType = "[VelraTor] Site Daily Report";
-                // IsPass records the outcome of the waits before isPASS is reassigned later in
+                // TestResult records the outcome of the waits before isPASS is reassigned later in
                 // this block.
                 pageTestResultLog.CreateLog(new {
-                    _Datetime = DateTime.Now,
-                    Urls = url,
-                    TestName = CommandType,
-                    PatternUrl = url,
-                    IsPass = isPASS,
-                    LoadDuration = Math.Round(elapsedTime.TotalSeconds, 2),
-                    MinimumThresholdDuration = 17048,
-                    PerformanceMetrics_LoadTime = performanceMetrics["LoadTime"],
-                    PerformanceMetrics_TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
-                    PerformanceMetrics_TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    TestType = CommandType,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = CommandType,
+                    MethodName = url,
+                    TestResult = isPASS,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = CommandType,
                 });
 
 

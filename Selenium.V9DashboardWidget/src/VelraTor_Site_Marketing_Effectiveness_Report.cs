@@ -156,17 +156,17 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = performanceMetrics;
                 var insertObject = new
                 {
-                    CreatedDateTime = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = weburl,
-                    Title = "[VelraTor] Site Marketing Effectiveness Report",
-                    TargetUrl = weburl,
-                    Status = statusLog,
-                    RunDurationSec = Math.Round(timeRequire.TotalSeconds, 2),
-                    Application_Id = 17048,
+                    WebsiteName = "[VelraTor] Site Marketing Effectiveness Report",
+                    MethodName = weburl,
+                    TestResult = statusLog,
+                    Duration = Math.Round(timeRequire.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    Module = "[VelraTor] Site Marketing Effectiveness Report"
+                    WidgetName = "[VelraTor] Site Marketing Effectiveness Report"
                 };
 
                 pageTestResultLog.CreateLog(insertObject);

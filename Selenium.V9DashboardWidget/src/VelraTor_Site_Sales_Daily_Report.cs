@@ -153,17 +153,17 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = performanceMetrics;
                 var insertObject = new
                 {
-                    CreatedDateTime = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = weburl,
-                    Title = "[VelraTor] Site Sales Daily Report",
-                    TargetUrl = weburl,
-                    Status = statusLog,
-                    RunDurationSec = Math.Round(timeRequire.TotalSeconds, 2),
-                    Application_Id = 17048,
+                    WebsiteName = "[VelraTor] Site Sales Daily Report",
+                    MethodName = weburl,
+                    TestResult = statusLog,
+                    Duration = Math.Round(timeRequire.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    Module = "[VelraTor] Site Sales Daily Report"
+                    WidgetName = "[VelraTor] Site Sales Daily Report"
                 };
 
                 pageTestResultLog.CreateLog(insertObject);

@@ -75,7 +75,7 @@ namespace Selenium.V9DashboardWidget
             // Create path
             _webDriver = driverUtil.getDriverAndSetUrl(baseUrl);
             _webDriver.Navigate().GoToUrl(baseUrl);
-            // The clock starts after navigation returns, so LoadTime here measures only the ajax
+            // The clock starts after navigation returns, so Duration here measures only the ajax
             // waits. It does not include the page request, unlike the import and export checks.
             DateTime startTime = DateTime.Now;
             
@@ -150,17 +150,17 @@ namespace Selenium.V9DashboardWidget
 
                 var log = new
                 {
-                    TestRunDate = DateTime.Now,
-                    PageUrl = baseUrl,
-                    PageTitle = "[VelraTor] V9 Apps Unique Visitor Result Set",
-                    OpenPageUrl = baseUrl,
-                    Outcome = isSuccess,
-                    LoadTime = Math.Round(duration.TotalSeconds,2),
-                    PageViewDuration = 17048,
-                    DomContentLoadTime = performanceMetrics["LoadTime"],
-                    DocTotalTransferredBytesKB = performanceMetrics["TotalTransferredKB"],
-                    DocTotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    TestCaseDescription = "[VelraTor] V9 Apps Unique Visitor Result Set"
+                    DateTime = DateTime.Now,
+                    Url = baseUrl,
+                    WebsiteName = "[VelraTor] V9 Apps Unique Visitor Result Set",
+                    MethodName = baseUrl,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(duration.TotalSeconds,2),
+                    CompanyId = 17048,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "[VelraTor] V9 Apps Unique Visitor Result Set"
             };
             pageTestResultLog.CreateLog(log);
 

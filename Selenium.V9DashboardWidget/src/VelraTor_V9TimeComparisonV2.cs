@@ -65,7 +65,7 @@ namespace Selenium.V9DashboardWidget
             Console.WriteLine(dashboardurl);
             _webDriver = driverUtil.getDriverAndSetUrl(dashboardurl);
             _webDriver.Navigate().GoToUrl(dashboardurl);
-            // The clock starts after GoToUrl has returned, so ResponseTime covers only the wait
+            // The clock starts after GoToUrl has returned, so Duration covers only the wait
             // for AJAX requests to go idle, not the initial navigation.
             var startTime = DateTime.Now;
             bool isDashboardReady = false;
@@ -131,7 +131,7 @@ namespace Selenium.V9DashboardWidget
             }
             finally
             {
-                // Example: a wait that took 12.345 s gives ResponseTime 12.35.
+                // Example: a wait that took 12.345 s gives Duration 12.35.
                 var endTime = DateTime.Now;
                 var loadtimeCalculate = endTime - startTime;
                 string loadtime = String.Format("{0:0.00}", loadtimeCalculate.TotalSeconds);
@@ -143,17 +143,17 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = elapsedTime;
                 var testlogentry = new
                 {
-                    AccessTime = DateTime.Now,
-                    ServiceURL = dashboardurl,
-                    TestCategory = "V9 Time Comparison V2",
-                    TestURL = dashboardurl,
-                    IsTestPass = isDashboardReady,
-                    ResponseTime = Math.Round(loadtimeCalculate.TotalSeconds, 2),
-                    DashboardId = 17048,
+                    DateTime = DateTime.Now,
+                    Url = dashboardurl,
+                    WebsiteName = "V9 Time Comparison V2",
+                    MethodName = dashboardurl,
+                    TestResult = isDashboardReady,
+                    Duration = Math.Round(loadtimeCalculate.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = elapsedTime["LoadTime"],
                     TotalTransferredKB = elapsedTime["TotalTransferredKB"],
                     TotalResourcesKB = elapsedTime["TotalResourcesKB"],
-                    TestName = "V9 Time Comparison V2"
+                    WidgetName = "V9 Time Comparison V2"
                 };
 
                 pageTestResultLog.CreateLog(testlogentry);

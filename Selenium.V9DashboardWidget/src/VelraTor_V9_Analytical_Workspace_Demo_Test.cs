@@ -57,7 +57,7 @@ namespace Selenium.V9DashboardWidget
 
         /// <summary>
         /// The finally block always writes the log entry and posts the health checks. Only
-        /// IsTestPass reflects whether the jQuery wait succeeded.
+        /// TestResult reflects whether the jQuery wait succeeded.
         /// </summary>
         public void DashBoardReady()
         {
@@ -138,17 +138,17 @@ namespace Selenium.V9DashboardWidget
 
                 var testlogentry = new
                 {
-                    AccessTime = DateTime.Now,
-                    ServiceURL = dashboardurl,
-                    TestCategory = "[VelraTor] V9 Analytical Workspace Demo Test",
-                    TestURL = dashboardurl,
-                    IsTestPass = isDashboardReady,
-                    ResponseTime = Math.Round(loadtimeCalculate.TotalSeconds, 2),
-                    DashboardId = 17048,
+                    DateTime = DateTime.Now,
+                    Url = dashboardurl,
+                    WebsiteName = "[VelraTor] V9 Analytical Workspace Demo Test",
+                    MethodName = dashboardurl,
+                    TestResult = isDashboardReady,
+                    Duration = Math.Round(loadtimeCalculate.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = elapsedTime["LoadTime"],
                     TotalTransferredKB = elapsedTime["TotalTransferredKB"],
                     TotalResourcesKB = elapsedTime["TotalResourcesKB"],
-                    TestName = "[VelraTor] V9 Analytical Workspace Demo Test"
+                    WidgetName = "[VelraTor] V9 Analytical Workspace Demo Test"
                 };
 
                 pageTestResultLog.CreateLog(testlogentry);

@@ -52,7 +52,7 @@ namespace Selenium.V9DashboardWidget
 
         /// <summary>
         /// Logging and health checks run in finally, so they happen after success or a timeout.
-        /// Only IsTestPass carries the result.
+        /// Only TestResult carries the result.
         /// </summary>
         public void DashBoardReady()
         {
@@ -134,17 +134,17 @@ namespace Selenium.V9DashboardWidget
 
                 var testlogentry = new
                 {
-                    AccessTime = DateTime.Now,
-                    ServiceURL = dashboardurl,
-                    TestCategory = "[VelraTor] V9 Analytical Workspace Hourly Footfall",
-                    TestURL = dashboardurl,
-                    IsTestPass = isDashboardReady,
-                    ResponseTime = Math.Round(loadtimeCalculate.TotalSeconds, 2),
-                    DashboardId = 17048,
+                    DateTime = DateTime.Now,
+                    Url = dashboardurl,
+                    WebsiteName = "[VelraTor] V9 Analytical Workspace Hourly Footfall",
+                    MethodName = dashboardurl,
+                    TestResult = isDashboardReady,
+                    Duration = Math.Round(loadtimeCalculate.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = elapsedTime["LoadTime"],
                     TotalTransferredKB = elapsedTime["TotalTransferredKB"],
                     TotalResourcesKB = elapsedTime["TotalResourcesKB"],
-                    TestName = "[VelraTor] V9 Analytical Workspace Hourly Footfall"
+                    WidgetName = "[VelraTor] V9 Analytical Workspace Hourly Footfall"
                 };
 
                 pageTestResultLog.CreateLog(testlogentry);

@@ -50,7 +50,7 @@ namespace Selenium.V9DashboardWidget
         }
 
         /// <summary>
-        /// finally always logs and reports. IsTestPass and the test result record whether
+        /// finally always logs and reports. TestResult and the test result record whether
         /// loading succeeded.
         /// </summary>
         public void DashBoardReady()
@@ -131,17 +131,17 @@ namespace Selenium.V9DashboardWidget
 
                 var testlogentry = new
                 {
-                    AccessTime = DateTime.Now,
-                    ServiceURL = dashboardurl,
-                    TestCategory = "[VelraTor] V9 Analytical Workspace Test 22",
-                    TestURL = dashboardurl,
-                    IsTestPass = isDashboardReady,
-                    ResponseTime = Math.Round(loadtimeCalculate.TotalSeconds, 2),
-                    DashboardId = 17048,
+                    DateTime = DateTime.Now,
+                    Url = dashboardurl,
+                    WebsiteName = "[VelraTor] V9 Analytical Workspace Test 22",
+                    MethodName = dashboardurl,
+                    TestResult = isDashboardReady,
+                    Duration = Math.Round(loadtimeCalculate.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = elapsedTime["LoadTime"],
                     TotalTransferredKB = elapsedTime["TotalTransferredKB"],
                     TotalResourcesKB = elapsedTime["TotalResourcesKB"],
-                    TestName = "[VelraTor] V9 Analytical Workspace Test 22"
+                    WidgetName = "[VelraTor] V9 Analytical Workspace Test 22"
                 };
 
                 pageTestResultLog.CreateLog(testlogentry);

@@ -73,7 +73,7 @@ namespace Selenium.V9DashboardWidget
             System.Console.WriteLine(urlTest);
             _webDriver = driverUtil.getDriverAndSetUrl(urlTest);
             _webDriver.Navigate().GoToUrl(urlTest);
-            // The timer starts only after GoToUrl returns, so elapsedSecond measures the jQuery
+            // The timer starts only after GoToUrl returns, so Duration measures the jQuery
             // wait and the metric collection, not the first navigation.
             DateTime startScript = DateTime.Now;
             bool testResult = false;
@@ -113,7 +113,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // The finally block runs after a timeout too, so a failed run still sends metrics.
-                // Example: a 12.3456-second run is logged as elapsedSecond 12.35.
+                // Example: a 12.3456-second run is logged as Duration 12.35.
                 TimeSpan loadTime = DateTime.Now - startScript;
                 var length = $"{loadTime.TotalSeconds:0.00}";
                 // Each key read below must be in this dictionary; a missing key throws
@@ -122,17 +122,17 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = perfMetrics;
                 object log = new
                 {
-                    trackingDateTimeUtc = DateTime.Now,
-                    pageName = urlTest,
-                    testName = "[VelraTor] V9 Analytical Workspace Turn In Rate",
-                    testResults = urlTest,
-                    result = testResult,
-                    elapsedSecond = Math.Round(loadTime.TotalSeconds, 2),
-                    status = 17048,
+                    DateTime = DateTime.Now,
+                    Url = urlTest,
+                    WebsiteName = "[VelraTor] V9 Analytical Workspace Turn In Rate",
+                    MethodName = urlTest,
+                    TestResult = testResult,
+                    Duration = Math.Round(loadTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = perfMetrics["LoadTime"],
                     TotalTransferredKB = perfMetrics["TotalTransferredKB"],
                     TotalResourcesKB = perfMetrics["TotalResourcesKB"],
-                    TestType = "[VelraTor] V9 Analytical Workspace Turn In Rate"
+                    WidgetName = "[VelraTor] V9 Analytical Workspace Turn In Rate"
                 };
 
                 //HEALTH CHECK API

@@ -149,21 +149,21 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
 
-                // IsPass reflects the waits, because it is read before IsPageReady is reassigned
-                // further down.
+                // TestResult reflects the waits, because it is read before IsPageReady is
+                // reassigned further down.
                 var newTestResultLog = new
                 {
-                    TestCaseId = DateTime.Now,
-                    TestGroup = websiteTrend,
-                    TestCaseName = "[VelraTor] V9 App Data Preparation",
-                    ActionName = websiteTrend,
-                    IsPass = IsPageReady,
+                    DateTime = DateTime.Now,
+                    Url = websiteTrend,
+                    WebsiteName = "[VelraTor] V9 App Data Preparation",
+                    MethodName = websiteTrend,
+                    TestResult = IsPageReady,
                     Duration = Math.Round(duration.TotalSeconds, 2),
-                    ProductId = 17048,
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    ProductName = "[VelraTor] V9 App Data Preparation"
+                    WidgetName = "[VelraTor] V9 App Data Preparation"
                 };
 
                 pageTestResultLog.CreateLog(newTestResultLog);
@@ -189,7 +189,7 @@ namespace Selenium.V9DashboardWidget
 
                 #endregion
 
-                IsPageReady = newTestResultLog.IsPass;
+                IsPageReady = newTestResultLog.TestResult;
             }
 
             // Assert outside of try-catch-finally block

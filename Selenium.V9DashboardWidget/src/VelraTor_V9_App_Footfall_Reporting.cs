@@ -69,7 +69,7 @@ namespace Selenium.V9DashboardWidget
         /// </summary>
         public void DashBoardReady()
         {
-            // The dashboardId query value is part of the logged TestGroup and ActionName, so
+            // The dashboardId query value is part of the logged Url and MethodName, so
             // changing it splits the result history.
             string websiteTrend = "https://v9.portal.example/v9/Apps/FootfallReporting/FootfallOverview?dashboardId=10180t";
 
@@ -151,21 +151,21 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
 
-                // IsPass reflects the waits, because it is read before IsPageReady is reassigned
-                // further down.
+                // TestResult reflects the waits, because it is read before IsPageReady is
+                // reassigned further down.
                 var newTestResultLog = new
                 {
-                    TestCaseId = DateTime.Now,
-                    TestGroup = websiteTrend,
-                    TestCaseName = "[VelraTor] V9 App Footfall Reporting",
-                    ActionName = websiteTrend,
-                    IsPass = IsPageReady,
+                    DateTime = DateTime.Now,
+                    Url = websiteTrend,
+                    WebsiteName = "[VelraTor] V9 App Footfall Reporting",
+                    MethodName = websiteTrend,
+                    TestResult = IsPageReady,
                     Duration = Math.Round(duration.TotalSeconds, 2),
-                    ProductId = 17048,
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    ProductName = "[VelraTor] V9 App Footfall Reporting"
+                    WidgetName = "[VelraTor] V9 App Footfall Reporting"
                 };
 
                 pageTestResultLog.CreateLog(newTestResultLog);
@@ -191,7 +191,7 @@ namespace Selenium.V9DashboardWidget
 
                 #endregion
 
-                IsPageReady = newTestResultLog.IsPass;
+                IsPageReady = newTestResultLog.TestResult;
             }
 
             // Assert outside of try-catch-finally block

@@ -158,21 +158,21 @@ namespace Selenium.V9DashboardWidget
                 #endregion
 
                 #region Local file LOG
-                // The property names A to K and their order are the shape CreateLog receives;
-                // renaming or reordering them changes the logged record.
+                // The property names DateTime to WidgetName and their order are the shape
+                // CreateLog receives; renaming or reordering them changes the logged record.
                 var pageTestResult = new
                 {
-                    A = DateTime.Now,
-                    B = appsSummary,
-                    C = "[VelraTor] V9 App Footfall Reporting All Reports",
-                    D = appsSummary,
-                    E = isPageReady,
-                    F = Math.Round(diff1.TotalSeconds,2),
-                    G = 17048,
-                    H = pageMatrix["LoadTime"],
-                    I = pageMatrix["TotalTransferredKB"],
-                    J = pageMatrix["TotalResourcesKB"],
-                    K = "[VelraTor] V9 App Footfall Reporting All Reports"
+                    DateTime = DateTime.Now,
+                    Url = appsSummary,
+                    WebsiteName = "[VelraTor] V9 App Footfall Reporting All Reports",
+                    MethodName = appsSummary,
+                    TestResult = isPageReady,
+                    Duration = Math.Round(diff1.TotalSeconds,2),
+                    CompanyId = 17048,
+                    LoadTime = pageMatrix["LoadTime"],
+                    TotalTransferredKB = pageMatrix["TotalTransferredKB"],
+                    TotalResourcesKB = pageMatrix["TotalResourcesKB"],
+                    WidgetName = "[VelraTor] V9 App Footfall Reporting All Reports"
                 };
                 pageTestResultLog.CreateLog(pageTestResult);
                 #endregion

@@ -58,8 +58,8 @@ namespace Selenium.V9DashboardWidget
         public void DashBoardReady()
         {
 
-            // The report URL with its query string is also the value used for fields B and D of
-            // the log.
+            // The report URL with its query string is also the value used for fields Url and
+            // MethodName of the log.
             string appsSummary = "https://v9.portal.example/v9/Apps/FootfallReporting/RegionalFootfallReport_Daily?ReportId=10235t";
             Console.WriteLine(appsSummary);
             this._webDriver = driverUtil.getDriverAndSetUrl(appsSummary);
@@ -151,17 +151,17 @@ namespace Selenium.V9DashboardWidget
                 #region Local file LOG
                 var pageTestResult = new
                 {
-                    A = DateTime.Now,
-                    B = appsSummary,
-                    C = "[VelraTor] V9 App Footfall Reporting Regional Footfall Report Daily",
-                    D = appsSummary,
-                    E = isPageReady,
-                    F = Math.Round(diff1.TotalSeconds,2),
-                    G = 17048,
-                    H = pageMatrix["LoadTime"],
-                    I = pageMatrix["TotalTransferredKB"],
-                    J = pageMatrix["TotalResourcesKB"],
-                    K = "[VelraTor] V9 App Footfall Reporting Regional Footfall Report Daily"
+                    DateTime = DateTime.Now,
+                    Url = appsSummary,
+                    WebsiteName = "[VelraTor] V9 App Footfall Reporting Regional Footfall Report Daily",
+                    MethodName = appsSummary,
+                    TestResult = isPageReady,
+                    Duration = Math.Round(diff1.TotalSeconds,2),
+                    CompanyId = 17048,
+                    LoadTime = pageMatrix["LoadTime"],
+                    TotalTransferredKB = pageMatrix["TotalTransferredKB"],
+                    TotalResourcesKB = pageMatrix["TotalResourcesKB"],
+                    WidgetName = "[VelraTor] V9 App Footfall Reporting Regional Footfall Report Daily"
                 };
                 // The anonymous object's property names are what CreateLog receives as the log
                 // record.

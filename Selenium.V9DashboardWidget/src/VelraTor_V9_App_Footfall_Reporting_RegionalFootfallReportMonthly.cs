@@ -58,7 +58,7 @@ namespace Selenium.V9DashboardWidget
         public void DashBoardReady()
         {
 
-            // This URL is reused as both the B and D log fields.
+            // This URL is reused as both the Url and MethodName log fields.
             string appsSummary = "https://v9.portal.example/v9/Apps/FootfallReporting/RegionalFootfallReport_Monthly?ReportId=10233t";
             Console.WriteLine(appsSummary);
             this._webDriver = driverUtil.getDriverAndSetUrl(appsSummary);
@@ -146,19 +146,19 @@ namespace Selenium.V9DashboardWidget
                 #region Local file LOG
                 var pageTestResult = new
                 {
-                    A = DateTime.Now,
-                    B = appsSummary,
-                    C = "[VelraTor] V9 App Footfall Reporting Regional Footfall Report Monthly",
-                    D = appsSummary,
-                    E = isPageReady,
-                    F = Math.Round(diff1.TotalSeconds,2),
-                    G = 17048,
-                    H = pageMatrix["LoadTime"],
-                    I = pageMatrix["TotalTransferredKB"],
-                    J = pageMatrix["TotalResourcesKB"],
-                    K = "[VelraTor] V9 App Footfall Reporting Regional Footfall Report Monthly"
+                    DateTime = DateTime.Now,
+                    Url = appsSummary,
+                    WebsiteName = "[VelraTor] V9 App Footfall Reporting Regional Footfall Report Monthly",
+                    MethodName = appsSummary,
+                    TestResult = isPageReady,
+                    Duration = Math.Round(diff1.TotalSeconds,2),
+                    CompanyId = 17048,
+                    LoadTime = pageMatrix["LoadTime"],
+                    TotalTransferredKB = pageMatrix["TotalTransferredKB"],
+                    TotalResourcesKB = pageMatrix["TotalResourcesKB"],
+                    WidgetName = "[VelraTor] V9 App Footfall Reporting Regional Footfall Report Monthly"
                 };
-                // Property names A to K form the record that CreateLog writes.
+                // Property names DateTime to WidgetName form the record that CreateLog writes.
                 pageTestResultLog.CreateLog(pageTestResult);
                 #endregion
 

@@ -58,7 +58,7 @@ namespace Selenium.V9DashboardWidget
         public void DashBoardReady()
         {
 
-            // This URL is logged twice, as fields B and D.
+            // This URL is logged twice, as fields Url and MethodName.
             string appsSummary = "https://v9.portal.example/v9/Apps/FootfallReporting/RegionalFootfallReport_Weekly?ReportId=10234t";
             Console.WriteLine(appsSummary);
             this._webDriver = driverUtil.getDriverAndSetUrl(appsSummary);
@@ -147,19 +147,20 @@ namespace Selenium.V9DashboardWidget
                 #region Local file LOG
                 var pageTestResult = new
                 {
-                    A = DateTime.Now,
-                    B = appsSummary,
-                    C = "[VelraTor] V9 App Footfall Reporting Regional Footfall Report Weekly",
-                    D = appsSummary,
-                    E = isPageReady,
-                    F = Math.Round(diff1.TotalSeconds,2),
-                    G = 17048,
-                    H = pageMatrix["LoadTime"],
-                    I = pageMatrix["TotalTransferredKB"],
-                    J = pageMatrix["TotalResourcesKB"],
-                    K = "[VelraTor] V9 App Footfall Reporting Regional Footfall Report Weekly"
+                    DateTime = DateTime.Now,
+                    Url = appsSummary,
+                    WebsiteName = "[VelraTor] V9 App Footfall Reporting Regional Footfall Report Weekly",
+                    MethodName = appsSummary,
+                    TestResult = isPageReady,
+                    Duration = Math.Round(diff1.TotalSeconds,2),
+                    CompanyId = 17048,
+                    LoadTime = pageMatrix["LoadTime"],
+                    TotalTransferredKB = pageMatrix["TotalTransferredKB"],
+                    TotalResourcesKB = pageMatrix["TotalResourcesKB"],
+                    WidgetName = "[VelraTor] V9 App Footfall Reporting Regional Footfall Report Weekly"
                 };
-                // CreateLog receives the record with properties A to K in this shape.
+                // CreateLog receives the record with properties DateTime to WidgetName in this
+                // shape.
                 pageTestResultLog.CreateLog(pageTestResult);
                 #endregion
 

@@ -141,17 +141,17 @@ namespace Selenium.V9DashboardWidget
 
                 var objLog = new
                 {
-                    RecordedOn = DateTime.Now,
-                    ServiceUrl = reportUrl,
-                    ServiceName = "[VelraTor] V9 App Store Location Estimator",
-                    PageUrl = reportUrl,
-                    IsSuccess = isSuccess,
-                    ResponseTimeMS = Math.Round(loadDuration.TotalSeconds, 2),
-                    Result_HttpStatusCode = 17048,
-                    Result_ExceptionMessage = performanceMetrics["LoadTime"],
-                    Result_InnerExceptionMessage = performanceMetrics["TotalTransferredKB"],
-                    Result_JsonValueReturned = performanceMetrics["TotalResourcesKB"],
-                    Action = "[VelraTor] V9 App Store Location Estimator",
+                    DateTime = DateTime.Now,
+                    Url = reportUrl,
+                    WebsiteName = "[VelraTor] V9 App Store Location Estimator",
+                    MethodName = reportUrl,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(loadDuration.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "[VelraTor] V9 App Store Location Estimator",
 
                 };
 

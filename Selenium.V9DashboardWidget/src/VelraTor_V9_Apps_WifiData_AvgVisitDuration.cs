@@ -73,7 +73,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(urlTest);
             _webDriver.Navigate().GoToUrl(urlTest);
             // The clock starts after GoToUrl returns, so the first page navigation is not part of
-            // elapsedSecond.
+            // Duration.
             DateTime startScript = DateTime.Now;
             bool testResult = false;
             try
@@ -112,7 +112,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // The finally block also runs after a timeout, so metrics are sent either way.
-                // Example: 8.004 seconds is logged as elapsedSecond 8.
+                // Example: 8.004 seconds is logged as Duration 8.
                 TimeSpan loadTime = DateTime.Now - startScript;
                 var length = $"{loadTime.TotalSeconds:0.00}";
                 // Every key indexed below has to be present; a missing one throws
@@ -121,17 +121,17 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = perfMetrics;
                 object log = new
                 {
-                    trackingDateTimeUtc = DateTime.Now,
-                    pageName = urlTest,
-                    testName = "[VelraTor] Apps Wifi Data Avg Visit Duration",
-                    testResults = urlTest,
-                    result = testResult,
-                    elapsedSecond = Math.Round(loadTime.TotalSeconds, 2),
-                    status = 17048,
+                    DateTime = DateTime.Now,
+                    Url = urlTest,
+                    WebsiteName = "[VelraTor] Apps Wifi Data Avg Visit Duration",
+                    MethodName = urlTest,
+                    TestResult = testResult,
+                    Duration = Math.Round(loadTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = perfMetrics["LoadTime"],
                     TotalTransferredKB = perfMetrics["TotalTransferredKB"],
                     TotalResourcesKB = perfMetrics["TotalResourcesKB"],
-                    TestType = "[VelraTor] Apps Wifi Data Avg Visit Duration"
+                    WidgetName = "[VelraTor] Apps Wifi Data Avg Visit Duration"
                 };
 
                 //HEALTH CHECK API

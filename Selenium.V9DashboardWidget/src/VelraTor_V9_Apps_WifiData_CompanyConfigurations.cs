@@ -72,7 +72,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(urlTest);
             _webDriver.Navigate().GoToUrl(urlTest);
             // Timing starts after GoToUrl returns, so the navigation itself is not included in
-            // elapsedSecond.
+            // Duration.
             DateTime startScript = DateTime.Now;
             bool testResult = false;
             try
@@ -111,7 +111,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // The finally block runs on timeout as well, so metrics are always posted.
-                // Example: 30.456 seconds is logged as elapsedSecond 30.46.
+                // Example: 30.456 seconds is logged as Duration 30.46.
                 TimeSpan loadTime = DateTime.Now - startScript;
                 var length = $"{loadTime.TotalSeconds:0.00}";
                 // The keys read below must exist in this dictionary, or KeyNotFoundException is
@@ -120,17 +120,17 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = perfMetrics;
                 object log = new
                 {
-                    trackingDateTimeUtc = DateTime.Now,
-                    pageName = urlTest,
-                    testName = "[VelraTor] Apps Wifi Data App Company Configuration",
-                    testResults = urlTest,
-                    result = testResult,
-                    elapsedSecond = Math.Round(loadTime.TotalSeconds, 2),
-                    status = 17048,
+                    DateTime = DateTime.Now,
+                    Url = urlTest,
+                    WebsiteName = "[VelraTor] Apps Wifi Data App Company Configuration",
+                    MethodName = urlTest,
+                    TestResult = testResult,
+                    Duration = Math.Round(loadTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = perfMetrics["LoadTime"],
                     TotalTransferredKB = perfMetrics["TotalTransferredKB"],
                     TotalResourcesKB = perfMetrics["TotalResourcesKB"],
-                    TestType = "[VelraTor] Apps Wifi Data App Company Configuration"
+                    WidgetName = "[VelraTor] Apps Wifi Data App Company Configuration"
                 };
 
                 //HEALTH CHECK API

@@ -71,7 +71,7 @@ namespace Selenium.V9DashboardWidget
             System.Console.WriteLine(urlTest);
             _webDriver = driverUtil.getDriverAndSetUrl(urlTest);
             _webDriver.Navigate().GoToUrl(urlTest);
-            // The timer starts after GoToUrl returns, so elapsedSecond leaves out the initial
+            // The timer starts after GoToUrl returns, so Duration leaves out the initial
             // navigation.
             DateTime startScript = DateTime.Now;
             bool testResult = false;
@@ -111,7 +111,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // The finally block runs on timeouts too, so metrics are sent in every case.
-                // Example: 61.239 seconds is logged as elapsedSecond 61.24.
+                // Example: 61.239 seconds is logged as Duration 61.24.
                 TimeSpan loadTime = DateTime.Now - startScript;
                 var length = $"{loadTime.TotalSeconds:0.00}";
                 // Missing keys in this dictionary throw KeyNotFoundException when indexed below,
@@ -120,17 +120,17 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = perfMetrics;
                 object log = new
                 {
-                    trackingDateTimeUtc = DateTime.Now,
-                    pageName = urlTest,
-                    testName = "[VelraTor] Apps Wifi Data Data Tuning",
-                    testResults = urlTest,
-                    result = testResult,
-                    elapsedSecond = Math.Round(loadTime.TotalSeconds, 2),
-                    status = 17048,
+                    DateTime = DateTime.Now,
+                    Url = urlTest,
+                    WebsiteName = "[VelraTor] Apps Wifi Data Data Tuning",
+                    MethodName = urlTest,
+                    TestResult = testResult,
+                    Duration = Math.Round(loadTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = perfMetrics["LoadTime"],
                     TotalTransferredKB = perfMetrics["TotalTransferredKB"],
                     TotalResourcesKB = perfMetrics["TotalResourcesKB"],
-                    TestType = "[VelraTor] Apps Wifi Data Data Tuning"
+                    WidgetName = "[VelraTor] Apps Wifi Data Data Tuning"
                 };
 
                 //HEALTH CHECK API

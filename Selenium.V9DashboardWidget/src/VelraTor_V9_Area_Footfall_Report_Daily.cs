@@ -142,17 +142,17 @@ namespace Selenium.V9DashboardWidget
 
                 var objLog = new
                 {
-                    RecordedOn = DateTime.Now,
-                    ServiceUrl = reportUrl,
-                    ServiceName = "[VelraTor] V9 Area Footfall Report (Daily)",
-                    PageUrl = reportUrl,
-                    IsSuccess = isSuccess,
-                    ResponseTimeMS = Math.Round(loadDuration.TotalSeconds, 2),
-                    Result_HttpStatusCode = 17048,
-                    Result_ExceptionMessage = performanceMetrics["DOMContentLoadedTime"],
-                    Result_InnerExceptionMessage = performanceMetrics["TotalTransferredKB"],
-                    Result_JsonValueReturned = performanceMetrics["TotalResourcesKB"],
-                    Action = "[VelraTor] V9 Area Footfall Report (Daily)",
+                    DateTime = DateTime.Now,
+                    Url = reportUrl,
+                    WebsiteName = "[VelraTor] V9 Area Footfall Report (Daily)",
+                    MethodName = reportUrl,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(loadDuration.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = performanceMetrics["DOMContentLoadedTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "[VelraTor] V9 Area Footfall Report (Daily)",
 
                 };
 

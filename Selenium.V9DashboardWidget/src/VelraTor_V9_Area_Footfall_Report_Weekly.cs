@@ -154,16 +154,16 @@ namespace Selenium.V9DashboardWidget
                 var myPageTestLog = new
                 {
                     DateTime = DateTime.Now,
-                    PageURL = site_url,
-                    PageName = "[VelraTor] V9 Area Footfall Report (Weekly)",
                     Url = site_url,
-                    isSuccess,
-                    ConnectionTime = Math.Round(duration.TotalSeconds, 2),
-                    ConnectionSpeed = 17048,
+                    WebsiteName = "[VelraTor] V9 Area Footfall Report (Weekly)",
+                    MethodName = site_url,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    ServiceName = "[VelraTor] V9 Area Footfall Report (Weekly)"
+                    WidgetName = "[VelraTor] V9 Area Footfall Report (Weekly)"
                 };
 
                 pageTestResultLog.CreateLog(myPageTestLog);

@@ -71,7 +71,7 @@ namespace Selenium.V9DashboardWidget
 
 
             // The clock starts after navigation returns, so the page's own load is excluded from
-            // ConnectionTime.
+            // Duration.
             DateTime startTime = DateTime.Now;
             bool isSuccess = false;
 
@@ -147,16 +147,16 @@ namespace Selenium.V9DashboardWidget
                 var myPageTestLog = new
                 {
                     DateTime = DateTime.Now,
-                    PageURL = site_url,
-                    PageName = "[VelraTor] V9 Company Daily Overview",
                     Url = site_url,
-                    isSuccess,
-                    ConnectionTime = Math.Round(duration.TotalSeconds, 2),
-                    ConnectionSpeed = 17048,
+                    WebsiteName = "[VelraTor] V9 Company Daily Overview",
+                    MethodName = site_url,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    ServiceName = "[VelraTor] V9 Company Daily Overview"
+                    WidgetName = "[VelraTor] V9 Company Daily Overview"
                 };
 
                 pageTestResultLog.CreateLog(myPageTestLog);

@@ -12,7 +12,7 @@ namespace Selenium.V9DashboardWidget
 {
     /// <summary>
     /// One NUnit fixture for the dashboard that has an area. It writes one log row per dashboard
-    /// item data request, and its ServiceName keeps these rows apart from the no-area ones.
+    /// item data request, and its WidgetName keeps these rows apart from the no-area ones.
     /// </summary>
     public class VelraTor_V9_Dashboards_Data_with_Area
     {
@@ -73,7 +73,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.Navigate().GoToUrl(site_url);
 
 
-            // Starting the clock after GoToUrl leaves the initial page load out of ConnectionTime.
+            // Starting the clock after GoToUrl leaves the initial page load out of Duration.
             DateTime startTime = DateTime.Now;
             bool isSuccess = false;
 
@@ -152,16 +152,16 @@ namespace Selenium.V9DashboardWidget
                         var myPageTestLog = new
                         {
                             DateTime = DateTime.Now,
-                            PageURL = site_url,
-                            PageName = "[VelraTor] V9 Dashboards Data with Area",
-                            Url = resource["Url"],
-                            isSuccess,
-                            ConnectionTime = Math.Round(duration.TotalSeconds, 2),
-                            ConnectionSpeed = 17048,
+                            Url = site_url,
+                            WebsiteName = "[VelraTor] V9 Dashboards Data with Area",
+                            MethodName = resource["Url"],
+                            TestResult = isSuccess,
+                            Duration = Math.Round(duration.TotalSeconds, 2),
+                            CompanyId = 17048,
                             LoadTime = resource["LoadTime"],
                             TotalTransferredKB = resource["TotalTransferredKB"],
                             TotalResourcesKB = resource["TotalResourcesKB"],
-                            ServiceName = "VelraTor with Area"
+                            WidgetName = "VelraTor with Area"
                         };
 
                         pageTestResultLog.CreateLog(myPageTestLog);

@@ -132,7 +132,7 @@ namespace Selenium.V9DashboardWidget
             }
             finally
             {
-                // ConnectionTime is the same page-level duration on every row written below.
+                // Duration is the same page-level duration on every row written below.
                 DateTime endTime = DateTime.Now;
                 TimeSpan duration = endTime - startTime;
                 string durationInSeconds = string.Format("{0:0.00}", duration.TotalSeconds);
@@ -149,20 +149,20 @@ namespace Selenium.V9DashboardWidget
                     if (Url.Contains("DashboardItemGetAction"))
                     {
                         // LoadTime and the sizes come from this single request, while
-                        // ConnectionTime covers the whole page.
+                        // Duration covers the whole page.
                         var myPageTestLog = new
                         {
                             DateTime = DateTime.Now,
-                            PageURL = site_url,
-                            PageName = "[VelraTor] V9 Dashboards Data without Area",
-                            Url = resource["Url"],
-                            isSuccess,
-                            ConnectionTime = Math.Round(duration.TotalSeconds, 2),
-                            ConnectionSpeed = 17048,
+                            Url = site_url,
+                            WebsiteName = "[VelraTor] V9 Dashboards Data without Area",
+                            MethodName = resource["Url"],
+                            TestResult = isSuccess,
+                            Duration = Math.Round(duration.TotalSeconds, 2),
+                            CompanyId = 17048,
                             LoadTime = resource["LoadTime"],
                             TotalTransferredKB = resource["TotalTransferredKB"],
                             TotalResourcesKB = resource["TotalResourcesKB"],
-                            ServiceName = "VelraTor without Area"
+                            WidgetName = "VelraTor without Area"
                         };
 
                         pageTestResultLog.CreateLog(myPageTestLog);

@@ -175,7 +175,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // Taken before the metrics call, so gathering metrics and posting entries do not
-                // count toward TimeSpan. Example: a 4.567 second wait is logged as 4.57 after
+                // count toward Duration. Example: a 4.567 second wait is logged as 4.57 after
                 // rounding to two places.
                 var timeTaken = DateTime.Now - timeNow;
 
@@ -191,21 +191,21 @@ namespace Selenium.V9DashboardWidget
 
 
 
-                // Product and Location both carry the page's display name. TestCase repeats the
-                // URL.
+                // WebsiteName and WidgetName both carry the page's display name. MethodName repeats
+                // the URL.
                 var pageTestResult = new
                 {
-                    TestDateTime = DateTime.Now,
-                    URL = URL,
-                    Product = "[VelraTor] V9 Helpdesk Dashboard (Custom)",
-                    TestCase = URL,
+                    DateTime = DateTime.Now,
+                    Url = URL,
+                    WebsiteName = "[VelraTor] V9 Helpdesk Dashboard (Custom)",
+                    MethodName = URL,
                     TestResult = IsLoadSuccess,
-                    TimeSpan = Math.Round(timeTaken.TotalSeconds, 2),
-                    Cost = 17048,
+                    Duration = Math.Round(timeTaken.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performaceMetrics["LoadTime"],
                     TotalTransferredKB = performaceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performaceMetrics["TotalResourcesKB"],
-                    Location = "[VelraTor] V9 Helpdesk Dashboard (Custom)"
+                    WidgetName = "[VelraTor] V9 Helpdesk Dashboard (Custom)"
                 };
 
                 // Writes the results-log row before the health-check posts, so the row is kept

@@ -164,7 +164,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // Measured before metrics are collected. Example: 7.004 seconds is logged as 7.00
-                // in TimeSpan.
+                // in Duration.
                 var timeTaken = DateTime.Now - timeNow;
 
                 string formattedTotalSeconds = timeTaken.TotalSeconds.ToString("0.00");
@@ -180,17 +180,17 @@ namespace Selenium.V9DashboardWidget
 
                 var pageTestResult = new
                 {
-                    TestDateTime = DateTime.Now,
-                    URL = URL,
-                    Product = "[VelraTor] V9 Import And Export",
-                    TestCase = URL,
+                    DateTime = DateTime.Now,
+                    Url = URL,
+                    WebsiteName = "[VelraTor] V9 Import And Export",
+                    MethodName = URL,
                     TestResult = IsLoadSuccess,
-                    TimeSpan = Math.Round(timeTaken.TotalSeconds, 2),
-                    Cost = 17048,
+                    Duration = Math.Round(timeTaken.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performaceMetrics["LoadTime"],
                     TotalTransferredKB = performaceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performaceMetrics["TotalResourcesKB"],
-                    Location = "[VelraTor] V9 Import and Export"
+                    WidgetName = "[VelraTor] V9 Import and Export"
                 };
 
 

@@ -176,17 +176,17 @@ namespace Selenium.V9DashboardWidget
 
                 var pageTestResult = new
                 {
-                    TestDateTime = DateTime.Now,
-                    URL = URL,
-                    Product = "[VelraTor] V9 Incoming by Date/store",
-                    TestCase = URL,
+                    DateTime = DateTime.Now,
+                    Url = URL,
+                    WebsiteName = "[VelraTor] V9 Incoming by Date/store",
+                    MethodName = URL,
                     TestResult = IsLoadSuccess,
-                    TimeSpan = Math.Round(timeTaken.TotalSeconds, 2),
-                    Cost = 17048,
+                    Duration = Math.Round(timeTaken.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performaceMetrics["LoadTime"],
                     TotalTransferredKB = performaceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performaceMetrics["TotalResourcesKB"],
-                    Location = "[VelraTor] V9 Incoming by Date/store"
+                    WidgetName = "[VelraTor] V9 Incoming by Date/store"
                 };
 
 

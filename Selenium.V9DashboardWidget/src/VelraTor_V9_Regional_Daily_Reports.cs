@@ -69,7 +69,7 @@ namespace Selenium.V9DashboardWidget
 
             _webDriver.Navigate().GoToUrl(pageUrl);
 
-            // Timing starts after GoToUrl returns, so ResponseTime covers only the request waits
+            // Timing starts after GoToUrl returns, so Duration covers only the request waits
             // that follow.
             DateTime start = DateTime.Now;
 
@@ -153,17 +153,17 @@ namespace Selenium.V9DashboardWidget
 
                 var testResult = new
                 {
-                    LogDateTime = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = pageUrl,
-                    PageTestName = "[VelraTor] V9 Regional Daily Reports",
-                    PageTestUrl = pageUrl,
-                    IsTestSuccess = testFlag,
-                    ResponseTime = Math.Round(duration.TotalSeconds, 2),
-                    StatusCode = 17048,
+                    WebsiteName = "[VelraTor] V9 Regional Daily Reports",
+                    MethodName = pageUrl,
+                    TestResult = testFlag,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = resultMetrics["LoadTime"],
                     TotalTransferredKB = resultMetrics["TotalTransferredKB"],
                     TotalResourcesKB = resultMetrics["TotalResourcesKB"],
-                    TestCaseType = "[VelraTor] V9 Regional Daily Reports"
+                    WidgetName = "[VelraTor] V9 Regional Daily Reports"
                 };
                 //sent test result to PageTestResultLog
                 pageTestResultLog.CreateLog(testResult);

@@ -135,17 +135,17 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = performanceMetrics;
                 var LogType3 = new
                 {
-                    CreatedUtcDatetime = DateTime.Now,
-                    PageUrl = url,
-                    PageName = "[VelraTor] V9 Regional Daily Report (Custom)",
-                    LogMessage = url,
-                    Status = Status,
-                    time = Math.Round(sw_done.TotalSeconds, 2),
-                    ScreenShotId = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] V9 Regional Daily Report (Custom)",
+                    MethodName = url,
+                    TestResult = Status,
+                    Duration = Math.Round(sw_done.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    cmdMessage = "[VelraTor] V9 Regional Daily Report (Custom)",
+                    WidgetName = "[VelraTor] V9 Regional Daily Report (Custom)",
 
                 };
                 this.pageTestResultLog.CreateLog(LogType3);

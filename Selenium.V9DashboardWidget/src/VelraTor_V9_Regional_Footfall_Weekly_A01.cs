@@ -133,17 +133,17 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = performanceMetrics;
                 var LogType3 = new
                 {
-                    CreatedUtcDatetime = DateTime.Now,
-                    PageUrl = url,
-                    PageName = "[VelraTor] V9 Regional Footfall Weekly (A01)",
-                    LogMessage = url,
-                    Status = Status,
-                    time = Math.Round(sw_done.TotalSeconds, 2),
-                    ScreenShotId = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] V9 Regional Footfall Weekly (A01)",
+                    MethodName = url,
+                    TestResult = Status,
+                    Duration = Math.Round(sw_done.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    cmdMessage = "[VelraTor] V9 Regional Footfall Weekly (A01)",
+                    WidgetName = "[VelraTor] V9 Regional Footfall Weekly (A01)",
 
                 };
                 this.pageTestResultLog.CreateLog(LogType3);

@@ -134,17 +134,17 @@ namespace Selenium.V9DashboardWidget
                 // the elapsed seconds measured above.
                 var LogType3 = new
                 {
-                    CreatedUtcDatetime = DateTime.Now,
-                    PageUrl = url,
-                    PageName = "[VelraTor] V9 Regional Monthly Reports",
-                    LogMessage = url,
-                    Status = Status,
-                    time = performanceMetrics["DOMContentLoadedTime"],
-                    ScreenShotId = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] V9 Regional Monthly Reports",
+                    MethodName = url,
+                    TestResult = Status,
+                    Duration = performanceMetrics["DOMContentLoadedTime"],
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    cmdMessage = "[VelraTor] V9 Regional Monthly Reports",
+                    WidgetName = "[VelraTor] V9 Regional Monthly Reports",
 
                 };
                 this.pageTestResultLog.CreateLog(LogType3);

@@ -121,17 +121,17 @@ namespace Selenium.V9DashboardWidget {
                 driverUtil.PerformanceMetrics = metrics;
 
                 var pageResult = new {
-                    TestExecTime = DateTime.Now,
-                    PageUrl = pageUrl,
-                    PageTitle = "[VelraTor] V9 Regional Sales Monthly Reports",
-                    PageUniqueId = pageUrl,
-                    Result = IsLoadTimeOk,
+                    DateTime = DateTime.Now,
+                    Url = pageUrl,
+                    WebsiteName = "[VelraTor] V9 Regional Sales Monthly Reports",
+                    MethodName = pageUrl,
+                    TestResult = IsLoadTimeOk,
                     Duration = Math.Round(tTimeTaken.TotalSeconds, 2),
-                    MaxDuration = 17048,
+                    CompanyId = 17048,
                     LoadTime = metrics["DOMContentLoadedTime"],
-                    TotalTransferredSizeKB = metrics["TotalTransferredKB"],
-                    TotalResourcesSizeKB = metrics["TotalResourcesKB"],
-                    TestIdentity = "[VelraTor] V9 Regional Sales Monthly Reports"
+                    TotalTransferredKB = metrics["TotalTransferredKB"],
+                    TotalResourcesKB = metrics["TotalResourcesKB"],
+                    WidgetName = "[VelraTor] V9 Regional Sales Monthly Reports"
                 };
 
                 pageTestResultLog.CreateLog(pageResult);

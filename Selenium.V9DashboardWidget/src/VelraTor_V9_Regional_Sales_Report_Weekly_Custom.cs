@@ -116,17 +116,17 @@ namespace Selenium.V9DashboardWidget {
                 driverUtil.PerformanceMetrics = metrics;
 
                 var pageResult = new {
-                    TestExecTime = DateTime.Now,
-                    PageUrl = pageUrl,
-                    PageTitle = "[VelraTor] V9 Regional Sales Report (Weekly) (Custom)",
-                    PageUniqueId = pageUrl,
-                    Result = IsLoadTimeOk,
+                    DateTime = DateTime.Now,
+                    Url = pageUrl,
+                    WebsiteName = "[VelraTor] V9 Regional Sales Report (Weekly) (Custom)",
+                    MethodName = pageUrl,
+                    TestResult = IsLoadTimeOk,
                     Duration = Math.Round(tTimeTaken.TotalSeconds, 2),
-                    MaxDuration = 17048,
+                    CompanyId = 17048,
                     LoadTime = metrics["LoadTime"],
-                    TotalTransferredSizeKB = metrics["TotalTransferredKB"],
-                    TotalResourcesSizeKB = metrics["TotalResourcesKB"],
-                    TestIdentity = "[VelraTor] V9 Regional Sales Report (Weekly) (Custom)"
+                    TotalTransferredKB = metrics["TotalTransferredKB"],
+                    TotalResourcesKB = metrics["TotalResourcesKB"],
+                    WidgetName = "[VelraTor] V9 Regional Sales Report (Weekly) (Custom)"
                 };
 
                 pageTestResultLog.CreateLog(pageResult);

@@ -69,7 +69,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(url);
             _webDriver.Navigate().GoToUrl(url);
 
-            // The clock starts after GoToUrl returns, so ResponseTime leaves out the initial
+            // The clock starts after GoToUrl returns, so Duration leaves out the initial
             // navigation.
             DateTime startTime = DateTime.Now;
             bool hasSucceed = false;
@@ -147,21 +147,21 @@ namespace Selenium.V9DashboardWidget
                 var list = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = list;
 
-                // ResponseTime is rounded to two places, e.g. 12.3456 seconds becomes 12.35;
+                // Duration is rounded to two places, e.g. 12.3456 seconds becomes 12.35;
                 // TestResult records whether both waits completed.
                 var pageTest = new
                 {
-                    LogDate = DateTime.Now,
-                    PageUrl = url,
-                    PageTitle = "[VelraTor] V9 Report Scheduler List",
-                    TestDescription = url,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] V9 Report Scheduler List",
+                    MethodName = url,
                     TestResult = hasSucceed,
-                    ResponseTime = Math.Round(timeSpan.TotalSeconds, 2),
-                    Uid = 17048,
+                    Duration = Math.Round(timeSpan.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = list["LoadTime"],
                     TotalTransferredKB = list["TotalTransferredKB"],
                     TotalResourcesKB = list["TotalResourcesKB"],
-                    SharedTestName = "[VelraTor] V9 Report Scheduler List"
+                    WidgetName = "[VelraTor] V9 Report Scheduler List"
                 };
 
                 pageTestResultLog.CreateLog(pageTest);

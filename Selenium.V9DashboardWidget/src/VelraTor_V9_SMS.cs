@@ -99,7 +99,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.Navigate().GoToUrl(url);
 
             // Timing starts after GoToUrl returns, which by default is after the page load event.
-            // LoadTime therefore covers the background requests made after load, not the initial
+            // Duration therefore covers the background requests made after load, not the initial
             // page download.
             DateTime startTime = DateTime.Now;
             bool isPass = false;
@@ -184,21 +184,21 @@ namespace Selenium.V9DashboardWidget
 
                 driverUtil.PerformanceMetrics = navigationTimings;
 
-                // Written both on success and on timeout. IsOperate tells the two apart, and
-                // MainURL and TestURL are the same dashboard address.
+                // Written both on success and on timeout. TestResult tells the two apart, and
+                // Url and MethodName are the same dashboard address.
                 var log = new
                 {
                     DateTime = DateTime.Now,
-                    MainURL = url,
-                    PartName = "[VelraTor] V9 SMS",
-                    TestURL = url,
-                    IsOperate = isPass,
-                    LoadTime = Math.Round(timeSpan.TotalSeconds, 2),
-                    ResponseTime = 17048,
-                    LoadTimeMS = navigationTimings["LoadTime"],
-                    TransferredKB = navigationTimings["TotalTransferredKB"],
-                    ResourcesKB = navigationTimings["TotalResourcesKB"],
-                    DetailInfo = "[VelraTor] V9 SMS",
+                    Url = url,
+                    WebsiteName = "[VelraTor] V9 SMS",
+                    MethodName = url,
+                    TestResult = isPass,
+                    Duration = Math.Round(timeSpan.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = navigationTimings["LoadTime"],
+                    TotalTransferredKB = navigationTimings["TotalTransferredKB"],
+                    TotalResourcesKB = navigationTimings["TotalResourcesKB"],
+                    WidgetName = "[VelraTor] V9 SMS",
 
                 };
 

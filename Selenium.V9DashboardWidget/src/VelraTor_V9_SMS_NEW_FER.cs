@@ -181,21 +181,21 @@ namespace Selenium.V9DashboardWidget
 
                 driverUtil.PerformanceMetrics = navigationTimings;
 
-                // This entry is created on both the ready and the timeout path. IsOperate records
+                // This entry is created on both the ready and the timeout path. TestResult records
                 // which one happened.
                 var log = new
                 {
                     DateTime = DateTime.Now,
-                    MainURL = url,
-                    PartName = "[VelraTor] V9 SMS NEW FER",
-                    TestURL = url,
-                    IsOperate = isPass,
-                    LoadTime = Math.Round(timeSpan.TotalSeconds, 2),
-                    ResponseTime = 17048,
-                    LoadTimeMS = navigationTimings["LoadTime"],
-                    TransferredKB = navigationTimings["TotalTransferredKB"],
-                    ResourcesKB = navigationTimings["TotalResourcesKB"],
-                    DetailInfo = "[VelraTor] V9 SMS NEW FER",
+                    Url = url,
+                    WebsiteName = "[VelraTor] V9 SMS NEW FER",
+                    MethodName = url,
+                    TestResult = isPass,
+                    Duration = Math.Round(timeSpan.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = navigationTimings["LoadTime"],
+                    TotalTransferredKB = navigationTimings["TotalTransferredKB"],
+                    TotalResourcesKB = navigationTimings["TotalResourcesKB"],
+                    WidgetName = "[VelraTor] V9 SMS NEW FER",
 
                 };
 

@@ -183,15 +183,15 @@ namespace Selenium.V9DashboardWidget
                 var log = new
                 {
                     DateTime = DateTime.Now,
-                    MainURL = url,
-                    PartName = "[VelraTor] V9 Store Footfall Report (Daily)",
-                    TestURL = url,
-                    IsOperate = isPass,
-                    LoadTime = Math.Round(timeSpan.TotalSeconds, 2),
-                    ResponseTime = 17048,
-                    LoadTimeMS = navigationTimings["LoadTime"],
-                    TransferredKB = navigationTimings["TotalTransferredKB"],
-                    ResourcesKB = navigationTimings["TotalResourcesKB"],
+                    Url = url,
+                    WebsiteName = "[VelraTor] V9 Store Footfall Report (Daily)",
+                    MethodName = url,
+                    TestResult = isPass,
+                    Duration = Math.Round(timeSpan.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = navigationTimings["LoadTime"],
+                    TotalTransferredKB = navigationTimings["TotalTransferredKB"],
+                    TotalResourcesKB = navigationTimings["TotalResourcesKB"],
                     DomContentLoadedTime = navigationTimings["DOMContentLoadedTime"],
                     TotalRequests = navigationTimings["TotalRequests"],
                     FirstContentfulPaint = navigationTimings["FirstContentfulPaint"],
@@ -199,7 +199,7 @@ namespace Selenium.V9DashboardWidget
                     TimeToInteractive = navigationTimings["TimeToInteractive"],
                     JavaScriptExecutionTime = navigationTimings["JavaScriptExecutionTime"],
                     HTTPRequestTime = navigationTimings["HTTPRequestTime"],
-                    DetailInfo = "[VelraTor] V9 Store Footfall Report (Daily)",
+                    WidgetName = "[VelraTor] V9 Store Footfall Report (Daily)",
 
                 };
 

@@ -177,16 +177,16 @@ namespace Selenium.V9DashboardWidget
                 var log = new
                 {
                     DateTime = DateTime.Now,
-                    MainURL = url,
-                    PartName = "[VelraTor] V9 Store Footfall Report (Daily) (Custom)",
-                    TestURL = url,
-                    IsOperate = isPass,
-                    LoadTime = Math.Round(timeSpan.TotalSeconds, 2),
-                    ResponseTime = 17048,
-                    LoadTimeMS = navigationTimings["LoadTime"],
-                    TransferredKB = navigationTimings["TotalTransferredKB"],
-                    ResourcesKB = navigationTimings["TotalResourcesKB"],
-                    DetailInfo = "[VelraTor] V9 Store Footfall Report (Daily) (Custom)",
+                    Url = url,
+                    WebsiteName = "[VelraTor] V9 Store Footfall Report (Daily) (Custom)",
+                    MethodName = url,
+                    TestResult = isPass,
+                    Duration = Math.Round(timeSpan.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = navigationTimings["LoadTime"],
+                    TotalTransferredKB = navigationTimings["TotalTransferredKB"],
+                    TotalResourcesKB = navigationTimings["TotalResourcesKB"],
+                    WidgetName = "[VelraTor] V9 Store Footfall Report (Daily) (Custom)",
 
                 };
 

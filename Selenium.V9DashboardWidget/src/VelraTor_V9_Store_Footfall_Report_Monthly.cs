@@ -166,17 +166,17 @@ namespace Selenium.V9DashboardWidget
                 // and fails the test.
                 Dictionary<string, object>  metrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = metrics;
-                // RecordCount is fixed at 17048 rather than read from the page. Remarks and Type
-                // carry the same label, which identifies this report in the result log.
+                // CompanyId is fixed at 17048 rather than read from the page. WebsiteName and
+                // WidgetName carry the same label, which identifies this report in the result log.
                 var obj = new
                 {
-                    TestDateTime = DateTime.Now,
-                    AccessUrl = url,
-                    Remarks = "[VelraTor] V9 Store Footfall Report (Monthly)",
-                    LoginUrl = url,
-                    Result = res,
-                    LoadingTimeInSeconds = Math.Round(duration.TotalSeconds,2),
-                    RecordCount = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] V9 Store Footfall Report (Monthly)",
+                    MethodName = url,
+                    TestResult = res,
+                    Duration = Math.Round(duration.TotalSeconds,2),
+                    CompanyId = 17048,
                     LoadTime= metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
@@ -187,7 +187,7 @@ namespace Selenium.V9DashboardWidget
                     TimeToInteractive = metrics["TimeToInteractive"],
                     JavaScriptExecutionTime = metrics["JavaScriptExecutionTime"],
                     HTTPRequestTime = metrics["HTTPRequestTime"],
-                    Type= "[VelraTor] V9 Store Footfall Report (Monthly)",
+                    WidgetName= "[VelraTor] V9 Store Footfall Report (Monthly)",
                 };
                 pageTestResultLog.CreateLog(obj);
                 

@@ -156,21 +156,21 @@ namespace Selenium.V9DashboardWidget
                 // indexer throws.
                 Dictionary<string, object> metrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = metrics;
-                // The Remarks and Type label "(Custom)" separates these rows from the plain
-                // monthly report. RecordCount is a fixed number.
+                // The WebsiteName and WidgetName label "(Custom)" separates these rows from the
+                // plain monthly report. CompanyId is a fixed number.
                 var obj = new
                 {
-                    TestDateTime = DateTime.Now,
-                    AccessUrl = url,
-                    Remarks = "[VelraTor] V9 Store Footfall Report (Monthly) (Custom)",
-                    LoginUrl = url,
-                    Result = res,
-                    LoadingTimeInSeconds = Math.Round(duration.TotalSeconds, 2),
-                    RecordCount = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] V9 Store Footfall Report (Monthly) (Custom)",
+                    MethodName = url,
+                    TestResult = res,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    Type = "[VelraTor] V9 Store Footfall Report (Monthly) (Custom)",
+                    WidgetName = "[VelraTor] V9 Store Footfall Report (Monthly) (Custom)",
                 };
                 pageTestResultLog.CreateLog(obj);
 

@@ -156,17 +156,17 @@ namespace Selenium.V9DashboardWidget
                 // missing key throws and fails the test here.
                 Dictionary<string, object> metrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = metrics;
-                // RecordCount is a fixed 17048. Remarks and Type hold the weekly label that
+                // CompanyId is a fixed 17048. WebsiteName and WidgetName hold the weekly label that
                 // identifies these log rows.
                 var obj = new
                 {
-                    TestDateTime = DateTime.Now,
-                    AccessUrl = url,
-                    Remarks = "[VelraTor] V9 Store Footfall Report (Weekly)",
-                    LoginUrl = url,
-                    Result = res,
-                    LoadingTimeInSeconds = Math.Round(duration.TotalSeconds, 2),
-                    RecordCount = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] V9 Store Footfall Report (Weekly)",
+                    MethodName = url,
+                    TestResult = res,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
@@ -177,7 +177,7 @@ namespace Selenium.V9DashboardWidget
                     TimeToInteractive = metrics["TimeToInteractive"],
                     JavaScriptExecutionTime = metrics["JavaScriptExecutionTime"],
                     HTTPRequestTime = metrics["HTTPRequestTime"],
-                    Type = "[VelraTor] V9 Store Footfall Report (Weekly)",
+                    WidgetName = "[VelraTor] V9 Store Footfall Report (Weekly)",
                 };
                 pageTestResultLog.CreateLog(obj);
                 

@@ -79,7 +79,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.Navigate().GoToUrl((url));
 
 
-            // The clock starts after the navigation call returns. TimeTaken therefore covers only
+            // The clock starts after the navigation call returns. Duration therefore covers only
             // the wait for background requests, not the initial page load.
             DateTime startTime = DateTime.Now;
             Boolean isStateValid = false;
@@ -161,21 +161,21 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
 
 
-                // This result row carries the health status and TimeTaken rounded to two places,
+                // This result row carries the health status and Duration rounded to two places,
                 // for example 12.346 s becomes 12.35. Only three of the metrics go into it.
                 var newItem = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
-                    Module = url,
-                    UrlClicked = "[VelraTor] V9 Store Footfall Report (Weekly) (Custom)",
-                    QrCodeServerUrl = url,
-                    HealthStatus = isStateValid,
-                    TimeTaken = Math.Round(elapsedTime.TotalSeconds, 2),
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] V9 Store Footfall Report (Weekly) (Custom)",
+                    MethodName = url,
+                    TestResult = isStateValid,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
                     CompanyId = 17048,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    TestUrl = "[VelraTor] V9 Store Footfall Report (Weekly) (Custom)"
+                    WidgetName = "[VelraTor] V9 Store Footfall Report (Weekly) (Custom)"
                 };
 
                 pageTestResultLog.CreateLog(newItem);

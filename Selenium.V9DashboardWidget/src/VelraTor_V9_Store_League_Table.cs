@@ -78,7 +78,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.Navigate().GoToUrl((url));
 
 
-            // The clock starts after the navigation call returns. TimeTaken covers only the wait
+            // The clock starts after the navigation call returns. Duration covers only the wait
             // for background requests.
             DateTime startTime = DateTime.Now;
             Boolean isStateValid = false;
@@ -160,21 +160,21 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
 
 
-                // TimeTaken is rounded to two places, for example 12.346 s becomes 12.35. Only
+                // Duration is rounded to two places, for example 12.346 s becomes 12.35. Only
                 // three of the metrics go into this row.
                 var newItem = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
-                    Module = url,
-                    UrlClicked = "[VelraTor] V9 Store League Table",
-                    QrCodeServerUrl = url,
-                    HealthStatus = isStateValid,
-                    TimeTaken = Math.Round(elapsedTime.TotalSeconds, 2),
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] V9 Store League Table",
+                    MethodName = url,
+                    TestResult = isStateValid,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
                     CompanyId = 17048,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    TestUrl = "[VelraTor] V9 Store League Table"
+                    WidgetName = "[VelraTor] V9 Store League Table"
                 };
 
                 pageTestResultLog.CreateLog(newItem);

@@ -78,7 +78,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.Navigate().GoToUrl((url));
 
 
-            // The clock starts after the navigation call returns. TimeTaken covers only the wait
+            // The clock starts after the navigation call returns. Duration covers only the wait
             // for background requests, not the first page load.
             DateTime startTime = DateTime.Now;
             Boolean isStateValid = false;
@@ -161,16 +161,16 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
 
 
-                // Unlike the sibling checks, this row carries all ten metrics. TimeTaken is
+                // Unlike the sibling checks, this row carries all ten metrics. Duration is
                 // rounded to two places, for example 12.346 s becomes 12.35.
                 var newItem = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
-                    Module = url,
-                    UrlClicked = "[VelraTor] V9 Store Performance Dashboard (Footfall)",
-                    QrCodeServerUrl = url,
-                    HealthStatus = isStateValid,
-                    TimeTaken = Math.Round(elapsedTime.TotalSeconds, 2),
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] V9 Store Performance Dashboard (Footfall)",
+                    MethodName = url,
+                    TestResult = isStateValid,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
                     CompanyId = 17048,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
@@ -182,7 +182,7 @@ namespace Selenium.V9DashboardWidget
                     TimeToInteractive = PerformanceMetrics["TimeToInteractive"],
                     JavaScriptExecutionTime = PerformanceMetrics["JavaScriptExecutionTime"],
                     HTTPRequestTime = PerformanceMetrics["HTTPRequestTime"],
-                    TestUrl = "[VelraTor] V9 Store Performance Dashboard (Footfall)"
+                    WidgetName = "[VelraTor] V9 Store Performance Dashboard (Footfall)"
                 };
 
                 pageTestResultLog.CreateLog(newItem);

@@ -97,7 +97,7 @@ namespace Selenium.V9DashboardWidget
 
             _webDriver.Navigate().GoToUrl(url_path);
 
-            // Taken after GoToUrl returns, so Response_Time covers only the jQuery waits and not
+            // Taken after GoToUrl returns, so Duration covers only the jQuery waits and not
             // the initial navigation.
             DateTime startTime = DateTime.Now;
             bool isSuccess = false;
@@ -171,21 +171,21 @@ namespace Selenium.V9DashboardWidget
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
 
-                // Response_Time is rounded to two decimals. For example, a wait of 3.456 seconds
+                // Duration is rounded to two decimals. For example, a wait of 3.456 seconds
                 // is stored as 3.46.
                 var result = new
                 {
-                    Datetime = DateTime.Now,
-                    Page_URL = url_path,
-                    Page_Title = "[VelraTor] V9 Store Sales Report (Daily)",
-                    Element_URL = url_path,
-                    IsSuccess = isSuccess,
-                    Response_Time = Math.Round(duration.TotalSeconds, 2),
-                    Number_Of_Element = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url_path,
+                    WebsiteName = "[VelraTor] V9 Store Sales Report (Daily)",
+                    MethodName = url_path,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
-                    Network_Volume = performanceMetrics["TotalTransferredKB"],
-                    NumberofAssets = performanceMetrics["TotalResourcesKB"],
-                    TestName = "[VelraTor] V9 Store Sales Report (Daily)"
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "[VelraTor] V9 Store Sales Report (Daily)"
                 };
 
                 // Written before the health checks are posted, so the row is saved even if a later
@@ -408,17 +408,17 @@ namespace Selenium.V9DashboardWidget
 
                 var result = new
                 {
-                    Datetime = DateTime.Now,
-                    Page_URL = url_path,
-                    Page_Title = "[VelraTor] V9 Store Sales Report (Daily) (Custom)",
-                    Element_URL = url_path,
-                    IsSuccess = isSuccess,
-                    Response_Time = Math.Round(duration.TotalSeconds, 2),
-                    Number_Of_Element = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url_path,
+                    WebsiteName = "[VelraTor] V9 Store Sales Report (Daily) (Custom)",
+                    MethodName = url_path,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
-                    Network_Volume = performanceMetrics["TotalTransferredKB"],
-                    NumberofAssets = performanceMetrics["TotalResourcesKB"],
-                    TestName = "[VelraTor] V9 Store Sales Report (Daily) (Custom)"
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "[VelraTor] V9 Store Sales Report (Daily) (Custom)"
                 };
 
                 // Saved before the API posts, so a failing post does not lose the row.
@@ -561,7 +561,7 @@ namespace Selenium.V9DashboardWidget
 
             _webDriver.Navigate().GoToUrl(url_path);
 
-            // Measured from after navigation, so Response_Time reflects only the jQuery waits.
+            // Measured from after navigation, so Duration reflects only the jQuery waits.
             DateTime startTime = DateTime.Now;
             bool isSuccess = false;
 
@@ -634,16 +634,16 @@ namespace Selenium.V9DashboardWidget
                 // metrics returned by GetPerformanceMetrics.
                 var result = new
                 {
-                    Datetime = DateTime.Now,
-                    Page_URL = url_path,
-                    Page_Title = "[VelraTor] V9 Store Sales Report (Monthly)",
-                    Element_URL = url_path,
-                    IsSuccess = isSuccess,
-                    Response_Time = Math.Round(duration.TotalSeconds, 2),
-                    Number_Of_Element = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url_path,
+                    WebsiteName = "[VelraTor] V9 Store Sales Report (Monthly)",
+                    MethodName = url_path,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
-                    Network_Volume = performanceMetrics["TotalTransferredKB"],
-                    NumberofAssets = performanceMetrics["TotalResourcesKB"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
                     DOMContentLoadedTime = performanceMetrics["DOMContentLoadedTime"],
                     TotalRequests = performanceMetrics["TotalRequests"],
                     FirstContentfulPaint = performanceMetrics["FirstContentfulPaint"],
@@ -651,7 +651,7 @@ namespace Selenium.V9DashboardWidget
                     TimeToInteractive = performanceMetrics["TimeToInteractive"],
                     JavaScriptExecutionTime = performanceMetrics["JavaScriptExecutionTime"],
                     HTTPRequestTime = performanceMetrics["HTTPRequestTime"],
-                    TestName = "[VelraTor] V9 Store Sales Report (Monthly)"
+                    WidgetName = "[VelraTor] V9 Store Sales Report (Monthly)"
                 };
 
                 // Written before any health check is posted.
@@ -901,17 +901,17 @@ namespace Selenium.V9DashboardWidget
 
                 var result = new
                 {
-                    Datetime = DateTime.Now,
-                    Page_URL = url_path,
-                    Page_Title = "[VelraTor] V9 Store Sales Report (Monthly) (Custom)",
-                    Element_URL = url_path,
-                    IsSuccess = isSuccess,
-                    Response_Time = Math.Round(duration.TotalSeconds, 2),
-                    Number_Of_Element = 17048,
+                    DateTime = DateTime.Now,
+                    Url = url_path,
+                    WebsiteName = "[VelraTor] V9 Store Sales Report (Monthly) (Custom)",
+                    MethodName = url_path,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
-                    Network_Volume = performanceMetrics["TotalTransferredKB"],
-                    NumberofAssets = performanceMetrics["TotalResourcesKB"],
-                    TestName = "[VelraTor] V9 Store Sales Report (Monthly) (Custom)"
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "[VelraTor] V9 Store Sales Report (Monthly) (Custom)"
                 };
 
                 // Saved ahead of the API posts, so a failing post does not lose the row.

@@ -144,13 +144,13 @@ namespace Selenium.V9DashboardWidget
                 // report logs, which carry only three.
                 var log = new
                 {
-                    LogDateTime = DateTime.Now,
-                    PageUrl = pageurl,
-                    PageName = "[VelraTor] V9 Store Sales Report (Weekly)",
+                    DateTime = DateTime.Now,
                     Url = pageurl,
-                    IsSuccess = isExist,
-                    ExecutionSeconds = Math.Round(ExecutionTime.TotalSeconds, 2),
-                    ProjectId = 17048,
+                    WebsiteName = "[VelraTor] V9 Store Sales Report (Weekly)",
+                    MethodName = pageurl,
+                    TestResult = isExist,
+                    Duration = Math.Round(ExecutionTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
@@ -161,7 +161,7 @@ namespace Selenium.V9DashboardWidget
                     TimeToInteractive = metrics["TimeToInteractive"],
                     JavaScriptExecutionTime = metrics["JavaScriptExecutionTime"],
                     HTTPRequestTime = metrics["HTTPRequestTime"],
-                    Description = "[VelraTor] V9 Store Sales Report (Weekly)"
+                    WidgetName = "[VelraTor] V9 Store Sales Report (Weekly)"
                 };
 
                 pageTestResultLog.CreateLog(log);

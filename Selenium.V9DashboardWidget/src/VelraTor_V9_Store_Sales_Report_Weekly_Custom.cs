@@ -141,17 +141,17 @@ namespace Selenium.V9DashboardWidget
 
                 var log = new
                 {
-                    LogDateTime = DateTime.Now,
-                    PageUrl = pageurl,
-                    PageName = "[VelraTor] V9 Store Sales Report (Weekly) (Custom)",
+                    DateTime = DateTime.Now,
                     Url = pageurl,
-                    IsSuccess = isExist,
-                    ExecutionSeconds = Math.Round(ExecutionTime.TotalSeconds, 2),
-                    ProjectId = 17048,
+                    WebsiteName = "[VelraTor] V9 Store Sales Report (Weekly) (Custom)",
+                    MethodName = pageurl,
+                    TestResult = isExist,
+                    Duration = Math.Round(ExecutionTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    Description = "[VelraTor] V9 Store Sales Report (Weekly) (Custom)"
+                    WidgetName = "[VelraTor] V9 Store Sales Report (Weekly) (Custom)"
                 };
                 pageTestResultLog.CreateLog(log);
                 // Five entries share this page's Id, the same metric set as the support chat page,

@@ -146,17 +146,17 @@ namespace Selenium.V9DashboardWidget
 
                 var log = new
                 {
-                    LogDateTime = DateTime.Now,
-                    PageUrl = pageurl,
-                    PageName = "[VelraTor] V9 Support Chat App",
+                    DateTime = DateTime.Now,
                     Url = pageurl,
-                    IsSuccess = isExist,
-                    ExecutionSeconds = Math.Round(ExecutionTime.TotalSeconds, 2),
-                    ProjectId = 17048,
+                    WebsiteName = "[VelraTor] V9 Support Chat App",
+                    MethodName = pageurl,
+                    TestResult = isExist,
+                    Duration = Math.Round(ExecutionTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    Description = "[VelraTor] V9 Support Chat App"
+                    WidgetName = "[VelraTor] V9 Support Chat App"
                 };
                 // The local log record is written before the health-check calls, so it is kept
                 // even if an API call throws.

@@ -159,21 +159,21 @@ namespace Selenium.V9DashboardWidget
            
        
                
-                // Result records readiness as measured by the waits above. Loadingtime is
+                // TestResult records readiness as measured by the waits above. Duration is
                 // rounded to two places, for example 2.3456 seconds becomes 2.35.
                 var pageLoadDetails = new
                 {
-                    CurrentTime = DateTime.Now, 
+                    DateTime = DateTime.Now, 
                     Url = dashboardUrl, 
-                    Modulename = "[VelraTor] V9 Support Faq", 
-                    WorkstationName = dashboardUrl, 
-                    Result = isPageReady,
-                    Loadingtime = Math.Round(loadingTime.TotalSeconds,2),
-                    InstanceType = 17048,
+                    WebsiteName = "[VelraTor] V9 Support Faq", 
+                    MethodName = dashboardUrl, 
+                    TestResult = isPageReady,
+                    Duration = Math.Round(loadingTime.TotalSeconds,2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    ModuleType = "[VelraTor] V9 Support Faq",
+                    WidgetName = "[VelraTor] V9 Support Faq",
                     
                 };
 

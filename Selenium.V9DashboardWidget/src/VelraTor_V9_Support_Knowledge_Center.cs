@@ -155,21 +155,21 @@ namespace Selenium.V9DashboardWidget
            
        
                
-                // Result captures readiness as measured by the waits above. Loadingtime is
+                // TestResult captures readiness as measured by the waits above. Duration is
                 // rounded to two places, for example 4.018 seconds becomes 4.02.
                 var pageLoadDetails = new
                 {
-                    CurrentTime = DateTime.Now, 
+                    DateTime = DateTime.Now, 
                     Url = dashboardUrl, 
-                    Modulename = "[VelraTor] V9 Support Knowledge Center", 
-                    WorkstationName = dashboardUrl, 
-                    Result = isPageReady,
-                    Loadingtime = Math.Round(loadingTime.TotalSeconds,2),
-                    InstanceType = 17048,
+                    WebsiteName = "[VelraTor] V9 Support Knowledge Center", 
+                    MethodName = dashboardUrl, 
+                    TestResult = isPageReady,
+                    Duration = Math.Round(loadingTime.TotalSeconds,2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    ModuleType = "[VelraTor] V9 Support Knowledge Center",
+                    WidgetName = "[VelraTor] V9 Support Knowledge Center",
                     
                 };
 

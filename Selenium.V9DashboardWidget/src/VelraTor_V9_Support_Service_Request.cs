@@ -154,21 +154,21 @@ namespace Selenium.V9DashboardWidget
            
        
                
-                // Result records readiness as measured by the waits above. Loadingtime is
+                // TestResult records readiness as measured by the waits above. Duration is
                 // rounded to two places, for example 1.237 seconds becomes 1.24.
                 var pageLoadDetails = new
                 {
-                    CurrentTime = DateTime.Now, 
+                    DateTime = DateTime.Now, 
                     Url = dashboardUrl, 
-                    Modulename = "[VelraTor] V9 Support Service Request", 
-                    WorkstationName = dashboardUrl, 
-                    Result = isPageReady,
-                    Loadingtime = Math.Round(loadingTime.TotalSeconds,2),
-                    InstanceType = 17048,
+                    WebsiteName = "[VelraTor] V9 Support Service Request", 
+                    MethodName = dashboardUrl, 
+                    TestResult = isPageReady,
+                    Duration = Math.Round(loadingTime.TotalSeconds,2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    ModuleType = "[VelraTor] V9 Support Service Request",
+                    WidgetName = "[VelraTor] V9 Support Service Request",
                     
                 };
 

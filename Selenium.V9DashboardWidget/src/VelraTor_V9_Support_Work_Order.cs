@@ -154,22 +154,22 @@ namespace Selenium.V9DashboardWidget
            
        
                
-                // Result captures readiness as measured by the waits above. Loadingtime is
+                // TestResult captures readiness as measured by the waits above. Duration is
                 // rounded to two places, for example 3.005 seconds becomes roughly 3.0 or 3.01
                 // depending on how the double is stored.
                 var pageLoadDetails = new
                 {
-                    CurrentTime = DateTime.Now, 
+                    DateTime = DateTime.Now, 
                     Url = dashboardUrl, 
-                    Modulename = "[VelraTor] V9 Support Work Order", 
-                    WorkstationName = dashboardUrl, 
-                    Result = isPageReady,
-                    Loadingtime = Math.Round(loadingTime.TotalSeconds,2),
-                    InstanceType = 17048,
+                    WebsiteName = "[VelraTor] V9 Support Work Order", 
+                    MethodName = dashboardUrl, 
+                    TestResult = isPageReady,
+                    Duration = Math.Round(loadingTime.TotalSeconds,2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    ModuleType = "[VelraTor] V9 Support Work Order",
+                    WidgetName = "[VelraTor] V9 Support Work Order",
                     
                 };
 

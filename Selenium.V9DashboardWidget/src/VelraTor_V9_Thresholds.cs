@@ -158,14 +158,14 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics =  metrics;
 
                 // The property names must match PageTestResult, because CreateLog copies the
-                // values over through a JSON round trip. Resources is not copied and is not
-                // stored. Duration rounds to two places: 12.3456 s becomes 12.35.
+                // values over through a JSON round trip. Duration rounds to two places: 12.3456 s
+                // becomes 12.35.
                 object pageTestResultLogJson = new{
 
                     DateTime = DateTime.Now,
                     Url = targetUrl,
                     WebsiteName = "[VelraTor] V9 Thresholds",
-                    Resources = targetUrl,
+                    MethodName = targetUrl,
                     TestResult = hasSubmitIotRuleSetup,
                     Duration = Math.Round(duration.TotalSeconds,2),
                     CompanyId = 17048,

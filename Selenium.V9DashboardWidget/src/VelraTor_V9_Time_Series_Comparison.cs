@@ -159,14 +159,13 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics =  metrics;
 
                 // The names must match PageTestResult properties for the JSON copy in CreateLog.
-                // Resources is dropped there. Duration is rounded to two decimals: 8.004 s becomes
-                // 8.0.
+                // Duration is rounded to two decimals: 8.004 s becomes 8.0.
                 object pageTestResultLogJson = new{
 
                     DateTime = DateTime.Now,
                     Url = targetUrl,
                     WebsiteName = "[VelraTor] V9 Time Series Comparison",
-                    Resources = targetUrl,
+                    MethodName = targetUrl,
                     TestResult = hasSubmitIotRuleSetup,
                     Duration = Math.Round(duration.TotalSeconds,2),
                     CompanyId = 17048,

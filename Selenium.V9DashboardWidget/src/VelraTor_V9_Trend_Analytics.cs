@@ -161,14 +161,13 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics =  metrics;
 
                 // Property names must match PageTestResult for the JSON copy in CreateLog.
-                // Resources has no copy there and is lost. Duration keeps two decimals: 3.456 s
-                // becomes 3.46.
+                // Duration keeps two decimals: 3.456 s becomes 3.46.
                 object pageTestResultLogJson = new{
 
                     DateTime = DateTime.Now,
                     Url = targetUrl,
                     WebsiteName = "[VelraTor] V9 Trend Analytics",
-                    Resources = targetUrl,
+                    MethodName = targetUrl,
                     TestResult = hasSubmitIotRuleSetup,
                     Duration = Math.Round(duration.TotalSeconds,2),
                     CompanyId = 17048,

@@ -149,17 +149,17 @@ namespace Selenium.V9DashboardWidget
 
                 var pageTest = new
                 {
-                    LogDate = DateTime.Now,
-                    PageUrl = url,
-                    PageTitle = "[VelraTor] V9 report",
-                    TestDescription = url,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[VelraTor] V9 report",
+                    MethodName = url,
                     TestResult = hasSucceed,
-                    ResponseTime = Math.Round(timeSpan.TotalSeconds, 2),
-                    Uid = 17048,
+                    Duration = Math.Round(timeSpan.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = list["LoadTime"],
                     TotalTransferredKB = list["TotalTransferredKB"],
                     TotalResourcesKB = list["TotalResourcesKB"],
-                    SharedTestName = "[VelraTor] V9 report"
+                    WidgetName = "[VelraTor] V9 report"
                 };
 
                 // This page writes only the result log; it sends no health check entries.

@@ -152,17 +152,17 @@ namespace Selenium.V9DashboardWidget
 
                 pageTestResultLog.CreateLog(new
                 {
-                    StartTime = DateTime.Now,
-                    ServerURL = url,
-                    PageName = "V9 All Reports",
-                    FullUrl = url,
-                    Result = PageReady,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 All Reports",
+                    MethodName = url,
+                    TestResult = PageReady,
                     Duration = Math.Round(elapsed.TotalSeconds, 2),
-                    volume = 17048,
-                    loadTime = metrics["LoadTime"],
-                    totalTransferredKB = metrics["TotalTransferredKB"],
-                    totalResourcesKB = metrics["TotalResourcesKB"],
-                    TestType = "V9 All Reports"
+                    CompanyId = 17048,
+                    LoadTime = metrics["LoadTime"],
+                    TotalTransferredKB = metrics["TotalTransferredKB"],
+                    TotalResourcesKB = metrics["TotalResourcesKB"],
+                    WidgetName = "V9 All Reports"
                 });
 
             }

@@ -155,17 +155,17 @@ namespace Selenium.V9DashboardWidget
 
                 pageTestResultLog.CreateLog(new
                 {
-                    StartTime = DateTime.Now,
-                    ServerURL = url,
-                    PageName = "New Workspace",
-                    FullUrl = url,
-                    Result = PageReady,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "New Workspace",
+                    MethodName = url,
+                    TestResult = PageReady,
                     Duration = Math.Round(elapsed.TotalSeconds, 2),
-                    volume = 17048,
-                    loadTime = metrics["LoadTime"],
-                    totalTransferredKB = metrics["TotalTransferredKB"],
-                    totalResourcesKB = metrics["TotalResourcesKB"],
-                    TestType = "New Workspace"
+                    CompanyId = 17048,
+                    LoadTime = metrics["LoadTime"],
+                    TotalTransferredKB = metrics["TotalTransferredKB"],
+                    TotalResourcesKB = metrics["TotalResourcesKB"],
+                    WidgetName = "New Workspace"
                 });
             }
 

@@ -150,17 +150,17 @@ namespace Selenium.V9DashboardWidget
 
                 pageTestResultLog.CreateLog(new
                 {
-                    StartTime = DateTime.Now,
-                    ServerURL = url,
-                    PageName = "V9 Analytics Workspace",
-                    FullUrl = url,
-                    Result = PageReady,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Analytics Workspace",
+                    MethodName = url,
+                    TestResult = PageReady,
                     Duration = Math.Round(elapsed.TotalSeconds, 2),
-                    volume = 17048,
-                    loadTime = metrics["LoadTime"],
-                    totalTransferredKB = metrics["TotalTransferredKB"],
-                    totalResourcesKB = metrics["TotalResourcesKB"],
-                    TestType = "V9 Analytics Workspace"
+                    CompanyId = 17048,
+                    LoadTime = metrics["LoadTime"],
+                    TotalTransferredKB = metrics["TotalTransferredKB"],
+                    TotalResourcesKB = metrics["TotalResourcesKB"],
+                    WidgetName = "V9 Analytics Workspace"
                 });
 
 

@@ -69,7 +69,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.Navigate().GoToUrl(url);
 
 
-            // Timing starts after GoToUrl returns, so LoadTime covers only the wait for background
+            // Timing starts after GoToUrl returns, so Duration covers only the wait for background
             // requests, not the initial navigation. Rows are not directly comparable with the
             // workspace fixtures, which start the clock earlier.
             DateTime GetFullTime = DateTime.Now;
@@ -140,8 +140,8 @@ namespace Selenium.V9DashboardWidget
             }
             finally
             {
-                // For example, if requests settle 4.2 seconds after navigation returns, LoadTime
-                // is 4.2, while the browser's own figure is stored in FullPageLoadTime.
+                // For example, if requests settle 4.2 seconds after navigation returns, Duration
+                // is 4.2, while the browser's own figure is stored in LoadTime.
                 TimeSpan response = DateTime.Now - GetFullTime;
                 var CountTime_s = string.Format("{0:0.00}", response.TotalSeconds);
                 var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
@@ -150,20 +150,20 @@ namespace Selenium.V9DashboardWidget
                 //################# Save To DatBase #######################
                 var result = new
                 {
-                    TimeRecord = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = url,
-                    panel = "V8 Analytics",
-                    Title = url,
-                    Resault = check,
-                    LoadTime = Math.Round(response.TotalSeconds, 2),
-                    ChartProcessSize = 17048,
-                    FullPageLoadTime = PerformanceMetrics["LoadTime"],
+                    WebsiteName = "V8 Analytics",
+                    MethodName = url,
+                    TestResult = check,
+                    Duration = Math.Round(response.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    CodeImplementationName = "V8 Analytics"
+                    WidgetName = "V8 Analytics"
                 };
                
-                // Writes the row labelled "V8 Analytics". Keep panel and CodeImplementationName in
+                // Writes the row labelled "V8 Analytics". Keep WebsiteName and WidgetName in
                 // step.
                 pageTestResultLog.CreateLog(result);
             }

@@ -80,7 +80,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(sUrl);
             _webDriver.Navigate().GoToUrl(sUrl);
 
-            // The clock starts after GoToUrl returns, so ResponseTime covers the wait for
+            // The clock starts after GoToUrl returns, so Duration covers the wait for
             // background requests rather than the initial navigation.
             DateTime startTime = DateTime.Now;
 
@@ -116,7 +116,7 @@ namespace Selenium.V9DashboardWidget
                     try
                     {
                         // A timeout here is caught by the inner handler, so the page is still
-                        // logged with HasSuccess false.
+                        // logged with TestResult false.
                         WebDriverWait wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
                         wait.Until(driver =>
                         {
@@ -155,7 +155,7 @@ namespace Selenium.V9DashboardWidget
             {
                 //Get the current performance data.
                 TimeSpan timeSpan = DateTime.Now - startTime;
-                // Uses the same rounding as ResponseTime, for example 3.14159 seconds becomes
+                // Uses the same rounding as Duration, for example 3.14159 seconds becomes
                 // "3.14".
                 string strTimeTaken = String.Format("{0:0.00}", timeSpan.TotalSeconds);
                 // The dictionary must contain LoadTime, TotalTransferredKB and TotalResourcesKB.
@@ -164,21 +164,21 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> performanceData = this.driverUtil.GetPerformanceMetrics();
                 this.driverUtil.PerformanceMetrics = performanceData;
 
-                // This must run before the flag is reassigned below, because HasSuccess captures
+                // This must run before the flag is reassigned below, because TestResult captures
                 // the wait outcome at this point.
                 this.pageTestResultLog.CreateLog(new
                 {
-                    TestDateTime = DateTime.Now,
-                    description = sUrl,
-                    url = "V9 TORTELIO Query Builder",
-                    urlDescription = sUrl,
-                    HasSuccess = bPageFullyLoad == true,
-                    ResponseTime = Math.Round(timeSpan.TotalSeconds, 2),
-                    ResponseTimeMax = 17048,
+                    DateTime = DateTime.Now,
+                    Url = sUrl,
+                    WebsiteName = "V9 TORTELIO Query Builder",
+                    MethodName = sUrl,
+                    TestResult = bPageFullyLoad == true,
+                    Duration = Math.Round(timeSpan.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performanceData["LoadTime"],
                     TotalTransferredKB = performanceData["TotalTransferredKB"],
                     TotalResourcesKB = performanceData["TotalResourcesKB"],
-                    LogName = "V9 TORTELIO Query Builder"
+                    WidgetName = "V9 TORTELIO Query Builder"
                 });
             }
 

@@ -154,7 +154,7 @@ namespace Selenium.V9DashboardWidget
             {
                 //Get the current performance data.
                 TimeSpan timeSpan = DateTime.Now - startTime;
-                // Same two-decimal rounding as ResponseTime, for example 12.345 seconds becomes
+                // Same two-decimal rounding as Duration, for example 12.345 seconds becomes
                 // "12.35" under the default midpoint rounding.
                 string strTimeTaken = String.Format("{0:0.00}", timeSpan.TotalSeconds);
                 // LoadTime, TotalTransferredKB and TotalResourcesKB must all be present. A missing
@@ -162,21 +162,21 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> performanceData = this.driverUtil.GetPerformanceMetrics();
                 this.driverUtil.PerformanceMetrics = performanceData;
 
-                // Must come before the flag reassignment below, because HasSuccess records the
+                // Must come before the flag reassignment below, because TestResult records the
                 // wait outcome as it stands here.
                 this.pageTestResultLog.CreateLog(new
                 {
-                    TestDateTime = DateTime.Now,
-                    description = sUrl,
-                    url = "V9 Analytics Widget > Entity Comparison",
-                    urlDescription = sUrl,
-                    HasSuccess = bPageFullyLoad == true,
-                    ResponseTime = Math.Round(timeSpan.TotalSeconds, 2),
-                    ResponseTimeMax = 19425,
+                    DateTime = DateTime.Now,
+                    Url = sUrl,
+                    WebsiteName = "V9 Analytics Widget > Entity Comparison",
+                    MethodName = sUrl,
+                    TestResult = bPageFullyLoad == true,
+                    Duration = Math.Round(timeSpan.TotalSeconds, 2),
+                    CompanyId = 19425,
                     LoadTime = performanceData["LoadTime"],
                     TotalTransferredKB = performanceData["TotalTransferredKB"],
                     TotalResourcesKB = performanceData["TotalResourcesKB"],
-                    LogName = "V9 Analytics Widget > Entity Comparison"
+                    WidgetName = "V9 Analytics Widget > Entity Comparison"
                 });
             }
 

@@ -78,7 +78,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(sUrl);
             _webDriver.Navigate().GoToUrl(sUrl);
 
-            // Started after GoToUrl returns, so ResponseTime measures only the wait for background
+            // Started after GoToUrl returns, so Duration measures only the wait for background
             // requests.
             DateTime startTime = DateTime.Now;
 
@@ -114,7 +114,7 @@ namespace Selenium.V9DashboardWidget
                     try
                     {
                         // A timeout in this wait is handled by the inner catch, so the log records
-                        // HasSuccess false.
+                        // TestResult false.
                         WebDriverWait wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
                         wait.Until(driver =>
                         {
@@ -153,7 +153,7 @@ namespace Selenium.V9DashboardWidget
             {
                 //Get the current performance data.
                 TimeSpan timeSpan = DateTime.Now - startTime;
-                // Two-decimal format matching ResponseTime, for example 7.5 seconds becomes
+                // Two-decimal format matching Duration, for example 7.5 seconds becomes
                 // "7.50".
                 string strTimeTaken = String.Format("{0:0.00}", timeSpan.TotalSeconds);
                 // The keys LoadTime, TotalTransferredKB and TotalResourcesKB are required. A
@@ -161,21 +161,21 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> performanceData = this.driverUtil.GetPerformanceMetrics();
                 this.driverUtil.PerformanceMetrics = performanceData;
 
-                // Keep this before the flag is reassigned below, because HasSuccess reads the flag
+                // Keep this before the flag is reassigned below, because TestResult reads the flag
                 // at this point.
                 this.pageTestResultLog.CreateLog(new
                 {
-                    TestDateTime = DateTime.Now,
-                    description = sUrl,
-                    url = "V9 Analytics Widget > Heatmap Table Analytics",
-                    urlDescription = sUrl,
-                    HasSuccess = bPageFullyLoad == true,
-                    ResponseTime = Math.Round(timeSpan.TotalSeconds, 2),
-                    ResponseTimeMax = 17048,
+                    DateTime = DateTime.Now,
+                    Url = sUrl,
+                    WebsiteName = "V9 Analytics Widget > Heatmap Table Analytics",
+                    MethodName = sUrl,
+                    TestResult = bPageFullyLoad == true,
+                    Duration = Math.Round(timeSpan.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performanceData["LoadTime"],
                     TotalTransferredKB = performanceData["TotalTransferredKB"],
                     TotalResourcesKB = performanceData["TotalResourcesKB"],
-                    LogName = "V9 Analytics Widget > Heatmap Table Analytics"
+                    WidgetName = "V9 Analytics Widget > Heatmap Table Analytics"
                 });
             }
 

@@ -153,28 +153,28 @@ namespace Selenium.V9DashboardWidget
             {
                 //Get the current performance data.
                 TimeSpan timeSpan = DateTime.Now - startTime;
-                // Same rounding as ResponseTime, for example 0.456 seconds becomes "0.46".
+                // Same rounding as Duration, for example 0.456 seconds becomes "0.46".
                 string strTimeTaken = String.Format("{0:0.00}", timeSpan.TotalSeconds);
                 // LoadTime, TotalTransferredKB and TotalResourcesKB must exist in the dictionary.
                 // A missing key throws KeyNotFoundException from within the finally block.
                 Dictionary<string, object> performanceData = this.driverUtil.GetPerformanceMetrics();
                 this.driverUtil.PerformanceMetrics = performanceData;
 
-                // Must run before the flag is reassigned below, because HasSuccess records the
+                // Must run before the flag is reassigned below, because TestResult records the
                 // wait result as it stands here.
                 this.pageTestResultLog.CreateLog(new
                 {
-                    TestDateTime = DateTime.Now,
-                    description = sUrl,
-                    url = "V9 Analytics Widget > Pivot Table Analytics",
-                    urlDescription = sUrl,
-                    HasSuccess = bPageFullyLoad == true,
-                    ResponseTime = Math.Round(timeSpan.TotalSeconds, 2),
-                    ResponseTimeMax = 17048,
+                    DateTime = DateTime.Now,
+                    Url = sUrl,
+                    WebsiteName = "V9 Analytics Widget > Pivot Table Analytics",
+                    MethodName = sUrl,
+                    TestResult = bPageFullyLoad == true,
+                    Duration = Math.Round(timeSpan.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performanceData["LoadTime"],
                     TotalTransferredKB = performanceData["TotalTransferredKB"],
                     TotalResourcesKB = performanceData["TotalResourcesKB"],
-                    LogName = "V9 Analytics Widget > Pivot Table Analytics"
+                    WidgetName = "V9 Analytics Widget > Pivot Table Analytics"
                 });
             }
 

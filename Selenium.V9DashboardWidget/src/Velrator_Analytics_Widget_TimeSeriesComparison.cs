@@ -78,7 +78,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(sUrl);
             _webDriver.Navigate().GoToUrl(sUrl);
 
-            // The clock starts once GoToUrl has returned, so ResponseTime covers only the wait for
+            // The clock starts once GoToUrl has returned, so Duration covers only the wait for
             // background requests.
             DateTime startTime = DateTime.Now;
 
@@ -114,7 +114,7 @@ namespace Selenium.V9DashboardWidget
                     try
                     {
                         // If this wait times out, the inner catch handles it and the log row shows
-                        // HasSuccess false.
+                        // TestResult false.
                         WebDriverWait wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
                         wait.Until(driver =>
                         {
@@ -153,7 +153,7 @@ namespace Selenium.V9DashboardWidget
             {
                 //Get the current performance data.
                 TimeSpan timeSpan = DateTime.Now - startTime;
-                // Formatted to two decimals like ResponseTime, for example 21.999 seconds becomes
+                // Formatted to two decimals like Duration, for example 21.999 seconds becomes
                 // "22.00".
                 string strTimeTaken = String.Format("{0:0.00}", timeSpan.TotalSeconds);
                 // The dictionary must hold LoadTime, TotalTransferredKB and TotalResourcesKB. A
@@ -161,21 +161,21 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> performanceData = this.driverUtil.GetPerformanceMetrics();
                 this.driverUtil.PerformanceMetrics = performanceData;
 
-                // Must precede the flag reassignment below, because HasSuccess captures the wait
+                // Must precede the flag reassignment below, because TestResult captures the wait
                 // outcome at this point.
                 this.pageTestResultLog.CreateLog(new
                 {
-                    TestDateTime = DateTime.Now,
-                    description = sUrl,
-                    url = "V9 Analytics Widget > Time Series Comparison",
-                    urlDescription = sUrl,
-                    HasSuccess = bPageFullyLoad == true,
-                    ResponseTime = Math.Round(timeSpan.TotalSeconds, 2),
-                    ResponseTimeMax = 17048,
+                    DateTime = DateTime.Now,
+                    Url = sUrl,
+                    WebsiteName = "V9 Analytics Widget > Time Series Comparison",
+                    MethodName = sUrl,
+                    TestResult = bPageFullyLoad == true,
+                    Duration = Math.Round(timeSpan.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = performanceData["LoadTime"],
                     TotalTransferredKB = performanceData["TotalTransferredKB"],
                     TotalResourcesKB = performanceData["TotalResourcesKB"],
-                    LogName = "V9 Analytics Widget > Time Series Comparison"
+                    WidgetName = "V9 Analytics Widget > Time Series Comparison"
                 });
             }
 

@@ -81,7 +81,7 @@ namespace Selenium.V9DashboardWidget {
         public void DashBoardReady()
         {
            
-            // The clock starts before navigation, so ResponseTime here includes page navigation as
+            // The clock starts before navigation, so Duration here includes page navigation as
             // well as the Ajax wait.
             DateTime startTime = DateTime.Now;
             string dURL = "https://v9.portal.example/v9/beta/app_viewer?appId=27";
@@ -158,7 +158,7 @@ namespace Selenium.V9DashboardWidget {
             }
             finally {
                 // Elapsed wall-clock time from startTime. For example, 12.346 s becomes
-                // ResponseTime 12.35 after rounding to two places.
+                // Duration 12.35 after rounding to two places.
                 TimeSpan ts = (DateTime.Now - startTime);
                 string getFirstContentfulPaint = String.Format("{0:0.00}", ts.TotalSeconds);
                 // The metrics dictionary must contain LoadTime, TotalTransferredKB and
@@ -169,17 +169,17 @@ namespace Selenium.V9DashboardWidget {
                 // Anonymous object passed to CreateLog. Its property names are the fields of the
                 // result row.
                 object pageTestResult = new {
-                    LogTime = DateTime.Now,
-                    UrlOrMenuName = dURL,
-                    WidgetName= "V9 App Store Location Estimator",
-                    SubjectUrl= dURL,
-                    IsSuccess = dashboardReady,
-                    ResponseTime =  Math.Round(ts.TotalSeconds, 2),
-                    TimeOut = 17048,
+                    DateTime = DateTime.Now,
+                    Url = dURL,
+                    WebsiteName= "V9 App Store Location Estimator",
+                    MethodName= dURL,
+                    TestResult = dashboardReady,
+                    Duration =  Math.Round(ts.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    ParentTestName = "V9 App Store Location Estimator"
+                    WidgetName = "V9 App Store Location Estimator"
                 };
                 
                 pageTestResultLog.CreateLog(pageTestResult);         

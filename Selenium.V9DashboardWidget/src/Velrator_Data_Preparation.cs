@@ -74,7 +74,7 @@ namespace Selenium.V9DashboardWidget
         }
 
         /// <summary>
-        /// Opens the page and records the outcome. The timer starts before navigation, so LoadTime
+        /// Opens the page and records the outcome. The timer starts before navigation, so Duration
         /// includes the page request itself as well as the background-request wait.
         /// </summary>
         public void DashBoardReady()
@@ -166,23 +166,23 @@ namespace Selenium.V9DashboardWidget
                 // background requests as well. Each key indexed below must be present in the
                 // returned dictionary, or the indexer throws inside finally.
                 driverUtil.PerformanceMetrics = driverUtil.GetPerformanceMetrics();
-                // LoadTime is rounded to two decimals, so 12.3456 seconds is stored as 12.35.
+                // Duration is rounded to two decimals, so 12.3456 seconds is stored as 12.35.
                 var myData = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = url,
-                    PageName = "V9 Data Preparation",
-                    PageTitle = url,
-                    IsSuccessResult = isSuccess,
-                    LoadTime = Math.Round(loadtime.TotalSeconds, 2),
-                    PageSize = 17048,
-                    _LoadTime = driverUtil.PerformanceMetrics["LoadTime"],
-                    _TotalTransferredKB = driverUtil.PerformanceMetrics["TotalTransferredKB"],
-                    _TotalResourcesKB = driverUtil.PerformanceMetrics["TotalResourcesKB"],
-                    Remarks = "V9 Data Preparation"
+                    WebsiteName = "V9 Data Preparation",
+                    MethodName = url,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(loadtime.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = driverUtil.PerformanceMetrics["LoadTime"],
+                    TotalTransferredKB = driverUtil.PerformanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = driverUtil.PerformanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V9 Data Preparation"
                 };
 
-                // The record is written whether the waits succeeded or timed out. IsSuccessResult
+                // The record is written whether the waits succeeded or timed out. TestResult
                 // carries the outcome.
                 pageTestResultLog.CreateLog(myData);
             }

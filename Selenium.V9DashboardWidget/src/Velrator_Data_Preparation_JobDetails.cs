@@ -166,21 +166,21 @@ namespace Selenium.V9DashboardWidget
                 // Two-decimal rounding turns 4.5678 seconds into 4.57.
                 var myData = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = url,
-                    PageName = "V9 Data Preparation Job Details",
-                    PageTitle = url,
-                    IsSuccessResult = isSuccess,
-                    LoadTime = Math.Round(loadtime.TotalSeconds, 2),
-                    PageSize = 17048,
-                    _LoadTime = driverUtil.PerformanceMetrics["LoadTime"],
-                    _TotalTransferredKB = driverUtil.PerformanceMetrics["TotalTransferredKB"],
-                    _TotalResourcesKB = driverUtil.PerformanceMetrics["TotalResourcesKB"],
-                    Remarks = "V9 Data Preparation Job Details"
+                    WebsiteName = "V9 Data Preparation Job Details",
+                    MethodName = url,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(loadtime.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = driverUtil.PerformanceMetrics["LoadTime"],
+                    TotalTransferredKB = driverUtil.PerformanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = driverUtil.PerformanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V9 Data Preparation Job Details"
                 };
 
                 // Logged in finally, so a timed-out page still produces a record with its outcome
-                // in IsSuccessResult.
+                // in TestResult.
                 pageTestResultLog.CreateLog(myData);
             }
 

@@ -68,7 +68,7 @@ namespace Selenium.V9DashboardWidget
         }
 
         /// <summary>
-        /// LoadTime starts before navigation, so it includes the page request and both idle waits.
+        /// Duration starts before navigation, so it includes the page request and both idle waits.
         /// </summary>
         public void DashBoardReady()
         {
@@ -157,20 +157,20 @@ namespace Selenium.V9DashboardWidget
                 // Collected after the waits, so the transfer sizes include AJAX traffic. The keys
                 // read below must exist.
                 driverUtil.PerformanceMetrics = driverUtil.GetPerformanceMetrics();
-                // LoadTime is kept to two decimals, so 7.891 seconds becomes 7.89.
+                // Duration is kept to two decimals, so 7.891 seconds becomes 7.89.
                 var myData = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = url,
-                    PageName = "V9 Tuning Progress",
-                    PageTitle = url,
-                    IsSuccessResult = isSuccess,
-                    LoadTime = Math.Round(loadtime.TotalSeconds, 2),
-                    PageSize = 17048,
-                    _LoadTime = driverUtil.PerformanceMetrics["LoadTime"],
-                    _TotalTransferredKB = driverUtil.PerformanceMetrics["TotalTransferredKB"],
-                    _TotalResourcesKB = driverUtil.PerformanceMetrics["TotalResourcesKB"],
-                    Remarks = "V9 Tuning Progress"
+                    WebsiteName = "V9 Tuning Progress",
+                    MethodName = url,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(loadtime.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = driverUtil.PerformanceMetrics["LoadTime"],
+                    TotalTransferredKB = driverUtil.PerformanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = driverUtil.PerformanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V9 Tuning Progress"
                 };
 
                 // Written in finally, so both success and timeout produce a log entry.

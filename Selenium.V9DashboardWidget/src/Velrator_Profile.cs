@@ -9,7 +9,8 @@ namespace Selenium.V9DashboardWidget
 {
     /// <summary>
     /// NUnit fixture for the account settings page. It signs in, clicks applyBtn, waits for the
-    /// resulting requests, and logs the time. PageName and Remarks record it as "V8 User List".
+    /// resulting requests, and logs the time. WebsiteName and WidgetName record it as "V8 User
+    /// List".
     /// </summary>
     public class Velrator_Profile
     {
@@ -186,20 +187,20 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 var myData = new
                 {
-                    CreatedUtcDateTime = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = url,
-                    PageName = "V8 User List",
-                    PageTitle = url,
-                    IsSuccessResult = isSuccess,
-                    LoadTime = Math.Round(loadtime.TotalSeconds, 2),
-                    PageSize = 17048,
-                    _LoadTime = driverUtil.PerformanceMetrics["LoadTime"],
-                    _TotalTransferredKB = driverUtil.PerformanceMetrics["TotalTransferredKB"],
-                    _TotalResourcesKB = driverUtil.PerformanceMetrics["TotalResourcesKB"],
-                    Remarks = "V8 User List"
+                    WebsiteName = "V8 User List",
+                    MethodName = url,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(loadtime.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = driverUtil.PerformanceMetrics["LoadTime"],
+                    TotalTransferredKB = driverUtil.PerformanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = driverUtil.PerformanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V8 User List"
                 };
 
-                // Always written, with the wait outcome in IsSuccessResult.
+                // Always written, with the wait outcome in TestResult.
                 pageTestResultLog.CreateLog(myData);
             }
 

@@ -147,20 +147,20 @@ namespace Selenium.V9DashboardWidget
                 // The keys LoadTime, TotalTransferredKB and TotalResourcesKB must exist in the
                 // metrics dictionary, or the indexer throws KeyNotFoundException. Run time is
                 // rounded to two places, for example 12.3456 seconds becomes 12.35.
-                // LoginTestCaseId is the same value in every page fixture.
+                // CompanyId is the same value in every page fixture.
                 object tableData = new
                 {
-                    RunTimeStamp = DateTime.Now,
-                    URL = baseUrl,
-                    PageName = "V9 Settings_Configuration_Area",
-                    PageInfo = baseUrl,
+                    DateTime = DateTime.Now,
+                    Url = baseUrl,
+                    WebsiteName = "V9 Settings_Configuration_Area",
+                    MethodName = baseUrl,
                     TestResult = pageReady,
-                    TestRunTimeSecond = Math.Round(elapsedTime.TotalSeconds, 2),
-                    LoginTestCaseId = 17048,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    Comment = "V9 Settings_Configuration_Area"
+                    WidgetName = "V9 Settings_Configuration_Area"
                 };
 
                 pageTestResultLog.CreateLog(tableData);

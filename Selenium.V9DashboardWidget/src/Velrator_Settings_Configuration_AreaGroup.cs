@@ -145,22 +145,22 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
 
                 // The metrics dictionary must contain LoadTime, TotalTransferredKB and
-                // TotalResourcesKB, or indexing throws. TestRunTimeSecond keeps two decimals, for
+                // TotalResourcesKB, or indexing throws. Duration keeps two decimals, for
                 // example 8.004 becomes 8.0. The test case id is shared with the other page
                 // fixtures.
                 object tableData = new
                 {
-                    RunTimeStamp = DateTime.Now,
-                    URL = baseUrl,
-                    PageName = "V8 Settings_Configuration_AreaGroup",
-                    PageInfo = baseUrl,
+                    DateTime = DateTime.Now,
+                    Url = baseUrl,
+                    WebsiteName = "V8 Settings_Configuration_AreaGroup",
+                    MethodName = baseUrl,
                     TestResult = pageReady,
-                    TestRunTimeSecond = Math.Round(elapsedTime.TotalSeconds, 2),
-                    LoginTestCaseId = 17048,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    Comment = "V8 Settings_Configuration_AreaGroup"
+                    WidgetName = "V8 Settings_Configuration_AreaGroup"
                 };
 
                 pageTestResultLog.CreateLog(tableData);

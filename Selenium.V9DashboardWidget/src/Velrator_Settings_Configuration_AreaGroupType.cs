@@ -145,20 +145,20 @@ namespace Selenium.V9DashboardWidget
 
                 // Indexing throws if GetPerformanceMetrics leaves out LoadTime, TotalTransferredKB
                 // or TotalResourcesKB. Run time is rounded to two decimals, for example 20.126
-                // becomes 20.13. LoginTestCaseId is fixed at the value the other fixtures use.
+                // becomes 20.13. CompanyId is fixed at the value the other fixtures use.
                 object tableData = new
                 {
-                    RunTimeStamp = DateTime.Now,
-                    URL = baseUrl,
-                    PageName = "V8 Settings_Configuration_AreaGroupType",
-                    PageInfo = baseUrl,
+                    DateTime = DateTime.Now,
+                    Url = baseUrl,
+                    WebsiteName = "V8 Settings_Configuration_AreaGroupType",
+                    MethodName = baseUrl,
                     TestResult = pageReady,
-                    TestRunTimeSecond = Math.Round(elapsedTime.TotalSeconds, 2),
-                    LoginTestCaseId = 17048,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    Comment = "V8 Settings_Configuration_AreaGroupType"
+                    WidgetName = "V8 Settings_Configuration_AreaGroupType"
                 };
 
                 pageTestResultLog.CreateLog(tableData);

@@ -144,21 +144,21 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
 
                 // Missing metric keys make the indexer throw KeyNotFoundException. Rounding keeps
-                // two places, for example 5.678 becomes 5.68. LoginTestCaseId matches the other
+                // two places, for example 5.678 becomes 5.68. CompanyId matches the other
                 // page fixtures.
                 object tableData = new
                 {
-                    RunTimeStamp = DateTime.Now,
-                    URL = baseUrl,
-                    PageName = "V9 Settings_Configuration_AreaList_2024",
-                    PageInfo = baseUrl,
+                    DateTime = DateTime.Now,
+                    Url = baseUrl,
+                    WebsiteName = "V9 Settings_Configuration_AreaList_2024",
+                    MethodName = baseUrl,
                     TestResult = pageReady,
-                    TestRunTimeSecond = Math.Round(elapsedTime.TotalSeconds, 2),
-                    LoginTestCaseId = 17048,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    Comment = "V9 Settings_Configuration_AreaList_2024"
+                    WidgetName = "V9 Settings_Configuration_AreaList_2024"
                 };
 
                 pageTestResultLog.CreateLog(tableData);

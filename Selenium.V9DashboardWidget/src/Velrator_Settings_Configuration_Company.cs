@@ -62,7 +62,7 @@ namespace Selenium.V9DashboardWidget
 
         public void DashBoardReady()
         {
-            // Timing begins before navigation, so the page request is part of TestRunTimeSecond.
+            // Timing begins before navigation, so the page request is part of Duration.
             DateTime startTime = DateTime.Now;
 
             string baseUrl = @"https://v9.portal.example/FensaTix/ControlPanelSettingPage";
@@ -148,17 +148,17 @@ namespace Selenium.V9DashboardWidget
                 // 3.141 becomes 3.14. The test case id is the same across all page fixtures.
                 object tableData = new
                 {
-                    RunTimeStamp = DateTime.Now,
-                    URL = baseUrl,
-                    PageName = "V8 Control Panel Setting Page",
-                    PageInfo = baseUrl,
+                    DateTime = DateTime.Now,
+                    Url = baseUrl,
+                    WebsiteName = "V8 Control Panel Setting Page",
+                    MethodName = baseUrl,
                     TestResult = pageReady,
-                    TestRunTimeSecond = Math.Round(elapsedTime.TotalSeconds, 2),
-                    LoginTestCaseId = 17048,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    Comment = "V8 Control Panel Setting Page"
+                    WidgetName = "V8 Control Panel Setting Page"
                 };
 
                 pageTestResultLog.CreateLog(tableData);

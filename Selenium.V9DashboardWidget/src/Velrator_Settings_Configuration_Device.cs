@@ -64,7 +64,7 @@ namespace Selenium.V9DashboardWidget
         public void DashBoardReady()
         {
 
-            // Timing starts before the driver call and navigation, so ULET includes both.
+            // Timing starts before the driver call and navigation, so Duration includes both.
             DateTime start = DateTime.Now;
             string url = @"https://v9.dashboard.example/Device/DeviceManagement";
             Console.WriteLine(url);
@@ -132,21 +132,21 @@ namespace Selenium.V9DashboardWidget
                 var duration = DateTime.Now - start;
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // ULET is rounded to two places, for example 4.5678 s gives 4.57. The three metric
-                // keys are read by name from the helper's result.
+                // Duration is rounded to two places, for example 4.5678 s gives 4.57. The three
+                // metric keys are read by name from the helper's result.
                 var item = new
                 {
-                    RequestPerformedAt = System.DateTime.Now,
-                    RequestedUrl = url,
-                    PageContext = "V8 Settings_Configuration_Device",
-                    TestedUrl = url,
-                    IsUrlAccessible = pageActive,
-                    ULET = Math.Round(duration.TotalSeconds,2),
-                    NoOfUrlCheck = 17048,
+                    DateTime = System.DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V8 Settings_Configuration_Device",
+                    MethodName = url,
+                    TestResult = pageActive,
+                    Duration = Math.Round(duration.TotalSeconds,2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    FensaTixVersion = "V8 Settings_Configuration_Device"
+                    WidgetName = "V8 Settings_Configuration_Device"
                 };
                 pageTestResultLog.CreateLog(item);
             }

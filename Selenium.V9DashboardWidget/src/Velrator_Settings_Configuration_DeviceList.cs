@@ -62,7 +62,7 @@ namespace Selenium.V9DashboardWidget
         public void DashBoardReady()
         {
             // The start time is taken before the driver call and navigation, and both count toward
-            // ULET.
+            // Duration.
             DateTime start = DateTime.Now;
             string url = @"https://v9.dashboard.example/v9/Configuration/DeviceList";
             Console.WriteLine(url);
@@ -130,21 +130,21 @@ namespace Selenium.V9DashboardWidget
                 var duration = DateTime.Now - start;
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // ULET is the elapsed seconds rounded to two decimals, for example 12.345 gives
+                // Duration is the elapsed seconds rounded to two decimals, for example 12.345 gives
                 // 12.35 (banker's rounding applies at exact midpoints).
                 var item = new
                 {
-                    RequestPerformedAt = System.DateTime.Now,
-                    RequestedUrl = url,
-                    PageContext = "V9 Settings Configuration DeviceList",
-                    TestedUrl = url,
-                    IsUrlAccessible = pageActive,
-                    ULET = Math.Round(duration.TotalSeconds,2),
-                    NoOfUrlCheck = 17048,
+                    DateTime = System.DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Settings Configuration DeviceList",
+                    MethodName = url,
+                    TestResult = pageActive,
+                    Duration = Math.Round(duration.TotalSeconds,2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    FensaTixVersion = "V9 Settings Configuration DeviceList"
+                    WidgetName = "V9 Settings Configuration DeviceList"
                 };
                 pageTestResultLog.CreateLog(item);
             }

@@ -60,8 +60,8 @@ namespace Selenium.V9DashboardWidget
         /// </summary>
         public void DashBoardReady()
         {
-            // Measured from before the driver call, so ULET covers setup and navigation as well as
-            // loading.
+            // Measured from before the driver call, so Duration covers setup and navigation as well
+            // as loading.
             DateTime start = DateTime.Now;
             string url = @"https://v9.dashboard.example/Configuration/SiteTreeView";
             Console.WriteLine(url);
@@ -129,21 +129,21 @@ namespace Selenium.V9DashboardWidget
                 var duration = DateTime.Now - start;
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // ULET rounds elapsed seconds to two places, for example 7.891 gives 7.89. The
+                // Duration rounds elapsed seconds to two places, for example 7.891 gives 7.89. The
                 // three metric values are looked up by key.
                 var item = new
                 {
-                    RequestPerformedAt = System.DateTime.Now,
-                    RequestedUrl = url,
-                    PageContext = "V8 Settings_Configuration_Site",
-                    TestedUrl = url,
-                    IsUrlAccessible = pageActive,
-                    ULET = Math.Round(duration.TotalSeconds,2),
-                    NoOfUrlCheck = 17048,
+                    DateTime = System.DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V8 Settings_Configuration_Site",
+                    MethodName = url,
+                    TestResult = pageActive,
+                    Duration = Math.Round(duration.TotalSeconds,2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    FensaTixVersion = "V8 Settings_Configuration_Site"
+                    WidgetName = "V8 Settings_Configuration_Site"
                 };
                 pageTestResultLog.CreateLog(item);
             }

@@ -60,7 +60,7 @@ namespace Selenium.V9DashboardWidget
         /// </summary>
         public void DashBoardReady()
         {
-            // The clock starts before the driver call and navigation, so both are part of ULET.
+            // The clock starts before the driver call and navigation, so both are part of Duration.
             DateTime start = DateTime.Now;
             string url = @"https://v9.dashboard.example/Configuration/SiteGroup";
             Console.WriteLine(url);
@@ -127,21 +127,21 @@ namespace Selenium.V9DashboardWidget
                 var duration = DateTime.Now - start;
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // ULET holds elapsed seconds to two decimals, for example 9.996 gives 10.0. The
+                // Duration holds elapsed seconds to two decimals, for example 9.996 gives 10.0. The
                 // metric values are read by key name.
                 var item = new
                 {
-                    RequestPerformedAt = System.DateTime.Now,
-                    RequestedUrl = url,
-                    PageContext = "V8 Settings_Configuration_SiteGroup",
-                    TestedUrl = url,
-                    IsUrlAccessible = pageActive,
-                    ULET = Math.Round(duration.TotalSeconds,2),
-                    NoOfUrlCheck = 17048,
+                    DateTime = System.DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V8 Settings_Configuration_SiteGroup",
+                    MethodName = url,
+                    TestResult = pageActive,
+                    Duration = Math.Round(duration.TotalSeconds,2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    FensaTixVersion = "V8 Settings_Configuration_SiteGroup"
+                    WidgetName = "V8 Settings_Configuration_SiteGroup"
                 };
                 pageTestResultLog.CreateLog(item);
             }

@@ -59,7 +59,7 @@ namespace Selenium.V9DashboardWidget
         public void DashBoardReady()
         {
 
-            // Timing begins before the driver call and navigation, so ULET includes them.
+            // Timing begins before the driver call and navigation, so Duration includes them.
             DateTime start = DateTime.Now;
             string url = @"https://v9.dashboard.example/v9/Configuration/SiteList";
             Console.WriteLine(url);
@@ -126,21 +126,21 @@ namespace Selenium.V9DashboardWidget
                 var duration = DateTime.Now - start;
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // ULET is elapsed seconds rounded to two decimals, for example 2.004 gives 2.0.
+                // Duration is elapsed seconds rounded to two decimals, for example 2.004 gives 2.0.
                 // The three metrics are read by key.
                 var item = new
                 {
-                    RequestPerformedAt = System.DateTime.Now,
-                    RequestedUrl = url,
-                    PageContext = "V9 Settings Configuration SiteList",
-                    TestedUrl = url,
-                    IsUrlAccessible = pageActive,
-                    ULET = Math.Round(duration.TotalSeconds,2),
-                    NoOfUrlCheck = 17048,
+                    DateTime = System.DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 Settings Configuration SiteList",
+                    MethodName = url,
+                    TestResult = pageActive,
+                    Duration = Math.Round(duration.TotalSeconds,2),
+                    CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    FensaTixVersion = "V9 Settings Configuration SiteList"
+                    WidgetName = "V9 Settings Configuration SiteList"
                 };
                 pageTestResultLog.CreateLog(item);
             }

@@ -161,17 +161,17 @@ namespace Selenium.V9DashboardWidget
                 // names it records.
                 pageTestResultLog.CreateLog(new
                 {
-                    _Datetime = DateTime.Now,
-                    Urls = url,
-                    TestName = CommandType,
-                    PatternUrl = url,
-                    IsPass = isPASS,
-                    LoadDuration = Math.Round(elapsedTime.TotalSeconds, 2),
-                    MinimumThresholdDuration = 17048,
-                    PerformanceMetrics_LoadTime = performanceMetrics["LoadTime"],
-                    PerformanceMetrics_TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
-                    PerformanceMetrics_TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    TestType = CommandType,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = CommandType,
+                    MethodName = url,
+                    TestResult = isPASS,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = CommandType,
                 }); ;
             }
 

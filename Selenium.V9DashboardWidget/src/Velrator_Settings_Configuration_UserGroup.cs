@@ -66,7 +66,7 @@ namespace Selenium.V9DashboardWidget
 
         public void DashBoardReady()
         {
-            // The clock starts before GoToUrl, so navigation time counts toward LoadDuration.
+            // The clock starts before GoToUrl, so navigation time counts toward Duration.
             DateTime startLoadTime = DateTime.Now;
 
             string url = @"https://v9.portal.example/Configuration/UserGroup";
@@ -152,21 +152,21 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = performanceMetrics;
                 var CommandType = "V8 Settings_Configuration_UserGroup";
                 
-                // Property names of this anonymous object become the recorded field names. IsPass
-                // holds the outcome of the waits at this point.
+                // Property names of this anonymous object become the recorded field names.
+                // TestResult holds the outcome of the waits at this point.
                 pageTestResultLog.CreateLog(new
                 {
-                    _Datetime = DateTime.Now,
-                    Urls = url,
-                    TestName = CommandType,
-                    PatternUrl = url,
-                    IsPass = isPASS,
-                    LoadDuration = Math.Round(elapsedTime.TotalSeconds, 2),
-                    MinimumThresholdDuration = 17048,
-                    PerformanceMetrics_LoadTime = performanceMetrics["LoadTime"],
-                    PerformanceMetrics_TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
-                    PerformanceMetrics_TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    TestType = CommandType,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = CommandType,
+                    MethodName = url,
+                    TestResult = isPASS,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = CommandType,
                 });
             }
 

@@ -151,17 +151,17 @@ namespace Selenium.V9DashboardWidget
                 // Rounded to two decimals, so 12.3456 seconds is logged as 12.35.
                 var testResult = new
                 {
-                    testdate = DateTime.Now,
-                    pageurl = URI,
-                    notetest = "V8 Data Integrity",
-                    pagetitle = URI,
-                    status = testStatus,
-                    pagemixingtime = Math.Round(testETime.TotalSeconds, 2),
-                    siteid = 17048, 
-                    pageloadtime = Dict["LoadTime"],
-                    totaltransferred = Dict["TotalTransferredKB"],
-                    totalresources = Dict["TotalResourcesKB"],
-                    tagfeature = "V8 Data Integrity"
+                    DateTime = DateTime.Now,
+                    Url = URI,
+                    WebsiteName = "V8 Data Integrity",
+                    MethodName = URI,
+                    TestResult = testStatus,
+                    Duration = Math.Round(testETime.TotalSeconds, 2),
+                    CompanyId = 17048, 
+                    LoadTime = Dict["LoadTime"],
+                    TotalTransferredKB = Dict["TotalTransferredKB"],
+                    TotalResourcesKB = Dict["TotalResourcesKB"],
+                    WidgetName = "V8 Data Integrity"
 
                 };
                 pageTestResultLog.CreateLog(testResult);

@@ -220,21 +220,21 @@ namespace Selenium.V9DashboardWidget
                 // lookups throw within finally.
                 var Dict = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = Dict;
-                // pagemixingtime is rounded to two decimals, for example 8.005 seconds becomes
+                // Duration is rounded to two decimals, for example 8.005 seconds becomes
                 // 8.01 or 8.0 depending on binary rounding.
                 var testResult = new
                 {
-                    testdate = DateTime.Now,
-                    pageurl = URI,
-                    notetest = "Data Manipulation",
-                    pagetitle = URI,
-                    status = testStatus,
-                    pagemixingtime = Math.Round(testETime.TotalSeconds, 2),
-                    siteid = 17048,
-                    pageloadtime = Dict["LoadTime"],
-                    totaltransferred = Dict["TotalTransferredKB"],
-                    totalresources = Dict["TotalResourcesKB"],
-                    tagfeature = "Data Manipulation"
+                    DateTime = DateTime.Now,
+                    Url = URI,
+                    WebsiteName = "Data Manipulation",
+                    MethodName = URI,
+                    TestResult = testStatus,
+                    Duration = Math.Round(testETime.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = Dict["LoadTime"],
+                    TotalTransferredKB = Dict["TotalTransferredKB"],
+                    TotalResourcesKB = Dict["TotalResourcesKB"],
+                    WidgetName = "Data Manipulation"
 
                 };
                 pageTestResultLog.CreateLog(testResult);

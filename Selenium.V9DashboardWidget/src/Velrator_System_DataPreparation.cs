@@ -141,20 +141,20 @@ namespace Selenium.V9DashboardWidget
                 // from finally.
                 var Dict = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = Dict;
-                // pagemixingtime is rounded to two decimals, e.g. 5.678 seconds becomes 5.68.
+                // Duration is rounded to two decimals, e.g. 5.678 seconds becomes 5.68.
                 var testResult = new
                 {
-                    testdate = DateTime.Now,
-                    pageurl = URI,
-                    notetest = "V9 Data Preparation List",
-                    pagetitle = URI,
-                    status = testStatus,
-                    pagemixingtime = Math.Round(testETime.TotalSeconds, 2),
-                    siteid = 17048, 
-                    pageloadtime = Dict["LoadTime"],
-                    totaltransferred = Dict["TotalTransferredKB"],
-                    totalresources = Dict["TotalResourcesKB"],
-                    tagfeature = "V9 Data Preparation List"
+                    DateTime = DateTime.Now,
+                    Url = URI,
+                    WebsiteName = "V9 Data Preparation List",
+                    MethodName = URI,
+                    TestResult = testStatus,
+                    Duration = Math.Round(testETime.TotalSeconds, 2),
+                    CompanyId = 17048, 
+                    LoadTime = Dict["LoadTime"],
+                    TotalTransferredKB = Dict["TotalTransferredKB"],
+                    TotalResourcesKB = Dict["TotalResourcesKB"],
+                    WidgetName = "V9 Data Preparation List"
 
                 };
                 pageTestResultLog.CreateLog(testResult);

@@ -138,20 +138,20 @@ namespace Selenium.V9DashboardWidget
                 // All three metric keys must exist, or these indexers throw from finally.
                 var Dict = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = Dict;
-                // pagemixingtime is rounded to two decimals, e.g. 20.004 seconds becomes 20.0.
+                // Duration is rounded to two decimals, e.g. 20.004 seconds becomes 20.0.
                 var testResult = new
                 {
-                    testdate = DateTime.Now,
-                    pageurl = URI,
-                    notetest = "Job Details",
-                    pagetitle = URI,
-                    status = testStatus,
-                    pagemixingtime = Math.Round(testETime.TotalSeconds, 2),
-                    siteid = 17048, 
-                    pageloadtime = Dict["LoadTime"],
-                    totaltransferred = Dict["TotalTransferredKB"],
-                    totalresources = Dict["TotalResourcesKB"],
-                    tagfeature = "Job Details"
+                    DateTime = DateTime.Now,
+                    Url = URI,
+                    WebsiteName = "Job Details",
+                    MethodName = URI,
+                    TestResult = testStatus,
+                    Duration = Math.Round(testETime.TotalSeconds, 2),
+                    CompanyId = 17048, 
+                    LoadTime = Dict["LoadTime"],
+                    TotalTransferredKB = Dict["TotalTransferredKB"],
+                    TotalResourcesKB = Dict["TotalResourcesKB"],
+                    WidgetName = "Job Details"
 
                 };
                 pageTestResultLog.CreateLog(testResult);

@@ -70,7 +70,7 @@ namespace Selenium.V9DashboardWidget
         /// </summary>
         public void DashBoardReady()
         {
-            // The clock starts before navigation, so LoadTime includes the page request as well as
+            // The clock starts before navigation, so Duration includes the page request as well as
             // the ajax wait.
             DateTime startTime = DateTime.Now;
 
@@ -152,17 +152,17 @@ namespace Selenium.V9DashboardWidget
                 // shape of the log record.
                 var log = new
                 {
-                    TestRunDate = DateTime.Now,
-                    PageUrl = baseUrl,
-                    PageTitle = "V8 Export",
-                    OpenPageUrl = baseUrl,
-                    Outcome = isSuccess,
-                    LoadTime = Math.Round(duration.TotalSeconds,2),
-                    PageViewDuration = 17048,
-                    DomContentLoadTime = performanceMetrics["LoadTime"],
-                    DocTotalTransferredBytesKB = performanceMetrics["TotalTransferredKB"],
-                    DocTotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    TestCaseDescription = "V8 Export"
+                    DateTime = DateTime.Now,
+                    Url = baseUrl,
+                    WebsiteName = "V8 Export",
+                    MethodName = baseUrl,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(duration.TotalSeconds,2),
+                    CompanyId = 17048,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V8 Export"
                 };
                 // The log is written on success and on timeout alike.
                 pageTestResultLog.CreateLog(log);

@@ -70,10 +70,10 @@ namespace Selenium.V9DashboardWidget
         /// </summary>
         public void DashBoardReady()
         {
-            // The clock starts before navigation, so LoadTime includes the page request.
+            // The clock starts before navigation, so Duration includes the page request.
             DateTime startTime = DateTime.Now;
 
-            // The query string is part of the logged PageUrl, so a different value is recorded as
+            // The query string is part of the logged Url, so a different value is recorded as
             // a different page.
             string baseUrl = "https://v9.portal.example/Fensatix/ConfigureAutomateExportSettings?loadSettings=0";
             Console.WriteLine(baseUrl);
@@ -151,17 +151,17 @@ namespace Selenium.V9DashboardWidget
                 // CreateLog receives.
                 var log = new
                 {
-                    TestRunDate = DateTime.Now,
-                    PageUrl = baseUrl,
-                    PageTitle = "V8 Configure Automate Export Setting",
-                    OpenPageUrl = baseUrl,
-                    Outcome = isSuccess,
-                    LoadTime = Math.Round(duration.TotalSeconds, 2),
-                    PageViewDuration = 17048,
-                    DomContentLoadTime = performanceMetrics["LoadTime"],
-                    DocTotalTransferredBytesKB = performanceMetrics["TotalTransferredKB"],
-                    DocTotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    TestCaseDescription = "V8 Configure Automate Export Setting"
+                    DateTime = DateTime.Now,
+                    Url = baseUrl,
+                    WebsiteName = "V8 Configure Automate Export Setting",
+                    MethodName = baseUrl,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V8 Configure Automate Export Setting"
                 };
                 // The log is written whether the waits succeeded or timed out.
                 pageTestResultLog.CreateLog(log);

@@ -70,7 +70,7 @@ namespace Selenium.V9DashboardWidget
         /// </summary>
         public void DashBoardReady()
         {
-            // The clock starts before navigation, so LoadTime covers the page request plus the
+            // The clock starts before navigation, so Duration covers the page request plus the
             // ajax waits.
             DateTime startTime = DateTime.Now;
 
@@ -151,17 +151,17 @@ namespace Selenium.V9DashboardWidget
                 // CreateLog receives.
                 var log = new
                 {
-                    TestRunDate = DateTime.Now,
-                    PageUrl = baseUrl,
-                    PageTitle = "V8 Import",
-                    OpenPageUrl = baseUrl,
-                    Outcome = isSuccess,
-                    LoadTime = Math.Round(duration.TotalSeconds, 2),
-                    PageViewDuration = 17048,
-                    DomContentLoadTime = performanceMetrics["LoadTime"],
-                    DocTotalTransferredBytesKB = performanceMetrics["TotalTransferredKB"],
-                    DocTotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    TestCaseDescription = "V8 Import"
+                    DateTime = DateTime.Now,
+                    Url = baseUrl,
+                    WebsiteName = "V8 Import",
+                    MethodName = baseUrl,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V8 Import"
                 };
                 // The log is written whatever the outcome of the waits.
                 pageTestResultLog.CreateLog(log);

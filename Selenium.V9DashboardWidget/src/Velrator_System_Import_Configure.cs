@@ -70,7 +70,7 @@ namespace Selenium.V9DashboardWidget
         /// </summary>
         public void DashBoardReady()
         {
-            // The clock starts before navigation, so LoadTime includes the page request.
+            // The clock starts before navigation, so Duration includes the page request.
             DateTime startTime = DateTime.Now;
 
             string baseUrl = "https://v9.portal.example/Fensatix/ConfigureAutomateImportSetting";
@@ -149,17 +149,17 @@ namespace Selenium.V9DashboardWidget
                 // CreateLog receives.
                 var log = new
                 {
-                    TestRunDate = DateTime.Now,
-                    PageUrl = baseUrl,
-                    PageTitle = "V8 Configure Automate Import Setting",
-                    OpenPageUrl = baseUrl,
-                    Outcome = isSuccess,
-                    LoadTime = Math.Round(duration.TotalSeconds, 2),
-                    PageViewDuration = 17048,
-                    DomContentLoadTime = performanceMetrics["LoadTime"],
-                    DocTotalTransferredBytesKB = performanceMetrics["TotalTransferredKB"],
-                    DocTotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    TestCaseDescription = "V8 Configure Automate Import Setting"
+                    DateTime = DateTime.Now,
+                    Url = baseUrl,
+                    WebsiteName = "V8 Configure Automate Import Setting",
+                    MethodName = baseUrl,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(duration.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V8 Configure Automate Import Setting"
                 };
                 // The log is written whether the waits succeeded or timed out.
                 pageTestResultLog.CreateLog(log);

@@ -92,7 +92,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver.Navigate().GoToUrl(pageUrl);
 
             // The timer starts after GoToUrl returns, so the document load itself is outside
-            // loadTime; only the AJAX settling after it is counted.
+            // Duration; only the AJAX settling after it is counted.
             var loadpagetimestart = DateTime.Now;
             Boolean passResult = false;
 
@@ -173,20 +173,20 @@ namespace Selenium.V9DashboardWidget
                     var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                     driverUtil.PerformanceMetrics = PerformanceMetrics;
 
-                    // testResult uses passResult as the waits above left it.
+                    // TestResult uses passResult as the waits above left it.
                     var logRecord = new
                     {
-                        TestTime = DateTime.Now,
-                        FeatureLink = pageUrl,
-                        ModuleName = "V9 Configuration_CompanySettings > Billing Info > Transaction Tab",
-                        route = pageUrl,
-                        testResult = passResult,
-                        loadTime = Math.Round(loadpageFinished.TotalSeconds,2),
-                        resourceNo = 17048,
-                        LoadTimeFE = PerformanceMetrics["LoadTime"],
-                        TotalSizeMB = PerformanceMetrics["TotalTransferredKB"],
-                        TransferredFE = PerformanceMetrics["TotalResourcesKB"],
-                        FuncTestCaseItem = "V9 Configuration_CompanySettings > Billing Info > Transaction Tab"
+                        DateTime = DateTime.Now,
+                        Url = pageUrl,
+                        WebsiteName = "V9 Configuration_CompanySettings > Billing Info > Transaction Tab",
+                        MethodName = pageUrl,
+                        TestResult = passResult,
+                        Duration = Math.Round(loadpageFinished.TotalSeconds,2),
+                        CompanyId = 17048,
+                        LoadTime = PerformanceMetrics["LoadTime"],
+                        TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
+                        TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_CompanySettings > Billing Info > Transaction Tab"
                     };
 
                     pageTestResultLog.CreateLog(logRecord);
@@ -255,20 +255,20 @@ namespace Selenium.V9DashboardWidget
                     var PerformanceMetricsTransaction = driverUtil.GetPerformanceMetrics();
                     driverUtil.PerformanceMetrics = PerformanceMetricsTransaction;
 
-                    // Second record for the same URL, told apart from the first by ModuleName.
+                    // Second record for the same URL, told apart from the first by WebsiteName.
                     var logRecordTransactions = new
                     {
-                        TestTime = DateTime.Now,
-                        FeatureLink = pageUrl,
-                        ModuleName = "V9 Configuration_CompanySettings > Billing Info > Settings Tab",
-                        route = pageUrl,
-                        testResult = passResult,
-                        loadTime = Math.Round(loadpageTransactionTabFinished.TotalSeconds, 2),
-                        resourceNo = 17048,
-                        LoadTimeFE = PerformanceMetricsTransaction["LoadTime"],
-                        TotalSizeMB = PerformanceMetricsTransaction["TotalTransferredKB"],
-                        TransferredFE = PerformanceMetricsTransaction["TotalResourcesKB"],
-                        FuncTestCaseItem = "V9 Configuration_CompanySettings > Billing Info > Settings Tab"
+                        DateTime = DateTime.Now,
+                        Url = pageUrl,
+                        WebsiteName = "V9 Configuration_CompanySettings > Billing Info > Settings Tab",
+                        MethodName = pageUrl,
+                        TestResult = passResult,
+                        Duration = Math.Round(loadpageTransactionTabFinished.TotalSeconds, 2),
+                        CompanyId = 17048,
+                        LoadTime = PerformanceMetricsTransaction["LoadTime"],
+                        TotalTransferredKB = PerformanceMetricsTransaction["TotalTransferredKB"],
+                        TotalResourcesKB = PerformanceMetricsTransaction["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_CompanySettings > Billing Info > Settings Tab"
                     };
 
                     pageTestResultLog.CreateLog(logRecordTransactions);

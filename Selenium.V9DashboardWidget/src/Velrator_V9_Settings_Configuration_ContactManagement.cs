@@ -79,7 +79,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(pageUrl);
             _webDriver.Navigate().GoToUrl(pageUrl);
 
-            // The timer starts after GoToUrl returns, so loadTime covers only the AJAX settling.
+            // The timer starts after GoToUrl returns, so Duration covers only the AJAX settling.
             var loadpagetimestart = DateTime.Now;
             Boolean passResult = false;
 
@@ -158,20 +158,20 @@ namespace Selenium.V9DashboardWidget
                     var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                     driverUtil.PerformanceMetrics = PerformanceMetrics;
 
-                    // Each record's testResult is passResult as the waits before it left it.
+                    // Each record's TestResult is passResult as the waits before it left it.
                     var logRecord = new
                     {
-                        TestTime = DateTime.Now,
-                        FeatureLink = pageUrl,
-                        ModuleName = "V9 Configuration_ContactManagement > Admin Tab",
-                        route = pageUrl,
-                        testResult = passResult,
-                        loadTime = Math.Round(loadpageFinished.TotalSeconds,2),
-                        resourceNo = 17048,
-                        LoadTimeFE = PerformanceMetrics["LoadTime"],
-                        TotalSizeMB = PerformanceMetrics["TotalTransferredKB"],
-                        TransferredFE = PerformanceMetrics["TotalResourcesKB"],
-                        FuncTestCaseItem = "V9 Configuration_ContactManagement > Admin Tab"
+                        DateTime = DateTime.Now,
+                        Url = pageUrl,
+                        WebsiteName = "V9 Configuration_ContactManagement > Admin Tab",
+                        MethodName = pageUrl,
+                        TestResult = passResult,
+                        Duration = Math.Round(loadpageFinished.TotalSeconds,2),
+                        CompanyId = 17048,
+                        LoadTime = PerformanceMetrics["LoadTime"],
+                        TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
+                        TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_ContactManagement > Admin Tab"
                     };
 
                     pageTestResultLog.CreateLog(logRecord);
@@ -245,17 +245,17 @@ namespace Selenium.V9DashboardWidget
 
                     var logRecordTechnical = new
                     {
-                        TestTime = DateTime.Now,
-                        FeatureLink = pageUrl,
-                        ModuleName = "V9 Configuration_ContactManagement > Technical Tab",
-                        route = pageUrl,
-                        testResult = passResult,
-                        loadTime = Math.Round(loadpageTechnicalFinished.TotalSeconds, 2),
-                        resourceNo = 17048,
-                        LoadTimeFE = PerformanceMetricsTechnical["LoadTime"],
-                        TotalSizeMB = PerformanceMetricsTechnical["TotalTransferredKB"],
-                        TransferredFE = PerformanceMetricsTechnical["TotalResourcesKB"],
-                        FuncTestCaseItem = "V9 Configuration_ContactManagement > Technical Tab"
+                        DateTime = DateTime.Now,
+                        Url = pageUrl,
+                        WebsiteName = "V9 Configuration_ContactManagement > Technical Tab",
+                        MethodName = pageUrl,
+                        TestResult = passResult,
+                        Duration = Math.Round(loadpageTechnicalFinished.TotalSeconds, 2),
+                        CompanyId = 17048,
+                        LoadTime = PerformanceMetricsTechnical["LoadTime"],
+                        TotalTransferredKB = PerformanceMetricsTechnical["TotalTransferredKB"],
+                        TotalResourcesKB = PerformanceMetricsTechnical["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_ContactManagement > Technical Tab"
                     };
 
                     pageTestResultLog.CreateLog(logRecordTechnical);
@@ -323,17 +323,17 @@ namespace Selenium.V9DashboardWidget
 
                     var logRecordData = new
                     {
-                        TestTime = DateTime.Now,
-                        FeatureLink = pageUrl,
-                        ModuleName = "V9 Configuration_ContactManagement > Data Tab",
-                        route = pageUrl,
-                        testResult = passResult,
-                        loadTime = Math.Round(loadpageDataFinished.TotalSeconds, 2),
-                        resourceNo = 17048,
-                        LoadTimeFE = PerformanceMetricsData["LoadTime"],
-                        TotalSizeMB = PerformanceMetricsData["TotalTransferredKB"],
-                        TransferredFE = PerformanceMetricsData["TotalResourcesKB"],
-                        FuncTestCaseItem = "V9 Configuration_ContactManagement > Data Tab"
+                        DateTime = DateTime.Now,
+                        Url = pageUrl,
+                        WebsiteName = "V9 Configuration_ContactManagement > Data Tab",
+                        MethodName = pageUrl,
+                        TestResult = passResult,
+                        Duration = Math.Round(loadpageDataFinished.TotalSeconds, 2),
+                        CompanyId = 17048,
+                        LoadTime = PerformanceMetricsData["LoadTime"],
+                        TotalTransferredKB = PerformanceMetricsData["TotalTransferredKB"],
+                        TotalResourcesKB = PerformanceMetricsData["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_ContactManagement > Data Tab"
                     };
 
                     pageTestResultLog.CreateLog(logRecordData);

@@ -75,7 +75,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(pageUrl);
             _webDriver.Navigate().GoToUrl(pageUrl);
 
-            // The timer starts after GoToUrl returns, so loadTime covers only the AJAX settling.
+            // The timer starts after GoToUrl returns, so Duration covers only the AJAX settling.
             var loadpagetimestart = DateTime.Now;
             Boolean passResult = false;
 
@@ -118,7 +118,7 @@ namespace Selenium.V9DashboardWidget
                         });
 
                         Console.WriteLine("Page Ready");
-                        // Set only when both waits finish in time, so testResult in the record
+                        // Set only when both waits finish in time, so TestResult in the record
                         // shows whether the page settled.
                         passResult = true;
 
@@ -152,20 +152,20 @@ namespace Selenium.V9DashboardWidget
                 var PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = PerformanceMetrics;
 
-                // testResult here reflects the waits above.
+                // TestResult here reflects the waits above.
                 var logRecord = new
                 {
-                    TestTime = DateTime.Now,
-                    FeatureLink = pageUrl,
-                    ModuleName="V9 Configuration_DeviceList",
-                    route = pageUrl,
-                    testResult = passResult,
-                    loadTime = Math.Round(loadpageFinished.TotalSeconds,2),
-                    resourceNo = 17048,
-                    LoadTimeFE = PerformanceMetrics["LoadTime"],
-                    TotalSizeMB = PerformanceMetrics["TotalTransferredKB"],
-                    TransferredFE = PerformanceMetrics["TotalResourcesKB"],
-                    FuncTestCaseItem = "V9 Configuration_DeviceList"
+                    DateTime = DateTime.Now,
+                    Url = pageUrl,
+                    WebsiteName="V9 Configuration_DeviceList",
+                    MethodName = pageUrl,
+                    TestResult = passResult,
+                    Duration = Math.Round(loadpageFinished.TotalSeconds,2),
+                    CompanyId = 17048,
+                    LoadTime = PerformanceMetrics["LoadTime"],
+                    TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V9 Configuration_DeviceList"
                 };
 
                 pageTestResultLog.CreateLog(logRecord);

@@ -103,7 +103,7 @@ namespace Selenium.V9DashboardWidget
             // The single pass/fail flag for the whole run. The waits set it, and it decides the
             // Assert at the end.
             bool isLoaded = false;
-            // Timing starts only after GoToUrl has returned. LoadTime therefore measures the time
+            // Timing starts only after GoToUrl has returned. Duration therefore measures the time
             // spent waiting for background requests, not the initial navigation.
             try
             {
@@ -175,7 +175,7 @@ namespace Selenium.V9DashboardWidget
                 try
                 {
                     // DateTime.Now is local wall-clock time. A clock change during the run shifts
-                    // the result; for example, a 3.2 s wait is logged as LoadTime 3.2.
+                    // the result; for example, a 3.2 s wait is logged as Duration 3.2.
                     TimeSpan elapsedTime = DateTime.Now - startTime;
 
                     // Format the elapsed time to display as seconds
@@ -195,15 +195,15 @@ namespace Selenium.V9DashboardWidget
                     {
                         DateTime = DateTime.Now,
                         Url = url,
-                        PageName = "V9 Configuration_DeviceSettings > Device Info Tab",
-                        DirectoryName = url,
-                        IsLoad = isLoaded,
-                        LoadTime = Math.Round(elapsedTime.TotalSeconds, 2),
-                        outletCode = 17048,
-                        PageLoadTime = metrics["LoadTime"],
-                        DownloadSize = metrics["TotalTransferredKB"],
-                        ResourceSize = metrics["TotalResourcesKB"],
-                        ModuleName = "V9 Configuration_DeviceSettings > Device Info Tab",
+                        WebsiteName = "V9 Configuration_DeviceSettings > Device Info Tab",
+                        MethodName = url,
+                        TestResult = isLoaded,
+                        Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                        CompanyId = 17048,
+                        LoadTime = metrics["LoadTime"],
+                        TotalTransferredKB = metrics["TotalTransferredKB"],
+                        TotalResourcesKB = metrics["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_DeviceSettings > Device Info Tab",
                     };
 
                     // Each log entry is written as soon as its page is measured, so the earlier
@@ -213,7 +213,7 @@ namespace Selenium.V9DashboardWidget
 
 
                     // Each tab's timer starts before the tab is looked for, so the 60-second
-                    // visibility wait counts toward that tab's LoadTime.
+                    // visibility wait counts toward that tab's Duration.
                     DateTime startTime_2 = DateTime.Now;
 
                     // Find the tab element to wait for it to be visible
@@ -265,8 +265,8 @@ namespace Selenium.V9DashboardWidget
                             }
                         });
                         Console.WriteLine("Page Ready");
-                        // A timeout below sets isLoaded to false, so IsLoad in this entry is this
-                        // tab's own result.
+                        // A timeout below sets isLoaded to false, so TestResult in this entry is
+                        // this tab's own result.
                         isLoaded = true;
 
                     }
@@ -289,21 +289,21 @@ namespace Selenium.V9DashboardWidget
                     driverUtil.PerformanceMetrics = metrics2;
 
 
-                    // Url and DirectoryName still hold the Device Info address, because the tabs
+                    // Url and MethodName still hold the Device Info address, because the tabs
                     // change the view without a new navigation.
                     var tempLogData2 = new
                     {
                         DateTime = DateTime.Now,
                         Url = url,
-                        PageName = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab",
-                        DirectoryName = url,
-                        IsLoad = isLoaded,
-                        LoadTime = Math.Round(elapsedTime2.TotalSeconds, 2),
-                        outletCode = 17048,
-                        PageLoadTime = metrics2["LoadTime"],
-                        DownloadSize = metrics2["TotalTransferredKB"],
-                        ResourceSize = metrics2["TotalResourcesKB"],
-                        ModuleName = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab",
+                        WebsiteName = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab",
+                        MethodName = url,
+                        TestResult = isLoaded,
+                        Duration = Math.Round(elapsedTime2.TotalSeconds, 2),
+                        CompanyId = 17048,
+                        LoadTime = metrics2["LoadTime"],
+                        TotalTransferredKB = metrics2["TotalTransferredKB"],
+                        TotalResourcesKB = metrics2["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab",
                     };
 
                     pageTestResultLog.CreateLog(tempLogData2);
@@ -381,15 +381,15 @@ namespace Selenium.V9DashboardWidget
                     {
                         DateTime = DateTime.Now,
                         Url = url,
-                        PageName = "V9 Configuration_DeviceSettings > Settings Tab",
-                        DirectoryName = url,
-                        IsLoad = isLoaded,
-                        LoadTime = Math.Round(elapsedTime3.TotalSeconds, 2),
-                        outletCode = 17048,
-                        PageLoadTime = metrics3["LoadTime"],
-                        DownloadSize = metrics3["TotalTransferredKB"],
-                        ResourceSize = metrics3["TotalResourcesKB"],
-                        ModuleName = "V9 Configuration_DeviceSettings > Settings Tab",
+                        WebsiteName = "V9 Configuration_DeviceSettings > Settings Tab",
+                        MethodName = url,
+                        TestResult = isLoaded,
+                        Duration = Math.Round(elapsedTime3.TotalSeconds, 2),
+                        CompanyId = 17048,
+                        LoadTime = metrics3["LoadTime"],
+                        TotalTransferredKB = metrics3["TotalTransferredKB"],
+                        TotalResourcesKB = metrics3["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_DeviceSettings > Settings Tab",
                     };
 
                     pageTestResultLog.CreateLog(tempLogData3);
@@ -465,15 +465,15 @@ namespace Selenium.V9DashboardWidget
                     {
                         DateTime = DateTime.Now,
                         Url = url,
-                        PageName = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab",
-                        DirectoryName = url,
-                        IsLoad = isLoaded,
-                        LoadTime = Math.Round(elapsedTime4.TotalSeconds, 2),
-                        outletCode = 17048,
-                        PageLoadTime = metrics4["LoadTime"],
-                        DownloadSize = metrics4["TotalTransferredKB"],
-                        ResourceSize = metrics4["TotalResourcesKB"],
-                        ModuleName = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab",
+                        WebsiteName = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab",
+                        MethodName = url,
+                        TestResult = isLoaded,
+                        Duration = Math.Round(elapsedTime4.TotalSeconds, 2),
+                        CompanyId = 17048,
+                        LoadTime = metrics4["LoadTime"],
+                        TotalTransferredKB = metrics4["TotalTransferredKB"],
+                        TotalResourcesKB = metrics4["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab",
                     };
 
                     pageTestResultLog.CreateLog(tempLogData4);
@@ -547,15 +547,15 @@ namespace Selenium.V9DashboardWidget
                     {
                         DateTime = DateTime.Now,
                         Url = url,
-                        PageName = "V9 Configuration_DeviceSettings > Data Integrity Tab",
-                        DirectoryName = url,
-                        IsLoad = isLoaded,
-                        LoadTime = Math.Round(elapsedTime5.TotalSeconds, 2),
-                        outletCode = 17048,
-                        PageLoadTime = metrics5["LoadTime"],
-                        DownloadSize = metrics5["TotalTransferredKB"],
-                        ResourceSize = metrics5["TotalResourcesKB"],
-                        ModuleName = "V9 Configuration_DeviceSettings > Data Integrity Tab",
+                        WebsiteName = "V9 Configuration_DeviceSettings > Data Integrity Tab",
+                        MethodName = url,
+                        TestResult = isLoaded,
+                        Duration = Math.Round(elapsedTime5.TotalSeconds, 2),
+                        CompanyId = 17048,
+                        LoadTime = metrics5["LoadTime"],
+                        TotalTransferredKB = metrics5["TotalTransferredKB"],
+                        TotalResourcesKB = metrics5["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_DeviceSettings > Data Integrity Tab",
                     };
 
                     pageTestResultLog.CreateLog(tempLogData5);
@@ -631,15 +631,15 @@ namespace Selenium.V9DashboardWidget
                     {
                         DateTime = DateTime.Now,
                         Url = url,
-                        PageName = "V9 Configuration_DeviceSettings > Tickets & Activity Log",
-                        DirectoryName = url,
-                        IsLoad = isLoaded,
-                        LoadTime = Math.Round(elapsedTime6.TotalSeconds, 2),
-                        outletCode = 17048,
-                        PageLoadTime = metrics6["LoadTime"],
-                        DownloadSize = metrics6["TotalTransferredKB"],
-                        ResourceSize = metrics6["TotalResourcesKB"],
-                        ModuleName = "V9 Configuration_DeviceSettings > Tickets & Activity Log",
+                        WebsiteName = "V9 Configuration_DeviceSettings > Tickets & Activity Log",
+                        MethodName = url,
+                        TestResult = isLoaded,
+                        Duration = Math.Round(elapsedTime6.TotalSeconds, 2),
+                        CompanyId = 17048,
+                        LoadTime = metrics6["LoadTime"],
+                        TotalTransferredKB = metrics6["TotalTransferredKB"],
+                        TotalResourcesKB = metrics6["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_DeviceSettings > Tickets & Activity Log",
                     };
 
                     pageTestResultLog.CreateLog(tempLogData6);

@@ -155,15 +155,15 @@ namespace Selenium.V9DashboardWidget
                 {
                     DateTime = DateTime.Now,
                     Url = url,
-                    PageName = "V9 Settings_Configuration_Site",
-                    DirectoryName = url,
-                    IsLoad = isLoaded,
-                    LoadTime = Math.Round(elapsedTime.TotalSeconds, 2),
-                    outletCode = 17048,
-                    PageLoadTime = metrics["LoadTime"],
-                    DownloadSize = metrics["TotalTransferredKB"],
-                    ResourceSize = metrics["TotalResourcesKB"],
-                    ModuleName = "V9 Settings_Configuration_Site",
+                    WebsiteName = "V9 Settings_Configuration_Site",
+                    MethodName = url,
+                    TestResult = isLoaded,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = metrics["LoadTime"],
+                    TotalTransferredKB = metrics["TotalTransferredKB"],
+                    TotalResourcesKB = metrics["TotalResourcesKB"],
+                    WidgetName = "V9 Settings_Configuration_Site",
                 };
 
                 pageTestResultLog.CreateLog(tempLogData);

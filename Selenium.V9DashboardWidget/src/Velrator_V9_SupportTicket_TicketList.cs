@@ -80,7 +80,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(pageurl);
             _webDriver.Navigate().GoToUrl(pageurl);
             // The clock starts after navigation returns, so the time spent in GoToUrl itself is
-            // not part of ExecutionSeconds.
+            // not part of Duration.
             DateTime StartTime = DateTime.Now;
 
             var isExist = false;
@@ -160,17 +160,17 @@ namespace Selenium.V9DashboardWidget
 
                 var log = new
                 {
-                    LogDateTime = DateTime.Now,
-                    PageUrl = pageurl,
-                    PageName = "V9 SupportTicket_TicketList",
+                    DateTime = DateTime.Now,
                     Url = pageurl,
-                    IsSuccess = isExist,
-                    ExecutionSeconds = Math.Round(ExecutionTime.TotalSeconds, 2),
-                    ProjectId = 17048,
+                    WebsiteName = "V9 SupportTicket_TicketList",
+                    MethodName = pageurl,
+                    TestResult = isExist,
+                    Duration = Math.Round(ExecutionTime.TotalSeconds, 2),
+                    CompanyId = 17048,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    Description = "V9 SupportTicket_TicketList"
+                    WidgetName = "V9 SupportTicket_TicketList"
                 };
 
                 pageTestResultLog.CreateLog(log);

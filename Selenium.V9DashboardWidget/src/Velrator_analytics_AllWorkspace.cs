@@ -71,7 +71,7 @@ namespace Selenium.V9DashboardWidget
         /// </summary>
         public void DashBoardReady() {
 
-            // The timer starts before navigation, so LoadTime includes the time GoToUrl blocks
+            // The timer starts before navigation, so Duration includes the time GoToUrl blocks
             // during the initial page load.
             DateTime _Ready_Start_Time = DateTime.Now;
             var url = "https://v9.dashboard.example/v9/AnalyticWorkspace/DashboardViewer?dashboardId=19793";
@@ -135,8 +135,8 @@ namespace Selenium.V9DashboardWidget
                         }
                );
                         Console.WriteLine("Page Ready");
-                        // check is set only after both waits see zero active requests, so Resault
-                        // records whether the page fully settled.
+                        // check is set only after both waits see zero active requests, so
+                        // TestResult records whether the page fully settled.
                         check = true;
                     }
                     catch (WebDriverTimeoutException)
@@ -157,7 +157,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // Elapsed time runs from before navigation to now. For example, a start at
-                // 10:00:00.000 and an end at 10:00:07.456 gives LoadTime 7.46 and CountTime_s
+                // 10:00:00.000 and an end at 10:00:07.456 gives Duration 7.46 and CountTime_s
                 // "7.46".
                 TimeSpan response = DateTime.Now - _Ready_Start_Time;
                 var CountTime_s = string.Format("{0:0.00}", response.TotalSeconds);
@@ -172,17 +172,17 @@ namespace Selenium.V9DashboardWidget
                 //################# Save To DatBase #######################
                 var result = new
                 {
-                    TimeRecord = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = url,
-                    panel = "New Workspace 2",
-                    Title = url,
-                    Resault = check,
-                    LoadTime = Math.Round(response.TotalSeconds, 2),
-                    ChartProcessSize = 17048,
-                    FullPageLoadTime = PerformanceMetrics["LoadTime"],
+                    WebsiteName = "New Workspace 2",
+                    MethodName = url,
+                    TestResult = check,
+                    Duration = Math.Round(response.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    CodeImplementationName = "New Workspace 2"
+                    WidgetName = "New Workspace 2"
                 };
                
                 // One row is written per run, including timed-out runs, so the log records
@@ -262,7 +262,7 @@ namespace Selenium.V9DashboardWidget
         /// </summary>
         public void DashBoardReady() {
 
-            // Starts timing before navigation, so the initial page load is part of LoadTime.
+            // Starts timing before navigation, so the initial page load is part of Duration.
             DateTime _Ready_Start_Time = DateTime.Now;
             var url = "https://v9.dashboard.example/v9/AnalyticWorkspace/DashboardViewer?dashboardId=19794";
            
@@ -339,7 +339,7 @@ namespace Selenium.V9DashboardWidget
             }
             finally
             {
-                // Measured from before navigation, rounded to two decimals for LoadTime.
+                // Measured from before navigation, rounded to two decimals for Duration.
                 TimeSpan response = DateTime.Now - _Ready_Start_Time;
                 var CountTime_s = string.Format("{0:0.00}", response.TotalSeconds);
                 // Read in the finally block so metrics are saved for both ready and timed-out
@@ -350,20 +350,20 @@ namespace Selenium.V9DashboardWidget
                 //################# Save To DatBase #######################
                 var result = new
                 {
-                    TimeRecord = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = url,
-                    panel = "Testing 2",
-                    Title = url,
-                    Resault = check,
-                    LoadTime = Math.Round(response.TotalSeconds, 2),
-                    ChartProcessSize = 17048,
-                    FullPageLoadTime = PerformanceMetrics["LoadTime"],
+                    WebsiteName = "Testing 2",
+                    MethodName = url,
+                    TestResult = check,
+                    Duration = Math.Round(response.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    CodeImplementationName = "Testing 2"
+                    WidgetName = "Testing 2"
                 };
                
-                // Writes the row labelled "Testing 2". Keep panel and CodeImplementationName in
+                // Writes the row labelled "Testing 2". Keep WebsiteName and WidgetName in
                 // step.
                 pageTestResultLog.CreateLog(result);
             }
@@ -518,17 +518,17 @@ namespace Selenium.V9DashboardWidget
                 //################# Save To DatBase #######################
                 var result = new
                 {
-                    TimeRecord = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = url,
-                    panel = "Testtest",
-                    Title = url,
-                    Resault = check,
-                    LoadTime = Math.Round(response.TotalSeconds, 2),
-                    ChartProcessSize = 17048,
-                    FullPageLoadTime = PerformanceMetrics["LoadTime"],
+                    WebsiteName = "Testtest",
+                    MethodName = url,
+                    TestResult = check,
+                    Duration = Math.Round(response.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    CodeImplementationName = "Testtest"
+                    WidgetName = "Testtest"
                 };
                
                 // Writes the row labelled "Testtest".
@@ -684,17 +684,17 @@ namespace Selenium.V9DashboardWidget
                 //################# Save To DatBase #######################
                 var result = new
                 {
-                    TimeRecord = DateTime.Now,
+                    DateTime = DateTime.Now,
                     Url = url,
-                    panel = "Time Comparison Workspace",
-                    Title = url,
-                    Resault = check,
-                    LoadTime = Math.Round(response.TotalSeconds, 2),
-                    ChartProcessSize = 17048,
-                    FullPageLoadTime = PerformanceMetrics["LoadTime"],
+                    WebsiteName = "Time Comparison Workspace",
+                    MethodName = url,
+                    TestResult = check,
+                    Duration = Math.Round(response.TotalSeconds, 2),
+                    CompanyId = 17048,
+                    LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    CodeImplementationName = "Time Comparison Workspace"
+                    WidgetName = "Time Comparison Workspace"
                 };
                
                 // Writes the row labelled "Time Comparison Workspace".

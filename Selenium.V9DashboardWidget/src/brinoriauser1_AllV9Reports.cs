@@ -137,21 +137,21 @@ namespace Selenium.V9DashboardWidget
                 // missing key throws KeyNotFoundException.
                 performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // Engine and RecordType share one label, so keep them in step. NumOfSeconds is
+                // WebsiteName and WidgetName share one label, so keep them in step. Duration is
                 // rounded to two decimals, for example 3.456 becomes 3.46.
                 var mydata = new
                 {
-                    RunDatetime = DateTime.Now,
-                    UrlAddress = targetUrl,
-                    Engine = "V9 All Reports",
-                    Message = targetUrl,
-                    Result = resultStatus,
-                    NumOfSeconds = Math.Round(elapsedTime.TotalSeconds, 2),
-                    NumOfRecords = 19011,
-                    AvgLoadTime = performanceMetrics["LoadTime"],
-                    AvgDataSentkb = performanceMetrics["TotalTransferredKB"],
-                    AvgDataDownloadkb = performanceMetrics["TotalResourcesKB"],
-                    RecordType = "V9 All Reports"
+                    DateTime = DateTime.Now,
+                    Url = targetUrl,
+                    WebsiteName = "V9 All Reports",
+                    MethodName = targetUrl,
+                    TestResult = resultStatus,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 19011,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V9 All Reports"
                 };
 
                 pageTestResultLog.CreateLog(mydata);

@@ -136,21 +136,21 @@ namespace Selenium.V9DashboardWidget
                 // key throws KeyNotFoundException.
                 performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // Engine and RecordType repeat one label and should change together. NumOfSeconds
+                // WebsiteName and WidgetName repeat one label and should change together. Duration
                 // keeps two decimals, for example 12.004 becomes 12.00.
                 var mydata = new
                 {
-                    RunDatetime = DateTime.Now,
-                    UrlAddress = targetUrl,
-                    Engine = "V9 Analytics Workspace All Workspaces",
-                    Message = targetUrl,
-                    Result = resultStatus,
-                    NumOfSeconds = Math.Round(elapsedTime.TotalSeconds, 2),
-                    NumOfRecords = 19011,
-                    AvgLoadTime = performanceMetrics["LoadTime"],
-                    AvgDataSentkb = performanceMetrics["TotalTransferredKB"],
-                    AvgDataDownloadkb = performanceMetrics["TotalResourcesKB"],
-                    RecordType = "V9 Analytics Workspace All Workspaces"
+                    DateTime = DateTime.Now,
+                    Url = targetUrl,
+                    WebsiteName = "V9 Analytics Workspace All Workspaces",
+                    MethodName = targetUrl,
+                    TestResult = resultStatus,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 19011,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V9 Analytics Workspace All Workspaces"
                 };
 
                 pageTestResultLog.CreateLog(mydata);

@@ -137,21 +137,21 @@ namespace Selenium.V9DashboardWidget
                 // missing key throws KeyNotFoundException.
                 performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // Engine and RecordType hold the same label, so keep them matched. NumOfSeconds is
+                // WebsiteName and WidgetName hold the same label, so keep them matched. Duration is
                 // rounded to two places, for example 5.678 becomes 5.68.
                 var mydata = new
                 {
-                    RunDatetime = DateTime.Now,
-                    UrlAddress = targetUrl,
-                    Engine = "V9 Analytics Widget > Entity Comparison",
-                    Message = targetUrl,
-                    Result = resultStatus,
-                    NumOfSeconds = Math.Round(elapsedTime.TotalSeconds, 2),
-                    NumOfRecords = 19011,
-                    AvgLoadTime = performanceMetrics["LoadTime"],
-                    AvgDataSentkb = performanceMetrics["TotalTransferredKB"],
-                    AvgDataDownloadkb = performanceMetrics["TotalResourcesKB"],
-                    RecordType = "V9 Analytics Widget > Entity Comparison"
+                    DateTime = DateTime.Now,
+                    Url = targetUrl,
+                    WebsiteName = "V9 Analytics Widget > Entity Comparison",
+                    MethodName = targetUrl,
+                    TestResult = resultStatus,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 19011,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V9 Analytics Widget > Entity Comparison"
                 };
 
                 pageTestResultLog.CreateLog(mydata);

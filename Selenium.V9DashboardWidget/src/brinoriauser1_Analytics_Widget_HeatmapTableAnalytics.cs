@@ -137,21 +137,21 @@ namespace Selenium.V9DashboardWidget
                 // missing key throws KeyNotFoundException.
                 performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // Engine and RecordType use the same label and should change together.
-                // NumOfSeconds keeps two decimals, for example 9.8765 becomes 9.88.
+                // WebsiteName and WidgetName use the same label and should change together.
+                // Duration keeps two decimals, for example 9.8765 becomes 9.88.
                 var mydata = new
                 {
-                    RunDatetime = DateTime.Now,
-                    UrlAddress = targetUrl,
-                    Engine = "V9 Analytics Widget > Heatmap Table Analytics",
-                    Message = targetUrl,
-                    Result = resultStatus,
-                    NumOfSeconds = Math.Round(elapsedTime.TotalSeconds, 2),
-                    NumOfRecords = 19011,
-                    AvgLoadTime = performanceMetrics["LoadTime"],
-                    AvgDataSentkb = performanceMetrics["TotalTransferredKB"],
-                    AvgDataDownloadkb = performanceMetrics["TotalResourcesKB"],
-                    RecordType = "V9 Analytics Widget > Heatmap Table Analytics"
+                    DateTime = DateTime.Now,
+                    Url = targetUrl,
+                    WebsiteName = "V9 Analytics Widget > Heatmap Table Analytics",
+                    MethodName = targetUrl,
+                    TestResult = resultStatus,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 19011,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "V9 Analytics Widget > Heatmap Table Analytics"
                 };
 
                 pageTestResultLog.CreateLog(mydata);

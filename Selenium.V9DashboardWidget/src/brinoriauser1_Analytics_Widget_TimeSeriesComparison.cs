@@ -132,17 +132,17 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = performanceMetrics;
                 var pageInfo = new
                 {
-                    Date = DateTime.Now, // Current Date
+                    DateTime = DateTime.Now, // Current Date
                     Url = pageUrl, // Get the current URL
-                    Title = "V9 Analytics Widget > Time Series Comparison", // Get the page title
-                    Path = pageUrl, // Get the file/directory path
-                    IsSuccessfulLoad = isSuccessfulLoad, // Whether the function has loaded successfully
-                    LoadTimeSeconds = Math.Round(elapsedPageTime.TotalSeconds, 2), // Load Time(seconds)
-                    SizeKB = 19011, // KB
+                    WebsiteName = "V9 Analytics Widget > Time Series Comparison", // Get the page title
+                    MethodName = pageUrl, // Get the file/directory path
+                    TestResult = isSuccessfulLoad, // Whether the function has loaded successfully
+                    Duration = Math.Round(elapsedPageTime.TotalSeconds, 2), // Load Time(seconds)
+                    CompanyId = 19011, // KB
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"], // Total transferred resources (KB)
-                    FunctionName = "V9 Analytics Widget > Time Series Comparison"
+                    WidgetName = "V9 Analytics Widget > Time Series Comparison"
                 };
 
                 pageTestResultLog.CreateLog(pageInfo);

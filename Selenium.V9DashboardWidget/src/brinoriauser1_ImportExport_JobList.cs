@@ -149,7 +149,7 @@ namespace Selenium.V9DashboardWidget
 
             finally
             {
-                // Example: 2.347 seconds elapsed gives ResponseTimeSec 2.35.
+                // Example: 2.347 seconds elapsed gives Duration 2.35.
                 TimeSpan elapsed = DateTime.Now - pageStartTime;
                 String loadTimeInSecs = String.Format("{0:0.00}", elapsed.TotalSeconds);
                 // The lookups below throw KeyNotFoundException if the metrics lack LoadTime,
@@ -160,17 +160,17 @@ namespace Selenium.V9DashboardWidget
                 object testrecord =
                     new
                     {
-                        TimeRun = DateTime.Now,
-                        url = url,
-                        PageObject = "V9 ImportExport JobList",
-                        TestData = url,
-                        Result = pageresult,
-                        ResponseTimeSec = Math.Round(elapsed.TotalSeconds, 2),
-                        ResponseTimeMs = 19011,
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 ImportExport JobList",
+                        MethodName = url,
+                        TestResult = pageresult,
+                        Duration = Math.Round(elapsed.TotalSeconds, 2),
+                        CompanyId = 19011,
                         LoadTime = netMetrics["LoadTime"],
-                        Transfer = netMetrics["TotalTransferredKB"],
-                        Resources = netMetrics["TotalResourcesKB"],
-                        TestScriptName = "V9 ImportExport JobList",
+                        TotalTransferredKB = netMetrics["TotalTransferredKB"],
+                        TotalResourcesKB = netMetrics["TotalResourcesKB"],
+                        WidgetName = "V9 ImportExport JobList",
                     };
                 // This is inside finally, so a record is written on success and on timeout alike.
                 pageTestResultLog.CreateLog(testrecord);

@@ -145,7 +145,7 @@ namespace Selenium.V9DashboardWidget
 
             finally
             {
-                // Example: 1.004 seconds elapsed gives ResponseTimeSec 1.0.
+                // Example: 1.004 seconds elapsed gives Duration 1.0.
                 TimeSpan elapsed = DateTime.Now - pageStartTime;
                 String loadTimeInSecs = String.Format("{0:0.00}", elapsed.TotalSeconds);
                 // Indexing throws if any of the three metric keys is absent.
@@ -155,17 +155,17 @@ namespace Selenium.V9DashboardWidget
                 object testrecord =
                     new
                     {
-                        TimeRun = DateTime.Now,
-                        url = url,
-                        PageObject = "V9 ImportExport ViewDetails",
-                        TestData = url,
-                        Result = pageresult,
-                        ResponseTimeSec = Math.Round(elapsed.TotalSeconds, 2),
-                        ResponseTimeMs = 19011,
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 ImportExport ViewDetails",
+                        MethodName = url,
+                        TestResult = pageresult,
+                        Duration = Math.Round(elapsed.TotalSeconds, 2),
+                        CompanyId = 19011,
                         LoadTime = netMetrics["LoadTime"],
-                        Transfer = netMetrics["TotalTransferredKB"],
-                        Resources = netMetrics["TotalResourcesKB"],
-                        TestScriptName = "V9 ImportExport ViewDetails",
+                        TotalTransferredKB = netMetrics["TotalTransferredKB"],
+                        TotalResourcesKB = netMetrics["TotalResourcesKB"],
+                        WidgetName = "V9 ImportExport ViewDetails",
                     };
                 // Runs from finally, so both passing and timed-out runs leave a record.
                 pageTestResultLog.CreateLog(testrecord);

@@ -144,7 +144,7 @@ namespace Selenium.V9DashboardWidget
 
             finally
             {
-                // Example: 3.456 seconds elapsed gives ResponseTimeSec 3.46.
+                // Example: 3.456 seconds elapsed gives Duration 3.46.
                 TimeSpan elapsed = DateTime.Now - pageStartTime;
                 String loadTimeInSecs = String.Format("{0:0.00}", elapsed.TotalSeconds);
                 // Missing metric keys cause KeyNotFoundException when the record is built.
@@ -154,17 +154,17 @@ namespace Selenium.V9DashboardWidget
                 object testrecord =
                     new
                     {
-                        TimeRun = DateTime.Now,
-                        url = url,
-                        PageObject = "V9 ImportExport ViewLog",
-                        TestData = url,
-                        Result = pageresult,
-                        ResponseTimeSec = Math.Round(elapsed.TotalSeconds, 2),
-                        ResponseTimeMs = 19011,
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 ImportExport ViewLog",
+                        MethodName = url,
+                        TestResult = pageresult,
+                        Duration = Math.Round(elapsed.TotalSeconds, 2),
+                        CompanyId = 19011,
                         LoadTime = netMetrics["LoadTime"],
-                        Transfer = netMetrics["TotalTransferredKB"],
-                        Resources = netMetrics["TotalResourcesKB"],
-                        TestScriptName = "V9 ImportExport ViewLog",
+                        TotalTransferredKB = netMetrics["TotalTransferredKB"],
+                        TotalResourcesKB = netMetrics["TotalResourcesKB"],
+                        WidgetName = "V9 ImportExport ViewLog",
                     };
                 // Written from finally, so every run produces exactly one record.
                 pageTestResultLog.CreateLog(testrecord);

@@ -145,7 +145,7 @@ namespace Selenium.V9DashboardWidget
 
             finally
             {
-                // Example: 0.5 seconds elapsed gives ResponseTimeSec 0.5.
+                // Example: 0.5 seconds elapsed gives Duration 0.5.
                 TimeSpan elapsed = DateTime.Now - pageStartTime;
                 String loadTimeInSecs = String.Format("{0:0.00}", elapsed.TotalSeconds);
                 // LoadTime, TotalTransferredKB and TotalResourcesKB must all be present, or
@@ -156,17 +156,17 @@ namespace Selenium.V9DashboardWidget
                 object testrecord =
                     new
                     {
-                        TimeRun = DateTime.Now,
-                        url = url,
-                        PageObject = "V9 Tuning Progress",
-                        TestData = url,
-                        Result = pageresult,
-                        ResponseTimeSec = Math.Round(elapsed.TotalSeconds, 2),
-                        ResponseTimeMs = 19011,
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Tuning Progress",
+                        MethodName = url,
+                        TestResult = pageresult,
+                        Duration = Math.Round(elapsed.TotalSeconds, 2),
+                        CompanyId = 19011,
                         LoadTime = netMetrics["LoadTime"],
-                        Transfer = netMetrics["TotalTransferredKB"],
-                        Resources = netMetrics["TotalResourcesKB"],
-                        TestScriptName = "V9 Tuning Progress",
+                        TotalTransferredKB = netMetrics["TotalTransferredKB"],
+                        TotalResourcesKB = netMetrics["TotalResourcesKB"],
+                        WidgetName = "V9 Tuning Progress",
                     };
                 // Inside finally, so a record is logged even after a timeout.
                 pageTestResultLog.CreateLog(testrecord);

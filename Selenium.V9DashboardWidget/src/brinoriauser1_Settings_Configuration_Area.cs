@@ -143,7 +143,7 @@ namespace Selenium.V9DashboardWidget
             
             finally
             {
-                    // Example: 4.999 seconds elapsed gives ResponseTimeSec 5.0.
+                    // Example: 4.999 seconds elapsed gives Duration 5.0.
                     TimeSpan elapsed = DateTime.Now - pageStartTime;
                     String loadTimeInSecs= String.Format("{0:0.00}", elapsed.TotalSeconds);
                     // Building the record throws if any of the three metric keys is missing.
@@ -153,17 +153,17 @@ namespace Selenium.V9DashboardWidget
                     object testrecord =
                         new
                         {
-                            TimeRun = DateTime.Now,
-                            url= url,
-                            PageObject= "V9 Settings_Configuration_Area",
-                            TestData= url,
-                            Result =pageresult,
-                            ResponseTimeSec=Math.Round(elapsed.TotalSeconds,2),
-                            ResponseTimeMs= 19011,
+                            DateTime = DateTime.Now,
+                            Url= url,
+                            WebsiteName= "V9 Settings_Configuration_Area",
+                            MethodName= url,
+                            TestResult =pageresult,
+                            Duration=Math.Round(elapsed.TotalSeconds,2),
+                            CompanyId= 19011,
                             LoadTime= netMetrics["LoadTime"],
-                            Transfer= netMetrics["TotalTransferredKB"],
-                            Resources= netMetrics["TotalResourcesKB"],
-                            TestScriptName = "V9 Settings_Configuration_Area",
+                            TotalTransferredKB= netMetrics["TotalTransferredKB"],
+                            TotalResourcesKB= netMetrics["TotalResourcesKB"],
+                            WidgetName = "V9 Settings_Configuration_Area",
                         };
                 // Runs in finally, so success and timeout each leave one log entry.
                 pageTestResultLog.CreateLog(testrecord);

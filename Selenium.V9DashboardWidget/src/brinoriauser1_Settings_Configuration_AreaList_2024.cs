@@ -58,13 +58,13 @@ namespace Selenium.V9DashboardWidget
 
         public void DashBoardReady()
         {
-            // This is the page being measured. Its URL is also sent to the log as both URL and
-            // Href.
+            // This is the page being measured. Its URL is also sent to the log as both Url and
+            // MethodName.
             string url = "https://v9.portal.example/v9/Configuration/AreaList";
             Console.WriteLine(url);
             this._webDriver = driverUtil.getDriverAndSetUrl(url);
             this._webDriver.Navigate().GoToUrl(url);
-            // The timer starts after GoToUrl returns. ResponseTime therefore measures only the
+            // The timer starts after GoToUrl returns. Duration therefore measures only the
             // jQuery wait, not the navigation itself.
             DateTime temp = DateTime.Now;
             bool IsPageReady = false;
@@ -131,7 +131,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // The elapsed time is taken in finally, so a timeout is still timed and logged.
-                // For example, 12.345 s is logged as ResponseTime 12.35.
+                // For example, 12.345 s is logged as Duration 12.35.
                 TimeSpan diff1 = DateTime.Now - temp;
                 string resultanTime = string.Format("{0:0.00}", diff1.TotalSeconds);
             // Check Performance
@@ -141,17 +141,17 @@ namespace Selenium.V9DashboardWidget
             // TotalResourcesKB, or the indexer throws here inside finally.
             var results = new
             {
-                Timestamp = DateTime.Now,
-                URL = url,
-                Name = "V9 Settings_Configuration_AreaList_2024",
-                Href = url,
-                Pass = IsPageReady,
-                ResponseTime = Math.Round(diff1.TotalSeconds, 2),
-                StatusCode = 19011,
+                DateTime = DateTime.Now,
+                Url = url,
+                WebsiteName = "V9 Settings_Configuration_AreaList_2024",
+                MethodName = url,
+                TestResult = IsPageReady,
+                Duration = Math.Round(diff1.TotalSeconds, 2),
+                CompanyId = 19011,
                 LoadTime = this.driverUtil.PerformanceMetrics["LoadTime"],
                 TotalTransferredKB = this.driverUtil.PerformanceMetrics["TotalTransferredKB"],
                 TotalResourcesKB = this.driverUtil.PerformanceMetrics["TotalResourcesKB"],
-                Environment = "V9 Settings_Configuration_AreaList_2024"
+                WidgetName = "V9 Settings_Configuration_AreaList_2024"
             };
             pageTestResultLog.CreateLog(results);
 

@@ -55,7 +55,7 @@ namespace Selenium.V9DashboardWidget
 
         public void DashBoardReady()
         {
-            // The page under test. The same value is logged as URL and Href.
+            // The page under test. The same value is logged as Url and MethodName.
             string url = "https://v9.portal.example/v9/Configuration/DeviceList";
             Console.WriteLine(url);
             this._webDriver = driverUtil.getDriverAndSetUrl(url);
@@ -122,7 +122,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // Runs on success and on timeout alike. For example, 3.456 s is rounded to 3.46
-                // for ResponseTime.
+                // for Duration.
                 TimeSpan diff1 = DateTime.Now - temp;
                 string resultanTime = string.Format("{0:0.00}", diff1.TotalSeconds);
             // Check Performance
@@ -132,17 +132,17 @@ namespace Selenium.V9DashboardWidget
             // not return those keys.
             var results = new
             {
-                Timestamp = DateTime.Now,
-                URL = url,
-                Name = "V9 Settings Configuration DeviceList",
-                Href = url,
-                Pass = IsPageReady,
-                ResponseTime = Math.Round(diff1.TotalSeconds, 2),
-                StatusCode = 19011,
+                DateTime = DateTime.Now,
+                Url = url,
+                WebsiteName = "V9 Settings Configuration DeviceList",
+                MethodName = url,
+                TestResult = IsPageReady,
+                Duration = Math.Round(diff1.TotalSeconds, 2),
+                CompanyId = 19011,
                 LoadTime = this.driverUtil.PerformanceMetrics["LoadTime"],
                 TotalTransferredKB = this.driverUtil.PerformanceMetrics["TotalTransferredKB"],
                 TotalResourcesKB = this.driverUtil.PerformanceMetrics["TotalResourcesKB"],
-                Environment = "V9 Settings Configuration DeviceList"
+                WidgetName = "V9 Settings Configuration DeviceList"
             };
             pageTestResultLog.CreateLog(results);
 

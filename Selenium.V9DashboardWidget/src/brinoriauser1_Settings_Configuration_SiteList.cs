@@ -55,7 +55,7 @@ namespace Selenium.V9DashboardWidget
 
         public void DashBoardReady()
         {
-            // The measured page. It is logged under both URL and Href.
+            // The measured page. It is logged under both Url and MethodName.
             string url = "https://v9.portal.example/v9/Configuration/SiteList";
             Console.WriteLine(url);
             this._webDriver = driverUtil.getDriverAndSetUrl(url);
@@ -131,17 +131,17 @@ namespace Selenium.V9DashboardWidget
             // All three metric keys must exist in PerformanceMetrics, or this block throws.
             var results = new
             {
-                Timestamp = DateTime.Now,
-                URL = url,
-                Name = "V9 Settings Configuration SiteList",
-                Href = url,
-                Pass = IsPageReady,
-                ResponseTime = Math.Round(diff1.TotalSeconds, 2),
-                StatusCode = 19011,
+                DateTime = DateTime.Now,
+                Url = url,
+                WebsiteName = "V9 Settings Configuration SiteList",
+                MethodName = url,
+                TestResult = IsPageReady,
+                Duration = Math.Round(diff1.TotalSeconds, 2),
+                CompanyId = 19011,
                 LoadTime = this.driverUtil.PerformanceMetrics["LoadTime"],
                 TotalTransferredKB = this.driverUtil.PerformanceMetrics["TotalTransferredKB"],
                 TotalResourcesKB = this.driverUtil.PerformanceMetrics["TotalResourcesKB"],
-                Environment = "V9 Settings Configuration SiteList"
+                WidgetName = "V9 Settings Configuration SiteList"
             };
             pageTestResultLog.CreateLog(results);
 

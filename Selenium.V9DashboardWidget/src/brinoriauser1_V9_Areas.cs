@@ -55,8 +55,8 @@ namespace Selenium.V9DashboardWidget
 
         public void DashBoardReady()
         {
-            // This is the same AreaList URL as the Settings AreaList test. Only the logged Name
-            // and Environment differ.
+            // This is the same AreaList URL as the Settings AreaList test. Only the logged
+            // WebsiteName and WidgetName differ.
             string url = "https://v9.portal.example/v9/Configuration/AreaList";
             Console.WriteLine(url);
             this._webDriver = driverUtil.getDriverAndSetUrl(url);
@@ -132,17 +132,17 @@ namespace Selenium.V9DashboardWidget
             // The metrics must include LoadTime, TotalTransferredKB and TotalResourcesKB.
             var results = new
             {
-                Timestamp = DateTime.Now,
-                URL = url,
-                Name = "[Contoso Hub] V9 Areas",
-                Href = url,
-                Pass = IsPageReady,
-                ResponseTime = Math.Round(diff1.TotalSeconds, 2),
-                StatusCode = 19011,
+                DateTime = DateTime.Now,
+                Url = url,
+                WebsiteName = "[Contoso Hub] V9 Areas",
+                MethodName = url,
+                TestResult = IsPageReady,
+                Duration = Math.Round(diff1.TotalSeconds, 2),
+                CompanyId = 19011,
                 LoadTime = this.driverUtil.PerformanceMetrics["LoadTime"],
                 TotalTransferredKB = this.driverUtil.PerformanceMetrics["TotalTransferredKB"],
                 TotalResourcesKB = this.driverUtil.PerformanceMetrics["TotalResourcesKB"],
-                Environment = "[Contoso Hub] V9 Areas"
+                WidgetName = "[Contoso Hub] V9 Areas"
             };
             pageTestResultLog.CreateLog(results);
 

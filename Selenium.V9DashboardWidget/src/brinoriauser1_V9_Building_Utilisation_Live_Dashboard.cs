@@ -55,7 +55,7 @@ namespace Selenium.V9DashboardWidget
         public void DashBoardReady()
         {
             // The dashboardId query value selects which dashboard is opened. The URL is logged
-            // under both URL and Href.
+            // under both Url and MethodName.
             string url = "https://v9.portal.example/v9/dashboard/Viewer?dashboardId=221i";
             Console.WriteLine(url);
             this._webDriver = driverUtil.getDriverAndSetUrl(url);
@@ -121,7 +121,7 @@ namespace Selenium.V9DashboardWidget
             }
             finally
             {
-                // Executes even after a timeout. For example, 61.239 s is logged as ResponseTime
+                // Executes even after a timeout. For example, 61.239 s is logged as Duration
                 // 61.24.
                 TimeSpan diff1 = DateTime.Now - temp;
                 string resultanTime = string.Format("{0:0.00}", diff1.TotalSeconds);
@@ -131,17 +131,17 @@ namespace Selenium.V9DashboardWidget
             // This read throws if any of the three metric keys is missing.
             var results = new
             {
-                Timestamp = DateTime.Now,
-                URL = url,
-                Name = "[Contoso Hub] V9 Building Utilisation Live Dashboard",
-                Href = url,
-                Pass = IsPageReady,
-                ResponseTime = Math.Round(diff1.TotalSeconds, 2),
-                StatusCode = 19011,
+                DateTime = DateTime.Now,
+                Url = url,
+                WebsiteName = "[Contoso Hub] V9 Building Utilisation Live Dashboard",
+                MethodName = url,
+                TestResult = IsPageReady,
+                Duration = Math.Round(diff1.TotalSeconds, 2),
+                CompanyId = 19011,
                 LoadTime = this.driverUtil.PerformanceMetrics["LoadTime"],
                 TotalTransferredKB = this.driverUtil.PerformanceMetrics["TotalTransferredKB"],
                 TotalResourcesKB = this.driverUtil.PerformanceMetrics["TotalResourcesKB"],
-                Environment = "[Contoso Hub] V9 Building Utilisation Live Dashboard"
+                WidgetName = "[Contoso Hub] V9 Building Utilisation Live Dashboard"
             };
             pageTestResultLog.CreateLog(results);
 

@@ -165,7 +165,7 @@ namespace Selenium.V9DashboardWidget
             }
             catch (WebDriverTimeoutException)
             {
-                // A timeout here leaves isSuccess false, so the logged IsSuccess reflects the
+                // A timeout here leaves isSuccess false, so the logged TestResult reflects the
                 // failure.
                 Console.WriteLine("Element not found or a timeout occurred");
 
@@ -188,17 +188,17 @@ namespace Selenium.V9DashboardWidget
                 // Log the test result
                 var items = new
                 {
-                    RunDate = DateTime.Now,
-                    PageUnderTest = url,
-                    PageUnderTestTitle = "[Sample Tenant] V9 Building Utilisation Review Dashboard",
-                    TestUrl = url,
-                    IsSuccess = isSuccess,
-                    ExecutionTimeInSeconds = Math.Round(totalTime.TotalSeconds, 2),
-                    HostId = 19011,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[Sample Tenant] V9 Building Utilisation Review Dashboard",
+                    MethodName = url,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(totalTime.TotalSeconds, 2),
+                    CompanyId = 19011,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    Title = "[Sample Tenant] V9 Building Utilisation Review Dashboard",
+                    WidgetName = "[Sample Tenant] V9 Building Utilisation Review Dashboard",
                 };
 
 

@@ -152,7 +152,7 @@ namespace Selenium.V9DashboardWidget
             }
             catch (WebDriverTimeoutException)
             {
-                // After a timeout isSuccess stays false, so IsSuccess is logged as false.
+                // After a timeout isSuccess stays false, so TestResult is logged as false.
                 Console.WriteLine("Element not found or a timeout occurred");
 
             }
@@ -174,17 +174,17 @@ namespace Selenium.V9DashboardWidget
                 // Log the test result
                 var items = new
                 {
-                    RunDate = DateTime.Now,
-                    PageUnderTest = url,
-                    PageUnderTestTitle = "[Sample Tenant] V9 Company Settings",
-                    TestUrl = url,
-                    IsSuccess = isSuccess,
-                    ExecutionTimeInSeconds = Math.Round(totalTime.TotalSeconds, 2),
-                    HostId = 19011,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[Sample Tenant] V9 Company Settings",
+                    MethodName = url,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(totalTime.TotalSeconds, 2),
+                    CompanyId = 19011,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    Title = "[Sample Tenant] V9 Company Settings",
+                    WidgetName = "[Sample Tenant] V9 Company Settings",
                 };
 
 

@@ -166,17 +166,17 @@ namespace Selenium.V9DashboardWidget
                 // Log the test result
                 var items = new
                 {
-                    RunDate = DateTime.Now,
-                    PageUnderTest = url,
-                    PageUnderTestTitle = "[Sample Tenant] V9 Device Management",
-                    TestUrl = url,
-                    IsSuccess = isSuccess,
-                    ExecutionTimeInSeconds = Math.Round(totalTime.TotalSeconds, 2),
-                    HostId = 19011,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[Sample Tenant] V9 Device Management",
+                    MethodName = url,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(totalTime.TotalSeconds, 2),
+                    CompanyId = 19011,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    Title = "[Sample Tenant] V9 Device Management",
+                    WidgetName = "[Sample Tenant] V9 Device Management",
                 };
 
 

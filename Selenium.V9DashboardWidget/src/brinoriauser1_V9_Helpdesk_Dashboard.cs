@@ -90,7 +90,7 @@ namespace Selenium.V9DashboardWidget
             // Record the start time before waiting for elements
 
             DateTime startTime = DateTime.Now;
-            // Stays false unless the inner wait completes, and is written to the log as IsSuccess.
+            // Stays false unless the inner wait completes, and is written to the log as TestResult.
             bool _val = false;
             try
             {
@@ -170,9 +170,9 @@ namespace Selenium.V9DashboardWidget
                 var perforemanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = perforemanceMetrics;
 
-                // Runs in finally, so a timed-out load is still logged, with IsSuccess false.
-                // ResponseTimeSeconds is rounded to two places.
-                var logPerformanceMetrics = new { CreatedDateTime = DateTime.Now, PageUrl = _baseUrl, PageName = "[BrinoRia] V9 Helpdesk Dashboard", RequestUrl = _baseUrl, IsSuccess = _val, ResponseTimeSeconds = Math.Round(elapsedTime.TotalSeconds, 2), ProjectId = 19011, LoadTime = perforemanceMetrics["LoadTime"], TotalTransferredKB = perforemanceMetrics["TotalTransferredKB"], TotalResourcesKB = perforemanceMetrics["TotalResourcesKB"], Remark = "[BrinoRia] V9 Helpdesk Dashboard" };
+                // Runs in finally, so a timed-out load is still logged, with TestResult false.
+                // Duration is rounded to two places.
+                var logPerformanceMetrics = new { DateTime = DateTime.Now, Url = _baseUrl, WebsiteName = "[BrinoRia] V9 Helpdesk Dashboard", MethodName = _baseUrl, TestResult = _val, Duration = Math.Round(elapsedTime.TotalSeconds, 2), CompanyId = 19011, LoadTime = perforemanceMetrics["LoadTime"], TotalTransferredKB = perforemanceMetrics["TotalTransferredKB"], TotalResourcesKB = perforemanceMetrics["TotalResourcesKB"], WidgetName = "[BrinoRia] V9 Helpdesk Dashboard" };
 
                 pageTestResultLog.CreateLog(logPerformanceMetrics);
 

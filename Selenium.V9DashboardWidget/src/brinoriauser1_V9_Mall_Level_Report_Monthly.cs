@@ -73,7 +73,7 @@ namespace Selenium.V9DashboardWidget
 
         /// <summary>
         /// Only valid after a successful sign-in in the same browser, since the report URL is
-        /// opened directly. The clock starts after GoToUrl returns, so LoadTime covers only the
+        /// opened directly. The clock starts after GoToUrl returns, so Duration covers only the
         /// AJAX wait, not the navigation.
         /// </summary>
         public void DashBoardReady()
@@ -158,7 +158,7 @@ namespace Selenium.V9DashboardWidget
                 // Get performance metrics
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
                 // The finally block runs whether the waits passed or timed out, so a log entry is
-                // written on every run. Match carries the wait outcome at this point.
+                // written on every run. TestResult carries the wait outcome at this point.
                 driverUtil.PerformanceMetrics = performanceMetrics;
 
                 // Perf fields read the keys LoadTime, TotalTransferredKB and TotalResourcesKB;
@@ -166,17 +166,17 @@ namespace Selenium.V9DashboardWidget
                 // CreateLog.
                 var pageTestCreditReq = new
                 {
-                    Datetime = DateTime.Now,
-                    PageUrl = url,
-                    PageName = "[BrinoRia] V9 Store Sales Report (Monthly)",
-                    PageElement = url,
-                    Match = isSuccess,
-                    LoadTime = Math.Round(elapsedTime.TotalSeconds, 2),
-                    Element_id = 19011,
-                    Perf_TLoad = performanceMetrics["LoadTime"],
-                    Perf_TransferSize = performanceMetrics["TotalTransferredKB"],
-                    Perf_TransResource = performanceMetrics["TotalResourcesKB"],
-                    PerfAssert = "[BrinoRia] V9 Store Sales Report (Monthly)"
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[BrinoRia] V9 Store Sales Report (Monthly)",
+                    MethodName = url,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 19011,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "[BrinoRia] V9 Store Sales Report (Monthly)"
                 };
                 pageTestResultLog.CreateLog(pageTestCreditReq);
             }

@@ -68,7 +68,7 @@ namespace Selenium.V9DashboardWidget
 
         /// <summary>
         /// Only valid after a successful sign-in in the same browser. The clock starts after
-        /// GoToUrl returns, so LoadTime covers only the AJAX wait.
+        /// GoToUrl returns, so Duration covers only the AJAX wait.
         /// </summary>
         public void DashBoardReady()
         {
@@ -150,24 +150,24 @@ namespace Selenium.V9DashboardWidget
                 // Get performance metrics
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
                 // The finally block runs on success and on timeout alike, so one log entry is
-                // written per run, with Match holding the wait outcome.
+                // written per run, with TestResult holding the wait outcome.
                 driverUtil.PerformanceMetrics = performanceMetrics;
 
                 // The three performanceMetrics keys must exist, or the indexer throws before
                 // CreateLog.
                 var pageTestCreditReq = new
                 {
-                    Datetime = DateTime.Now,
-                    PageUrl = url,
-                    PageName = "[BrinoRia] V9 Store Sales Report (Weekly)",
-                    PageElement = url,
-                    Match = isSuccess,
-                    LoadTime = Math.Round(elapsedTime.TotalSeconds, 2),
-                    Element_id = 19011,
-                    Perf_TLoad = performanceMetrics["LoadTime"],
-                    Perf_TransferSize = performanceMetrics["TotalTransferredKB"],
-                    Perf_TransResource = performanceMetrics["TotalResourcesKB"],
-                    PerfAssert = "[BrinoRia] V9 Store Sales Report (Weekly)"
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "[BrinoRia] V9 Store Sales Report (Weekly)",
+                    MethodName = url,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                    CompanyId = 19011,
+                    LoadTime = performanceMetrics["LoadTime"],
+                    TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                    TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                    WidgetName = "[BrinoRia] V9 Store Sales Report (Weekly)"
                 };
                 pageTestResultLog.CreateLog(pageTestCreditReq);
             }

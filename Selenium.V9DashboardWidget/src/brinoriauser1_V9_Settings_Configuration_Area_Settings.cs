@@ -63,7 +63,7 @@ namespace Selenium.V9DashboardWidget
         }
 
         /// <summary>
-        /// Requires a signed-in browser. The three log entries share PageUrl because the tabs
+        /// Requires a signed-in browser. The three log entries share Url because the tabs
         /// switch inside the same page.
         /// </summary>
         public void DashBoardReady()
@@ -150,17 +150,17 @@ namespace Selenium.V9DashboardWidget
 
                     var pageTestCreditReq = new
                     {
-                        Datetime = DateTime.Now,
-                        PageUrl = url,
-                        PageName = "V9 Configuration_AreaSettings > Area Info Tab",
-                        PageElement = url,
-                        Match = isSuccess,
-                        LoadTime = Math.Round(elapsedTime.TotalSeconds, 2),
-                        Element_id = 19011,
-                        Perf_TLoad = performanceMetrics["LoadTime"],
-                        Perf_TransferSize = performanceMetrics["TotalTransferredKB"],
-                        Perf_TransResource = performanceMetrics["TotalResourcesKB"],
-                        PerfAssert = "V9 Configuration_AreaSettings > Area Info Tab"
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_AreaSettings > Area Info Tab",
+                        MethodName = url,
+                        TestResult = isSuccess,
+                        Duration = Math.Round(elapsedTime.TotalSeconds, 2),
+                        CompanyId = 19011,
+                        LoadTime = performanceMetrics["LoadTime"],
+                        TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
+                        TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_AreaSettings > Area Info Tab"
                     };
                     // The Area Info entry is written before any tab is clicked, so its metrics
                     // reflect only the initial page.
@@ -198,8 +198,8 @@ namespace Selenium.V9DashboardWidget
 
                     try
                     {
-                        // If this wait times out, isSuccess is set to false, so the Dataset Match
-                        // is this step's own result.
+                        // If this wait times out, isSuccess is set to false, so the Dataset
+                        // TestResult is this step's own result.
                         WebDriverWait wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
                         wait.Until(driver =>
                         {
@@ -234,17 +234,17 @@ namespace Selenium.V9DashboardWidget
 
                     var pageTestCreditReq2 = new
                     {
-                        Datetime = DateTime.Now,
-                        PageUrl = url,
-                        PageName = "V9 Configuration_AreaSettings > Dataset Tab",
-                        PageElement = url,
-                        Match = isSuccess,
-                        LoadTime = Math.Round(elapsedTime2.TotalSeconds, 2),
-                        Element_id = 19011,
-                        Perf_TLoad = performanceMetrics2["LoadTime"],
-                        Perf_TransferSize = performanceMetrics2["TotalTransferredKB"],
-                        Perf_TransResource = performanceMetrics2["TotalResourcesKB"],
-                        PerfAssert = "V9 Configuration_AreaSettings > Dataset Tab"
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_AreaSettings > Dataset Tab",
+                        MethodName = url,
+                        TestResult = isSuccess,
+                        Duration = Math.Round(elapsedTime2.TotalSeconds, 2),
+                        CompanyId = 19011,
+                        LoadTime = performanceMetrics2["LoadTime"],
+                        TotalTransferredKB = performanceMetrics2["TotalTransferredKB"],
+                        TotalResourcesKB = performanceMetrics2["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_AreaSettings > Dataset Tab"
                     };
                     pageTestResultLog.CreateLog(pageTestCreditReq2);
 
@@ -278,7 +278,7 @@ namespace Selenium.V9DashboardWidget
 
                     try
                     {
-                        // On timeout, isSuccess is set to false for this entry's Match.
+                        // On timeout, isSuccess is set to false for this entry's TestResult.
                         WebDriverWait wait = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(30));
                         wait.Until(driver =>
                         {
@@ -313,17 +313,17 @@ namespace Selenium.V9DashboardWidget
 
                     var pageTestCreditReq3 = new
                     {
-                        Datetime = DateTime.Now,
-                        PageUrl = url,
-                        PageName = "V9 Configuration_AreaSettings > Operating Hours Tab",
-                        PageElement = url,
-                        Match = isSuccess,
-                        LoadTime = Math.Round(elapsedTime3.TotalSeconds, 2),
-                        Element_id = 19011,
-                        Perf_TLoad = performanceMetrics3["LoadTime"],
-                        Perf_TransferSize = performanceMetrics3["TotalTransferredKB"],
-                        Perf_TransResource = performanceMetrics3["TotalResourcesKB"],
-                        PerfAssert = "V9 Configuration_AreaSettings > Operating Hours Tab"
+                        DateTime = DateTime.Now,
+                        Url = url,
+                        WebsiteName = "V9 Configuration_AreaSettings > Operating Hours Tab",
+                        MethodName = url,
+                        TestResult = isSuccess,
+                        Duration = Math.Round(elapsedTime3.TotalSeconds, 2),
+                        CompanyId = 19011,
+                        LoadTime = performanceMetrics3["LoadTime"],
+                        TotalTransferredKB = performanceMetrics3["TotalTransferredKB"],
+                        TotalResourcesKB = performanceMetrics3["TotalResourcesKB"],
+                        WidgetName = "V9 Configuration_AreaSettings > Operating Hours Tab"
                     };
                     pageTestResultLog.CreateLog(pageTestCreditReq3);
                 }

@@ -147,17 +147,17 @@ namespace Selenium.V9DashboardWidget
 
                 var data = new
                 {
-                    Time = DateTime.Now,
-                    URL = _webUrl,
-                    PageTitle = "[BrinoRia] V9 Site",
-                    RequestUrl = _webUrl,
-                    Status = Status,
-                    TimeTakenInSeconds = Math.Round(afterCompletePageLoad.TotalSeconds, 2),
-                    LoadTime = 19011,
-                    LoadTime2 = PerformanceMetrics["LoadTime"],
+                    DateTime = DateTime.Now,
+                    Url = _webUrl,
+                    WebsiteName = "[BrinoRia] V9 Site",
+                    MethodName = _webUrl,
+                    TestResult = Status,
+                    Duration = Math.Round(afterCompletePageLoad.TotalSeconds, 2),
+                    CompanyId = 19011,
+                    LoadTime = PerformanceMetrics["LoadTime"],
                     TotalTransferredKB = PerformanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = PerformanceMetrics["TotalResourcesKB"],
-                    AddOn = "[BrinoRia] V9 Site",
+                    WidgetName = "[BrinoRia] V9 Site",
                 };
 
                 pageTestResultLog.CreateLog(data);
@@ -167,7 +167,7 @@ namespace Selenium.V9DashboardWidget
                 // DOMContentLoadedTime and TotalRequests.
                 var apiLog = new ServiceHealthCheckLog[]
                 {
-                   new ServiceHealthCheckLog(){Id = Guid.Parse("08dcfa3e-95b7-4db9-8212-7a8c16e8e035"), CreatedUtcDateTime = DateTime.UtcNow, HealthCheckType = "LoadTime", CurrentValue = data.LoadTime2.ToString(), TotalValue = "" },
+                   new ServiceHealthCheckLog(){Id = Guid.Parse("08dcfa3e-95b7-4db9-8212-7a8c16e8e035"), CreatedUtcDateTime = DateTime.UtcNow, HealthCheckType = "LoadTime", CurrentValue = data.LoadTime.ToString(), TotalValue = "" },
                    new ServiceHealthCheckLog(){Id = Guid.Parse("08dcfa3e-95b7-4db9-8212-7a8c16e8e035"), CreatedUtcDateTime = DateTime.UtcNow, HealthCheckType = "TotalTransferredKB", CurrentValue = data.TotalTransferredKB.ToString(), TotalValue = "" },
 
                    new ServiceHealthCheckLog(){Id = Guid.Parse("08dcfa3e-95b7-4db9-8212-7a8c16e8e035"), CreatedUtcDateTime = DateTime.UtcNow, HealthCheckType = "TotalResourcesKB", CurrentValue = data.TotalResourcesKB.ToString(), TotalValue = "" },

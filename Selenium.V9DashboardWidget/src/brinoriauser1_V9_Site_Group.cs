@@ -82,7 +82,7 @@ namespace Selenium.V9DashboardWidget
 
             _webDriver.Navigate().GoToUrl(DashBoardUrl);
 
-            // The timer starts after GoToUrl returns, so LoadingTime covers only the wait for
+            // The timer starts after GoToUrl returns, so Duration covers only the wait for
             // background requests, not the initial document load.
             var performanceTimeStart = DateTime.Now;
 
@@ -165,21 +165,21 @@ namespace Selenium.V9DashboardWidget
                 // run.
                 driverUtil.PerformanceMetrics = performanceMetrics;
 
-                // Written even when the waits timed out, with IsSuccess carrying the outcome of
+                // Written even when the waits timed out, with TestResult carrying the outcome of
                 // the waits.
                 var log = new
                 {
-                    CreatedDateTime = DateTime.Now,
-                    PageUrl = DashBoardUrl,
-                    PageName = "[BrinoRia] V9 Site Group",
-                    RequestUrl = DashBoardUrl,
-                    IsSuccess = isSuccess,
-                    LoadingTime = Math.Round(loadTime.TotalSeconds, 2),
-                    DashboardId = 19011,
+                    DateTime = DateTime.Now,
+                    Url = DashBoardUrl,
+                    WebsiteName = "[BrinoRia] V9 Site Group",
+                    MethodName = DashBoardUrl,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(loadTime.TotalSeconds, 2),
+                    CompanyId = 19011,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    Remarks = "[BrinoRia] V9 Site Group"
+                    WidgetName = "[BrinoRia] V9 Site Group"
                 };
 
                 // Written before the health-check calls, so a failing call does not lose the

@@ -154,21 +154,21 @@ namespace Selenium.V9DashboardWidget
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
 
-                // Written on both success and timeout, with IsSuccess holding the outcome of the
+                // Written on both success and timeout, with TestResult holding the outcome of the
                 // waits.
                 var log = new
                 {
-                    CreatedDateTime = DateTime.Now,
-                    PageUrl = DashBoardUrl,
-                    PageName = "V9 SupportTicket_TicketList",
-                    RequestUrl = DashBoardUrl,
-                    IsSuccess = isSuccess,
-                    LoadingTime = Math.Round(loadTime.TotalSeconds, 2),
-                    DashboardId = 19011,
+                    DateTime = DateTime.Now,
+                    Url = DashBoardUrl,
+                    WebsiteName = "V9 SupportTicket_TicketList",
+                    MethodName = DashBoardUrl,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(loadTime.TotalSeconds, 2),
+                    CompanyId = 19011,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
-                    Remarks = "V9 SupportTicket_TicketList"
+                    WidgetName = "V9 SupportTicket_TicketList"
                 };
 
                 pageTestResultLog.CreateLog(log);

@@ -163,17 +163,17 @@ namespace Selenium.V9DashboardWidget
                 // Log the test result
                 var items = new
                 {
-                    RunDate = DateTime.Now,
-                    PageUnderTest = url,
-                    PageUnderTestTitle = "V9 All Dashboard",
-                    TestUrl = url,
-                    IsSuccess = isSuccess,
-                    ExecutionTimeInSeconds = Math.Round(totalTime.TotalSeconds, 2),
-                    HostId = 19011,
+                    DateTime = DateTime.Now,
+                    Url = url,
+                    WebsiteName = "V9 All Dashboard",
+                    MethodName = url,
+                    TestResult = isSuccess,
+                    Duration = Math.Round(totalTime.TotalSeconds, 2),
+                    CompanyId = 19011,
                     LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
-                    Title = "V9 All Dashboard",
+                    WidgetName = "V9 All Dashboard",
                 };
 
 
