@@ -149,7 +149,7 @@ namespace Selenium.V9DashboardWidget
                     TestResult = isSuccess,
                     Duration = Math.Round(loadDuration.TotalSeconds, 2),
                     CompanyId = 17048,
-                    LoadTime = performanceMetrics["DOMContentLoadedTime"],
+                    LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],
                     TotalResourcesKB = performanceMetrics["TotalResourcesKB"],
                     WidgetName = "[VelraTor] V9 Area Footfall Report (Daily)",

@@ -130,8 +130,6 @@ namespace Selenium.V9DashboardWidget
                 string time = string.Format("{0:0.00}", sw_done.TotalSeconds);
                 var performanceMetrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = performanceMetrics;
-                // In this page's log row, time holds the DOMContentLoadedTime metric rather than
-                // the elapsed seconds measured above.
                 var LogType3 = new
                 {
                     DateTime = DateTime.Now,
@@ -139,7 +137,7 @@ namespace Selenium.V9DashboardWidget
                     WebsiteName = "[VelraTor] V9 Regional Monthly Reports",
                     MethodName = url,
                     TestResult = Status,
-                    Duration = performanceMetrics["DOMContentLoadedTime"],
+                    Duration = Math.Round(sw_done.TotalSeconds, 2),
                     CompanyId = 17048,
                     LoadTime = performanceMetrics["LoadTime"],
                     TotalTransferredKB = performanceMetrics["TotalTransferredKB"],

@@ -128,7 +128,7 @@ namespace Selenium.V9DashboardWidget {
                     TestResult = IsLoadTimeOk,
                     Duration = Math.Round(tTimeTaken.TotalSeconds, 2),
                     CompanyId = 17048,
-                    LoadTime = metrics["DOMContentLoadedTime"],
+                    LoadTime = metrics["LoadTime"],
                     TotalTransferredKB = metrics["TotalTransferredKB"],
                     TotalResourcesKB = metrics["TotalResourcesKB"],
                     WidgetName = "[VelraTor] V9 Regional Sales Monthly Reports"
