@@ -156,7 +156,7 @@ namespace Selenium.V9DashboardWidget
                     MethodName = metric["Url"],
                     TestResult = tileFound,
                     Duration = Math.Round(loadTime.TotalSeconds, 2),
-                    CompanyId = 1704819811,
+                    CompanyId = 17048,
                     LoadTime = metric["LoadTime"],
                     TotalTransferredKB = metric["TotalTransferredKB"],
                     TotalResourcesKB = metric["TotalResourcesKB"],
