@@ -134,8 +134,7 @@ namespace Selenium.V9DashboardWidget
                 var metrics = driverUtil.GetPerformanceMetrics();
                 driverUtil.PerformanceMetrics = metrics;
 
-                // The TestResult field takes the value result has at this point, before the assignment
-                // after CreateLog.
+                // The TestResult field takes the value result has at this point.
                 var PageResult = new
                 {
                     DateTime = DateTime.Now,

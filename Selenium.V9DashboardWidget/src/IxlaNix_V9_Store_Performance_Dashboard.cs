@@ -180,7 +180,7 @@ namespace Selenium.V9DashboardWidget
                 };
 
 
-                // TestResult is captured here, before the flag is reassigned below.
+                // TestResult is captured here, as the waits left the flag.
                 pageTestResultLog.CreateLog(Rs_PageTests);
 
             }

@@ -165,7 +165,7 @@ namespace Selenium.V9DashboardWidget
                     WidgetName = "[LorlaDor] Retail Queue Management Integration Definition"
                 };
 
-                // TestResult is captured here, before the flag is reassigned further down.
+                // TestResult is captured here, as the waits left the flag.
                 pageTestResultLog.CreateLog(Rs_PageTests);
 
                 //to V9 Service Health Check

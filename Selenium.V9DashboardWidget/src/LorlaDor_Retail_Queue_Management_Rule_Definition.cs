@@ -160,8 +160,7 @@ namespace Selenium.V9DashboardWidget
                     WidgetName = "[LorlaDor] Retail Queue Management Rule Definition"
                 };
 
-                // The log row takes TestResult from the waits, because the flag is only reassigned
-                // afterwards.
+                // The log row takes TestResult from the waits.
                 pageTestResultLog.CreateLog(Rs_PageTests);
 
                 //to V9 Service Health Check

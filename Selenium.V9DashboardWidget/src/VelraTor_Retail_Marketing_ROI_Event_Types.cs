@@ -163,8 +163,7 @@ namespace Selenium.V9DashboardWidget
                     WidgetName = "[VelraTor] V9 Retail Marketing ROI Event Types"
                 };
 
-                // TestResult here keeps the value set by the waits, because pageTest is changed only
-                // after this row is written.
+                // TestResult here keeps the value set by the waits.
                 pageTestResultLog.CreateLog(logValue);
                 ServiceHealthCheckLog[] logValues = {
                         new ServiceHealthCheckLog {

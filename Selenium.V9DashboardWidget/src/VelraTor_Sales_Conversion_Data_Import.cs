@@ -161,8 +161,7 @@ namespace Selenium.V9DashboardWidget
                     WidgetName = "[VelraTor] Sales Conversion Data Import"
                 };
 
-                // The log row carries the wait outcome in TestResult before pageTest is changed
-                // further down.
+                // The log row carries the wait outcome in TestResult.
                 pageTestResultLog.CreateLog(logValue);
                 ServiceHealthCheckLog[] logValues = {
                         new ServiceHealthCheckLog {

@@ -163,8 +163,7 @@ namespace Selenium.V9DashboardWidget
                     WidgetName = "[VelraTor] Sales Conversion Store Sales Dashboard"
                 };
 
-                // TestResult records the wait result, since pageTest is changed only after this row
-                // is written.
+                // TestResult records the wait result.
                 pageTestResultLog.CreateLog(logValue);
                 ServiceHealthCheckLog[] logValues = {
                         new ServiceHealthCheckLog {

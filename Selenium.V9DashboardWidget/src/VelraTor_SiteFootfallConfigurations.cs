@@ -150,7 +150,7 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = performanceMetrics;
 
                 var CommandType = "[VelraTor] V9 Apps Site Footfall Configurations";
-                // TestResult is logged here before isPASS changes later in this block.
+                // TestResult is logged here as the waits left isPASS.
                 pageTestResultLog.CreateLog(new {
                     DateTime = DateTime.Now,
                     Url = url,

@@ -150,8 +150,7 @@ namespace Selenium.V9DashboardWidget
                 driverUtil.PerformanceMetrics = performanceMetrics;
 
                 var CommandType = "[VelraTor] Site Daily Report";
-                // TestResult records the outcome of the waits before isPASS is reassigned later in
-                // this block.
+                // TestResult records the outcome of the waits.
                 pageTestResultLog.CreateLog(new {
                     DateTime = DateTime.Now,
                     Url = url,

@@ -164,8 +164,7 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> performanceData = this.driverUtil.GetPerformanceMetrics();
                 this.driverUtil.PerformanceMetrics = performanceData;
 
-                // This must run before the flag is reassigned below, because TestResult captures
-                // the wait outcome at this point.
+                // TestResult captures the wait outcome at this point.
                 this.pageTestResultLog.CreateLog(new
                 {
                     DateTime = DateTime.Now,

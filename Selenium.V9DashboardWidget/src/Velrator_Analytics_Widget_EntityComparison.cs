@@ -162,8 +162,7 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> performanceData = this.driverUtil.GetPerformanceMetrics();
                 this.driverUtil.PerformanceMetrics = performanceData;
 
-                // Must come before the flag reassignment below, because TestResult records the
-                // wait outcome as it stands here.
+                // TestResult records the wait outcome as it stands here.
                 this.pageTestResultLog.CreateLog(new
                 {
                     DateTime = DateTime.Now,

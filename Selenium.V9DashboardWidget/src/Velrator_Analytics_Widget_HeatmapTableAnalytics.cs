@@ -161,8 +161,7 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> performanceData = this.driverUtil.GetPerformanceMetrics();
                 this.driverUtil.PerformanceMetrics = performanceData;
 
-                // Keep this before the flag is reassigned below, because TestResult reads the flag
-                // at this point.
+                // TestResult reads the flag at this point.
                 this.pageTestResultLog.CreateLog(new
                 {
                     DateTime = DateTime.Now,

@@ -160,8 +160,7 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> performanceData = this.driverUtil.GetPerformanceMetrics();
                 this.driverUtil.PerformanceMetrics = performanceData;
 
-                // Must run before the flag is reassigned below, because TestResult records the
-                // wait result as it stands here.
+                // TestResult records the wait result as it stands here.
                 this.pageTestResultLog.CreateLog(new
                 {
                     DateTime = DateTime.Now,

@@ -161,8 +161,7 @@ namespace Selenium.V9DashboardWidget
                 Dictionary<string, object> performanceData = this.driverUtil.GetPerformanceMetrics();
                 this.driverUtil.PerformanceMetrics = performanceData;
 
-                // Must precede the flag reassignment below, because TestResult captures the wait
-                // outcome at this point.
+                // TestResult captures the wait outcome at this point.
                 this.pageTestResultLog.CreateLog(new
                 {
                     DateTime = DateTime.Now,
