@@ -104,6 +104,12 @@ namespace Selenium.V9DashboardWidget.Tests
             using (var context = new PageTestDbContext())
             {
                 Assert.That(context.PageTestResults.Count(), Is.EqualTo(1));
+                // The fixture's record fills the row's columns, not only the metrics.
+                var row = context.PageTestResults.First();
+                Assert.That(row.Url, Is.Not.Null.And.Not.Empty);
+                Assert.That(row.WebsiteName, Is.Not.Null.And.Not.Empty);
+                Assert.That(row.TestResult, Is.EqualTo(outcome == null));
+                Assert.That(row.Duration, Is.GreaterThan(0));
             }
             var entries = ResultsAndHealthTests.HealthEntries().Where(e => e.Id == healthId && e.CreatedUtcDateTime >= start);
             Assert.That(entries.Count(), Is.EqualTo(healthEntries));
