@@ -87,6 +87,7 @@ namespace Selenium.V9DashboardWidget
             // background-request waits, not the navigation.
             DateTime startDt = DateTime.Now;
             bool pageload_success = false;
+            bool allPassed = true;
 
             try
             {
@@ -185,6 +186,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_CompanySettings > Settings Tab"
                     };
                     pageTestResultLog.CreateLog(testResult);
+                    allPassed &= pageload_success;
 
                     //CLick next page
                     DateTime loadStartDateTime = DateTime.Now;
@@ -265,6 +267,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_CompanySettings > Billing Tab"
                     };
                     pageTestResultLog.CreateLog(testResult3);
+                    allPassed &= pageload_success;
 
                     //CLick next page
                     DateTime loadStartDateTime4 = DateTime.Now;
@@ -338,6 +341,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_CompanySettings > Report Configuration Tab"
                     };
                     pageTestResultLog.CreateLog(testResult4);
+                    allPassed &= pageload_success;
 
 
                     //CLick next page
@@ -412,6 +416,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_CompanySettings > Email Server Tab"
                     };
                     pageTestResultLog.CreateLog(testResult5);
+                    allPassed &= pageload_success;
 
                     //CLick next page
                     DateTime loadStartDateTime6 = DateTime.Now;
@@ -484,6 +489,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_CompanySettings > Data Tab"
                     };
                     pageTestResultLog.CreateLog(testResult6);
+                    allPassed &= pageload_success;
                 }
 
                 catch (Exception ex)
@@ -491,6 +497,7 @@ namespace Selenium.V9DashboardWidget
                     Console.WriteLine(ex.Message);
                     pageload_success = false;
                 }
+                pageload_success = pageload_success && allPassed;
             }
             // Passes only when pageload_success is still true here.
             if (pageload_success == true)
@@ -570,6 +577,7 @@ namespace Selenium.V9DashboardWidget
             DateTime startDt = DateTime.Now;
             // Set to true once requests go idle, and logged as TestResult in both records below.
             bool pageload_success = false;
+            bool allPassed = true;
 
             try
             {
@@ -659,6 +667,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_CompanySettings > Billing Info > Transaction Tab"
                     };
                     pageTestResultLog.CreateLog(testResult);
+                    allPassed &= pageload_success;
 
                     //CLick next page
                     DateTime loadStartDateTime = DateTime.Now;
@@ -736,6 +745,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_CompanySettings > Billing Info > Settings Tab"
                     };
                     pageTestResultLog.CreateLog(testResult3);
+                    allPassed &= pageload_success;
                     
                 }
 
@@ -743,6 +753,7 @@ namespace Selenium.V9DashboardWidget
                 {
                     pageload_success = false;
                 }
+                pageload_success = pageload_success && allPassed;
             }
             if (pageload_success == true)
                 Assert.Pass();

@@ -105,6 +105,7 @@ namespace Selenium.V9DashboardWidget
             DateTime startTime = DateTime.Now;
 
             bool pageReady = false;
+            bool allPassed = true;
             try
             {
 
@@ -200,6 +201,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(ResultObject);
+                    allPassed &= pageReady;
 
                     // Timing for the Technical tab starts before waiting for the tab to appear, so
                     // its Duration includes that wait as well as the click and the AJAX
@@ -287,6 +289,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(ResultObject2);
+                    allPassed &= pageReady;
 
                     DateTime newstartTime2 = DateTime.Now;
 
@@ -364,6 +367,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(ResultObject3);
+                    allPassed &= pageReady;
 
 
                 }
@@ -372,6 +376,7 @@ namespace Selenium.V9DashboardWidget
                 {
                     pageReady = false;
                 }
+                pageReady = pageReady && allPassed;
 
             }
 

@@ -94,6 +94,7 @@ namespace Selenium.V9DashboardWidget
             DateTime beforeStartPageLoad = DateTime.Now;
 
             bool Status = false;
+            bool allPassed = true;
 
             try
             {
@@ -192,6 +193,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(data);
+                    allPassed &= Status;
 
                     // Each tab's clock starts before its tab is located, so the logged time covers
                     // finding the tab, the click and the wait for requests.
@@ -280,6 +282,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(data2);
+                    allPassed &= Status;
 
 
 
@@ -356,6 +359,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(data3);
+                    allPassed &= Status;
 
 
 
@@ -431,6 +435,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(data4);
+                    allPassed &= Status;
 
 
 
@@ -505,6 +510,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(data5);
+                    allPassed &= Status;
 
 
                     DateTime beforeStartPage5Load = DateTime.Now;
@@ -581,12 +587,14 @@ namespace Selenium.V9DashboardWidget
                     // Last record of the sequence. After it, the try block finishes and control
                     // leaves the finally.
                     pageTestResultLog.CreateLog(data6);
+                    allPassed &= Status;
 
                 }
                 catch
                 {
                     Status = false;
                 }
+                Status = Status && allPassed;
             }
 
             // Assert.Pass and Assert.Fail both end the test by throwing, so nothing placed after

@@ -87,6 +87,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(url);
             _webDriver.Navigate().GoToUrl(url);
             Boolean hasPageLoaded = false;
+            bool allPassed = true;
 
 
             // Timing starts after navigation is requested, so the first logged Duration covers
@@ -202,6 +203,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(result);
+                    allPassed &= hasPageLoaded;
 
                     // Timing for the Dataset tab starts before waiting for its header, so the wait
                     // is counted in its Duration.
@@ -287,6 +289,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(result101);
+                    allPassed &= hasPageLoaded;
 
 
 
@@ -366,11 +369,13 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(result102);
+                    allPassed &= hasPageLoaded;
                 }
                 catch
                 {
                     hasPageLoaded = false;
                 }
+                hasPageLoaded = hasPageLoaded && allPassed;
 
             }
 

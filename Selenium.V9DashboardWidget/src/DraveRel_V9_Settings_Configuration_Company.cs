@@ -80,6 +80,7 @@ namespace Selenium.V9DashboardWidget
             _webDriver = driverUtil.getDriverAndSetUrl(url);
             _webDriver.Navigate().GoToUrl(url);
             Boolean hasPageLoaded = false;
+            bool allPassed = true;
 
 
             // Covers navigation plus both idle waits for the first tab's Duration.
@@ -195,6 +196,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(result);
+                    allPassed &= hasPageLoaded;
 
                     // Billing timing includes waiting for the header, the click, and the idle
                     // wait.
@@ -281,6 +283,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(result101);
+                    allPassed &= hasPageLoaded;
 
 
 
@@ -361,6 +364,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(result102);
+                    allPassed &= hasPageLoaded;
 
                     DateTime startTime103 = DateTime.Now;
                     // Email Server follows the same wait-click-idle-log pattern; the order matches
@@ -438,6 +442,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(result103);
+                    allPassed &= hasPageLoaded;
 
                     DateTime startTime104 = DateTime.Now;
                     // text()='Data' matches only a label exactly equal to "Data", so tabs whose
@@ -517,11 +522,13 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(result104);
+                    allPassed &= hasPageLoaded;
                 }
                 catch
                 {
                     hasPageLoaded = false;
                 }
+                hasPageLoaded = hasPageLoaded && allPassed;
 
             }
 

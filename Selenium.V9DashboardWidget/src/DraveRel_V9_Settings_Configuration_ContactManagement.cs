@@ -83,6 +83,7 @@ namespace Selenium.V9DashboardWidget
             // background requests only.
             var start_time_load = DateTime.Now;
             var _IsSuccess = false;
+            bool allPassed = true;
 
             try
             {
@@ -179,6 +180,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_ContactManagement > Admin Tab"
                     };
                     pageTestResultLog.CreateLog(paramerter_load);
+                    allPassed &= _IsSuccess;
 
                     // Technical timing includes the wait for the tab to appear, the click, and the
                     // wait for requests to finish.
@@ -255,6 +257,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_ContactManagement > Technical Tab"
                     };
                     pageTestResultLog.CreateLog(paramertertab2);
+                    allPassed &= _IsSuccess;
 
                     // Same sequence for the Data tab, with its own start time, so the Data
                     // duration does not include the time spent on the Technical tab.
@@ -325,11 +328,13 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_ContactManagement > Data Tab"
                     };
                     pageTestResultLog.CreateLog(Tab3paramertertab2);
+                    allPassed &= _IsSuccess;
                 }
                 catch
                 {
                     _IsSuccess = false;
                 }
+                _IsSuccess = _IsSuccess && allPassed;
             }
             if (_IsSuccess)
             {

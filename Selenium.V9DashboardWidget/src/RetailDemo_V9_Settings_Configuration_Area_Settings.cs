@@ -87,6 +87,7 @@ namespace Selenium.V9DashboardWidget
             // jQuery settle waits, not the initial page request.
             DateTime TimeStart = DateTime.Now;
             bool result = false;
+            bool allPassed = true;
             try
             {
                 // jQuery.active counts jQuery AJAX requests still in progress, so 0 means none are
@@ -178,6 +179,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_AreaSettings > Area Info Tab"
                     };
                     pageTestResultLog.CreateLog(log);
+                    allPassed &= result;
 
                     // Each tab's clock starts before waiting for its header, so its Duration
                     // covers the wait for the header, the click and the jQuery settle.
@@ -255,6 +257,7 @@ namespace Selenium.V9DashboardWidget
                     // The entry order in the log follows the click order: Area Info, Dataset, then
                     // Operating Hours.
                     pageTestResultLog.CreateLog(log2);
+                    allPassed &= result;
 
 
                     DateTime TimeStart3 = DateTime.Now;
@@ -323,12 +326,14 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_AreaSettings > Operating Hours Tab"
                     };
                     pageTestResultLog.CreateLog(log3);
+                    allPassed &= result;
 
                 }
                 catch
                 {
                     result = false;
                 }
+                result = result && allPassed;
             }
             // Assert.Pass and Assert.Fail end the test by throwing, so nothing placed after this
             // point would run.

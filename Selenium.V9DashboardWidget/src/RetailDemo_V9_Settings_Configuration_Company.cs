@@ -84,6 +84,7 @@ namespace Selenium.V9DashboardWidget
             // is not counted in its Duration.
             DateTime TimeStart = DateTime.Now;
             bool result = false;
+            bool allPassed = true;
             try
             {
                 // jQuery.active is the number of jQuery AJAX calls still open. The wait polls
@@ -176,6 +177,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_CompanySettings > Settings Tab"
                     };
                     pageTestResultLog.CreateLog(log);
+                    allPassed &= result;
 
                     // Each tab's timer starts before waiting for its header, so the header wait,
                     // the click and the jQuery settle all count toward its Duration.
@@ -253,6 +255,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_CompanySettings > Billing Tab"
                     };
                     pageTestResultLog.CreateLog(log2);
+                    allPassed &= result;
 
 
                     DateTime TimeStart3 = DateTime.Now;
@@ -323,6 +326,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_CompanySettings > Report Configuration Tab"
                     };
                     pageTestResultLog.CreateLog(log3);
+                    allPassed &= result;
 
 
                     // Tabs are clicked in a fixed order, and each one's log entry is written
@@ -393,6 +397,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_CompanySettings > Email Server Tab"
                     };
                     pageTestResultLog.CreateLog(log4);
+                    allPassed &= result;
 
 
                     DateTime TimeStart5 = DateTime.Now;
@@ -463,11 +468,13 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_CompanySettings > Data Tab"
                     };
                     pageTestResultLog.CreateLog(log5);
+                    allPassed &= result;
                 }
                 catch
                 {
                     result = false;
                 }
+                result = result && allPassed;
                 result = result && pageResult;
             }
             // Both asserts throw to end the test, and the thrown outcome is what NUnit reports.

@@ -81,6 +81,7 @@ namespace Selenium.V9DashboardWidget
             DateTime startTime = DateTime.Now;
             
             bool functionalPass = false;
+            bool allPassed = true;
             try
             {
                 //wait until the javascript has loaded on the target page
@@ -141,6 +142,7 @@ namespace Selenium.V9DashboardWidget
                 // The first entry is labeled Technical tab because that tab is shown before any
                 // click.
                 pageTestResultLog.CreateLog(rlog);
+                allPassed &= functionalPass;
 
                 // Restarting the timer here means the Data duration includes waiting for the tab,
                 // the click, and the background requests that follow.
@@ -197,6 +199,7 @@ namespace Selenium.V9DashboardWidget
                     WidgetName = "V9 Configuration_ContactManagement > Data Tab"
                 };
                 pageTestResultLog.CreateLog(rlog2);
+                allPassed &= functionalPass;
                 
                 // Tab 3 functional test
                 startTime = DateTime.Now;
@@ -251,10 +254,12 @@ namespace Selenium.V9DashboardWidget
                     WidgetName = "V9 Configuration_ContactManagement > Commercial Tab"
                 };
                 pageTestResultLog.CreateLog(rlog3);
+                allPassed &= functionalPass;
                 }
                 catch (Exception) {
                     functionalPass = false;
                 }
+                functionalPass = functionalPass && allPassed;
             }
 
             if (functionalPass)

@@ -85,6 +85,7 @@ namespace Selenium.V9DashboardWidget
 
 
             bool result = false;
+            bool allPassed = true;
             try
             {
                 
@@ -182,6 +183,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_DeviceSettings > Device Info Tab",
                     };
                     pageTestResultLog.CreateLog(resultValue);
+                    allPassed &= result;
                     //---------------Right Side Action Log-----------------//
                     DateTime start_time_2 = DateTime.Now;
                     // DevExtreme tab headers are matched by their exact visible text, so renaming
@@ -259,6 +261,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_DeviceSettings > Right Side Bar Action Log Tab",
                     };
                     pageTestResultLog.CreateLog(resultValue_3);
+                    allPassed &= result;
 
                     //---------------Settings Tab-----------------//
                     DateTime start_time_4 = DateTime.Now;
@@ -326,6 +329,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_DeviceSettings > Settings Tab",
                     };
                     pageTestResultLog.CreateLog(resultValue_4);
+                    allPassed &= result;
 
                     //-----------Bandwidth limit----------------//
                     DateTime start_time_6 = DateTime.Now;
@@ -396,6 +400,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_DeviceSettings > Bandwidth Limit Tab",
                     };
                     pageTestResultLog.CreateLog(resultValue_5);
+                    allPassed &= result;
 
                     //-----------Data Integrity----------------//
 
@@ -466,6 +471,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_DeviceSettings > Data Integrity Tab",
                     };
                     pageTestResultLog.CreateLog(resultValue_6);
+                    allPassed &= result;
 
                     //-----------Tickets & Activity Log----------------//
                     DateTime start_time_9ti = DateTime.Now;
@@ -535,12 +541,14 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_DeviceSettings > Tickets & Activity Log",
                     };
                     pageTestResultLog.CreateLog(resultValue9);
+                    allPassed &= result;
 
                 }
                 catch
                 {
                     result = false;
                 }
+                result = result && allPassed;
             }
             if (result == true)
             { Assert.Pass(); }             

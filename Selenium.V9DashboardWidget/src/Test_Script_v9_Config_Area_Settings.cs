@@ -79,6 +79,7 @@ public class Velrator_V9_Settings_Configuration_Area_Settings
         // requests after the document load.
         var PerfStart = DateTime.Now;
         bool pass = false;
+        bool allPassed = true;
 
 
 
@@ -175,6 +176,7 @@ public class Velrator_V9_Settings_Configuration_Area_Settings
                 };
 
                 pageTestResultLog.CreateLog(columnValues);
+                allPassed &= pass;
 
                 //################# Tab2
 
@@ -255,6 +257,7 @@ public class Velrator_V9_Settings_Configuration_Area_Settings
                 };
 
                 pageTestResultLog.CreateLog(columnValues1);
+                allPassed &= pass;
                 //## Tab3
 
                 PerfStart = DateTime.Now;
@@ -324,12 +327,14 @@ public class Velrator_V9_Settings_Configuration_Area_Settings
                 };
 
                 pageTestResultLog.CreateLog(columnValues2);
+                allPassed &= pass;
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
                 pass = false;
             }
+            pass = pass && allPassed;
         }
 
 
@@ -423,6 +428,7 @@ public class Velrator_V9_Settings_Configuration_Company
         // background requests after the document load.
         var PerfStart = DateTime.Now;
         bool pass = false;
+        bool allPassed = true;
 
 
 
@@ -515,6 +521,7 @@ public class Velrator_V9_Settings_Configuration_Company
                 };
 
                 pageTestResultLog.CreateLog(columnValues);
+                allPassed &= pass;
 
                 //################# Tab2
 
@@ -589,6 +596,7 @@ public class Velrator_V9_Settings_Configuration_Company
                 };
 
                 pageTestResultLog.CreateLog(columnValues1);
+                allPassed &= pass;
                 //## Tab3
 
                 PerfStart = DateTime.Now;
@@ -658,6 +666,7 @@ public class Velrator_V9_Settings_Configuration_Company
                 };
 
                 pageTestResultLog.CreateLog(columnValues2);
+                allPassed &= pass;
 
                 //## Tab4
                 PerfStart = DateTime.Now;
@@ -727,6 +736,7 @@ public class Velrator_V9_Settings_Configuration_Company
                 };
 
                 pageTestResultLog.CreateLog(columnValues3);
+                allPassed &= pass;
 
                 //## Tab5
                 PerfStart = DateTime.Now;
@@ -798,12 +808,14 @@ public class Velrator_V9_Settings_Configuration_Company
                 };
 
                 pageTestResultLog.CreateLog(columnValues4);
+                allPassed &= pass;
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
                 pass = false;
             }
+            pass = pass && allPassed;
         }
 
 

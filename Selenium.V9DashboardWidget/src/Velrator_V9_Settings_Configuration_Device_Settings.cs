@@ -100,9 +100,10 @@ namespace Selenium.V9DashboardWidget
 
             // Load Time
             DateTime startTime = DateTime.Now;
-            // The single pass/fail flag for the whole run. The waits set it, and it decides the
-            // Assert at the end.
+            // The pass/fail flag of the current step. The waits set it, and together with every
+            // logged step's result it decides the Assert at the end.
             bool isLoaded = false;
+            bool allPassed = true;
             // Timing starts only after GoToUrl has returned. Duration therefore measures the time
             // spent waiting for background requests, not the initial navigation.
             try
@@ -209,6 +210,7 @@ namespace Selenium.V9DashboardWidget
                     // Each log entry is written as soon as its page is measured, so the earlier
                     // pages stay logged even if a later tab fails.
                     pageTestResultLog.CreateLog(tempLogData);
+                    allPassed &= isLoaded;
 
 
 
@@ -307,6 +309,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(tempLogData2);
+                    allPassed &= isLoaded;
 
                     //Page2
 
@@ -393,6 +396,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(tempLogData3);
+                    allPassed &= isLoaded;
 
                     //Page3
 
@@ -477,6 +481,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(tempLogData4);
+                    allPassed &= isLoaded;
 
                     //Page4
 
@@ -559,6 +564,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(tempLogData5);
+                    allPassed &= isLoaded;
 
                     //Page5
 
@@ -643,6 +649,7 @@ namespace Selenium.V9DashboardWidget
                     };
 
                     pageTestResultLog.CreateLog(tempLogData6);
+                    allPassed &= isLoaded;
 
                 }
                 catch
@@ -651,6 +658,7 @@ namespace Selenium.V9DashboardWidget
                     // missing metric key and errors thrown by the jQuery script.
                     isLoaded = false;
                 }
+                isLoaded = isLoaded && allPassed;
             }
             // Assert.Pass and Assert.Fail both throw NUnit result exceptions, so this point ends
             // the test.

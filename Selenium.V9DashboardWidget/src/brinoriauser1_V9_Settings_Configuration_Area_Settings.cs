@@ -76,6 +76,7 @@ namespace Selenium.V9DashboardWidget
             DateTime startTime = DateTime.Now;
             // Wait for the AJAX request to complete
             bool isSuccess = false;
+            bool allPassed = true;
             try
             {
                 // A timeout of this first 30-second idle wait jumps to the outer catch; the tab
@@ -165,6 +166,7 @@ namespace Selenium.V9DashboardWidget
                     // The Area Info entry is written before any tab is clicked, so its metrics
                     // reflect only the initial page.
                     pageTestResultLog.CreateLog(pageTestCreditReq);
+                    allPassed &= isSuccess;
 
                     // ID DATASET 
 
@@ -247,6 +249,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_AreaSettings > Dataset Tab"
                     };
                     pageTestResultLog.CreateLog(pageTestCreditReq2);
+                    allPassed &= isSuccess;
 
 
                     // ID OPERATING TIME 
@@ -326,6 +329,7 @@ namespace Selenium.V9DashboardWidget
                         WidgetName = "V9 Configuration_AreaSettings > Operating Hours Tab"
                     };
                     pageTestResultLog.CreateLog(pageTestCreditReq3);
+                    allPassed &= isSuccess;
                 }
                 catch
                 {
@@ -333,6 +337,7 @@ namespace Selenium.V9DashboardWidget
                     // never escapes the finally block.
                     isSuccess = false;
                 }
+                isSuccess = isSuccess && allPassed;
             }
 
 
