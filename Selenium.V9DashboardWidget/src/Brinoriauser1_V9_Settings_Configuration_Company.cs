@@ -647,7 +647,7 @@ namespace Selenium.V9DashboardWidget
                     TimeSpan ts_endtime = DateTime.Now - startDt;
                     string endtime = string.Format("{0:0.00}", ts_endtime.TotalSeconds);
                     // A missing metrics key throws here, and the Settings tab is then skipped by
-                    // the bare catch.
+                    // the catch.
                     Dictionary<string, object> timings = driverUtil.GetPerformanceMetrics();
 
                     driverUtil.PerformanceMetrics = timings;
@@ -749,8 +749,9 @@ namespace Selenium.V9DashboardWidget
                     
                 }
 
-                catch
+                catch (Exception ex)
                 {
+                    Console.WriteLine(ex.Message);
                     pageload_success = false;
                 }
                 pageload_success = pageload_success && allPassed;

@@ -372,8 +372,9 @@ namespace Selenium.V9DashboardWidget
 
                 }
 
-                catch
+                catch (Exception ex)
                 {
+                    Console.WriteLine(ex.Message);
                     pageReady = false;
                 }
                 pageReady = pageReady && allPassed;

@@ -159,7 +159,7 @@ namespace Selenium.V9DashboardWidget
             }
             finally
             {
-                // Any exception in the tab sequence lands in the bare catch below. That includes a
+                // Any exception in the tab sequence lands in the catch below. That includes a
                 // tab that never appears, a failed click, or a metrics key that is missing.
                 try
                 {
@@ -206,7 +206,7 @@ namespace Selenium.V9DashboardWidget
                     //--------------Waiting-------------------------------
                     var waitRecord = new WebDriverWait(_webDriver, TimeSpan.FromSeconds(60));
                     // A tab that is not shown and enabled within 60 seconds throws
-                    // WebDriverTimeoutException. Only the outer bare catch handles it, so every
+                    // WebDriverTimeoutException. Only the outer catch handles it, so every
                     // later tab is skipped.
                     waitRecord.Until(driver =>
                     {
@@ -590,8 +590,9 @@ namespace Selenium.V9DashboardWidget
                     allPassed &= Status;
 
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Console.WriteLine(ex.Message);
                     Status = false;
                 }
                 Status = Status && allPassed;

@@ -371,8 +371,9 @@ namespace Selenium.V9DashboardWidget
                     pageTestResultLog.CreateLog(result102);
                     allPassed &= hasPageLoaded;
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Console.WriteLine(ex.Message);
                     hasPageLoaded = false;
                 }
                 hasPageLoaded = hasPageLoaded && allPassed;

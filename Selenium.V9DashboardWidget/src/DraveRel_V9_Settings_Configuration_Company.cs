@@ -524,8 +524,9 @@ namespace Selenium.V9DashboardWidget
                     pageTestResultLog.CreateLog(result104);
                     allPassed &= hasPageLoaded;
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Console.WriteLine(ex.Message);
                     hasPageLoaded = false;
                 }
                 hasPageLoaded = hasPageLoaded && allPassed;

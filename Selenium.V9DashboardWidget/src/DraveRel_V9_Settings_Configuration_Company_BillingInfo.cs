@@ -161,7 +161,7 @@ namespace Selenium.V9DashboardWidget
                     string runtime_load = String.Format("{0:0.00}", duration_time_load.TotalSeconds);
 
                     // The three keys read below must be in the returned dictionary. A missing key
-                    // throws KeyNotFoundException, which the bare catch further down absorbs.
+                    // throws KeyNotFoundException, which the catch further down prints.
                     Dictionary<string, object> PerformanceMetrics = driverUtil.GetPerformanceMetrics();
                     driverUtil.PerformanceMetrics = PerformanceMetrics;
                     // The anonymous object's property names form the log record. WebsiteName and
@@ -254,8 +254,9 @@ namespace Selenium.V9DashboardWidget
                     pageTestResultLog.CreateLog(paramertertab2);
 
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Console.WriteLine(ex.Message);
                     _IsSuccess = false;
                 }
             }

@@ -330,8 +330,9 @@ namespace Selenium.V9DashboardWidget
                     pageTestResultLog.CreateLog(Tab3paramertertab2);
                     allPassed &= _IsSuccess;
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Console.WriteLine(ex.Message);
                     _IsSuccess = false;
                 }
                 _IsSuccess = _IsSuccess && allPassed;

@@ -150,7 +150,7 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // The tab walk sits inside finally, so it runs even when the initial page wait
-                // timed out. A failure anywhere in it drops into the bare catch below.
+                // timed out. A failure anywhere in it drops into the catch below.
                 try
                 {
                     // Elapsed wall-clock time, for example 3.456 s becomes "3.46" here and 3.46 in
@@ -536,10 +536,11 @@ namespace Selenium.V9DashboardWidget
                     pageTestResultLog.CreateLog(logData9);
                     allPassed &= isTrue;
                 }
-                catch
+                catch (Exception ex)
                 {
                     // Any exception in the tab walk lands here, including a 60 s visibility
                     // timeout or a missing metrics key.
+                    Console.WriteLine(ex.Message);
                     isTrue = false;
                 }
                 isTrue = isTrue && allPassed;

@@ -329,8 +329,9 @@ namespace Selenium.V9DashboardWidget
                     allPassed &= result;
 
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Console.WriteLine(ex.Message);
                     result = false;
                 }
                 result = result && allPassed;

@@ -470,8 +470,9 @@ namespace Selenium.V9DashboardWidget
                     pageTestResultLog.CreateLog(log5);
                     allPassed &= result;
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Console.WriteLine(ex.Message);
                     result = false;
                 }
                 result = result && allPassed;

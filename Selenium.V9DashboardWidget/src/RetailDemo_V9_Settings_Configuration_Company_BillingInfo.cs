@@ -193,7 +193,8 @@ namespace Selenium.V9DashboardWidget
                 };
                 pageTestResultLog.CreateLog(rlog2);
                 }
-                catch (Exception) {
+                catch (Exception ex) {
+                Console.WriteLine(ex.Message);
                 functionalPass = false;
                 }
             }

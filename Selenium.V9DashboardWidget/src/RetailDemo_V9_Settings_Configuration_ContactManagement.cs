@@ -256,7 +256,8 @@ namespace Selenium.V9DashboardWidget
                 pageTestResultLog.CreateLog(rlog3);
                 allPassed &= functionalPass;
                 }
-                catch (Exception) {
+                catch (Exception ex) {
+                    Console.WriteLine(ex.Message);
                     functionalPass = false;
                 }
                 functionalPass = functionalPass && allPassed;

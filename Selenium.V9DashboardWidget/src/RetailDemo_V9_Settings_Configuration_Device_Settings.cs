@@ -151,8 +151,8 @@ namespace Selenium.V9DashboardWidget
             finally
             {
                 // Everything after the first log entry runs inside finally. It therefore runs even
-                // when the first page timed out, and any failure in it is swallowed by the bare
-                // catch below.
+                // when the first page timed out, and any failure in it is printed by the catch
+                // below.
                 try
                 {
 
@@ -544,8 +544,9 @@ namespace Selenium.V9DashboardWidget
                     allPassed &= result;
 
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Console.WriteLine(ex.Message);
                     result = false;
                 }
                 result = result && allPassed;

@@ -274,9 +274,10 @@ namespace Selenium.V9DashboardWidget
                     pageTestResultLog.CreateLog(logRecordTransactions);
 
                 }
-                catch
+                catch (Exception ex)
                 {
-                    // Any exception from logging or the tab steps is discarded here.
+                    // Any exception from logging or the tab steps is printed here.
+                    Console.WriteLine(ex.Message);
                     passResult = false;
                 }
             }

@@ -342,10 +342,11 @@ namespace Selenium.V9DashboardWidget
 
 
 
-                catch
+                catch (Exception ex)
                 {
-                    // Any exception from the tab steps is discarded here, and records not yet
+                    // Any exception from the tab steps is printed here, and records not yet
                     // written are left out.
+                    Console.WriteLine(ex.Message);
                     passResult = false;
                 }
 

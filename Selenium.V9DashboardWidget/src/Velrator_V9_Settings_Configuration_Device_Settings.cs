@@ -652,10 +652,11 @@ namespace Selenium.V9DashboardWidget
                     allPassed &= isLoaded;
 
                 }
-                catch
+                catch (Exception ex)
                 {
                     // Any exception from the tab sequence lands here, including timeouts, a
                     // missing metric key and errors thrown by the jQuery script.
+                    Console.WriteLine(ex.Message);
                     isLoaded = false;
                 }
                 isLoaded = isLoaded && allPassed;

@@ -138,7 +138,7 @@ namespace Selenium.V9DashboardWidget
             {
 
                 // Any exception from here on, including a tab that never appears within 60
-                // seconds, skips every later tab and its log entry and lands in the bare catch.
+                // seconds, skips every later tab and its log entry and lands in the catch.
                 try
                 {
                     // Calculate the performance
@@ -331,10 +331,11 @@ namespace Selenium.V9DashboardWidget
                     pageTestResultLog.CreateLog(pageTestCreditReq3);
                     allPassed &= isSuccess;
                 }
-                catch
+                catch (Exception ex)
                 {
                     // Catches every exception type, so a failure in metrics, logging or a tab step
                     // never escapes the finally block.
+                    Console.WriteLine(ex.Message);
                     isSuccess = false;
                 }
                 isSuccess = isSuccess && allPassed;
